@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Dorleren.Cartography.MapUpdate.Client.renu.Views
+{
+    public partial class DeviceListView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; there is no logic here.
+        /// </summary>
+        public DeviceListView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Dorleren.Cartography.MapUpdate.Client.renu.Views
+{
+    /// <summary>
+    /// Interaction logic for DoNotDisconnectView.xaml
+    /// </summary>
+    public partial class DoNotDisconnectView : UserControl
+    {
+        #region Constructor
+
+        /// <summary>
+        /// All layout and bindings come from the XAML; no code-behind logic.
+        /// </summary>
+        public DoNotDisconnectView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

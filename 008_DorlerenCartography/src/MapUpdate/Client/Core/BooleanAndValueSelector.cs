@@ -1,0 +1,187 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Markup;
+using Dorleren.Cartography.MapUpdate.GLib;
+using Dorleren.Cartography.MapUpdate.GLib.Testing;
+
+namespace Dorleren.Cartography.MapUpdate.Client.Core
+{
+	/// <summary>
+	/// Markup content fills Conditions, so child bindings can be written directly inside the
+	/// element.
+	/// </summary>
+	[ContentProperty( "Conditions" )]
+	public class BooleanAndValueSelector : MultiBinding, IMultiValueConverter
+	{
+		public Collection<BindingBase> Conditions
+		{
+			get { return m_conditions; }
+
+			set
+			{
+				// Unhooks the replaced collection so its later edits no longer rebuild this
+				// selector. The assigned items are copied into a new collection.
+				m_conditions.CollectionChanged -= m_conditions_CollectionChanged;
+				m_conditions = new ObservableCollection<BindingBase>( value );
+				m_conditions.CollectionChanged += m_conditions_CollectionChanged;
+
+				BuildBindings();
+			}
+		}
+
+		private ObservableCollection<BindingBase> m_conditions =
+			new ObservableCollection<BindingBase>();
+
+		public BindingBase FalseValue
+		{
+			// When unset, a placeholder binding still takes slot 1. ValidateValues swaps its
+			// result for the target type's default.
+			get { return m_falseValue ?? new Binding(); }
+
+			set
+			{
+				m_falseValue = value;
+
+				BuildBindings();
+			}
+		}
+
+		public BindingBase TrueValue
+		{
+			get { return m_trueValue ?? new Binding(); }
+
+			set
+			{
+				m_trueValue = value;
+
+				BuildBindings();
+			}
+		}
+
+		protected new IMultiValueConverter Converter
+		{
+			get { return base.Converter; }
+
+			set { base.Converter = value; }
+		}
+
+		protected new global::System.Globalization.CultureInfo ConverterCulture
+		{
+			get { return base.ConverterCulture; }
+
+			set { base.ConverterCulture = value; }
+		}
+
+		protected new object ConverterParameter
+		{
+			get { return base.ConverterParameter; }
+
+			set { base.ConverterParameter = value; }
+		}
+
+		private BindingBase m_falseValue;
+		private BindingBase m_trueValue;
+
+		public BooleanAndValueSelector()
+		{
+			m_conditions.CollectionChanged += m_conditions_CollectionChanged;
+
+			// The selector is its own converter, so Convert receives the values of the bindings
+			// this class adds.
+			Converter = this;
+
+			BuildBindings();
+		}
+
+		public object Convert( object[] values, Type targetType,
+			object parameter, global::System.Globalization.CultureInfo culture )
+		{
+			if( !ValidateValues( ref values, targetType, parameter, culture ) )
+			{
+				return targetType.GetDefaultValue();
+			}
+
+			object trueValue = values[ 0 ];
+			object falseValue = values[ 1 ];
+
+			// Slots 0 and 1 hold the result values and conditions start at 2. The first false
+			// condition decides the result.
+			for( int i = 2; i < values.Length; i++ )
+			{
+				if( !( (bool) ( values[ i ] ) ) )
+				{
+					return falseValue;
+				}
+			}
+
+			return trueValue;
+		}
+
+		public object[] ConvertBack( object value, Type[] targetTypes,
+			object parameter, global::System.Globalization.CultureInfo culture )
+		{
+			throw new NotSupportedException();
+		}
+
+		private void BuildBindings()
+		{
+			// The order here must match the indexes read in Convert and ValidateValues.
+			Bindings.Clear();
+
+			Bindings.Add( TrueValue );
+			Bindings.Add( FalseValue );
+
+			m_conditions.ForEach( x => Bindings.Add( x ) );
+		}
+
+		private void m_conditions_CollectionChanged( object sender,
+			global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e )
+		{
+			BuildBindings();
+		}
+
+		[SuppressMessage( "Style", "IDE0060:Remove unused parameter", Justification = "Required by the interface" )]
+		private bool ValidateValues( ref object[] values, Type targetType,
+			object parameter, global::System.Globalization.CultureInfo culture )
+		{
+			int valueCount = values.Length;
+
+			Type localTargetType = targetType;
+			object defaultTargetValue = localTargetType.GetDefaultValue();
+
+			// Two value slots plus the conditions, so three conditions give five values.
+			GAssert.IsTrue( () => valueCount >= 4, "Must have at least 2 conditions." );
+
+			// A TrueValue that was never set, or one that has not resolved, yields the target
+			// type's default.
+			if( m_trueValue == null || values[ 0 ] == DependencyProperty.UnsetValue )
+			{
+				values[ 0 ] = defaultTargetValue;
+			}
+
+			if( m_falseValue == null || values[ 1 ] == DependencyProperty.UnsetValue )
+			{
+				values[ 1 ] = defaultTargetValue;
+			}
+
+			for( int i = 2; i < valueCount; i++ )
+			{
+				object value = values[ i ];
+
+				// One unresolved condition makes Convert return the target type's default rather
+				// than either value.
+				if( value == DependencyProperty.UnsetValue )
+				{
+					return false;
+				}
+
+				GAssert.IsTrue( () => value is bool, "Condition {0} must evaluate to a boolean.", i );
+			}
+
+			return true;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Dorleren.Cartography.MapUpdate.CoreLibrary
+{
+    /// <summary>
+    /// Raised when garage content retrieval ends; error carries any failure.
+    /// </summary>
+    public delegate void CoreGarageContentRetrievalFinishedEventHandler (CoreException error);
+}

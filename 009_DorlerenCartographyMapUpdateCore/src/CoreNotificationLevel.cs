@@ -1,0 +1,16 @@
+namespace Dorleren.Cartography.MapUpdate.CoreLibrary
+{
+    /// <summary>
+    /// Specifies the known message importance levels
+    /// </summary>
+    public enum CoreNotificationLevel : int
+    {
+        /// <summary>
+        /// Higher values mark more important messages, so levels can be compared numerically.
+        /// </summary>
+        Unspecified = 0,
+        Info = 1,
+        Important = 2,
+        Critical = 3
+    }
+}
