@@ -13,7 +13,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Extensions {
             return dateTime.ToUniversalTime().Subtract(DorlerenEpoch);
         }
 
-        public static DateTime FromDorlerenTime(TimeSpan dorlerenTime) {
+        public static DateTime FromDorlerenTime(this TimeSpan dorlerenTime) {
             DateTime dateTime = DorlerenEpoch.Add(dorlerenTime);
             // The result is always returned as local time, whatever kind the caller started from.
             return dateTime.ToLocalTime();

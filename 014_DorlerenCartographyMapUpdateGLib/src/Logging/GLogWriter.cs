@@ -799,7 +799,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
                                  DateTime.Now.ToString(TimestampFormatString),
                                  Process.GetCurrentProcess().Id,
                                  threadId,
-                                 level.ToString()[0],
+                                 level.GetName()[0],
                                  indent,
                                  message);
         }
