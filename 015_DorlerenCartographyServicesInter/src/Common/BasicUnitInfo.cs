@@ -16,5 +16,8 @@ namespace Dorleren.Cartography.Services.Interface.ProtoBufService.Dto.Common
         /// </summary>
         [DataMember(Order = 3)]
         public long? FirstFix { get; set; }
+
+        [DataMember(Order = 4)]
+        public bool SupportsUnicode { get; set; }
     }
 }
