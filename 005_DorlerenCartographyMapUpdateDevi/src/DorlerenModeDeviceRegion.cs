@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Dorleren.Cartography.MapUpdate.Chart.Device;
 
 namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Dorleren.Cartography.MapUpdate.Chart.Device;
 
 namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
 {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 
 namespace Dorleren.Cartography.MapUpdate.Device.IO
@@ -72,6 +73,14 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO
             DestinationPath = destinationPath;
             Location = location;
             Type = SourceType.Data;
+        }
+
+        /// <summary>
+        /// Number of bytes to send: the source file's length, or the length of the byte buffer.
+        /// </summary>
+        public long GetSourceSize()
+        {
+            return Type == SourceType.Data ? SourceData.LongLength : new FileInfo(SourcePath).Length;
         }
 
         /// <summary>
