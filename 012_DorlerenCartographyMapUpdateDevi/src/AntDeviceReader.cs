@@ -126,11 +126,11 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
 
         private void InitDorlerenDeviceXml()
         {
-            XNamespace ns    = XNamespace.Get("http://www.vendor.example/xmlschemas/DorlerenDevice/v2");
+            XNamespace ns    = XNamespace.Get("http://www.dorleren.com/xmlschemas/DorlerenDevice/v2");
             XNamespace xmlns = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
             // This value is a pair of URIs separated by a space: the namespace, then its schema
             // file. It is used as the xsi:schemaLocation attribute text, not as a namespace.
-            XNamespace xml   = XNamespace.Get("http://www.vendor.example/xmlschemas/DorlerenDevice/v2 http://www.vendor.example/xmlschemas/DorlerenDevicev2.xsd");
+            XNamespace xml   = XNamespace.Get("http://www.dorleren.com/xmlschemas/DorlerenDevice/v2 http://www.dorleren.com/xmlschemas/DorlerenDevicev2.xsd");
 
             var device = new XElement(ns + "Device", new XAttribute(XNamespace.Xmlns + "xsi", xmlns), new XAttribute(xmlns + "schemaLocation", xml));
 
@@ -208,7 +208,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
 
                 if(extension != null)
                 {
-                    XNamespace ns2 = XNamespace.Get("http://www.vendor.example/xmlschemas/FitnessDeviceLimits/v1");
+                    XNamespace ns2 = XNamespace.Get("http://www.dorleren.com/xmlschemas/FitnessDeviceLimits/v1");
                     var extensionElement = new XElement(ns + "Extensions");
 
                     var limitsElement = new XElement(ns2 + extension.Name);
@@ -251,7 +251,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             if (m_deviceFitParser.HasHeartRateMonitor)
             {
                 XElement extensionNode = new XElement(ns + "Extensions");
-                XNamespace vivoNs      = XNamespace.Get("http://www.vendor.example/xmlschemas/VivoExt/v1");
+                XNamespace vivoNs      = XNamespace.Get("http://www.dorleren.com/xmlschemas/VivoExt/v1");
 
                 XElement vivoExtension = new XElement(vivoNs + "VivoExt");
                 vivoExtension.Add(new XElement(vivoNs + "HR", "T"));
@@ -420,7 +420,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
 
         public DeviceMountPoint.StorageType GetStorageType()
         {
-            return DeviceMountPoint.StorageType.Ant;
+            return DeviceMountPoint.StorageType.AntFS;
         }
         
         public IqCollection GetConnectIqCollection()

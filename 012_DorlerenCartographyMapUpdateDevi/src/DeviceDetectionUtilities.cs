@@ -31,7 +31,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     // ReSharper disable InconsistentNaming
                     {
                         // ReSharper restore InconsistentNaming
-                        XNamespace DefaultNS = "http://www.vendor.example/xmlschemas/DorlerenDevice/v2";
+                        XNamespace DefaultNS = "http://www.dorleren.com/xmlschemas/DorlerenDevice/v2";
 
                         // The embedded resource name must match the assembly's default namespace
                         // plus the file name. Otherwise the stream is null and the load fails into

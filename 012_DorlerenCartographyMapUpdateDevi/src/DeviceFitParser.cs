@@ -254,8 +254,8 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             var fileCapabilitiesMesg = (FileCapabilitiesMesg)e.mesg;
             // The name uses the numeric file type. For example, file type 6 gives "FIT_TYPE_6".
             var name = string.Format("FIT_TYPE_{0}", (int)fileCapabilitiesMesg.GetType());
-            var directory = Encoding.Default.GetString(fileCapabilitiesMesg.GetDirectory());
-            // An empty or blank directory falls back to "./".
+            var directory = Encoding.Default.GetString(fileCapabilitiesMesg.GetDirectory() ?? new byte[0]);
+            // A missing, empty or blank directory falls back to "./".
             if (string.IsNullOrWhiteSpace(directory))
             {
                 directory = "./";
@@ -281,13 +281,13 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             // listed.
             if ((flags & 2) == 2)
             {
-                var deviceDataType = new DeviceDataType(name, directory, null, "FIT", null, TransferDirectionType.Out, "FIT", null, extensionData);
+                var deviceDataType = new DeviceDataType(name, directory, null, "FIT", null, TransferDirectionType.OutputFromUnit, "FIT", null, extensionData);
                 m_dataTypes.Add(deviceDataType);
             }
 
             if ((flags & 4) == 4)
             {
-                var deviceDataType = new DeviceDataType(name, "NewFiles", null, "FIT", null, TransferDirectionType.In, "FIT", null, extensionData);
+                var deviceDataType = new DeviceDataType(name, "NewFiles", null, "FIT", null, TransferDirectionType.InputToUnit, "FIT", null, extensionData);
                 m_dataTypes.Add(deviceDataType);
             }
         }

@@ -467,9 +467,9 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
         public IqCollection GetConnectIqCollection()
         {
             // Installed IQ apps are read from a file on the mounted drive, so any storage type
-            // other than DriveMSC yields the empty collection without touching the file system.
+            // other than MassStorage yields the empty collection without touching the file system.
             // The XElement constructor leaves the storage type at its default value.
-            if (m_storageType != DeviceMountPoint.StorageType.DriveMSC)
+            if (m_storageType != DeviceMountPoint.StorageType.MassStorage)
             {
                 return IqCollection.Empty;
             }
@@ -562,10 +562,10 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             var transferDirectionElement = file.Elements(DefaultNS + "TransferDirection").FirstOrDefault();
 
             if (transferDirectionElement == null)
-                return TransferDirectionType.NotSpecified;
+                return TransferDirectionType.Unknown;
 
             // Direction names are compared ordinal and case-insensitively. Any unrecognised value,
-            // like a missing element, maps to NotSpecified rather than throwing.
+            // like a missing element, maps to Unknown rather than throwing.
             if (transferDirectionElement.Value.Equals("InputToUnit", StringComparison.OrdinalIgnoreCase))
                 return TransferDirectionType.InputToUnit;
 
@@ -575,7 +575,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             if (transferDirectionElement.Value.Equals("InputOutput", StringComparison.OrdinalIgnoreCase))
                 return TransferDirectionType.InputOutput;
 
-            return TransferDirectionType.NotSpecified;
+            return TransferDirectionType.Unknown;
         }
 
         private static string GetUpdateFilePartNumber(XElement updateFile)

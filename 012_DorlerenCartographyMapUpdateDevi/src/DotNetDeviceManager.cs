@@ -30,6 +30,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
         private readonly List<string> m_hostileProcessNames = new List<string> { "AVDWebUpdater", "TimerAVD", "UnlimitedAVD", "WebUpdater" };
 
         private Dictionary<DeviceMountPoint, IDeviceInfo> m_lastKnownDevices = new Dictionary<DeviceMountPoint, IDeviceInfo>();
+        private readonly IDisposable m_volumeWatcher;
         #endregion
 
         #region region: AntManager
@@ -57,6 +58,8 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             }
 
             m_readerFactory = readerFactory;
+            // Away from Windows no device notification arrives, so the folder volumes are watched.
+            m_volumeWatcher = NativeMethods.WatchVolumes(NotifyDevicesChanged);
         }
 
         #endregion
@@ -202,7 +205,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                                 var type = mp.DeviceStorageType;
                                 switch (type)
                                 {
-                                    case DeviceMountPoint.StorageType.ANT:
+                                    case DeviceMountPoint.StorageType.AntFS:
                                         result.Add(device);
                                         break;
                                 }
@@ -215,7 +218,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
 
         public override Task<IDevice> LoadDeviceAsync(DeviceMountPoint mp)
         {
-            return Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew<IDevice>(() =>
                 {
                     using (IDeviceReader reader = m_readerFactory.CreateDeviceReader(mp))
                     {
@@ -444,10 +447,15 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     {
                         using (var reader = m_readerFactory.CreateDeviceReader(mp))
                         {
-                            info = new DeviceInfo(reader, mp, PairingStatus.Paired);
+                            info = new DeviceInfo(reader, mp, PairingStatus.PairingNotNeeded);
                         }
                     }
                     catch (IOException e)
+                    {
+                        GLog.Warning("Skipping unreadable device at mount point {0}. Exception: {1}", mp.Value, e);
+                        continue;
+                    }
+                    catch (XmlException e)
                     {
                         GLog.Warning("Skipping unreadable device at mount point {0}. Exception: {1}", mp.Value, e);
                         continue;
@@ -507,7 +515,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
         private IEnumerable<DeviceMountPoint> LoadMtpDevices(IEnumerable<string> deviceIDs, IEnumerable<DeviceMountPoint> existingDevices)
         {
             var result = new List<DeviceMountPoint>();
-            List<DeviceMountPoint> knownMtpDevices = existingDevices.Where(x => x.DeviceStorageType == DeviceMountPoint.StorageType.Mtp).ToList();
+            List<DeviceMountPoint> knownMtpDevices = existingDevices.Where(x => x.DeviceStorageType == DeviceMountPoint.StorageType.PortableDevice).ToList();
             foreach (string deviceID in deviceIDs)
             {
                 try
@@ -595,7 +603,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
         public override Task<IDeviceInfo> GetNewAntDeviceAsync(IEnumerable<IDeviceIdentifier> blacklist,
             CancellationTokenSource cts)
         {
-            return Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew<IDeviceInfo>(() =>
                 {
                     if (m_antManager == null)
                     {
@@ -626,21 +634,21 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     var pars = results.DeviceParameters;
 
                     PairingStatus pairing;
-                    // A device that needs pairing is Pairing when it has pairing enabled and
-                    // Unpaired otherwise.
+                    // A device that needs pairing is PairingOn when it has pairing enabled and
+                    // PairingOff otherwise.
                     if (!m_antManager.NeedsPairing(pars))
                     {
-                        pairing = PairingStatus.Paired;
+                        pairing = PairingStatus.PairingNotNeeded;
                     }
                     else
                     {
                         if (!pars.IsPairingEnabled())
                         {
-                            pairing = PairingStatus.Unpaired;
+                            pairing = PairingStatus.PairingOff;
                         }
                         else
                         {
-                            pairing = PairingStatus.Pairing;
+                            pairing = PairingStatus.PairingOn;
                         }
                     }
 
@@ -715,7 +723,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                 }
 
                 // With ANT support disabled the stick is always reported as not found.
-                return AntStickStatus.NotFound;
+                return AntStickStatus.Disconnected;
             }
         }
     }

@@ -41,7 +41,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
 
             switch (mountPoint.DeviceStorageType)
             {
-                case DeviceMountPoint.StorageType.FileSystem:
+                case DeviceMountPoint.StorageType.MassStorage:
                 {
                     if (mountPoint.Value == null)
                     {
@@ -64,7 +64,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     return new DeviceXmlParser(greminXmlPath, mountPoint.DeviceStorageType);
                 }
 
-                case DeviceMountPoint.StorageType.MobileDevice:
+                case DeviceMountPoint.StorageType.PortableDevice:
                 {
                     if (mountPoint.Value == null)
                     {
@@ -87,7 +87,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     }
                 }
 
-                case DeviceMountPoint.StorageType.Ant:
+                case DeviceMountPoint.StorageType.AntFS:
                 {
                     // Only the ANT cases check the value's type; the other cases cast it to
                     // string, and a non-string value throws InvalidCastException.

@@ -39,20 +39,20 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet
         {
             switch (mountPoint.DeviceStorageType)
             {
-                case DeviceMountPoint.StorageType.PORTABLE_DEVICE:
+                case DeviceMountPoint.StorageType.PortableDevice:
                     // Value must be a string here, or the cast throws InvalidCastException.
                     return new PortableDeviceAgent((string)mountPoint.Value);
 
-                case DeviceMountPoint.StorageType.FS_DEVICE:
+                case DeviceMountPoint.StorageType.MassStorage:
                     return new MassStorageDeviceAgent(mountPoint, m_remountSD);
 
-                case DeviceMountPoint.StorageType.USB_DORLEREN_MODE:
+                case DeviceMountPoint.StorageType.DorlerenModeUsb:
                     return new UsbDorlerenModeDeviceAgent(mountPoint);
 
-                case DeviceMountPoint.StorageType.ANT_DORLEREN_MODE:
+                case DeviceMountPoint.StorageType.DorlerenModeAnt:
                     return new AntDorlerenModeDeviceAgent(mountPoint, m_antManager);
 
-                case DeviceMountPoint.StorageType.ANTFS:
+                case DeviceMountPoint.StorageType.AntFS:
                     if (m_antManager == null) { throw new NotSupportedException("Can not create an ANT device agent. ANT support is disabled."); }
                     GAssert.IsTrue(() => (mountPoint.Value is IDeviceIdentifier), "ANTFS mount point value should be a device identifier.");
                     // The cast throws InvalidCastException if Value is some other type, whatever

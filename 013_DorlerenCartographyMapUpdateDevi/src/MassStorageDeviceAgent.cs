@@ -577,6 +577,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet
 				throw new FileNotFoundException( path );
 			}
 
+			path = path.Trim( new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar } );
 			var fullPath = Path.Combine( volume, path );
 
 			if ( !File.Exists( fullPath ) )

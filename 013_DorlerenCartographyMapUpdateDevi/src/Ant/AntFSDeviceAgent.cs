@@ -173,7 +173,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 			GAssert.ArgumentIsNotNull(() => transferObject, "transferObject");
 			// This agent has no SD card, so any SD destination is rejected before anything is read
 			// or uploaded.
-			if (transferObject.Location == TransferObject.StorageLocation.SdCard)
+			if (transferObject.Location == TransferObject.StorageLocation.Sd)
 			{
 				throw new DirectoryNotFoundException(transferObject.DestinationPath);
 			}
@@ -198,7 +198,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 			}
 
 			AntResponse response = m_manager.Erase(m_deviceID, fileIndex);
-			if (response.Code != ANTFS_HostChannel.Response.ErasePass)
+			if (response.Code != ANTFS_HostChannel.Response.ERASE_COMPLETE)
 			{
 				throw new IOException(AntLog.Response("Failed to erase file.", response, m_deviceID));
 			}
@@ -264,7 +264,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 				response = m_manager.Download(m_deviceID, fileIndex);
 			}
 
-			if (response.Code != ANTFS_HostChannel.Response.DownloadPass)
+			if (response.Code != ANTFS_HostChannel.Response.DOWNLOAD_RESPONSE_NO_DATA)
 			{
 				throw new IOException(AntLog.Response("Download failed.", response, m_deviceID));
 			}
@@ -334,7 +334,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 			}
 
 			AntResponse response = m_manager.DownloadDirectory(m_deviceID);
-			if (response.Code != ANTFS_HostChannel.Response.DownloadPass)
+			if (response.Code != ANTFS_HostChannel.Response.DOWNLOAD_RESPONSE_NO_DATA)
 			{
 				throw new IOException(AntLog.Response("Could not download directory.", response, m_deviceID));
 			}
@@ -383,7 +383,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 				response = m_manager.Upload(m_deviceID, fileIndex, filePath, data);
 			}
 
-			if (response.Code != ANTFS_HostChannel.Response.UploadPass)
+			if (response.Code != ANTFS_HostChannel.Response.UPLOAD_COMPLETE)
 			{
 				throw new IOException(AntLog.Response("Error during write stage of file upload.", response, m_deviceID));
 			}
@@ -393,7 +393,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 
 		private static byte[] GetByteArray(TransferObject transfer)
 		{
-			if (transfer.Type == TransferObject.SourceType.RawData)
+			if (transfer.Type == TransferObject.SourceType.Data)
 			{
 				// Raw data is returned as it stands, with no size check.
 				return transfer.SourceData;

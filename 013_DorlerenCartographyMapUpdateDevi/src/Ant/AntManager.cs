@@ -426,22 +426,22 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
         }
 
         /// <summary>
-        /// Reports NeedsInstallation when no stick is plugged in. When a stick appears, this only
-        /// moves out of the installation states; it never marks the stick Connected, since only
+        /// Reports Disconnected when no stick is plugged in. When a stick appears, this only
+        /// moves out of Disconnected or Unknown; it never marks the stick ConnectedAvailable, since only
         /// Init does that.
         /// </summary>
         public void UpdateAntStickConnectionStatus()
         {
             if (ANT_Common.getNumDetectedUSBDevices() > 0)
             {
-                if (AntStickStatus == AntStickStatus.NeedsInstallation || AntStickStatus == AntStickStatus.IncorrectInstallation)
+                if (AntStickStatus == AntStickStatus.Disconnected || AntStickStatus == AntStickStatus.Unknown)
                 {
-                    AntStickStatus = AntStickStatus.PresentButNotInitialized;
+                    AntStickStatus = AntStickStatus.ConnectedUnknown;
                 }
             }
             else
             {
-                AntStickStatus = AntStickStatus.NeedsInstallation;
+                AntStickStatus = AntStickStatus.Disconnected;
             }
         }
 
@@ -1322,12 +1322,12 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
                 bool initialized = m_antHost != null && m_hostChannel != null;
                 if (initialized)
                 {
-                    AntStickStatus = AntStickStatus.Connected;
+                    AntStickStatus = AntStickStatus.ConnectedAvailable;
                 }
                 else
                 {
                     AntStickStatus = (ANT_Common.getNumDetectedUSBDevices() > 0) ?
-                        AntStickStatus.InitializationFailed : AntStickStatus.NeedsInstallation;
+                        AntStickStatus.ConnectedUnavailable : AntStickStatus.Disconnected;
                 }
             }
         }

@@ -451,7 +451,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.DorlerenMode
                 {
                     // ANT timeouts get their own exception type so callers can handle a dropped
                     // wireless link differently from a USB failure.
-                    if (MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntConnection)
+                    if (MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt)
                     {
                         throw new AntConnectionFailedException("Ant Io Link Timeout");
                     }

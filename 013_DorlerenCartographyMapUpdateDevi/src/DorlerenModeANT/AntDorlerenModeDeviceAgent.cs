@@ -50,7 +50,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.DorlerenModeANT
         {
             // Mount point values for ANT devices must implement IDeviceIdentifier; any other value
             // throws InvalidCastException.
-            uint unitID = ((IDeviceIdentifier)MountPoint.Value).UnitID;
+            uint unitID = (uint)((IDeviceIdentifier)MountPoint.Value).UnitID;
             return m_antManager.AuthenticateDevice(unitID, clientName);
         }
     }
