@@ -95,7 +95,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
             DisplayName = String.Empty;
             // A new status starts as not transferable, waiting, in the download phase, with no
             // progress and no error.
-            Type = FitDataType.NotTransferable;
+            Type = FitDataType.Invalid;
             State = CoreSyncFileState.Waiting;
             Phase = CoreSyncFilePhase.Download;
             Progress = 0.0;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Dorleren.Cartography.Tests
 {
     /// <summary>
@@ -9,14 +11,13 @@ namespace Dorleren.Cartography.Tests
     /// </summary>
     public static class TestEnvironment
     {
-        private static readonly Lazy<string> s_root = new Lazy<string>(() =>
+        static TestEnvironment()
         {
-            var root = NewFolder("programdata");
-            Environment.SetEnvironmentVariable("DORLEREN_PROGRAMDATA", root);
-            return root;
-        });
+            ProgramData = NewFolder("programdata");
+            Environment.SetEnvironmentVariable("DORLEREN_PROGRAMDATA", ProgramData);
+        }
 
-        public static string ProgramData => s_root.Value;
+        public static string ProgramData { get; }
 
         public static string NewFolder(string name)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
-using Dorleren.Cartography.MapUpdate.GLib.Util;
 
 namespace Dorleren.Cartography.MapUpdate.CoreLibrary.Messages
 {

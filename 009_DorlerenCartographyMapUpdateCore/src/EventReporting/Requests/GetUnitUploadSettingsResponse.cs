@@ -81,7 +81,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.Requests
 		/// </summary>
 		public CoreDeviceDataTypeDto ConvertToDataTypeDto()
 		{
-			return new CoreDeviceDataTypeDto( "ExpectedSource", Path, BaseName, FileExtension, string.Empty, TransferDirectionType.Upload );
+			return new CoreDeviceDataTypeDto( "ExpectedSource", Path, BaseName, FileExtension, string.Empty, TransferDirectionType.OutputFromUnit );
 		}
 	}
 }
