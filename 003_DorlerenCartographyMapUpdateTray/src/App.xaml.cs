@@ -146,7 +146,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
             // Log the core launched event
-            LogLaunchEvent(CoreLaunchMethod.StartupTray);
+            LogLaunchEvent(CoreLaunchMethod.FromExecutable);
         }
 
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -176,7 +176,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
                     CoreEventReporter.LogAnalyticEvent(new CoreExitEvent
                     {
                         Duration = { TimeStarted = s_appStartTime, TimeEnded = now },
-                        ExitReason = CoreExitReason.UnhandledException
+                        ExitReason = CoreExitReason.ApplicationCrash
                     });
                 }
             }
@@ -245,7 +245,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         ///
         ///     This value should be set by code that is shutting down the Tray
         /// </summary>
-        private static CoreExitReason s_exitReason = CoreExitReason.NotSet;
+        private static CoreExitReason s_exitReason = CoreExitReason.Unspecified;
 
         private static bool s_isHandlingUncaughtException = false;
     }

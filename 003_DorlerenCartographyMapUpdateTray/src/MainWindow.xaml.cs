@@ -30,7 +30,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
 
     /// <summary>
     /// WM_ENDSESSION. A nonzero wParam means the session is really ending, and that is recorded as
-    /// a user-driven exit.
+    /// a system shutdown.
     /// </summary>
     private const int WM_ENDSESSION = 0x16;
 
@@ -240,13 +240,13 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         {
           try
           {
-            CoreSyncStatusDto[] syncStatuses = service.GetSyncStatusesForDevice(device.UnitId);
+            List<CoreSyncStatusDto> syncStatuses = service.GetSyncStatusesForDevice(device.UnitId);
 
             foreach (CoreSyncStatusDto status in syncStatuses)
             {
               // Completed syncs are left out, so only pending or running syncs start the animation
               // at startup.
-              if (status.State == CoreSyncState.Completed)
+              if (status.State == CoreSyncState.Finished)
                 continue;
 
               m_syncs[status.Key] = status;
@@ -296,7 +296,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         case WM_ENDSESSION:
           if ((int)wParam > 0)
           {
-            App.ExitReason = CoreExitReason.UserAction;
+            App.ExitReason = CoreExitReason.SystemShutdown;
           }
           break;
         default:
@@ -392,8 +392,8 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
       {
         switch (device.MarketSegment)
         {
-          case CoreMarketSegment.ACTIVITY_TRACKER:
-          case CoreMarketSegment.WEARABLE_ACTIVITY_TRACKER:
+          case CoreMarketSegment.Wellness:
+          case CoreMarketSegment.Smartband:
             // As a side effect, the matching unit id is recorded so LaunchExpress passes it to the
             // app.
             m_launchUnitID = device.UnitId;
@@ -428,7 +428,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
           scope.Log(status.Stage, "stage");
 
           // If we have an update object and it is not completed
-          if (update != null && status.Stage != CoreUpdateStage.Completed)
+          if (update != null && status.Stage != CoreUpdateStage.Complete)
             m_updates[update.Key] = update;
 
           IEnumerable<CoreUpdateDto> updates = GetImportantUpdates();
@@ -456,14 +456,18 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         scope.Log(message, "message");
         switch (message.Type)
         {
-          case CoreMessageType.TRAY_SHOW_BALLOON:
+          case CoreMessageType.TrayShowBalloon:
             CoreTrayShowBalloonMessage showBalloonMessage = (CoreTrayShowBalloonMessage)message;
             // Service-requested balloons are forced, so they show even when their text repeats.
             ShowBalloonTip(showBalloonMessage.BalloonText, LaunchExpress, true, 2000);
             break;
-          case CoreMessageType.TRAY_ENABLE_BALLOON:
+          case CoreMessageType.TrayEnableBalloon:
             CoreTrayEnableBalloonMessage trayMessage = (CoreTrayEnableBalloonMessage)message;
             m_isBalloonEnabled = trayMessage.IsBalloonEnabled;
+            break;
+          case CoreMessageType.TrayServiceStop:
+            // The client exits with keep-running off, so the tray closes too (on its UI thread).
+            Dispatcher.BeginInvoke(new Action(CloseTrayApp));
             break;
         }
       }
@@ -522,7 +526,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
       // update handling.
       lock (m_syncs)
       {
-        if (syncStatus.State == CoreSyncState.Completed)
+        if (syncStatus.State == CoreSyncState.Finished)
         {
           // A completed status is ignored unless its key is tracked. Syncs that were never seen in
           // progress don't produce a result balloon.
@@ -530,9 +534,9 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
           {
             // A backup conflict is tracked apart from other errors. Both flags build up across
             // every sync in the batch and are reported only when the last one finishes.
-            if (syncStatus.ErrorCode == CoreSyncErrorCode.BackupConflict)
+            if (syncStatus.ErrorCode == CoreSyncErrorCode.TrackerConflict)
               m_hasTrackerConflictFailures = true;
-            else if(syncStatus.ErrorCode != CoreSyncErrorCode.NoError)
+            else if(syncStatus.ErrorCode != CoreSyncErrorCode.None)
               m_hasSyncFailures = true;
 
             m_syncs.Remove(syncStatus.Key);
@@ -693,7 +697,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
           balloonTipMessage = balloonTipMessage.Substring(0, 253) + "...";
 
         // Balloons stay suppressed while m_isBalloonEnabled is false. LaunchExpress clears it and
-        // a TRAY_ENABLE_BALLOON message sets it.
+        // a TrayEnableBalloon message sets it.
         if (m_isBalloonEnabled && !String.IsNullOrWhiteSpace(balloonTipMessage))
         {
           // A balloon that isn't forced is skipped when its text equals the last balloon shown.
@@ -738,25 +742,25 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
           }
 
           // Each update overwrites message and iconMessage, so the stage of the last update in the
-          // list decides which text is shown. For example, with one Downloaded and then one
-          // Pending update, the "available" text wins.
+          // list decides which text is shown. For example, with one Complete and then one
+          // Available update, the "available" text wins.
           foreach (CoreUpdateDto update in updates)
           {
             CoreUpdateStatusDto updateStatus = CoreService.Instance.GetUpdateStatus(update.Key);
 
-            if (updateStatus.Stage == CoreUpdateStage.Downloaded)
+            if (updateStatus.Stage == CoreUpdateStage.Complete)
             {
               scope.Log("Found a complete update");
 
               iconMessage = Properties.Resources.IconMessageReady;
-              message = CreateBubbleMessage(Properties.Resources.BubbleMessageReady, GetDevicesWithStage(updates, CoreUpdateStage.Downloaded));
+              message = CreateBubbleMessage(Properties.Resources.BubbleMessageReady, GetDevicesWithStage(updates, CoreUpdateStage.Complete));
             }
-            else if (updateStatus.Stage == CoreUpdateStage.Downloading || updateStatus.Stage == CoreUpdateStage.Delaying)
+            else if (updateStatus.Stage == CoreUpdateStage.Downloading || updateStatus.Stage == CoreUpdateStage.Building)
             {
               scope.Log("Found an in-progress update");
 
               List<string> deviceNames = GetDevicesWithStage(updates, CoreUpdateStage.Downloading);
-              deviceNames.AddRange(GetDevicesWithStage(updates, CoreUpdateStage.Delaying));
+              deviceNames.AddRange(GetDevicesWithStage(updates, CoreUpdateStage.Building));
 
               iconMessage = Properties.Resources.IconMessageDownloading;
               message = CreateBubbleMessage(Properties.Resources.BubbleMessageDownloading, deviceNames);
@@ -766,7 +770,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
               scope.Log("Found an update that is ready to start");
 
               iconMessage = Properties.Resources.IconMessageAvailable;
-              message = CreateBubbleMessage(Properties.Resources.BubbleMessageAvailable, GetDevicesWithStage(updates, CoreUpdateStage.Pending));
+              message = CreateBubbleMessage(Properties.Resources.BubbleMessageAvailable, GetDevicesWithStage(updates, CoreUpdateStage.Available));
             }
 
           }
@@ -980,7 +984,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         StopTrayAnimation();
         m_trayIcon.Dispose();
         m_trayIcon = null;
-        App.ExitReason = CoreExitReason.TrayClosedByUser;
+        App.ExitReason = CoreExitReason.UserExit;
         Application.Current.Shutdown();
 
         Process[] processes = Process.GetProcessesByName("Express");
@@ -1001,11 +1005,11 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
     {
       List<CoreUpdateDto> updates = new List<CoreUpdateDto>();
 
-      // Only major or minor software updates and map updates that aren't reinstalls count.
+      // Only critical or recommended software updates and map updates that aren't reinstalls count.
       // Software updates come first in the list.
       updates.AddRange(m_updates.Values
         .OfType<CoreSoftwareUpdateDto>()
-        .Where(x => x.ChangeSeverity == CoreSoftwareSeverity.Major || x.ChangeSeverity == CoreSoftwareSeverity.Minor));
+        .Where(x => x.ChangeSeverity == CoreSoftwareSeverity.Critical || x.ChangeSeverity == CoreSoftwareSeverity.Recommended));
 
       updates.AddRange(m_updates.Values
         .OfType<CoreMapUpdateDto>()
