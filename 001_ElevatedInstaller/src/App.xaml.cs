@@ -110,7 +110,7 @@ namespace ElevatedInstaller
                     CoreComputerInstallStartMessage msg = (CoreComputerInstallStartMessage)message;
                     PerformComputerInstall(msg.InstallDetails);
                     break;
-                case CoreMessageType.Shutdown:
+                case CoreMessageType.ComputerInstallAbort:
                     Shutdown();
                     break;
             }
@@ -245,7 +245,7 @@ namespace ElevatedInstaller
         /// </summary>
         private void SendAvailableMessage()
         {
-            CoreMessage message = new CoreMessage(CoreMessageType.Available);
+            CoreMessage message = new CoreMessage(CoreMessageType.ComputerInstallAvailable);
             try
             {
                 CoreService.Instance.BroadcastMessage(message);

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Deployment.WindowsInstaller;
+using FileAttributes = System.IO.FileAttributes;
 using Microsoft.Win32.TaskScheduler;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 

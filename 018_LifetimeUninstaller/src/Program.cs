@@ -40,6 +40,7 @@ namespace LifetimeUninstaller
                     String resourceName = String.Format("{0}.Resources.{1}.dll", nameSpace, assemblyName);
                     using (Stream s = executing.GetManifestResourceStream(resourceName))
                     {
+                        if (s == null) return null;
                         // A single Read is relied on to fill the whole buffer; the result is
                         // loaded straight from memory.
                         Byte[] data = new Byte[s.Length]; s.Read(data, 0, data.Length);
@@ -113,9 +114,7 @@ namespace LifetimeUninstaller
                     // This is NOT an unintentional mistake, the express lifetime importer app expects all
                     // the devices to be in a sub-folder for each device called "Dorleren"
                     Directory.CreateDirectory(unitIdDir);
-                    // Copy throws if DorlerenDevice.xml already exists from an earlier run, and
-                    // that exception is not caught inside this loop.
-                    File.Copy(xmlFile, Path.Combine(unitIdDir, "DorlerenDevice.xml"));
+                    File.Copy(xmlFile, Path.Combine(unitIdDir, "DorlerenDevice.xml"), true);
 
                     // retrieve the stored friendly name
                     try

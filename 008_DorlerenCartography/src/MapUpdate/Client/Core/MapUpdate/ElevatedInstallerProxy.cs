@@ -129,7 +129,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 				// Stop the process if there are no more installations
 				if (!m_queue.Any())
 				{
-					CoreMessage message = new CoreMessage(CoreMessageType.CoreShutdownMessage);
+					CoreMessage message = new CoreMessage(CoreMessageType.ComputerInstallAbort);
 					CoreService.Instance.BroadcastMessage(message);
 				}
 			}
@@ -170,7 +170,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
 				// Clearing m_processThread lets the next QueueInstallation launch a new helper.
 				// Resetting m_isProcessReady holds starts until that helper sends
-				// CoreStartupMessage.
+				// ComputerInstallAvailable.
 				lock (m_stateLock)
 				{
 					m_isProcessReady = false;
@@ -208,7 +208,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 				else if (!m_queue.Any())
 				{
 					// Stop the process if there are no more installations
-					CoreMessage stopMessage = new CoreMessage(CoreMessageType.CoreShutdownMessage);
+					CoreMessage stopMessage = new CoreMessage(CoreMessageType.ComputerInstallAbort);
 					// Reached when nothing can start and the queue is empty, including after the
 					// last update ends.
 					CoreService.Instance.BroadcastMessage(stopMessage);
@@ -234,7 +234,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 		{
 			switch (message.Type)
 			{
-				case CoreMessageType.CoreStartupMessage:
+				case CoreMessageType.ComputerInstallAvailable:
 					{
 						GLog.Info("Message Received: {0}", message.Type);
 
@@ -246,7 +246,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 						}
 					}
 					break;
-				case CoreMessageType.CoreComputerInstallProgressMessage:
+				case CoreMessageType.ComputerInstallProgress:
 					{
 						GLog.Info("Message Received: {0}", message.Type);
 						var progressMessage = (CoreComputerInstallProgressMessage)message;
@@ -255,7 +255,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 						OnInstallationProgress(m_runningUpdateKey, progressMessage.Progress);
 					}
 					break;
-				case CoreMessageType.CoreComputerInstallCompleteMessage:
+				case CoreMessageType.ComputerInstallComplete:
 					{
 						GLog.Info("Message Received: {0}", message.Type);
 						var completeMessage = (CoreComputerInstallCompleteMessage)message;
