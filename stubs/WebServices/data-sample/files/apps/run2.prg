@@ -1,0 +1,1 @@
+Sample app, version 2.
