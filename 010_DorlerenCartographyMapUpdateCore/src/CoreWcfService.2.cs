@@ -142,7 +142,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
 						// The sender is skipped so a client that calls BroadcastMessage does not
 						// get its own message back; with the default null sender every registered
 						// client receives it.
-						if (client.Equals(sender))
+						if (ClientComparer.Instance.Equals(client, sender))
 							return;
 
 						scope.Log("Sending \"OnMessageReceived\" event to client {0}.", GetClientName(client));

@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
-using Dorleren.Cartography.MapUpdate.CoreLibrary.DataTypes;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.OAuth;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.Sync;

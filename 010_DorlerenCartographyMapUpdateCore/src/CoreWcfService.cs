@@ -43,7 +43,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
             {
                 m_clientLock = new object();
                 m_clients = new List<ICoreServiceCallbackContract>();
-                m_clientNames = new Dictionary<ICoreServiceCallbackContract, string>();
+                m_clientNames = new Dictionary<ICoreServiceCallbackContract, string>( ClientComparer.Instance );
                 m_nameCounts = new IntMap<string>();
             }
         }
@@ -56,6 +56,18 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 // requires. Because ConcurrencyMode is Multiple, shared client state has to be
                 // guarded by m_clientLock.
                 m_serviceHost = new ServiceHost( this );
+                // The endpoints come from the .config; the port from the setting clients use too
+                // (environment DORLEREN_CORESERVICE_PORT, else appSettings CoreServicePort).
+                foreach( var endpoint in m_serviceHost.Description.Endpoints )
+                {
+                    endpoint.ListenUri = new UriBuilder( endpoint.Address.Uri ) { Port = CoreLibrary.CoreService.ServiceAddress.Port }.Uri;
+                    endpoint.Address = new EndpointAddress( endpoint.ListenUri );
+                }
+                // Under Mono a fault only reaches a duplex client with the reply action.
+                if( Type.GetType( "Mono.Runtime" ) != null )
+                {
+                    m_serviceHost.Description.Behaviors.Add( new FaultReplyBehavior() );
+                }
                 m_serviceHost.Open();
 
                 // Picks a whole number of minutes from GRandom.Next(3, 7), for example 5 minutes
@@ -124,7 +136,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 {
                     // A client already in the list is ignored, so registering twice neither adds a
                     // second entry nor raises the name count.
-                    if( !m_clients.Contains( client ) )
+                    if( !m_clients.Contains( client, ClientComparer.Instance ) )
                     {
                         m_clients.Add( client );
                         // Names are normalized and numbered per base name, so the second "Map
@@ -158,10 +170,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 using( var scope = new GLogScope() )
                 {
                     var channel = ( IClientChannel )client;
-                    if( m_clients.Contains( client ) )
+                    if( m_clients.Contains( client, ClientComparer.Instance ) )
                     {
                         scope.Log( "Removing client {0} from core event listeners", GetClientName( client ) );
-                        m_clients.Remove( client );
+                        m_clients.RemoveAll( x => ClientComparer.Instance.Equals( x, client ) );
                         channel.Closed -= CoreWcfService_Closed;
                         channel.Faulted -= CoreWcfService_Faulted;
                     }

@@ -95,7 +95,17 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 // Assign the field first so the delegate handed to native code stays referenced
                 // for the life of the service.
                 m_callback = HandleServiceEvent;
-                RegisterServiceCtrlHandlerEx(ServiceName, m_callback, IntPtr.Zero);
+                try
+                {
+                    RegisterServiceCtrlHandlerEx(ServiceName, m_callback, IntPtr.Zero);
+                }
+                catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+                {
+                    // Not on Windows (mono-service): no service control handler, so no device notifications.
+                    GLog.Warning("Cannot register for service events; device notifications are off.");
+                    GLog.Warning(exception);
+                    return;
+                }
 
                 // Device notifications are started only when a valid service handle is available;
                 // otherwise the failure is only logged.

@@ -218,7 +218,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                     if (String.IsNullOrEmpty(buildManifestPath))
                     {
                         scope.Log("Build manifest path is empty. Treating build as complete.");
-                        build.BuildStatus.State = CoreBuildState.Ok;
+                        build.BuildStatus.State = CoreBuildState.Complete;
                         return;
                     }
 
@@ -257,8 +257,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                         if (build.VerifyBuild())
                         {
                             scope.Log("Pre-existing image file verified. No build necessary.");
-                            build.BuildStatus.State = CoreBuildState.Ok;
-                            CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, true, CoreResult.Successful, null);
+                            build.BuildStatus.State = CoreBuildState.Complete;
+                            CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, true, CoreResult.Success, null);
                             return;
                         }
 
@@ -288,7 +288,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                                                              {
                                                                  try
                                                                  {
-                                                                     CoreAnalyticRecorder.Instance.RecordBuildStopped(buildKey, false, CoreResult.Interrupted, null);
+                                                                     CoreAnalyticRecorder.Instance.RecordBuildStopped(buildKey, false, CoreResult.Canceled, null);
 
                                                                      // Delete the files left in the output directory.
                                                                      scope.Log("Deleting partial image files.");
@@ -342,16 +342,16 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                     }
                     
                     scope.Log("Verification complete. Build successful.");
-                    build.BuildStatus.State = CoreBuildState.Ok;
-                    CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, false, CoreResult.Successful, null);
+                    build.BuildStatus.State = CoreBuildState.Complete;
+                    CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, false, CoreResult.Success, null);
                 }
                 catch (ThreadAbortException e)
                 {
                     GLog.Warning("Build aborted.");
                     GLog.Warning(e);
 
-                    build.BuildStatus.State = CoreBuildState.Aborted;
-                    CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, false, CoreResult.Interrupted, null);
+                    build.BuildStatus.State = CoreBuildState.Canceled;
+                    CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, false, CoreResult.Canceled, null);
                 }
                 catch (Exception e)
                 {
@@ -359,7 +359,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                         CoreExceptionTypes.BuildFailed, "Build failed.", Environment.StackTrace, e);
 
                     GLog.Error(ce);
-                    build.BuildStatus.State = CoreBuildState.Error;
+                    build.BuildStatus.State = CoreBuildState.Failed;
                     build.BuildStatus.Exception = ce;
                     CoreAnalyticRecorder.Instance.RecordBuildStopped(build.Key, false, CoreResult.Failure, ce);
                 }
@@ -372,7 +372,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                     // instead.
                     if (! m_isCanceled)
                     {
-                        OnEnded(build.BuildStatus.State == CoreBuildState.Ok);
+                        OnEnded(build.BuildStatus.State == CoreBuildState.Complete);
                     }
                 }
             }

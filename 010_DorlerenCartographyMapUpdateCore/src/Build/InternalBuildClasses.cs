@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using Dorleren.Cartography.Events.Reporting;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting;
 using Dorleren.Cartography.MapUpdate.CoreService.EventReporting;
@@ -188,7 +187,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                     scope.Log(build.Description, "Description");
 
                     // If the build is already completed, don't do it
-                    if (build.BuildStatus.State == CoreBuildState.Ok)
+                    if (build.BuildStatus.State == CoreBuildState.Complete)
                     {
                         scope.Log("This build is already complete.");
                         return;

@@ -337,11 +337,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                     foreach (CoreDevice device in devicesMissingSupported)
                     {
                         // Asynchronously call Connect for market segments that need it
-                        if (device.MarketSegment == CoreMarketSegment.Outdoor ||
-                            device.MarketSegment == CoreMarketSegment.Recreation ||
-                            device.MarketSegment == CoreMarketSegment.PersonalElectronics ||
+                        if (device.MarketSegment == CoreMarketSegment.Recreation ||
+                            device.MarketSegment == CoreMarketSegment.Wellness ||
                             device.MarketSegment == CoreMarketSegment.Golf ||
-                            device.MarketSegment == CoreMarketSegment.ConveniencePerformance
+                            device.MarketSegment == CoreMarketSegment.Fitness
                             )
                         {
                             CoreDevice deviceToCheck = device;
@@ -640,7 +639,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 
             // The initial sync is always user-initiated. It updates firmware only for the
             // PersonalElectronics segment.
-            CoreSyncManager.Instance.StartSync(newDevice, userInitiated: true, updateFirmware: newDevice.MarketSegment == CoreMarketSegment.PersonalElectronics);
+            CoreSyncManager.Instance.StartSync(newDevice, userInitiated: true, initiatedFromClient: true, updateFirmware: newDevice.MarketSegment == CoreMarketSegment.Wellness);
 
             if (CoreDevice_Ephemeris.EphemerisDataType(newDevice) != null)
             {
@@ -979,11 +978,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                 {
                     switch (setting)
                     {
-                        case CoreSyncSetting.ShouldAutoInstallSoftware:
+                        case CoreSyncSetting.AutoInstallSoftware:
                             device.ShouldAutoInstallSoftware = value;
                             break;
 
-                        case CoreSyncSetting.ShouldAutoSync:
+                        case CoreSyncSetting.AutoSync:
                             device.ShouldAutoSync = value;
                             break;
                     }
@@ -1140,7 +1139,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                             // postponed one.
                             originalDevice.RegistrationState = wasRegistered
                                 ? CoreDeviceRegistrationState.Registered
-                                : CoreDeviceRegistrationState.OptedOut;
+                                : CoreDeviceRegistrationState.Postponed;
                         }
                     }
 
@@ -1167,7 +1166,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 
                     using (m_stateLock.EnterAndHoldWriteLock())
                     {
-                        device.RegistrationState = CoreDeviceRegistrationState.OptedOut;
+                        device.RegistrationState = CoreDeviceRegistrationState.Postponed;
                     }
                 }
 
@@ -1212,7 +1211,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                             // The unit id is cast to uint without overflow checks to match the
                             // reader's type. Values above uint range are truncated.
                             AntDeviceReader deviceReader = new AntDeviceReader(unchecked((uint)unitId), friendlyName, stream);
-                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 1, 0, PairingStatus.Paired,
+                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 1, 0, PairingStatus.PairingNotNeeded,
                                 null);
                             DeviceMountPoint mountPoint =
                                 DeviceMountPoint.CreateAntFSMountPoint(deviceIdentifier);
@@ -1220,11 +1219,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                         }
                         break;
 
-                    case DeviceMountPoint.StorageType.AntDorlerenMode:
+                    case DeviceMountPoint.StorageType.DorlerenModeAnt:
                         {
                             stream = new MemoryStream(fitData);
                             DorlerenModeMigrationReader deviceReader = new DorlerenModeMigrationReader(stream, 2);
-                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 2, 0, PairingStatus.Paired,
+                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 2, 0, PairingStatus.PairingNotNeeded,
                                 null);
                             DeviceMountPoint mountPoint =
                                 DeviceMountPoint.CreateAntDorlerenModeMountPoint(deviceIdentifier);
@@ -1284,7 +1283,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                 // The XML is read as ASCII, so any non-ASCII characters in it become '?' before
                 // parsing.
                 using (stream = new MemoryStream(Encoding.ASCII.GetBytes(deviceXml)))
-                using (DeviceXmlParser parser = new DeviceXmlParser(stream))
+                using (DeviceXmlParser parser = new DeviceXmlParser(stream, DeviceMountPoint.StorageType.Unknown))
                 {
                     dorlerenDevice = new DorlerenDevice(parser, null);
                 }
@@ -1366,7 +1365,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                     // Only cached updates are deleted. CacheOnly does not make a network request
                     // while the write lock is held.
                     List<CoreDeviceUpdateDto> deviceUpdates =
-                        CoreUpdateManager.Instance.GetDeviceUpdates(device, CacheBehavior.CacheOnly);
+                        CoreUpdateManager.Instance.GetDeviceUpdates(device, CacheBehavior.CacheOnly, false);
                     foreach (CoreDeviceUpdateDto update in deviceUpdates)
                     {
                         CoreUpdateManager.Instance.DeleteUpdate(update.Key);
@@ -1620,7 +1619,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 
                         // check for firmware updates and out-of-band GIDs
                         CoreUpdateManager.Instance.DownloadSoftwareUpdates(newDevice,
-                            CacheBehavior.AutomaticDownload);
+                            CacheBehavior.CacheOrServer);
                     })
                     .ContinueWith(x => GLog.Warning("Failed to download software updates for device {0}. Exception: {1}", 
                         device.UnitId,
@@ -2037,7 +2036,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                     // it is treated as supported for the automatic sync.
                     if (coreDevice.IsSupportedByConnect ?? true)
                     {
-                        CoreSyncManager.Instance.StartSync(coreDevice, userInitiated: true, updateFirmware: false);
+                        CoreSyncManager.Instance.StartSync(coreDevice, userInitiated: true, initiatedFromClient: false, updateFirmware: false);
                     }
 
                     if (CoreDevice_Ephemeris.EphemerisDataType(coreDevice) != null)
@@ -2308,7 +2307,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                         {
                             // models with a mtp mount point are already supported (auto from detection lib)
                             if (device.MountPoint != null &&
-                                device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MTP)
+                                device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.PortableDevice)
                             {
                                 newDeviceWithExtended.IsSupportedByConnect = true;
                             }
@@ -2378,11 +2377,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
         {
             switch (device.MarketSegment)
             {
-                case CoreMarketSegment.Outdoor:
-                case CoreMarketSegment.ConveniencePerformance:
+                case CoreMarketSegment.Fitness:
                 case CoreMarketSegment.Recreation:
                 case CoreMarketSegment.Golf:
-                case CoreMarketSegment.PersonalElectronics:
+                case CoreMarketSegment.Wellness:
                     {
                         // A synchronous server call. Callers run it on a pool thread or while the
                         // detail-retrieval flag is set.

@@ -15,8 +15,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
             // non-portable ANT storage types count.
             var mountPoint = device.MountPoint;
             return mountPoint != null
-                && (mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntPortable
-                    || mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.Ant);
+                && (mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt
+                    || mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS);
         }
 
         /// <summary>

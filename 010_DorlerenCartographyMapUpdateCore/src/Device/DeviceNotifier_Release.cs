@@ -82,7 +82,16 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 
 		public void Stop()
 		{
-			UnregisterDeviceNotification(m_deviceEventHandle);
+			try
+			{
+				UnregisterDeviceNotification(m_deviceEventHandle);
+			}
+			catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+			{
+				// Not on Windows (mono-service): Start never registered, so there is nothing to undo.
+				GLog.Warning("Cannot unregister device notifications.");
+				GLog.Warning(exception);
+			}
 		}
 
 		internal void NotifyDeviceEvent(int eventType, IntPtr eventData)
@@ -138,7 +147,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 	internal class DorlerenModeMigrationReader : DeviceXmlParser
 	{
 		public DorlerenModeMigrationReader(System.IO.Stream stream, UInt16 manufactureId)
-			: base(stream, Dorleren.Cartography.MapUpdate.Device.DataTypes.DeviceMountPoint.StorageType.ModeMigration)
+			: base(stream, Dorleren.Cartography.MapUpdate.Device.DataTypes.DeviceMountPoint.StorageType.DorlerenModeAnt)
 		{
 			this.m_manufactureId = manufactureId;
 		}

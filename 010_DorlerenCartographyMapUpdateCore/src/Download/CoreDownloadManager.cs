@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
-using Dorleren.Cartography.MapUpdate.CoreLibrary.Marshalling;
 using Dorleren.Cartography.MapUpdate.CoreService.EventReporting;
 using Dorleren.Cartography.MapUpdate.CoreService.Update;
 using Dorleren.Cartography.MapUpdate.GLib;
@@ -576,14 +575,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                         {
                             scope.Log("Entering sleep prevention mode. Foreground download is active.");
                             preventingSleep = true;
-                            NativeMethods.SetThreadExecutionState(NativeMethods.ExecutionState.Continuous |
-                                NativeMethods.ExecutionState.SystemRequired);
+                            NativeMethods.SetThreadExecutionState(NativeMethods.ExecutionState.EsContinuous |
+                                NativeMethods.ExecutionState.EsSystemRequired);
                         }
                         else if (foregroundActive == false && preventingSleep == true)
                         {
                             scope.Log("Leaving sleep prevention mode. No foreground downloads are active.");
                             preventingSleep = false;
-                            NativeMethods.SetThreadExecutionState(NativeMethods.ExecutionState.Continuous);
+                            NativeMethods.SetThreadExecutionState(NativeMethods.ExecutionState.EsContinuous);
                         }
 
                         Thread.Sleep(30 * 1000);
@@ -861,7 +860,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
                         // When preparation fails, the download is dropped from the queue and
                         // marked Error, and the next one is tried.
-                        status.State = CoreDownloadState.Error;
+                        status.State = CoreDownloadState.Failed;
                         status.Exception = ex;
                         m_downloads.Remove(download);
 
@@ -875,7 +874,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
                     scope.Log("Verifying existing files.");
                     status.Progress = 0;
-                    status.State = CoreDownloadState.Validating;
+                    status.State = CoreDownloadState.Verifying;
                     OnDownloadStateChanged(download);
 
                     switch (DownloadMode)
@@ -1037,7 +1036,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                             "An error occurred while downloading.", Environment.StackTrace, error);
 
                         GLog.Error(ex);
-                        status.State = CoreDownloadState.Error;
+                        status.State = CoreDownloadState.Failed;
                         status.Progress = 0;
                         status.Exception = ex;
                         CoreAnalyticRecorder.Instance.RecordDownloadStopped(key, ex);
@@ -1056,7 +1055,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
                         scope.Log("Verifying download.");
 
-                        active.DownloadStatus.State = CoreDownloadState.Validating;
+                        active.DownloadStatus.State = CoreDownloadState.Verifying;
                         OnDownloadStateChanged(active);
 
                         if (active.VerifyDownload())
@@ -1071,7 +1070,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                                 "Download verification failed.", Environment.StackTrace);
 
                             GLog.Error(ex);
-                            status.State = CoreDownloadState.Error;
+                            status.State = CoreDownloadState.Failed;
                             status.Progress = 0;
                             status.Exception = ex;
                             CoreAnalyticRecorder.Instance.RecordDownloadStopped(key, ex);

@@ -1,6 +1,5 @@
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.GLib;
-using Dorleren.Cartography.MapUpdate.GLib.Helpers;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +41,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 		{
 			// Only fully valid files count, at their expected size. For files of 100 KB (Full) and
 			// 50 KB (partial), this returns 100.
-			return m_downloadFiles.Where(x => x.GetValidity(false) == FileValidity.Full).Sum(x => x.ExpectedKB);
+			return m_downloadFiles.Where(x => x.GetValidity(false) == FileValidity.Valid).Sum(x => x.ExpectedKB);
 		}
 		/// <summary>
 		/// Adds a file to this item's list of files to download.

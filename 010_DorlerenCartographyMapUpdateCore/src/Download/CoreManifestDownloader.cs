@@ -15,11 +15,6 @@ using Dorleren.Cartography.MapUpdate.GLib.Logging;
 
 namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 {
-	delegate void ManifestDownloaderValidatedEventHandler ();
-	delegate void ManifestDownloaderProgressEventHandler (
-		long totalKB, long validKB, long transferredKB, double progress, double speedKB, bool hasConnection);
-	delegate void ManifestDownloaderCompletedEventHandler (long totalKB, long validKB, long transferredKB, Exception error);
-
 	abstract class CoreManifestDownloader
 	{
 		const int ProgressTickMilliseconds = 1000;
@@ -257,12 +252,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
 							if (ShouldCollectAnalytics)
 								CoreAnalyticRecorder.Instance.RecordFileDownloadStopped (
-									UpdateKey, file, DownloadMode, CoreResult.Failed, transferredKB, new CoreException (error));
+									UpdateKey, file, DownloadMode, CoreResult.Failure, transferredKB, new CoreException (error));
 						} else {
 							GLog.Warning ("Downloaded file is invalid. Requeueing. {0}", file.LocalFileName);
 							if (ShouldCollectAnalytics)
 								CoreAnalyticRecorder.Instance.RecordFileDownloadStopped (
-									UpdateKey, file, DownloadMode, CoreResult.Failed, transferredKB, new CoreException ("InvalidFileSignatureException"));
+									UpdateKey, file, DownloadMode, CoreResult.Failure, transferredKB, new CoreException ("InvalidFileSignatureException"));
 						}
 
 						// A host is marked failed only while the internet is up, so an outage does
@@ -332,7 +327,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
 				// Looks only at files still Unvalidated; once none remain, ValidationCompleted is
 				// raised.
-				var file = m_manifest.AllFiles.FirstOrDefault (x => x.GetValidity (false) == FileValidity.Unvalidated);
+				var file = m_manifest.AllFiles.FirstOrDefault (x => x.GetValidity (false) == FileValidity.Unknown);
 				if (file == null)
 				{
 					OnValidationCompleted ();
@@ -347,7 +342,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 				if (file.GetValidity (true) == FileValidity.Valid) {
 					if (ShouldCollectAnalytics)
 						CoreAnalyticRecorder.Instance.RecordFileAlreadyValid (UpdateKey, file);
-				} else if (file.Type == CoreFileType.Content) {
+				} else if (file.Type == CoreFileType.ManifestContent) {
 					CoreBuildManager.Instance.SetDirty (ContentKey);
 				}
 
@@ -441,10 +436,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 			{
 				CoreHostType ignoredType;
 
-				// Remote mode skips local hosts, and every other mode skips remote hosts.
+				// Background mode skips foreground hosts, and every other mode skips background hosts.
 				switch (DownloadMode) {
-				case CoreDownloadMode.Remote: ignoredType = CoreHostType.Local; break;
-				default: ignoredType = CoreHostType.Remote; break;
+				case CoreDownloadMode.Background: ignoredType = CoreHostType.Foreground; break;
+				default: ignoredType = CoreHostType.Background; break;
 				}
 
 				var host = file.AvailableHosts

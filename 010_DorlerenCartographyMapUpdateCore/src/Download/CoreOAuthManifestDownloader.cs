@@ -22,7 +22,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
         protected override CoreDownloadMode DownloadMode
         {
-            get { return CoreDownloadMode.Single; }
+            get { return CoreDownloadMode.Foreground; }
         }
 
         protected override bool ShouldCollectAnalytics

@@ -1,4 +1,3 @@
-using Dorleren.Cartography.MapUpdate.GLib.Download;
 
 namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 {

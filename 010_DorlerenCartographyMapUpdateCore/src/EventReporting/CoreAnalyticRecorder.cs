@@ -373,7 +373,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
                 // still open (no end time, result Unknown) and started in the same
                 // background/foreground mode, so a retry through the same host updates the latest
                 // attempt and leaves earlier closed attempts untouched.
-                return fileInfo.Hosts.LastOrDefault(x => x.HostAddress == file.CurrentHost.Address && x.Duration.TimeEnded == DateTime.MinValue && x.Result == CoreResult.Unknown && x.IsBackground == (mode == CoreDownloadMode.Background));
+                return fileInfo.Hosts.LastOrDefault(x => x.HostAddress == file.CurrentHost.Address && x.Duration.TimeEnded == DateTime.MinValue && x.Result == CoreResult.Unspecified && x.IsBackground == (mode == CoreDownloadMode.Background));
             }
             return null;
         }
@@ -457,7 +457,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
             // mismatch throws InvalidCastException, which the starting calls swallow.
             switch (update.Type)
             {
-                case CoreUpdateType.AppUpdate:
+                case CoreUpdateType.Application:
                     {
                         var meed = (CoreApplicationUpdate)update;
                         var ai = new CoreAnalyticAppUpdateInfo
@@ -470,7 +470,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
                     }
                     break;
 
-                case CoreUpdateType.DeviceUpdate:
+                case CoreUpdateType.Software:
                     {
                         var sd = (CoreSoftwareUpdate)update;
                         var devinfo = new CoreAnalyticSoftwareUpdateInfo
@@ -484,7 +484,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
                     }
                     break;
 
-                case CoreUpdateType.MapUpdate:
+                case CoreUpdateType.Map:
                     {
                         var mu = (CoreMapUpdate)update;
                         var recContent = mu.RecommendedContent;
@@ -505,7 +505,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
                     }
                     break;
 
-                case CoreUpdateType.GarageMade:
+                case CoreUpdateType.Garage:
                     {
                         var gu = (CoreGarageUpdate)update;
                         var ginfo = new CoreAnalyticGarageUpdateInfo

@@ -408,7 +408,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 		{
 			using (var scope = new GLogScope())
 			{
-				GAssert.IsFalse(() => mapUpdate.MapUpdateType == CoreMapUpdateType.PurchaseNow,
+				GAssert.IsFalse(() => mapUpdate.MapUpdateType == CoreMapUpdateType.Purchasable,
 					"Do not try to get details of purchasable maps.");
 
 				var device = CoreDeviceManager.Instance.GetDevice(mapUpdate.UnitId);
@@ -423,7 +423,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			using (var scope = new GLogScope())
 			{
 				//If this is an update that requires an install location, ensure there is content selected
-				if (update.SupportedInstallLocations != CoreInstallLocations.ComputerOnly && String.IsNullOrEmpty(partNumber)) {
+				if (update.SupportedInstallLocations != CoreInstallLocations.Computer && String.IsNullOrEmpty(partNumber)) {
 					throw new ArgumentException("part number can not be empty for non-computer-only updates");
 				}
 
@@ -441,7 +441,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 					PartNumber = update.PartNumber,
 					ProductGroup = update.GroupCode,
 					ProductKey = update.ProductKey,
-					UpdateType = update.MapUpdateType,
+					UpdateType = (MapUpdateType)update.MapUpdateType,
 				};
 
 				var partNumbers = new List<string>();
@@ -536,7 +536,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 				var supportPageUrl = response.SupportPageUrl ?? String.Empty;
 				var model = response.DeviceModel ?? String.Empty;
 				var coreResult = new CoreDevice(device);
-				coreResult.SetExtendedDetails(serialNumber, graphicFile, expansionType, marketSegment, storageLocation, supportPageUrl, model);
+				coreResult.SetExtendedDetails(serialNumber, graphicFile, (CoreExpansionSlotType)expansionType, (CoreMarketSegment)marketSegment, (CoreMapStorageLocation)storageLocation, supportPageUrl, model);
 				return coreResult;
 			}
 		}
@@ -631,7 +631,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			}
 		}
 
-		private string GetCommandAddress(string command, bool useSsl = true) {
+		protected string GetCommandAddress(string command, bool useSsl = true) {
 			string separator = useSsl ? "https" : "http";
 
 			// Strip http:// from the omtBaseUrl
@@ -776,7 +776,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			coreResult.NewVersionNumber = response.VersionNumber ?? String.Empty;
 			coreResult.IsRequiredUpdate = response.IsRequiredUpdate;
 			coreResult.CanInstallSilently = response.CanInstallSilently;
-			coreResult.InstallationFile = MakeFileFromUrl(response.FileUrl, CoreFileType.Bundle);
+			coreResult.InstallationFile = MakeFileFromUrl(response.FileUrl, CoreFileType.Deliverable);
 			// Application installers always need a token, even when served from an absolute url.
 			coreResult.InstallationFile.RequiresToken = true;
 
@@ -795,22 +795,22 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			coreResult.IsRestartRequired = optionDto.IsRestartRequired;
 			coreResult.PartNumber = optionDto.PartNumber ?? String.Empty;
 			coreResult.Version = optionDto.SoftwareVersion ?? String.Empty;
-			coreResult.SoftwareFile = MakeFileFromUrl(optionDto.Url, CoreFileType.Bundle);
+			coreResult.SoftwareFile = MakeFileFromUrl(optionDto.Url, CoreFileType.Deliverable);
 			coreResult.Locale = optionDto.Locale;
 			coreResult.IsReinstall = optionDto.IsReinstall;
 
 			switch (optionDto.ChangeSeverity) {
 				case ChangeSeverity.High:
-					coreResult.ChangeSeverity = CoreSoftwareSeverity.High;
+					coreResult.ChangeSeverity = CoreSoftwareSeverity.Critical;
 					break;
 				case ChangeSeverity.Low:
-					coreResult.ChangeSeverity = CoreSoftwareSeverity.Low;
+					coreResult.ChangeSeverity = CoreSoftwareSeverity.Optional;
 					break;
 				case ChangeSeverity.Medium:
-					coreResult.ChangeSeverity = CoreSoftwareSeverity.Medium;
+					coreResult.ChangeSeverity = CoreSoftwareSeverity.Recommended;
 					break;
 				default:
-					coreResult.ChangeSeverity = CoreSoftwareSeverity.None;
+					coreResult.ChangeSeverity = CoreSoftwareSeverity.Unspecified;
 					break;
 			}
 
@@ -823,7 +823,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			update.GroupCode = updateInfo.ProductGroup ?? String.Empty;
 			update.Version = new GVersion(updateInfo.MajorVersion, updateInfo.MinorVersion);
 			update.EulaUrl = updateInfo.EulaUrl ?? String.Empty;
-			update.MapUpdateType = updateInfo.UpdateType;
+			update.MapUpdateType = (CoreMapUpdateType)updateInfo.UpdateType;
 			update.PartNumber = updateInfo.PartNumber ?? String.Empty;
 			update.ProductKey = updateInfo.ProductKey ?? String.Empty;
 			update.IsReinstall = updateInfo.IsReinstall;
@@ -837,7 +837,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 			//If there's available content, the update can be downloaded via Express 
 			if (details.AvailableContents != null && details.AvailableContents.Any()) {
-				update.SupportedInstallLocations |= CoreInstallLocations.ExpressDevice;
+				update.SupportedInstallLocations |= CoreInstallLocations.Unit;
 			}
 			
 			//Save the url to the update manifest. This url is used when downloading additional content.
@@ -845,7 +845,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 			//Download file manifests for all installable content, compute the expected download amount
 			if (!String.IsNullOrWhiteSpace(details.ComputerInstallUrl)) {
-				update.SupportedInstallLocations |= CoreInstallLocations.ComputerOnly;
+				update.SupportedInstallLocations |= CoreInstallLocations.Computer;
 				var computerInstallFiles = CoreFile.LoadFilesFromManifestUrl(update.ComputerManifestUrl);
 				var computerDetails = new CoreComputerInstallDto {
 					TotalDownloadKB = computerInstallFiles.Sum(x => x.ExpectedKB),
@@ -880,8 +880,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 					.Select(x => new CoreFileToRemoveDto(x.Identifier, x.IsFileName, x.SizeInBytes)));
 
 			// Create the file hosts
-			var primaryHost = new CoreHost { Type = CoreHostType.ForegroundPrimary, Address = details.DownloadHosts.ForegroundPrimaryHost ?? String.Empty };
-			var backgroundHost = new CoreHost { Type = CoreHostType.BackgroundPrimary, Address = details.DownloadHosts.BackgroundPrimaryHost ?? String.Empty };
+			var primaryHost = new CoreHost { Type = CoreHostType.Foreground, Address = details.DownloadHosts.ForegroundPrimaryHost ?? String.Empty };
+			var backgroundHost = new CoreHost { Type = CoreHostType.Background, Address = details.DownloadHosts.BackgroundPrimaryHost ?? String.Empty };
 			var fileHosts = new List<CoreHost> { primaryHost, backgroundHost };
 			// Hosts are listed foreground first, then background, then failovers in server order.
 			foreach (var failoverHost in details.DownloadHosts.FailoverHosts) {
@@ -892,7 +892,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 			//Find the recommended content and all valid representations.
 			//If this update is a reinstall, but the content is unrecommended, set the update to install fresh.
-			if (update.SupportedInstallLocations.HasFlag(CoreInstallLocations.ExpressDevice)) {
+			if (update.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit)) {
 				// Recommended top-level contents are preferred over recommended smaller options.
 				// If nothing is recommended, the first content is used. A reinstall stays a
 				// reinstall only if that part number is already on the device.
@@ -935,7 +935,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 						IsRelative = false,
 						Url = "http://downloads.example/rmu/dem/gmapprom1.img"
 					};
-					var topoFile = MakeFileFromUrl(urlDto, CoreFileType.Bundle);
+					var topoFile = MakeFileFromUrl(urlDto, CoreFileType.Deliverable);
 					//Expected file size: 899,984
 					topoFile.ExpectedMd5 = "d8f983df9c90f7b52700b02ca22ebd60";
 					topoFile.ExpectedKB = 899984;
@@ -951,7 +951,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 				}
 			} else {
 				// Without device content, only the computer install is offered.
-				update.MapOptions.InstallLocations = CoreInstallLocations.ComputerOnly;
+				update.MapOptions.InstallLocations = CoreInstallLocations.Computer;
 			}
 		}
 
@@ -989,7 +989,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 				if (url.Type == UrlTypeEnum.ManifestUrl)
 				{
 					coreResult.ManifestUrl = url.Url ?? String.Empty;
-					var file = MakeFileFromUrl(url, CoreFileType.Bundle, fileHosts);
+					var file = MakeFileFromUrl(url, CoreFileType.Deliverable, fileHosts);
 					// Manifest files carry no checksum of their own.
 					file.ExpectedMd5 = null;
 					coreResult.ContentFiles.Add(file);
@@ -1001,28 +1001,28 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 				switch (url.Type)
 				{
 					case UrlTypeEnum.Bundle:
-						type = CoreFileType.Bundle;
+						type = CoreFileType.Deliverable;
 						contentList = coreResult.ContentFiles;
 						break;
 					case UrlTypeEnum.PreUnlock:
-						type = CoreFileType.PreUnlock;
+						type = CoreFileType.Package;
 						contentList = coreResult.ContentFiles;
 						break;
 
 					case UrlTypeEnum.ImagePreview:
-						type = CoreFileType.ImagePreview;
+						type = CoreFileType.PreviewImage;
 						contentList = coreResult.PreviewFiles;
 						break;
 
 					case UrlTypeEnum.JsonPreview:
-						type = CoreFileType.JsonPreview;
+						type = CoreFileType.Unspecified;
 						contentList = coreResult.PreviewFiles;
 						break;
 
 					// Url types not handled here are built into a throwaway list and so are
 					// dropped.
 					default:
-						type = CoreFileType.Unknown;
+						type = CoreFileType.Unspecified;
 						contentList = new List<CoreFile>();
 						break;
 				}
@@ -1044,7 +1044,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			};
 		}
 
-		private Client MakeClient(string localeCode = null) {
+		protected Client MakeClient(string localeCode = null) {
 			if (localeCode == null) {
 				localeCode = Program.Instance.ClientLanguage;
 			}
@@ -1099,7 +1099,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			return result;
 		}
 
-		private CoreFile MakeFileFromUrl(UrlDto urlDto, CoreFileType type = CoreFileType.Bundle, List<CoreHost> fileHosts = null) {
+		protected CoreFile MakeFileFromUrl(UrlDto urlDto, CoreFileType type = CoreFileType.Deliverable, List<CoreHost> fileHosts = null) {
 			var coreResult = new CoreFile(type);
 			
 			//Url DTO can sometimes be null -- avoid NRE
@@ -1315,7 +1315,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			serverEvent.ComponentName = coreEvent.ApplicationComponent;
 			serverEvent.ComponentVersion = coreEvent.ApplicationVersion;
 			serverEvent.Timestamp = coreEvent.Timestamp;
-			serverEvent.LaunchMethod = coreEvent.LaunchMethod;
+			serverEvent.LaunchMethod = (ExpressLaunchMethod)coreEvent.LaunchMethod;
 			request.LaunchEvents.Add(serverEvent);
 		}
 
@@ -1328,7 +1328,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			serverEvent.ComponentName = coreEvent.ApplicationComponent;
 			serverEvent.ComponentVersion = coreEvent.ApplicationVersion;
 			serverEvent.Duration = MakeDuration(coreEvent.Duration);
-			serverEvent.ExitReason = coreEvent.ExitReason;
+			serverEvent.ExitReason = (ExpressExitReason)coreEvent.ExitReason;
 			serverEvent.PageHistory = new List<ExpressPageView>();
 			foreach (var coreView in coreEvent.PageHistory) {
 				var serverView = new ExpressPageView();
@@ -1347,7 +1347,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 			var serverEvent = new ExpressUnitChangedEvent();
 			serverEvent.Timestamp = coreEvent.Timestamp;
-			serverEvent.ChangeType = coreEvent.ChangeType;
+			serverEvent.ChangeType = (ExpressUnitChangeType)coreEvent.ChangeType;
 			serverEvent.UnitInfo = MakeUnitInfo(coreEvent.DeviceInfo);
 			request.UnitChangedEvents.Add(serverEvent);
 		}
@@ -1362,7 +1362,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			serverEvent.ComponentVersion = coreEvent.ApplicationVersion;
 			serverEvent.UpdateKey = coreEvent.UpdateKey;
 			serverEvent.Duration = MakeDuration(coreEvent.Duration);
-			serverEvent.Result = coreEvent.Result;
+			serverEvent.Result = (ExpressActionResult)coreEvent.Result;
 			serverEvent.Error = MakeErrorInfo(coreEvent.Error);
 
 			switch (coreEvent.UpdateType) {
@@ -1390,7 +1390,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 					serverEvent.MapUpdateInfo.GroupCode = coreEvent.MapUpdateInfo.GroupCode;
 					serverEvent.MapUpdateInfo.MajorVersion = coreEvent.MapUpdateInfo.Version.MajorPart;
 					serverEvent.MapUpdateInfo.MinorVersion = coreEvent.MapUpdateInfo.Version.MinorPart;
-					serverEvent.MapUpdateInfo.MapUpdateType = coreEvent.MapUpdateInfo.MapUpdateType;
+					serverEvent.MapUpdateInfo.MapUpdateType = (MapUpdateType)coreEvent.MapUpdateInfo.MapUpdateType;
 					serverEvent.MapUpdateInfo.IsReinstall = coreEvent.MapUpdateInfo.IsReinstall;
 					serverEvent.MapUpdateInfo.RecommendedContentPartNumber = coreEvent.MapUpdateInfo.RecommendedContentPartNumber;
 					serverEvent.MapUpdateInfo.RecommendedContentDisplayName = coreEvent.MapUpdateInfo.RecommendedContentDisplayName;
@@ -1424,7 +1424,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 					serverEvent.Stage = ExpressUpdateStage.Download;
 					serverEvent.DownloadInfo = new ExpressDownloadInfo();
 					serverEvent.DownloadInfo.Duration = MakeDuration(coreEvent.DownloadInfo.Duration);
-					serverEvent.DownloadInfo.Result = coreEvent.DownloadInfo.Result;
+					serverEvent.DownloadInfo.Result = (ExpressActionResult)coreEvent.DownloadInfo.Result;
 					serverEvent.DownloadInfo.WasInitiatedAsBackground = coreEvent.DownloadInfo.WasInitiatedAsBackground;
 					serverEvent.DownloadInfo.TransferredKb = coreEvent.DownloadInfo.TransferredKB;
 					serverEvent.DownloadInfo.ExpectedKb = coreEvent.DownloadInfo.ExpectedKB;
@@ -1435,7 +1435,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 						var serverFile = new ExpressDownloadFileInfo();
 						serverFile.RelativeUrl = coreFile.RelativeUrl;
 						serverFile.Duration = MakeDuration(coreFile.Duration);
-						serverFile.Result = coreFile.Result;
+						serverFile.Result = (ExpressActionResult)coreFile.Result;
 						serverFile.DidAlreadyExist = coreFile.DidAlreadyExist;
 						serverFile.TransferredKb = coreFile.TransferredKB;
 						serverFile.ExpectedKb = coreFile.ExpectedKB;
@@ -1446,7 +1446,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 							var serverHost = new ExpressDownloadHostInfo();
 							serverHost.HostUrl = coreHost.HostAddress;
 							serverHost.Duration = MakeDuration(coreHost.Duration);
-							serverHost.Result = coreHost.Result;
+							serverHost.Result = (ExpressActionResult)coreHost.Result;
 							serverHost.TransferredKb = coreHost.TransferredKB;
 							serverHost.Error = MakeErrorInfo(coreHost.Error);
 							serverHost.IsBackground = coreHost.IsBackground;
@@ -1461,7 +1461,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 					serverEvent.Stage = ExpressUpdateStage.Build;
 					serverEvent.BuildInfo = new ExpressBuildInfo();
 					serverEvent.BuildInfo.Duration = MakeDuration(coreEvent.BuildInfo.Duration);
-					serverEvent.BuildInfo.Result = coreEvent.BuildInfo.Result;
+					serverEvent.BuildInfo.Result = (ExpressActionResult)coreEvent.BuildInfo.Result;
 					serverEvent.BuildInfo.Error = MakeErrorInfo(coreEvent.BuildInfo.Error);
 					break;
 
@@ -1469,31 +1469,31 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 					serverEvent.Stage = ExpressUpdateStage.Install;
 					serverEvent.InstallInfo = new ExpressInstallInfo();
 					serverEvent.InstallInfo.Duration = MakeDuration(coreEvent.InstallInfo.Duration);
-					serverEvent.InstallInfo.Result = coreEvent.InstallInfo.Result;
+					serverEvent.InstallInfo.Result = (ExpressActionResult)coreEvent.InstallInfo.Result;
 					serverEvent.InstallInfo.Error = MakeErrorInfo(coreEvent.InstallInfo.Error);
 
 					var serverInterrogators = new List<ExpressInterrogatorOption>();
 					var coreInterrogators = coreEvent.InstallInfo.InterrogatorOptionsShown;
-					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.AdditionalBackups);
-					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.MinimumSpaceRequired);
-					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.LowStoragePercentage);
+					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.FreeUpSpace);
+					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.AddSdCard);
+					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.ChangeRegion);
 					serverEvent.InstallInfo.InterrogatorOptionsShown = serverInterrogators;
 					serverEvent.InstallInfo.InterrogatorOptionSelected = ConvertInterrogatorOption(coreEvent.InstallInfo.InterrogatorOptionSelected);
 
 					var serverLocations = new List<ExpressInstallLocation>();
 					var coreLocations = coreEvent.InstallInfo.SupportedInstallLocations;
-					AddInstallLocationIfHasFlag(serverLocations, coreLocations, CoreInstallLocations.ExpressDevice);
-					AddInstallLocationIfHasFlag(serverLocations, coreLocations, CoreInstallLocations.ComputerOnly);
+					AddInstallLocationIfHasFlag(serverLocations, coreLocations, CoreInstallLocations.Unit);
+					AddInstallLocationIfHasFlag(serverLocations, coreLocations, CoreInstallLocations.Computer);
 					serverEvent.InstallInfo.SupportedInstallLocations = serverLocations;
 
 					var selectedLocations = new List<ExpressInstallLocation>();
 					var selectedLocation = coreEvent.InstallInfo.SelectedInstallLocations;
-					AddInstallLocationIfHasFlag(selectedLocations, selectedLocation, CoreInstallLocations.ExpressDevice);
-					AddInstallLocationIfHasFlag(selectedLocations, selectedLocation, CoreInstallLocations.ComputerOnly);
+					AddInstallLocationIfHasFlag(selectedLocations, selectedLocation, CoreInstallLocations.Unit);
+					AddInstallLocationIfHasFlag(selectedLocations, selectedLocation, CoreInstallLocations.Computer);
 					serverEvent.InstallInfo.SelectedInstallLocations = selectedLocations;
 
 					// The SD flag is sent only when a device install was selected.
-					if (selectedLocation.HasFlag(CoreInstallLocations.ExpressDevice)) {
+					if (selectedLocation.HasFlag(CoreInstallLocations.Unit)) {
 						serverEvent.InstallInfo.IsSdInstall = coreEvent.InstallInfo.IsSdInstall;
 					}
 					serverEvent.InstallInfo.PreInstallFreeKb = coreEvent.InstallInfo.PreInstallFreeKB;
@@ -1603,13 +1603,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 		private ExpressInterrogatorOption ConvertInterrogatorOption(CoreInterrogatorOptions option) {
 			switch (option) {
-				case CoreInterrogatorOptions.AdditionalBackups:
+				case CoreInterrogatorOptions.FreeUpSpace:
 					return ExpressInterrogatorOption.AdditionalBackups;
 
-				case CoreInterrogatorOptions.MinimumSpaceRequired:
+				case CoreInterrogatorOptions.AddSdCard:
 					return ExpressInterrogatorOption.MinimumSpaceRequired;
 
-				case CoreInterrogatorOptions.LowStoragePercentage:
+				case CoreInterrogatorOptions.ChangeRegion:
 					return ExpressInterrogatorOption.LowStoragePercentage;
 
 				default:
@@ -1619,10 +1619,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 		private ExpressInstallLocation ConvertInstallLocation(CoreInstallLocations location) {
 			switch (location) {
-				case CoreInstallLocations.ComputerOnly:
+				case CoreInstallLocations.Computer:
 					return ExpressInstallLocation.ComputerOnly;
 
-				case CoreInstallLocations.ExpressDevice:
+				case CoreInstallLocations.Unit:
 					return ExpressInstallLocation.ExpressDevice;
 
 				default:
@@ -1669,7 +1669,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 		{
 			var result = new CoreNotificationDto {
 				Type = message.Type,
-				Level = message.Level,
+				Level = (CoreNotificationLevel)message.Level,
 				Title = message.Title ?? String.Empty,
 				Message = message.Message ?? String.Empty,
 				UnitId = message.Type != NotificationMessageType.Device ? 0 :  (message.UnitId ?? 0),

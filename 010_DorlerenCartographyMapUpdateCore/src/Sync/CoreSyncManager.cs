@@ -8,20 +8,15 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
     using System.Net;
     using System.Threading;
     using System.Threading.Tasks;
-    using Dorleren.Cartography.Device.IO;
     using Dorleren.Cartography.MapUpdate.CoreLibrary;
-    using Dorleren.Cartography.MapUpdate.CoreLibrary.ActivityTracking;
     using Dorleren.Cartography.MapUpdate.CoreLibrary.OAuth;
-    using Dorleren.Cartography.MapUpdate.CoreLibrary.RemoteService;
     using Dorleren.Cartography.MapUpdate.CoreService.Device;
     using Dorleren.Cartography.MapUpdate.CoreService.RemoteService;
-    using Dorleren.Cartography.MapUpdate.CoreService.RemoteService.ProtobufDto;
     using Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations;
     using Dorleren.Cartography.MapUpdate.CoreService.Update;
     using Dorleren.Cartography.MapUpdate.CoreService.Util;
     using Dorleren.Cartography.MapUpdate.Device.DataTypes;
     using Dorleren.Cartography.MapUpdate.Device.Detection;
-    using Dorleren.Cartography.MapUpdate.Device.Detection.FitFile;
     using Dorleren.Cartography.MapUpdate.Device.IO;
     using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
     using Dorleren.Cartography.MapUpdate.GLib;
@@ -62,19 +57,19 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         /// </summary>
         public static readonly Dictionary<string, FitDataType> MessageContentTypes = new Dictionary<string, FitDataType>
         {
-            { "activities", FitDataType.ActivitiesIn },    // fitness_activities
-            { "courses", FitDataType.CoursesIn },          // courses
-            { "workouts", FitDataType.WorkoutsIn },        // workouts
-            { "personal-records", FitDataType.PersonalRecordsIn },   // personal_record_in
-            { "schedules", FitDataType.ScheduleIn },       // schedules_in
-            { "goals", FitDataType.GoalsIn },              // fitness_activity_goals
-            { "sports", FitDataType.Sport },               // sports
+            { "activities", FitDataType.Activities },    // fitness_activities
+            { "courses", FitDataType.Courses },          // courses
+            { "workouts", FitDataType.Workouts },        // workouts
+            { "personal-records", FitDataType.PersonalRecords },   // personal_record_in
+            { "schedules", FitDataType.Schedules },       // schedules_in
+            { "goals", FitDataType.Goals },              // fitness_activity_goals
+            { "sports", FitDataType.Sports },               // sports
             { "device-settings", FitDataType.Settings },   // device_settings_in
-            { "language-settings", FitDataType.Unknown },  // language_settings_in - doesn't exist
+            { "language-settings", FitDataType.Invalid },  // language_settings_in - doesn't exist
             { "settings", FitDataType.Settings },          // settings
             { "user-profile", FitDataType.UserProfile },   // user_profiles
-            { "segment-leaders", FitDataType.SegmentLeadersIn },    // segment_leaders_in
-            { "install_app", FitDataType.AppPackage }
+            { "segment-leaders", FitDataType.SegmentLeaders },    // segment_leaders_in
+            { "install_app", FitDataType.IQApps }
         };
 
         private readonly object m_stateLock = new object();
@@ -273,7 +268,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                 return;
             }
 
-            if (device.MarketSegment == CoreMarketSegment.Watch || device.MarketSegment == CoreMarketSegment.Equipment)
+            if (device.MarketSegment == CoreMarketSegment.Smartband || device.MarketSegment == CoreMarketSegment.Fitness)
             {
                 CoreOAuthDto oauth;
                 // Watch and equipment devices need stored OAuth credentials before any server
@@ -289,8 +284,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // ANT and GFDI devices are reached over the radio link rather than a mounted drive, so
             // only drive-backed devices get the cross-process device lock.
             if (device.MountPoint != null
-                && device.MountPoint.DeviceStorageType != DeviceMountPoint.StorageType.ANT
-                && device.MountPoint.DeviceStorageType != DeviceMountPoint.StorageType.GFDI)
+                && device.MountPoint.DeviceStorageType != DeviceMountPoint.StorageType.AntFS
+                && device.MountPoint.DeviceStorageType != DeviceMountPoint.StorageType.DorlerenModeAnt)
             {
                 string deviceLock = string.Format(ResourceLock_Device, device.UnitId);
                 // The lock name is prefixed with a Global\ name so that other processes on the
@@ -304,17 +299,17 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             if (!initiatedFromClient)
             {
-                if (device.MarketSegment == CoreMarketSegment.AntSDK)
+                if (device.MarketSegment == CoreMarketSegment.Unknown)
                 {
                     // Automatic syncs of AntSDK devices always include firmware.
                     startFirmware = true;
                 }
                 else
                 {
-                    if (device.MarketSegment == CoreMarketSegment.FitnessEquipment || device.MarketSegment == CoreMarketSegment.FileSource)
+                    if (device.MarketSegment == CoreMarketSegment.Fitness || device.MarketSegment == CoreMarketSegment.Unknown)
                     {
                         if (device.MountPoint != null
-                            && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.FITRemovableDrive)
+                            && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage)
                         {
                             bool express = false;
                             try
@@ -355,8 +350,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         /// <param name="device">The device.</param>
         internal void GetEphemerisData(CoreDevice device)
         {
-            FitDataType? type = device.EphemerisDataType();
-            if (type.HasValue)
+            DeviceDataType type = device.EphemerisDataType();
+            if (type != null)
             {
                 var op = new GetEphemerisOperation(device);
                 this.m_operationQueue.QueueOperation(op);
@@ -429,15 +424,15 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                 // level deep.
                 if (coreEx != null && coreEx.Type == CoreExceptionTypes.ActivityTrackerConflict)
                 {
-                    status.ErrorCode = CoreSyncErrorCode.ActivityTrackingFileConflict;
+                    status.ErrorCode = CoreSyncErrorCode.TrackerConflict;
                 }
                 else if (error is WebException || error.InnerException is WebException)
                 {
-                    status.ErrorCode = CoreSyncErrorCode.InternetConnectionFailed;
+                    status.ErrorCode = CoreSyncErrorCode.Network;
                 }
                 else if (error is AntConnectionFailedException || error.InnerException is AntConnectionFailedException)
                 {
-                    status.ErrorCode = CoreSyncErrorCode.AntTransferFailed;
+                    status.ErrorCode = CoreSyncErrorCode.AntDeviceNotFound;
                 }
                 else
                 {
@@ -450,9 +445,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                     // A bad ANT stick is blamed only for ANT devices and only when no more
                     // specific cause matched above; Busy counts as a working stick.
-                    if (DeviceManager.Instance.AntStickStatus != AntStickStatus.OK && DeviceManager.Instance.AntStickStatus != AntStickStatus.Busy && isAnt)
+                    if (DeviceManager.Instance.AntStickStatus != AntStickStatus.ConnectedAvailable && DeviceManager.Instance.AntStickStatus != AntStickStatus.ConnectedUnavailable && isAnt)
                     {
-                        status.ErrorCode = CoreSyncErrorCode.AntStickNotInitialized;
+                        status.ErrorCode = CoreSyncErrorCode.NoAntStick;
                     }
                     else
                     {
@@ -463,16 +458,16 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                             // is unknown.
                             if (status.Files.Any(x => x.Error == null))
                             {
-                                status.ErrorCode = CoreSyncErrorCode.PartialSync;
+                                status.ErrorCode = CoreSyncErrorCode.PartialFailure;
                             }
                             else
                             {
-                                status.ErrorCode = CoreSyncErrorCode.UnknownError;
+                                status.ErrorCode = CoreSyncErrorCode.Generic;
                             }
                         }
                         else
                         {
-                            status.ErrorCode = CoreSyncErrorCode.UnknownError;
+                            status.ErrorCode = CoreSyncErrorCode.Generic;
                         }
                     }
                 }
@@ -483,8 +478,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // The sync event report is sent only once no download, upload or firmware sync is
             // still open for the unit, so it covers the whole sync. It carries the first error
             // found on any of the unit's statuses.
-            if (!this.IsSyncRunning(unitID, CoreSyncType.Download)
-                && !this.IsSyncRunning(unitID, CoreSyncType.Upload)
+            if (!this.IsSyncRunning(unitID, CoreSyncType.SyncDownload)
+                && !this.IsSyncRunning(unitID, CoreSyncType.SyncUpload)
                 && !this.IsSyncRunning(unitID, CoreSyncType.Firmware))
             {
                 var deviceStatus = this.GetSyncStatusesForDevice(unitID).FirstOrDefault(x => x.Error != null);
@@ -506,7 +501,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         {
             // At most one open upload status per unit; a second request while one is open is
             // dropped, along with its firmware request.
-            if (this.IsSyncRunning(device.UnitId, CoreSyncType.Upload))
+            if (this.IsSyncRunning(device.UnitId, CoreSyncType.SyncUpload))
             {
                 GLog.Info("Sync upload already running for device {0}", device.UnitId);
                 return;
@@ -514,7 +509,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             var syncStatus = new CoreSyncStatusDto();
             syncStatus.UnitID = device.UnitId;
-            syncStatus.Type = CoreSyncType.Upload;
+            syncStatus.Type = CoreSyncType.SyncUpload;
 
             // The status is stored before the operation is queued, so IsSyncRunning already sees
             // the upload when the queue starts it.
@@ -554,7 +549,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             // While a download is still open, no new download queue is fetched; only the upload
             // and proxy steps are considered.
-            if (this.IsSyncRunning(unitID, CoreSyncType.Download) == true)
+            if (this.IsSyncRunning(unitID, CoreSyncType.SyncDownload) == true)
             {
                 this.ContinueSyncs(device, userInitiated, updateFirmware);
                 return;
@@ -592,7 +587,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                 var syncStatus = new CoreSyncStatusDto();
                 syncStatus.UnitID = unitID;
-                syncStatus.Type = CoreSyncType.Download;
+                syncStatus.Type = CoreSyncType.SyncDownload;
                 syncStatus.Files = new List<CoreSyncFileStatusDto>();
                 // The download status is stored before any download is queued, so progress events
                 // for the first file find it.
@@ -616,7 +611,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                     var fileStatus = new CoreSyncFileStatusDto();
                     fileStatus.DisplayName = fileMessage.MessageName;
                     fileStatus.OperationKey = op.Key;
-                    fileStatus.State = CoreSyncFileState.Pending;
+                    fileStatus.State = CoreSyncFileState.Waiting;
                     fileStatus.Phase = CoreSyncFilePhase.Download;
                     syncStatus.Files.Add(fileStatus);
 
@@ -625,7 +620,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                     // reported with type Unknown.
                     if (MessageContentTypes.TryGetValue(fileMessage.MessageType, out type) == false)
                     {
-                        type = FitDataType.Unknown;
+                        type = FitDataType.Invalid;
                     }
 
                     fileStatus.Type = type;
@@ -661,7 +656,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             }
 
             // And queue a repeated proxy folder sync if another download isn't running
-            if (!this.IsSyncRunning(device.UnitId, CoreSyncType.Download))
+            if (!this.IsSyncRunning(device.UnitId, CoreSyncType.SyncDownload))
             {
                 this.QueueProxyFolderSync(device);
             }
@@ -675,7 +670,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         {
             // Only devices reached over ANT or GFDI need this operation; for others it does
             // nothing.
-            bool isAnt = device.DeviceStorageType == DeviceMountPoint.StorageType.ANT || device.DeviceStorageType == DeviceMountPoint.StorageType.GFDI;
+            bool isAnt = device.DeviceStorageType == DeviceMountPoint.StorageType.AntFS || device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt;
             if (isAnt)
             {
                 // Don't allow multiple UpdateANTDevice operations for the same device.
@@ -702,15 +697,15 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             }
 
             List<CoreSoftwareUpdate> softwareUpdates;
-            if (device.MountPoint != null && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.FITRemovableDrive))
+            if (device.MountPoint != null && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage))
             {
                 // Removable drives force a fresh update check; other devices may use cached update
                 // lists.
-                softwareUpdates = CoreUpdateManager.Instance.GetSoftwareUpdates(device, CacheBehavior.ForceCacheCheck);
+                softwareUpdates = CoreUpdateManager.Instance.GetSoftwareUpdates(device, CacheBehavior.ServerOnly);
             }
             else
             {
-                softwareUpdates = CoreUpdateManager.Instance.GetSoftwareUpdates(device, CacheBehavior.UseCache);
+                softwareUpdates = CoreUpdateManager.Instance.GetSoftwareUpdates(device, CacheBehavior.CacheOrServer);
             }
 
             // Nothing is installed when the list is missing or holds only reinstalls, including an
@@ -730,8 +725,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // Only new primary firmware and updates rated highly recommended or minor are
             // considered; reinstalls are never installed here.
             foreach (var softwareUpdate in softwareUpdates.Where(x => x.IsReinstall == false
-                        && (x.IsPrimaryFirmware || x.ChangeSeverity == CoreSoftwareSeverity.HighlyRecommenedUpdate
-                            || x.ChangeSeverity == CoreSoftwareSeverity.MinorUpdate)))
+                        && (x.IsPrimaryFirmware || x.ChangeSeverity == CoreSoftwareSeverity.Recommended
+                            || x.ChangeSeverity == CoreSoftwareSeverity.Optional)))
             {
                 double updateVersion;
                 long connectDeviceVersion;
@@ -772,7 +767,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             }
 
             if (device.MountPoint != null
-                && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.FITRemovableDrive))
+                && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage))
             {
                 long available = CoreDeviceIO.Instance.FreeInternalSpace(device.MountPoint);
                 // The comparison is strict: free space equal to the total still counts as too
@@ -807,7 +802,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             else
             {
                 // On ANT devices all updates go in one operation; GFDI devices get nothing here.
-                if (device.MountPoint != null && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.ANT)
+                if (device.MountPoint != null && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                 {
                     this.QueueFirmware(device, prunedUpdates);
                 }
@@ -866,7 +861,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             // Beacon syncs count as user initiated, so the upload runs even with an empty download
             // queue. Firmware is requested only for AntSDK devices.
-            this.StartSync(device, true, false, device.MarketSegment == CoreMarketSegment.AntSDK);
+            this.StartSync(device, true, false, device.MarketSegment == CoreMarketSegment.Unknown);
         }
 
         /// <summary>
@@ -898,7 +893,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                     // Only update if the sync isn't completed state. If the user cancels something, then we will be in completed
                     // state with some pending files in the list.
-                    if (syncStatus.State != CoreSyncState.Completed)
+                    if (syncStatus.State != CoreSyncState.Finished)
                     {
                         var progress = fileOp.Progress as FileOpProgress;
                         var fileStatus = this.GetFileStatusForOperation(fileOp);
@@ -948,7 +943,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                     // Only update if the sync isn't completed state. If the user cancels something, then we will be in completed
                     // state with some pending files in the list.
-                    if (syncStatus.State != CoreSyncState.Completed)
+                    if (syncStatus.State != CoreSyncState.Finished)
                     {
                         var progressData = fileOp.Progress as FileOpProgress;
                         var fileStatus = this.GetFileStatusForOperation(fileOp);
@@ -963,14 +958,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                         // The sync counts as pending only while every file is still pending; any
                         // file that has started makes it in progress.
-                        bool allComplete = syncStatus.Files.All(x => x.State == CoreSyncFileState.Pending);
+                        bool allComplete = syncStatus.Files.All(x => x.State == CoreSyncFileState.Waiting);
                         if (allComplete)
                         {
-                            syncStatus.State = CoreSyncState.Pending;
+                            syncStatus.State = CoreSyncState.Preparing;
                         }
                         else
                         {
-                            syncStatus.State = CoreSyncState.InProgress;
+                            syncStatus.State = CoreSyncState.Transferring;
                         }
 
                         this.UpdateSyncStatus(fileOp.UnitID, syncStatus);
@@ -999,7 +994,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                     var fileStatus = this.GetFileStatusForOperation(fileOp);
                     if (fileStatus != null)
                     {
-                        fileStatus.State = CoreSyncFileState.Completed;
+                        fileStatus.State = CoreSyncFileState.Finished;
                         fileStatus.SpeedKBPS = 0.0;
                         fileStatus.Error = error == null ? null : new CoreException(error);
                     }
@@ -1008,10 +1003,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                     // The sync is marked completed only when every file is finished, whatever
                     // errors they had; this is what lets IsSyncRunning return false.
-                    bool allComplete = syncStatus.Files.All(x => x.State == CoreSyncFileState.Completed);
+                    bool allComplete = syncStatus.Files.All(x => x.State == CoreSyncFileState.Finished);
                     if (allComplete)
                     {
-                        syncStatus.State = CoreSyncState.Completed;
+                        syncStatus.State = CoreSyncState.Finished;
                     }
 
                     this.UpdateSyncStatus(fileOp.UnitID, syncStatus, error);
@@ -1079,7 +1074,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // A sync counts as running while any status of that unit and type is not completed,
             // including one that is only pending.
             int count = this.m_syncStatuses.Values.Count(
-                            x => x.UnitID == unitID && x.Type == type && x.State != CoreSyncState.Completed);
+                            x => x.UnitID == unitID && x.Type == type && x.State != CoreSyncState.Finished);
             return count > 0;
         }
 
@@ -1120,7 +1115,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                 // Unlike downloads, the upload status is refreshed only when it finishes, carrying
                 // the operation's error.
-                var status = this.GetSyncStatus(this.GetUnitID(operation), CoreSyncType.Upload);
+                var status = this.GetSyncStatus(this.GetUnitID(operation), CoreSyncType.SyncUpload);
                 this.UpdateSyncStatus(this.GetUnitID(operation), status, error);
 
                 op.Finished -= this.UploadOperationFinished;
@@ -1189,7 +1184,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                 var syncStatus = new CoreSyncStatusDto
                 {
                     UnitID = device.UnitId,
-                    Type = CoreSyncType.Download,
+                    Type = CoreSyncType.SyncDownload,
                     Files = new List<CoreSyncFileStatusDto>()
                 };
 
@@ -1205,7 +1200,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                     // The sport endpoint is keyed by the account's display name, so without one
                     // only settings are pushed.
                     string sportDownloadUrl = ConnectGetSportUrlBase + username;
-                    this.QueueFitDownload(device, FitDataType.Sport, sportDownloadUrl, syncStatus);
+                    this.QueueFitDownload(device, FitDataType.Sports, sportDownloadUrl, syncStatus);
                 }
                 else
                 {
@@ -1365,7 +1360,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             {
                 DisplayName = "FIT File",
                 OperationKey = op.Key,
-                State = CoreSyncFileState.Pending,
+                State = CoreSyncFileState.Waiting,
                 Phase = CoreSyncFilePhase.Download,
                 Type = dataType
             };
@@ -1401,7 +1396,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             var syncStatus = new CoreSyncStatusDto();
             syncStatus.UnitID = device.UnitId;
-            syncStatus.Type = CoreSyncType.Download;
+            syncStatus.Type = CoreSyncType.SyncDownload;
             syncStatus.Files = new List<CoreSyncFileStatusDto>();
 
             foreach (string filename in filenames)
@@ -1448,7 +1443,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                     Dynastream.Fit.File dynastreamFileType = fitFileId.FileType.Value;
 
-                    fitType = Constants.FitDataTypes[dynastreamFileType];
+                    fitType = Constants.FitDataTypes[(FitDataType)dynastreamFileType];
                     if (fitType == null)
                     {
                         GLog.Warning("Not queuing proxy download. Unknown data type");
@@ -1506,8 +1501,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                 {
                     DisplayName = "Sync File",
                     OperationKey = op.Key,
-                    State = CoreSyncFileState.Pending,
-                    Phase = CoreSyncFilePhase.Proxy,
+                    State = CoreSyncFileState.Waiting,
+                    Phase = CoreSyncFilePhase.Download,
                     Type = fitType.FitType
                 };
                 syncStatus.Files.Add(fileStatus);
@@ -1557,7 +1552,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         {
             // Proxy folders are only kept for ANT devices that are not AntSDK, so for others the
             // watcher has no folder to react to.
-            if(!device.IsAnt() || device.MarketSegment == CoreMarketSegment.AntSDK)
+            if(!device.IsAnt() || device.MarketSegment == CoreMarketSegment.Unknown)
             {
                 return;
             }

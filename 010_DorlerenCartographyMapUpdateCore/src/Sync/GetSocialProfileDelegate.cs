@@ -3,7 +3,6 @@ using Dorleren.Cartography.MapUpdate.CoreLibrary.OAuth;
 using Dorleren.Cartography.MapUpdate.CoreService.Device;
 using Dorleren.Cartography.MapUpdate.CoreService.RemoteService;
 using Dorleren.Cartography.MapUpdate.CoreService.Util;
-using Dorleren.Cartography.MapUpdate.GLib.Device;
 using Dorleren.Cartography.MapUpdate.GLib.IO;
 using Dorleren.Cartography.MapUpdate.GLib.Internet;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;

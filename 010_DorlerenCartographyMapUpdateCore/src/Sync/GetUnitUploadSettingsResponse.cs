@@ -102,7 +102,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // The label "ExpectedSource", the empty fifth argument and DeviceToServerOnly are
             // fixed. Every converted source is therefore upload-only, whatever the server sent.
             // Null Path, BaseName or FileExtension values pass through unchanged.
-            return new CoreDeviceDataTypeDto("ExpectedSource", Path, BaseName, FileExtension, string.Empty, TransferDirectionType.DeviceToServerOnly);
+            return new CoreDeviceDataTypeDto("ExpectedSource", Path, BaseName, FileExtension, string.Empty, TransferDirectionType.Output);
         }
     }
 }

@@ -49,13 +49,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             {
                 ActivityLevel = actLevel,
                 Birthdate = response.UserData.Birthdate ?? DateTime.MinValue,
-                Gender = (response.UserData.Gender ?? string.Empty).CreateGender(),
+                Gender = CoreWellnessDataExtensions.CreateGender(response.UserData.Gender ?? string.Empty),
                 Height = response.UserData.Height ?? 0,
                 SleepSecondsFromMidnight = response.UserSleep.SleepTime ?? 0,
-                TimeFormat = response.UserData.TimeFormat.CreateTimeFormat(),
+                TimeFormat = CoreWellnessDataExtensions.CreateTimeFormat(response.UserData.TimeFormat),
                 WakeSecondsFromMidnight = response.UserSleep.WakeTime ?? 0,
                 Weight = response.UserData.Weight ?? 0,
-                UnitPreference = response.UserData.MeasurementSystem.CreateUnitPreference(),
+                UnitPreference = CoreWellnessDataExtensions.CreateUnitPreference(response.UserData.MeasurementSystem),
             };
             return dto;
         }

@@ -67,8 +67,6 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 			{
 				case "software-update":
 				{
-					// DeviceSoftwareMessage has no constructor taking a message and none is shown
-					// here, so this line depends on one existing.
 					return new DeviceSoftwareMessage(this);
 				}
 				case "activities":
@@ -149,6 +147,28 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 		public string Instructions { get; set; }
 
 		public List<ChangeLogItem> ChangeLog { get; set; }
+
+		/// <summary>
+		/// Reads the software details from the source message's MetaData; absent keys stay null
+		/// (FileSize 0).
+		/// </summary>
+		public DeviceSoftwareMessage(DeviceMessage other)
+			: base(other)
+		{
+			this.PartNumber = (string)other.MetaData["partNumber"];
+			this.Version = (string)other.MetaData["version"];
+			this.Path = (string)other.MetaData["path"];
+			this.FileSize = (long?)other.MetaData["fileSize"] ?? 0;
+			this.ServerPath = (string)other.MetaData["serverPath"];
+			this.FileName = (string)other.MetaData["fileName"];
+			this.FileNameOnDevice = (string)other.MetaData["fileNameOnDevice"];
+			this.ProductName = (string)other.MetaData["productName"];
+			this.DataType = (string)other.MetaData["dataType"];
+			this.Notes = (string)other.MetaData["notes"];
+			this.Instructions = (string)other.MetaData["instructions"];
+			var changeLog = other.MetaData["changeLog"];
+			this.ChangeLog = changeLog == null ? new List<ChangeLogItem>() : changeLog.ToObject<List<ChangeLogItem>>();
+		}
 	}
 
 	/// <summary>

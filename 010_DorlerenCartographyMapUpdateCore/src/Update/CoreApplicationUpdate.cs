@@ -140,7 +140,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 log.Log(Key, "Key");
 
                 // Success needs the installation file to pass the check against its verify file.
-                if (InstallationFile.GetValidity(checkVerifyFile: true) == FileValidity.CheckSucceeded)
+                if (InstallationFile.GetValidity(checkVerifyFile: true) == FileValidity.Valid)
                 {
                     log.Log("Installation file verified.");
                     return true;

@@ -145,7 +145,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 // Check the file is correct - note that only the content
                 // file contains a verify file. Assume thus if that file
                 // is verified, all of them are.
-                if (ContentFile.GetValidity(checkVerifyFile: true) == FileValidity.CheckSucceeded)
+                if (ContentFile.GetValidity(checkVerifyFile: true) == FileValidity.Valid)
                 {
                     log.Log("Content file verified.");
                     return true;

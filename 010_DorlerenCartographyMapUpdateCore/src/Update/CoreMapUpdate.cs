@@ -191,7 +191,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
             // At least one install location flag must be set.
             if (installLocations == CoreInstallLocations.None)
                 throw new Exception("No install location specified.");
-            if (installLocations.HasFlag(CoreInstallLocations.Device))
+            if (installLocations.HasFlag(CoreInstallLocations.Unit))
             {
                 // Device installs need a selected part number that exists in AvailableContent;
                 // Computer-only installs skip this check.
@@ -271,7 +271,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     // Content files get a fresh copy of the shared host list, so failures marked
                     // on one file do not mark the shared list. Other files keep their own hosts,
                     // with earlier failure flags cleared so that every host is tried again.
-                    if (file.Type == CoreFileType.Content)
+                    if (file.Type == CoreFileType.ManifestContent)
                         file.AvailableHosts = FileHosts.CopyEach();
                     else
                         file.AvailableHosts.ForEach(x => { x.HasFailed = false; });
@@ -372,7 +372,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
         private List<CoreFile> GetFilesToDownload(Boolean loadManifestFiles)
         {
             var files = new List<CoreFile>();
-            if (MapOptions.InstallLocations.HasFlag(CoreInstallLocations.Device))
+            if (MapOptions.InstallLocations.HasFlag(CoreInstallLocations.Unit))
             {
                 // SelectedContent is null when no available content matches the selected part
                 // number; ValidateOptions rejects that case for Device installs before download.

@@ -21,7 +21,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
             get
             {
                 // For REQUIRED and RECOMMENDED upgrades, start without prompting the user
-                return ChangeSeverity == CoreSoftwareSeverity.REQUIRED_UPGRADE || ChangeSeverity == CoreSoftwareSeverity.RECOMMENDED_UPGRADE;
+                return ChangeSeverity == CoreSoftwareSeverity.Critical || ChangeSeverity == CoreSoftwareSeverity.Recommended;
             }
         }
 
@@ -148,7 +148,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 // Check the file is correct - note that only the software
                 // file contains a verify file. Assume thus if that file
                 // is verified, both of them are.
-                if (SoftwareFile.GetValidity(checkVerifyFile: true) == FileValidity.CheckSucceeded)
+                if (SoftwareFile.GetValidity(checkVerifyFile: true) == FileValidity.Valid)
                 {
                     log.Log("Software file verified.");
                     return true;

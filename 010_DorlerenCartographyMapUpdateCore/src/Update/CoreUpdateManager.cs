@@ -156,14 +156,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
 
         /// <summary>
         /// Map updates saved for restoring are listed first. DistinctBy keeps the first entry per
-        /// key, so a pending restore entry wins over a live update with the same key. Activated map
-        /// updates are never persisted this way.
+        /// key, so a pending restore entry wins over a live update with the same key.
         /// </summary>
         public XElement Serialize(string elementName)
         {
-            // It's possible that we try to persist an activated map update, so handle it.
             var mapUpdatesToPersist = new List<CoreMapUpdate>(m_mapUpdatesToRestore.Values);
-            mapUpdatesToPersist.AddRange(UpdatesOfType<CoreMapUpdate>().Where(x => x.MapUpdateType != CoreMapUpdateType.Activated));
+            mapUpdatesToPersist.AddRange(UpdatesOfType<CoreMapUpdate>());
             mapUpdatesToPersist = mapUpdatesToPersist.DistinctBy(x => x.Key).ToList();
 
             // Only keys go out here. On load they become m_restartableUpdateKeys, and the next
@@ -307,11 +305,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 bool getFromServer = false;
                 switch (cacheBehavior)
                 {
-                    case CacheBehavior.ForceCheckServer:
+                    case CacheBehavior.ServerOnly:
                         getFromServer = true;
                         break;
 
-                    case CacheBehavior.UseCache:
+                    case CacheBehavior.CacheOrServer:
                         var timeSinceLastCheck = DateTime.UtcNow.Subtract(LastApplicationCheckTime);
                         scope.Log(timeSinceLastCheck, "Time since last application update server check");
                         if (timeSinceLastCheck >= ApplicationUpdateTimeThreshold)
@@ -353,7 +351,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
             {
                 scope.Log(cacheBehavior, "cacheBehavior");
 
-                if (cacheBehavior == CacheBehavior.UseCacheOnly)
+                if (cacheBehavior == CacheBehavior.CacheOnly)
                 {
                     return GarageUpdates();
                 }
@@ -376,7 +374,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     }
                 }
 
-                if (cacheBehavior == CacheBehavior.ForceCheckServer)
+                if (cacheBehavior == CacheBehavior.ServerOnly)
                 {
                     scope.Log("Server check for garage content is being forced.");
                     getFromServer = true;
@@ -515,7 +513,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 scope.Log(device.UnitId, "unitId");
                 scope.Log(cacheBehavior, "cacheBehavior");
 
-                if (cacheBehavior == CacheBehavior.UseCacheOnly)
+                if (cacheBehavior == CacheBehavior.CacheOnly)
                 {
                     return SoftwareUpdatesForDevice(device);
                 }
@@ -539,7 +537,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     }
                 }
 
-                if (cacheBehavior == CacheBehavior.ForceCheckServer)
+                if (cacheBehavior == CacheBehavior.ServerOnly)
                 {
                     scope.Log("Server check for software is being forced.");
                     getFromServer = true;
@@ -664,7 +662,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 scope.Log(device.UnitId, "unitId");
                 scope.Log(cacheBehavior, "cacheBehavior");
 
-                if (cacheBehavior == CacheBehavior.UseCacheOnly)
+                if (cacheBehavior == CacheBehavior.CacheOnly)
                 {
                     return MapUpdatesForDevice(device);
                 }
@@ -690,7 +688,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     return MapUpdatesForDevice(device);
                 }
 
-                if (cacheBehavior == CacheBehavior.ForceCheckServer)
+                if (cacheBehavior == CacheBehavior.ServerOnly)
                 {
                     scope.Log("Server check for maps is being forced.");
                     getFromServer = true;
@@ -904,7 +902,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                         return false;
                     }
 
-                    TransitionUpdateToStage(update, CoreUpdateStage.Cancelled);
+                    TransitionUpdateToStage(update, CoreUpdateStage.Canceled);
 
                     return true;
                 }
@@ -985,7 +983,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     {
                         case CoreUpdateType.Map:
                             CoreMapUpdate map = update as CoreMapUpdate;
-                            if (map.MapOptions.InstallLocations != CoreInstallLocations.PC)
+                            if (map.MapOptions.InstallLocations != CoreInstallLocations.Computer)
                             {
                                 CoreDeviceManager.Instance.SetDeviceInstalledMap(map.UnitId, map.RecommendedContent.PartNumberToReplace, map.MapOptions.SelectedContentPartNumber);
 
@@ -1123,7 +1121,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
 
                     foreach (var kvp in m_clientAppVersions)
                     {
-                        var update = GetApplicationUpdate(kvp.Value, kvp.Key, CacheBehavior.UseCache, false);
+                        var update = GetApplicationUpdate(kvp.Value, kvp.Key, CacheBehavior.CacheOrServer, false);
                         var iupdate = update as ICoreInternalUpdate;
                         if (update != null && iupdate.ShouldAutoStart)
                         {
@@ -1143,7 +1141,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                         List<CoreMapUpdate> updates;
                         try
                         {
-                            updates = GetMapUpdates(device, CacheBehavior.UseCache, isUserInitiated: false);
+                            updates = GetMapUpdates(device, CacheBehavior.CacheOrServer, isUserInitiated: false);
                         }
                         catch (Exception exception)
                         {
@@ -1188,18 +1186,18 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     foreach (var update in updatesInStage)
                     {
                         var mapUpdate = update as CoreMapUpdate;
-                        if (mapUpdate != null && mapUpdate.SupportedInstallLocations.HasFlag(CoreInstallLocations.Device))
+                        if (mapUpdate != null && mapUpdate.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit))
                         {
                             // Map updates that may go to the device are installed there using the
                             // recommended content, or else the first available content. With no
                             // content at all, First throws, and the outer catch ends this pass.
                             var content = mapUpdate.RecommendedContent ?? mapUpdate.AvailableContent.First();
-                            var options = new CoreMapUpdateOptionsDto() { Priority = CoreUpdatePriority.Low, InstallLocations = CoreInstallLocations.Device, SelectedContentPartNumber = content.PartNumber };
+                            var options = new CoreMapUpdateOptionsDto() { Priority = CoreUpdatePriority.Auto, InstallLocations = CoreInstallLocations.Unit, SelectedContentPartNumber = content.PartNumber };
                             StartUpdate(update.Key, options);
                         }
                         else
                         {
-                            var options = new CoreUpdateOptionsDto() { Priority = CoreUpdatePriority.Low };
+                            var options = new CoreUpdateOptionsDto() { Priority = CoreUpdatePriority.Auto };
                             StartUpdate(update.Key, options);
                         }
                     }
@@ -1295,7 +1293,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 CoreWcfService.Instance.OnUpdateStatusChanged((ICoreInternalUpdate)update);
 
                 var failed = (downloadStatus.State == CoreDownloadState.Failed);
-                var downloaded = (downloadStatus.State == CoreDownloadState.Downloaded);
+                var downloaded = (downloadStatus.State == CoreDownloadState.Complete);
                 if (failed || downloaded)
                 {
                     StartNextUpdateStage(update);
@@ -1349,8 +1347,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 {
                     case CoreUpdateStage.Available:
                     case CoreUpdateStage.Failed:
-                    case CoreUpdateStage.Completed:
-                    case CoreUpdateStage.Cancelled:
+                    case CoreUpdateStage.Complete:
+                    case CoreUpdateStage.Canceled:
                         TransitionUpdateToStage(update, CoreUpdateStage.Downloading);
                         CoreDownloadManager.Instance.QueueDownload((ICoreDownloadable)update);
                         break;
@@ -1365,7 +1363,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                                 TransitionUpdateToStage(update, CoreUpdateStage.Failed);
                                 break;
 
-                            case CoreDownloadState.Downloaded:
+                            case CoreDownloadState.Complete:
                                 if (typeof(ICoreBuildable).IsAssignableFrom(update.GetType()) && ((ICoreBuildable)update).ShouldBuild)
                                 {
                                     TransitionUpdateToStage(update, CoreUpdateStage.Building);
@@ -1373,7 +1371,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                                 }
                                 else
                                 {
-                                    TransitionUpdateToStage(update, CoreUpdateStage.Completed);
+                                    TransitionUpdateToStage(update, CoreUpdateStage.Complete);
                                 }
                                 break;
 
@@ -1394,8 +1392,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                                 TransitionUpdateToStage(update, CoreUpdateStage.Failed);
                                 break;
 
-                            case CoreBuildState.Completed:
-                                TransitionUpdateToStage(update, CoreUpdateStage.Completed);
+                            case CoreBuildState.Complete:
+                                TransitionUpdateToStage(update, CoreUpdateStage.Complete);
                                 break;
 
                             case CoreBuildState.Building:
@@ -1448,7 +1446,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 switch (stage)
                 {
                     case CoreUpdateStage.Available:
-                    case CoreUpdateStage.Completed:
+                    case CoreUpdateStage.Complete:
                     case CoreUpdateStage.Deleted:
                     default:
                         status.StageStatus = null;
@@ -1488,7 +1486,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
             // Cancelled keys are persisted so that AddNewDeviceUpdate can put a refreshed copy of
             // the same update straight back into Cancelled. Any other stage takes the key out of
             // that set again.
-            if (stage == CoreUpdateStage.Cancelled)
+            if (stage == CoreUpdateStage.Canceled)
             {
                 if (m_canceledUpdateKeys.TryAdd(update.Key, update.Key))
                 {
@@ -1751,13 +1749,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 if (updateExists)
                 {
                     GLog.Info("Updated a previously existing update: {0}", update.Key);
-                    CoreUpdateStage stage = (existingStage == CoreUpdateStage.Completed) ? CoreUpdateStage.Available : existingStage;
+                    CoreUpdateStage stage = (existingStage == CoreUpdateStage.Complete) ? CoreUpdateStage.Available : existingStage;
                     TransitionUpdateToStage(update, stage, false);
                 }
                 else if (m_canceledUpdateKeys.ContainsKey(update.Key))
                 {
                     GLog.Info("Added a previously canceled update: {0}", update.Key);
-                    TransitionUpdateToStage(update, CoreUpdateStage.Cancelled);
+                    TransitionUpdateToStage(update, CoreUpdateStage.Canceled);
                 }
                 else
                 {

@@ -191,7 +191,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
 				/* Prepare the transfer objects for the device */
 				var transferObjects = new List<TransferObject>();
-				transferObjects.Add(TransferObject.CreateDataTransferObject(m_ephemerisData, m_devicePath, TransferObject.StorageLocation.OnDevice));
+				transferObjects.Add(TransferObject.CreateDataTransferObject(m_ephemerisData, m_devicePath, TransferObject.StorageLocation.Internal));
 
 				/* Transfer the files to the device */
 				try

@@ -163,7 +163,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         /// </summary>
         private void OnFinished(Exception error = null)
         {
-            FileState = CoreSyncFileState.Done;
+            FileState = CoreSyncFileState.Finished;
             if (error == null)
             {
                 // Assumes the device is still registered; GetDevice is used here without a check,
@@ -223,7 +223,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 strDownloadUrl = GUrl.SafeCombine(downloadBaseUrl, messageUrl);
             }
 
-            m_coreFile = new CoreFile(CoreFileType.Remote)
+            m_coreFile = new CoreFile(CoreFileType.Deliverable)
             {
                 LocalBasePath = GPath.SafeCombine(device.SyncPath, "Download"),
                 LocalRelativePath = Path.GetRandomFileName(),
@@ -236,10 +236,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             // Picks the first host; an empty host list makes First throw here during construction.
             m_coreFile.CurrentHost = m_coreFile.AvailableHosts.First();
 
-            m_isAntDevice = device.MountPoint != null && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DORLEREN|| device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.ALTERNATE);
+            m_isAntDevice = device.MountPoint != null && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS|| device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt);
 
             m_phase = OpPhase.Download;
-            FileState = CoreSyncFileState.Pending;
+            FileState = CoreSyncFileState.Waiting;
             m_progress = new FileOpProgress();
             m_progress.Key = this.Key;
             m_downloader = null;
@@ -275,7 +275,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
             var fileInfo = new FileInfo(computerPath);
 
-            m_coreFile = new CoreFile(CoreFileType.Remote)
+            m_coreFile = new CoreFile(CoreFileType.Deliverable)
             {
                 LocalBasePath = Path.GetDirectoryName(computerPath),
                 LocalRelativePath = Path.GetFileName(computerPath),
@@ -284,10 +284,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 RequiresToken = false
             };
 
-            m_isAntDevice = device.MountPoint != null && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DORLEREN || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.ALTERNATE);
+            m_isAntDevice = device.MountPoint != null && (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt);
 
             m_phase = OpPhase.Transfer;
-            FileState = CoreSyncFileState.Pending;
+            FileState = CoreSyncFileState.Waiting;
             m_progress = new FileOpProgress();
             m_progress.Key = this.Key;
             // Raised from the constructor, so only handlers attached during construction could
@@ -397,7 +397,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 // raised after the phase is updated; listeners read CurrentResourceLocks and would
                 // otherwise see the download locks.
                 m_phase = OpPhase.Transfer;
-                FileState = CoreSyncFileState.Queued;
+                FileState = CoreSyncFileState.Waiting;
                 m_progress.Progress = 0.5;
                 m_progress.SpeedKB = 0;
 
@@ -436,7 +436,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 m_speedBuffer.Clear();
 
                 List<TransferObject> transferObjets = new List<TransferObject>();
-                transferObjets.Add(TransferObject.CreateFileTransferObject(m_coreFile.LocalFullPath, m_deviceFilePath, TransferObject.StorageLocation.Device));
+                transferObjets.Add(TransferObject.CreateFileTransferObject(m_coreFile.LocalFullPath, m_deviceFilePath, TransferObject.StorageLocation.Internal));
                 try
                 {
                     // The transfer runs synchronously; completion is reported only after this call
@@ -464,7 +464,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         private void TransferProgress(long bytesSent, long total)
         {
             // Each progress callback moves the file from Queued back to Pending.
-            this.FileState = CoreSyncFileState.Pending;
+            this.FileState = CoreSyncFileState.Waiting;
             DateTime now = DateTime.UtcNow;
             TimeSpan timeDiff = now - m_lastTransferDate;
             long byteDiff = bytesSent - m_lastTransferBytes;

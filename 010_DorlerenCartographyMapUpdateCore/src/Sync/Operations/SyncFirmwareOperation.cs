@@ -175,8 +175,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                                          DisplayName = update.DisplayName,
                                          OperationKey = update.Key,
                                          UpdateKey = update.Key,
-                                         State = CoreSyncFileState.Pending,
-                                         Phase = CoreSyncFilePhase.Downloading
+                                         State = CoreSyncFileState.Waiting,
+                                         Phase = CoreSyncFilePhase.Download
                                      };
                 // A duplicate key overwrites the earlier dictionary entry, but both statuses stay
                 // in status.Files.
@@ -197,7 +197,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 m_phase = OpPhase.Download;
             }
 
-            status.State = CoreSyncState.Pending;
+            status.State = CoreSyncState.Preparing;
             // This runs after all updates are known, because Key is built from every update's key.
             m_progress = new FileOpProgress { Key = Key };
             m_completedDownloads = new HashSet<string>();
@@ -239,7 +239,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         {
             var updateOptions = new CoreUpdateOptionsDto
                                     {
-                                        Priority = CoreUpdatePriority.Synchronization
+                                        Priority = CoreUpdatePriority.Required
                                     };
 
             // Handlers are attached only when there is at least one update. With none, StartUpdate
@@ -317,8 +317,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
                 // The overall and per-file state move to Syncing before the header is read, so a
                 // header failure is still reported against this file.
-                m_status.State = CoreSyncState.Syncing;
-                fileStatus.State = CoreSyncFileState.Syncing;
+                m_status.State = CoreSyncState.Transferring;
+                fileStatus.State = CoreSyncFileState.Running;
 
                 // Update sync status.
                 CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, null);
@@ -378,7 +378,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
                 var transfer =
                     TransferObject.CreateFileTransferObject(firmwareFile,
-                                                            filePathOnDevice, TransferObject.StorageLocation.Primary);
+                                                            filePathOnDevice, TransferObject.StorageLocation.Internal);
 
                 try
                 {
@@ -407,7 +407,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                             // This is integer division, so 1500 bytes shows as 1 KB.
                             fileStatus.TotalKB = total / 1024;
                             fileStatus.SpeedKBPS = m_speedBuffer.Average / 1024d;
-                            fileStatus.Phase = CoreSyncFilePhase.Transferring;
+                            fileStatus.Phase = CoreSyncFilePhase.Transfer;
 
                             CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, null);
                         });
@@ -415,7 +415,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     // This line is reached only when TransferFileToDevice returns without
                     // throwing. An IOException skips the completion and deletion steps. Exceptions
                     // of other types are not caught here.
-                    fileStatus.State = CoreSyncFileState.Success;
+                    fileStatus.State = CoreSyncFileState.Finished;
 
                     // Update sync status.
                     CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, null);
@@ -444,7 +444,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             // Only the InstallPending stage counts a download as done. Because
             // m_completedDownloads is a HashSet, a repeated event for the same key is not counted
             // twice.
-            if (m_updateKeyToFileStatus.ContainsKey(update.Key) && status.Stage == CoreUpdateStage.InstallPending)
+            if (m_updateKeyToFileStatus.ContainsKey(update.Key) && status.Stage == CoreUpdateStage.Complete)
             {
                 CoreSyncFileStatusDto fileStatus = m_updateKeyToFileStatus[update.Key];
 
@@ -484,8 +484,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 fileStatus.Progress = status.Progress;
                 fileStatus.TotalKB = status.TotalKB;
                 fileStatus.SpeedKBPS = status.SpeedKB;
-                fileStatus.State = CoreSyncFileState.Syncing;
-                fileStatus.Phase = CoreSyncFilePhase.Downloading;
+                fileStatus.State = CoreSyncFileState.Running;
+                fileStatus.Phase = CoreSyncFilePhase.Download;
 
                 // Update sync status.
                 CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, null);
@@ -505,10 +505,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     fileStatus.Error = new CoreException(exception);
                 }
 
-                fileStatus.State = CoreSyncFileState.Success;
+                fileStatus.State = CoreSyncFileState.Finished;
             }
 
-            m_status.State = CoreSyncState.Success;
+            m_status.State = CoreSyncState.Finished;
 
             // Update sync status.
             CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, null);
@@ -545,7 +545,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     return y.IsPrimaryFirmware ? -1 : y.IsRestartRequired ? 0 : 1;
                 }
                 // Next, put low-battery firmware.
-                else if (x.ChangeSeverity == CoreSoftwareSeverity.LowBattery)
+                else if (x.ChangeSeverity == CoreSoftwareSeverity.Critical)
                 {
                     // Low-battery firmware ranks below primary and restart-required firmware, and
                     // ties with anything else.
@@ -557,7 +557,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     // Regular firmware ranks below primary, restart-required and low-battery
                     // firmware, and ties otherwise.
                     return (y.IsPrimaryFirmware || y.IsRestartRequired ||
-                        y.ChangeSeverity == CoreSoftwareSeverity.LowBattery) ? -1 : 0;
+                        y.ChangeSeverity == CoreSoftwareSeverity.Critical) ? -1 : 0;
                 }
             }
         }

@@ -75,8 +75,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         locks.Add(lockString);
 
                         if (m_device.MountPoint != null &&
-                            (m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageANT ||
-                             m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageSD))
+                            (m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS ||
+                             m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage))
                         {
                             locks.Add(CoreSyncManager.ResourceLock_ANT);
                         }
@@ -106,7 +106,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
         public CoreSyncType Type
         {
-            get { return CoreSyncType.Upload; }
+            get { return CoreSyncType.SyncUpload; }
         }
 
         public CoreDevice Device
@@ -143,14 +143,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 }
             }
 
-            SerializeToFile("CompletedUploads", GPath.SafeCombine(m_device.SyncPath, "CompletedUploads.xml"));
+            this.SerializeToFile("CompletedUploads", GPath.SafeCombine(m_device.SyncPath, "CompletedUploads.xml"));
 
             foreach (var state in m_syncStatus.Files)
             {
-                state.State = CoreSyncFileState.Completed;
+                state.State = CoreSyncFileState.Finished;
             }
 
-            m_syncStatus.State = CoreSyncState.Completed;
+            m_syncStatus.State = CoreSyncState.Finished;
             GLog.Info("Sync upload finished for device {0}", Device.UnitId);
 
             var handler = Finished;
@@ -181,8 +181,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             OtherNewFiles = new List<string>();
             // Upload records are loaded from disk before any phase runs, so files that were
             // already uploaded are recognised during the scan.
-            DeserializeFromFile("CompletedUploads", GPath.SafeCombine(m_device.SyncPath, "CompletedUploads.xml"));
-            m_syncStatus.State = CoreSyncState.Pending;
+            this.DeserializeFromFile("CompletedUploads", GPath.SafeCombine(m_device.SyncPath, "CompletedUploads.xml"));
+            m_syncStatus.State = CoreSyncState.Preparing;
         }
 
         public void OnContinue()
@@ -246,7 +246,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             {
                 try
                 {
-                    m_syncStatus.State = CoreSyncState.Pending;
+                    m_syncStatus.State = CoreSyncState.Preparing;
                     lScope.Log("Getting sync upload settings for device {0}", this.m_device.UnitId);
                     var requestDelegate = new GetUnitUploadSettingsDelegate(this.m_device);
                     var request = new CoreServerRequest<GetUnitUploadSettingsResponse>(requestDelegate);
@@ -350,13 +350,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         {
                             GLog.Error("Error looking for upload files");
                             GLog.Error(e);
-                            // An IOException ends the whole operation only for mobile app devices;
-                            // other devices go on with the next data type.
-                            if (this.m_device.MarketSegment == CoreMarketSegment.MobileApp)
-                            {
-                                OnFinished(e);
-                                return;
-                            }
+                            // The scan goes on with the next data type.
                         }
 
                         // iOS and Android rarely provide a file datatype in uploadType, only a FitName.
@@ -382,7 +376,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     }
                 }
 
-                if (this.m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageANT)
+                if (this.m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                 {
                     foreach (var file in internalFileList)
                     {
@@ -469,7 +463,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     continue;
                 }
 
-                if (m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageANT)
+                if (m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                 {
                     // On ANT mass storage the data type is matched by name against "FIT_TYPE_"
                     // plus the file's subtype, e.g. subtype 4 matches "FIT_TYPE_4"; path,
@@ -496,7 +490,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 }
 
                 var fileName = Path.GetFileName(file);
-                if (this.m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageANT)
+                if (this.m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                 {
                     // Only new files are taken on ANT mass storage, except for singleton types,
                     // which are taken again on every sync. fitTypeEntry is dereferenced here
@@ -541,11 +535,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 {
                     DisplayName = dateString.ToString(),
                     OperationKey = Key,
-                    State = CoreSyncFileState.Pending,
-                    Phase = CoreSyncFilePhase.Copying,
+                    State = CoreSyncFileState.Waiting,
+                    Phase = CoreSyncFilePhase.Transfer,
                     TotalKB = totalKb
                 };
-                status.Type = fitTypeEntry != null ? fitTypeEntry.FitType : FitDataType.None;
+                status.Type = fitTypeEntry != null ? fitTypeEntry.FitType : FitDataType.Invalid;
 
                 // OldMd5 stays empty when there is no earlier local copy, so the later comparison
                 // with the hash of the new copy does not skip the file.
@@ -635,13 +629,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     {
                         DisplayName = dateString.ToString(),
                         OperationKey = Key,
-                        State = CoreSyncFileState.Pending,
-                        Phase = CoreSyncFilePhase.None,
+                        State = CoreSyncFileState.Waiting,
+                        Phase = CoreSyncFilePhase.Upload,
                         TotalKB = 0
                     };
                     status.Type = Constants.FitDataTypes.Values.FirstOrDefault(x => x.FitName == dataType.DataTypeName) != null
                         ? Constants.FitDataTypes.Values.FirstOrDefault(x => x.FitName == dataType.DataTypeName).FitType
-                        : FitDataType.None;
+                        : FitDataType.Invalid;
                     var uploadFile = new SyncUploadFile
                     {
                         FileStatus = status, DevicePath = string.Empty, IsFromSD = false, ComputerPath = file, DataType = dataType, OldMd5 = string.Empty, UniqueId = Path.GetFileName(file),
@@ -665,7 +659,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     OnFinished(new InvalidOperationException("Unable to transfer - device is not attached."));
                     return;
                 }
-                m_syncStatus.State = CoreSyncState.InProgress;
+                m_syncStatus.State = CoreSyncState.Transferring;
                 CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
 
                 foreach (var file in Files)
@@ -673,10 +667,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     // Pending local files have no device path, and files already completed (for
                     // example failed blood pressure files) are not copied.
                     if (!string.IsNullOrEmpty(file.DevicePath) &&
-                        file.FileStatus.State != CoreSyncFileState.Completed)
+                        file.FileStatus.State != CoreSyncFileState.Finished)
                     {
                         m_currentFileStatus = file.FileStatus;
-                        m_currentFileStatus.State = CoreSyncFileState.InProgress;
+                        m_currentFileStatus.State = CoreSyncFileState.Running;
                         m_lastTransferDate = DateTime.UtcNow;
                         m_lastTransferBytes = 0;
                         m_speedBuffer.Clear();
@@ -704,8 +698,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                             // A finished copy counts as half the file's progress; the upload
                             // provides the rest.
                             m_currentFileStatus.Progress = 0.5;
-                            m_currentFileStatus.Phase = CoreSyncFilePhase.None;
-                            m_currentFileStatus.State = CoreSyncFileState.Pending;
+                            m_currentFileStatus.Phase = CoreSyncFilePhase.Upload;
+                            m_currentFileStatus.State = CoreSyncFileState.Waiting;
                             CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
                         }
                         catch (IOException e)
@@ -713,7 +707,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                             GLog.Error("Error copying file {0} from device.", file.DevicePath);
                             GLog.Error(e);
                             m_currentFileStatus.Error = new CoreException(e);
-                            m_currentFileStatus.State = CoreSyncFileState.Completed;
+                            m_currentFileStatus.State = CoreSyncFileState.Finished;
                             // Blood pressure files are handled as one set, so a copy failure in
                             // one marks every blood pressure file failed and completed.
                             if (file.FileStatus.Type == FitDataType.BloodPressure)
@@ -724,7 +718,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                                 {
                                     bpFile.FileStatus.Error = new CoreException("SyncUploadOperationException",
                                         "File set to failed due to transfer failure for other FIT_TYPE_32 file.");
-                                    bpFile.FileStatus.State = CoreSyncFileState.Completed;
+                                    bpFile.FileStatus.State = CoreSyncFileState.Finished;
                                     bpFile.FileStatus.Progress = 1.0;
                                 }
                             }
@@ -766,9 +760,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             // During the scan, enumeration progress for these storage types is reported as the
             // whole sync's total progress. Whole KB are used, so a total under 1024 bytes gives a
             // divide by zero.
-            if (m_phase == OpPhase.CheckDevice && (m_device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenMode || m_device.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageSD))
+            if (m_phase == OpPhase.CheckDevice && (m_device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb || m_device.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage))
             {
-                m_syncStatus.State = CoreSyncState.InProgress;
+                m_syncStatus.State = CoreSyncState.Transferring;
 
                 // Integer division truncates both values, e.g. 1536 of 4096 bytes gives 1 / 4 =
                 // 0.25.
@@ -814,13 +808,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
         private void CheckForMatches()
         {
-            m_syncStatus.State = CoreSyncState.Uploading;
+            m_syncStatus.State = CoreSyncState.Transferring;
 
             var typePaths = new List<string>();
 
             // Only weight files that are not completed are matched against the server by their
             // start time.
-            var filesNeedingId = this.Files.Where(x => x.FileStatus.Type == FitDataType.Weight && !(x.FileStatus.State == CoreSyncFileState.Completed));
+            var filesNeedingId = this.Files.Where(x => x.FileStatus.Type == FitDataType.Weight && !(x.FileStatus.State == CoreSyncFileState.Finished));
             // Read the start time of each file for the matches.
             foreach (var file in filesNeedingId)
             {
@@ -902,7 +896,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 var fileToBePutInCompleteState = this.Files.FirstOrDefault(x => x.StartTime == startTime);
                 // This assumes each start time returned by the server belongs to a queued file;
                 // otherwise FirstOrDefault yields null here.
-                fileToBePutInCompleteState.FileStatus.State = CoreSyncFileState.Completed;
+                fileToBePutInCompleteState.FileStatus.State = CoreSyncFileState.Finished;
             }
         }
 
@@ -921,12 +915,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         // if one BP file ends up failing, all other BP files are set to not-upload and set to fail
                         file.FileStatus.Error = new CoreException("SyncUploadOperationException", "File set to failed due to upload failure for other FIT_TYPE_32 file.");
                         file.FileStatus.Progress = 1.0;
-                        file.FileStatus.State = CoreSyncFileState.Completed;
+                        file.FileStatus.State = CoreSyncFileState.Finished;
                         CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
                         continue;
                     }
 
-                    if (file.FileStatus.State == CoreSyncFileState.Completed)
+                    if (file.FileStatus.State == CoreSyncFileState.Finished)
                     {
                         file.FileStatus.Progress = 1.0;
                         CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
@@ -944,14 +938,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         {
                             GLog.Debug("Not uploading file {0} because it has not changed.", file.DevicePath);
                             file.FileStatus.Progress = 1.0;
-                            file.FileStatus.State = CoreSyncFileState.Completed;
+                            file.FileStatus.State = CoreSyncFileState.Finished;
                             CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
                             continue;
                         }
                     }
 
                     m_currentFileStatus = file.FileStatus;
-                    m_currentFileStatus.State = CoreSyncFileState.InProgress;
+                    m_currentFileStatus.State = CoreSyncFileState.Running;
 
                     foreach (var location in file.DataType.UploadLocations)
                     {
@@ -1070,7 +1064,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     // A file is marked completed after all its locations are tried, whether it
                     // failed or not. exception keeps only the last error and is passed to
                     // OnFinished.
-                    m_currentFileStatus.State = CoreSyncFileState.Completed;
+                    m_currentFileStatus.State = CoreSyncFileState.Finished;
                     m_currentFileStatus.SpeedKBPS = 0;
                     m_currentFileStatus.Progress = 1.0;
                     CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
@@ -1090,7 +1084,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         }
 
         /// <summary>
-        /// Mass-storage, non-mobile devices get a copy of the file in the archive, and a name with
+        /// Mass-storage devices get a copy of the file in the archive, and a name with
         /// no extension is given ".fit". Only weight and blood pressure files without an error are
         /// deleted and recorded, so other types are never added to UploadRecords.
         /// </summary>
@@ -1098,9 +1092,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         {
             var mountPoint = m_device.MountPoint;
             var isMassStorage = mountPoint != null &&
-                            (mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageANT ||
-                             mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorageSD);
-            if (isMassStorage && this.Device.MarketSegment != CoreMarketSegment.MobileApp)
+                            (mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS ||
+                             mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage);
+            if (isMassStorage)
             {
                 var gcDir = GPath.SafeCombine(GPath.ProgramDataPath, "DorlerenConnect", this.Device.UnitId.ToString(CultureInfo.InvariantCulture));
                 if (Directory.Exists(gcDir))
@@ -1162,13 +1156,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         {
             switch (type)
             {
-                case FitDataType.DeviceInformation:
-                case FitDataType.File:
+                case FitDataType.Device:
                 case FitDataType.Monitoring:
-                case FitDataType.Diagnostics:
-                case FitDataType.Activity:
-                case FitDataType.GoalSetting:
-                case FitDataType.ThresholdZones:
+                case FitDataType.Debug:
+                case FitDataType.ActivitySummary:
+                case FitDataType.Goals:
+                case FitDataType.Sports:
                 case FitDataType.UserProfile:
                     return true;
                 default:

@@ -62,8 +62,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         // With no mount point, only the device lock is taken.
                         if (this.Device.MountPoint != null)
                         {
-                            if (this.Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.SharedMemory || 
-                                this.Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.ANT)
+                            if (this.Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt || 
+                                this.Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                             {
                                 stringList.Add(CoreSyncManager.ResourceLock_ANT);
                             }
@@ -152,7 +152,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 this.Device = CoreDeviceManager.Instance.UpdateDevice(this.Device.UnitId);
 
                 if (baseXML != this.Device.DorlerenDeviceXmlText)
-                    m_behavior = Dorleren.Cartography.MapUpdate.CoreLibrary.CacheBehavior.ForceCheckForUpdatedMap;
+                    m_behavior = Dorleren.Cartography.MapUpdate.CoreLibrary.CacheBehavior.ServerOnly;
 
             }
             catch (Exception ex)
@@ -172,7 +172,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             {
                 // m_behavior keeps its default unless UpdateDevice saw the description text
                 // change.
-                if (m_behavior == CacheBehavior.ForceCheckForUpdatedMap)
+                if (m_behavior == CacheBehavior.ServerOnly)
                 {
                     GLog.Debug("UpdateAntOperation detected a DorlerenDevice.xml modification for device {0}. Checking server for new software.",
                         Device.UnitId);
