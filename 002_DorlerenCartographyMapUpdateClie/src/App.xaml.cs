@@ -2,8 +2,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
 {
     using GalaSoft.MvvmLight.Ioc;
     using GalaSoft.MvvmLight.Threading;
+    // Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+    using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
     using Migration;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using System.IO;
     using System.Diagnostics;
     using System.Text.RegularExpressions;
@@ -43,7 +45,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
         private static Mutex m_expressMutex = null;
         private static Mutex m_fleetMutex = null;
 
-        private readonly SplashScreen m_splashScreen = new SplashScreen("Resources\\Graphics\\splash_screen.png");
+        private readonly SplashScreen m_splashScreen = new SplashScreen("Resources/Graphics/splash_screen.png");
 
         private static bool s_isHandlingUncaughtException = false;
 
@@ -157,7 +159,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
                 GLog.Warning(e);
             }
 
-            this.LogLaunchEvent(CoreLaunchMethod.Express);
+            this.LogLaunchEvent(CoreLaunchMethod.FromExecutable);
 
             // Close any running Express Fit because we don't support running it at the same time and it's possible we're doing an upgrade scenario
             foreach (var process in Process.GetProcessesByName("ExpressFit").ToList())
@@ -221,7 +223,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             // cause's. For example, an IOException wrapped in a TargetInvocationException is
             // reported as "IOException".
             CoreEventReporter.LogErrorEvent(error.GetType().Name, error);
-            AnalyticsManager.LogExitEvent(CoreExitReason.UnhandledException);
+            AnalyticsManager.LogExitEvent(CoreExitReason.ApplicationCrash);
 
             var caption = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(renu.Properties.Resources.Error);
             MessageBox.Show(renu.Properties.Resources.UnexpectedError, caption, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -262,7 +264,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             // The exit event is logged only when the runtime is about to terminate the process.
             if (e.IsTerminating)
             {
-                AnalyticsManager.LogExitEvent(CoreExitReason.UnhandledException);
+                AnalyticsManager.LogExitEvent(CoreExitReason.ApplicationCrash);
             }
 
             var caption = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(renu.Properties.Resources.Error);
@@ -320,8 +322,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
                     var hideBalloonMessage = new CoreTrayEnableBalloonMessage(true);
                     CoreService.Instance.BroadcastMessage(hideBalloonMessage);
 
-                    // Switch back to full tracking when the application closes
-                    CoreService.Instance.SetDownloadMode(CoreDownloadMode.Full);
+                    // Switch back to background downloads when the application closes
+                    CoreService.Instance.SetDownloadMode(CoreDownloadMode.Background);
                 }
                 catch (Exception ex)
                 {

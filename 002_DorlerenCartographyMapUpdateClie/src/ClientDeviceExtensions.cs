@@ -99,7 +99,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             foreach (DeviceDataType member in temp)
             {
                 // Get file for outgoing messages
-                if (member.TransferDirection == TransferDirectionType.Outgoing || member.TransferDirection == TransferDirectionType.Both)
+                if (member.TransferDirection == TransferDirectionType.OutputFromUnit || member.TransferDirection == TransferDirectionType.InputOutput)
                 {
                     // Path.ChangeExtension inserts the dot itself and replaces any extension
                     // already on the file base, e.g. "apps" with "bin" gives "apps.bin".

@@ -330,7 +330,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             }
             // Logged before Close so the exit reason is recorded even if closing is then cancelled
             // by the running-queue prompt.
-            AnalyticsManager.LogExitEvent(CoreExitReason.UserClosed);
+            AnalyticsManager.LogExitEvent(CoreExitReason.UserExit);
 
             Close();
         }
@@ -355,7 +355,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
 
                 var alertModalService = new ModalService(ui_mainGrid);
                 var alertModalView = new MessageBoxView(MessageBoxView.Buttons.QuitContinue , alertTitle, alertMessage, alertModalService);
-                alertModalService.NavigateTo(alertModalView, (quit) =>
+                alertModalService.NavigateTo<bool>(alertModalView, (quit) =>
                 {
                     // Continue keeps m_cancelClose true, so the next close attempt prompts again.
                     m_cancelClose = !quit;
@@ -447,7 +447,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             {
                 // Only logs the exit reason; the message is not marked handled, so normal shutdown
                 // continues.
-                AnalyticsManager.LogExitEvent(CoreExitReason.SystemRestart);
+                AnalyticsManager.LogExitEvent(CoreExitReason.SystemShutdown);
             }
             // This is User action to Maximize
             else if (msg == WM_MAXIMIZE)

@@ -224,9 +224,9 @@ public static class FileManager
     {
         if (File.Exists(file))
         {
-            // The version is compared as a string, not a number. Without the force flag, such
-            // systems compare size only.
-            if (!isForceMd5 && Utilities.GetOSVersion().CompareTo("600") < 0)
+            // The packed version (major*100+minor) is compared as a number: without the force
+            // flag, systems older than 6.0 compare size only.
+            if (!isForceMd5 && int.Parse(Utilities.GetOSVersion().Split(' ')[0]) < 600)
             {
                 FileInfo fileInfo = new FileInfo(file);
                 // The expected size is in kilobytes, rounded up. For example, 1024 bytes gives 1,

@@ -1,4 +1,3 @@
-using Dorleren.Cartography.MapUpdate.Client.Core.Utilities;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 
 namespace Dorleren.Cartography.MapUpdate.Client.renu.Classes

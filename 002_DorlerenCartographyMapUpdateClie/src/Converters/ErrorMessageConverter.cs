@@ -29,28 +29,28 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             var code = (DeviceOpErrorCode)values[0];
             // The category bits alone pick the lookup method, and each lookup then compares the
             // full unmasked code.
-            var codeType = code & DeviceOpErrorCode.TypeMask;
+            var codeType = code & DeviceOpErrorCode.CategoryMask;
 
             switch (codeType)
             {
                 // special value used to clear error object
-                case DeviceOpErrorCode.Success:
+                case DeviceOpErrorCode.None:
                     // An empty string clears the shown error rather than falling back to the
                     // unknown message.
                     return string.Empty;
-                case DeviceOpErrorCode.OperationMtpError:
+                case DeviceOpErrorCode.WriteError:
                     return GetOperationMtpErrorName(code);
-                case DeviceOpErrorCode.OperationOperatorError:
+                case DeviceOpErrorCode.ReadError:
                     return GetOperationOperatorErrorName(code);
-                case DeviceOpErrorCode.OperationMapError:
+                case DeviceOpErrorCode.MapError:
                     return GetMapInstallErrorName(code);
-                case DeviceOpErrorCode.OperationDownloadError:
+                case DeviceOpErrorCode.DownloadError:
                     // Index 1 is read only on this path, so this branch needs at least two bound
                     // values in the array.
                     return GetDownloadErrorName(code, values[1]);
-                case DeviceOpErrorCode.OperationCoreServiceError:
+                case DeviceOpErrorCode.CoreServiceError:
                     return GetOperationCoreServiceErrorName(code);
-                case DeviceOpErrorCode.OperationSyncError:
+                case DeviceOpErrorCode.SyncError:
                     return GetOperationSyncErrorName(code);
                 default:
                     // A category with no branch here shows the generic unknown message.
@@ -72,9 +72,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
         {
             switch (errorCode)
             {
-                case DeviceOpErrorCode.RestoreFirmwareNotFound:
+                case DeviceOpErrorCode.ReadErrorRestoreFirmwareNotFound:
                     return GlobalResources.ErrorTransferRestoreFirmwareNotFound;
-                case DeviceOpErrorCode.RestoreDeviceDisconnected:
+                case DeviceOpErrorCode.ReadErrorNoAccess:
                     return GlobalResources.ErrorTransferDeviceDisconnected;
                 default:
                     return GlobalResources.ErrorTransferUnknown;
@@ -85,13 +85,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
         {
             switch (errorCode)
             {
-                case DeviceOpErrorCode.MtpContentAreaFull:
+                case DeviceOpErrorCode.WriteErrorDeviceFull:
                     return GlobalResources.ErrorTransferDeviceFull;
-                case DeviceOpErrorCode.ComputerDiskFull:
+                case DeviceOpErrorCode.WriteErrorPcFull:
                     return GlobalResources.ErrorTransferPcFull;
-                case DeviceOpErrorCode.MtpDeviceDisconnected:
+                case DeviceOpErrorCode.WriteErrorNoAccess:
                     return GlobalResources.ErrorTransferDeviceDisconnected;
-                case DeviceOpErrorCode.MtpWriteFailed:
+                case DeviceOpErrorCode.WriteErrorBlocked:
                     return GlobalResources.ErrorTransferWriteBlock;
                 default:
                     return GlobalResources.ErrorTransferUnknown;
@@ -102,13 +102,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
         {
             switch (errorCode)
             {
-                case DeviceOpErrorCode.SyncDownloadFailed:
+                case DeviceOpErrorCode.SyncErrorNetwork:
                     return GlobalResources.ErrorDownloadGeneric;
-                case DeviceOpErrorCode.SyncAntDisconnected:
+                case DeviceOpErrorCode.SyncErrorNoAntDevice:
                     return GlobalResources.SyncErrorAntDeviceNotFound;
-                case DeviceOpErrorCode.SyncNoAntStickFound:
+                case DeviceOpErrorCode.SyncErrorNoAntStick:
                     return GlobalResources.SyncErrorNoAntStick;
-                case DeviceOpErrorCode.SyncPartialDownloadFailure:
+                case DeviceOpErrorCode.SyncErrorPartial:
                     return GlobalResources.ErrorSyncingPartial;
                 default:
                     return GlobalResources.SyncError;
@@ -119,7 +119,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
         {
             switch (errorCode)
             {
-                case DeviceOpErrorCode.CoreServiceOperationFailed:
+                case DeviceOpErrorCode.CoreServiceErrorStartUpdateFailed:
                     return GlobalResources.ErrorCoreServiceStartUpdateFailed;
                 default:
                     return GlobalResources.ErrorCoreServiceUnknown;
@@ -130,17 +130,17 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
         {
             switch (errorCode)
             {
-                case DeviceOpErrorCode.MapComputerMultipleImages:
+                case DeviceOpErrorCode.MapErrorConfigurationFailed:
                     return GlobalResources.ErrorMapMultipleImages;
-                case DeviceOpErrorCode.MapComputerBuildFailed:
-                // A cancelled build is shown with the same message as a failed build.
-                case DeviceOpErrorCode.MapComputerBuildCancelled:
+                case DeviceOpErrorCode.MapErrorBuildFailed:
+                // A build that fails verification is shown with the same message as a failed build.
+                case DeviceOpErrorCode.MapErrorBuildVerifyFailed:
                     return GlobalResources.ErrorMapBuildFailed;
-                case DeviceOpErrorCode.MapComputerActivationFailed:
+                case DeviceOpErrorCode.MapErrorActivationFailed:
                     return GlobalResources.ErrorMapActivationFailed;
-                case DeviceOpErrorCode.MapComputerElevateInstallFailed:
+                case DeviceOpErrorCode.MapErrorComputerInstallElevateFailed:
                     return GlobalResources.ErrorMapComputerInstallElevateFailed;
-                case DeviceOpErrorCode.MapComputerInstallFailed:
+                case DeviceOpErrorCode.MapErrorComputerInstallMsiFailed:
                     return GlobalResources.ErrorMapComputerInstallMsiFailed;
                 default:
                     return GlobalResources.ErrorMapUnknown;
@@ -154,16 +154,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
         {
             switch (errorCode)
             {
-                case DeviceOpErrorCode.DownloadErrorAuthentication:
+                case DeviceOpErrorCode.DownloadErrorHttp417:
                     return GlobalResources.ErrorDownload417;
-                case DeviceOpErrorCode.DownloadErrorForbidden:
+                case DeviceOpErrorCode.DownloadErrorHttp403:
                     return GlobalResources.ErrorDownload403;
-                case DeviceOpErrorCode.DownloadErrorUnknown:
-                case DeviceOpErrorCode.DownloadErrorSize:
-                case DeviceOpErrorCode.DownloadErrorNetwork:
-                case DeviceOpErrorCode.DownloadErrorTimeout:
+                case DeviceOpErrorCode.DownloadErrorConnectionLost:
+                case DeviceOpErrorCode.DownloadErrorVerificationFailed:
+                case DeviceOpErrorCode.DownloadErrorHttp404:
+                case DeviceOpErrorCode.DownloadErrorHttp500:
                     return GlobalResources.ErrorDownloadGeneric;
-                case DeviceOpErrorCode.DownloadErrorNetworkSpecified:
+                case DeviceOpErrorCode.DownloadErrorCustomServerError:
                     // A null body gives an empty message, which looks the same as a cleared error.
                     return (messageBody ?? string.Empty).ToString();
                 default:

@@ -29,9 +29,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
                     return GlobalResources.GarageAll;
                 case CoreGarageContentType.Vehicle:
                     return GlobalResources.GarageVehicles;
-                case CoreGarageContentType.Voice:
+                case CoreGarageContentType.Voices:
                     return GlobalResources.GarageVoices;
-                case CoreGarageContentType.Map:
+                case CoreGarageContentType.Collection:
                     // The map type is shown with the bundles caption.
                     return GlobalResources.GarageBundles;
                 default:

@@ -26,9 +26,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             var val = (GlobalMessageType)value;
             switch (val)
             {
-                case GlobalMessageType.AnnouncementError:
+                case GlobalMessageType.ErrorMessage:
                     return new SolidColorBrush(Color.FromRgb(255, 237, 188));
-                case GlobalMessageType.AnnouncementAlert:
+                case GlobalMessageType.PriorityMessage:
                     return new SolidColorBrush(Color.FromRgb(255, 255, 203));
                 default:
                     return new SolidColorBrush(Color.FromRgb(198, 231, 188));

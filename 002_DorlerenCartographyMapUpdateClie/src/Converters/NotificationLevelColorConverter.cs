@@ -26,10 +26,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             var val = (CoreNotificationLevel)value;
             switch (val)
             {
-                case CoreNotificationLevel.FutureMajor:
+                case CoreNotificationLevel.Important:
                     return new SolidColorBrush(Color.FromRgb(227, 112, 26));
-                case CoreNotificationLevel.FutureMinor:
-                case CoreNotificationLevel.Current:
+                case CoreNotificationLevel.Info:
+                case CoreNotificationLevel.Unspecified:
                     return Brushes.Black;
                 default:
                     // Any level not named above, including new values, is drawn dark red.

@@ -29,7 +29,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             // passes the check above but disables the button.
             var hasSelection = (values[2] != null);
 
-            return deviceSelected && queueState != QueueStatus.UpdatesInProgress && hasSelection;
+            return deviceSelected && queueState != QueueStatus.Running && hasSelection;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

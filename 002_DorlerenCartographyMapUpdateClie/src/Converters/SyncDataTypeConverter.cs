@@ -26,69 +26,69 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             // anywhere; an enum value missing here silently shows the generic name.
             switch (type)
             {
-                case FitDataType.FIT_TYPE_4:
+                case FitDataType.Activities:
                     return Resources.Activities;
-                case FitDataType.FIT_TYPE_20:
+                case FitDataType.ActivitySummary:
                     return Resources.ActivitySummary;
-                case FitDataType.FIT_TYPE_14:
+                case FitDataType.BloodPressure:
                     return Resources.BloodPressure;
-                case FitDataType.FIT_TYPE_16:
+                case FitDataType.BroadcastDefinitions:
                     return Resources.BroadcastDefinitions;
-                case FitDataType.FIT_TYPE_6:
+                case FitDataType.Courses:
                     return Resources.Courses;
-                case FitDataType.FIT_TYPE_30:
+                case FitDataType.DailyAlert:
                     return Resources.DailyAlert;
-                case FitDataType.FIT_TYPE_13:
+                case FitDataType.Debug:
                     return Resources.Debug;
                 // This type and the settings type below use texts shared with other screens rather
                 // than sync-specific ones.
-                case FitDataType.FIT_TYPE_1:
+                case FitDataType.Device:
                     return Resources.NavigationTextDevice;
-                case FitDataType.FIT_TYPE_32:
+                case FitDataType.FitFileMonitoringB:
                     return Resources.FitFileMonitoringB;
-                case FitDataType.FIT_TYPE_21:
+                case FitDataType.Glucose:
                     return Resources.Glucose;
-                case FitDataType.FIT_TYPE_11:
+                case FitDataType.Goals:
                     return Resources.Goals;
-                case FitDataType.FIT_TYPE_8:
+                case FitDataType.Locations:
                     return Resources.Locations;
-                case FitDataType.FIT_TYPE_12:
+                case FitDataType.Map:
                     return Resources.Map;
-                case FitDataType.FIT_TYPE_15:
+                case FitDataType.Monitoring:
                     return Resources.Monitoring;
-                case FitDataType.FIT_TYPE_28:
+                case FitDataType.MonitoringDaily:
                     return Resources.MonitoringDaily;
-                case FitDataType.FIT_TYPE_29:
+                case FitDataType.PersonalRecords:
                     return Resources.PersonalRecords;
-                case FitDataType.FIT_TYPE_31:
+                case FitDataType.RawData:
                     return Resources.RawData;
-                case FitDataType.FIT_TYPE_7:
+                case FitDataType.Schedules:
                     return Resources.Schedules;
-                case FitDataType.FIT_TYPE_2:
+                case FitDataType.Settings:
                     return Resources.AppManagementTextSettings;
-                case FitDataType.FIT_TYPE_3:
+                case FitDataType.Sports:
                     return Resources.Sports;
-                case FitDataType.FIT_TYPE_10:
+                case FitDataType.Totals:
                     return Resources.Totals;
-                case FitDataType.FIT_TYPE_23:
+                case FitDataType.TrackingEvents:
                     return Resources.TrackingEvents;
-                case FitDataType.FIT_TYPE_22:
+                case FitDataType.TrackingRecords:
                     return Resources.TrackingRecords;
-                case FitDataType.FIT_TYPE_18:
+                case FitDataType.UIActiveQuestion:
                     return Resources.UIActiveQuestion;
-                case FitDataType.FIT_TYPE_17:
+                case FitDataType.UIQuestionLibrary:
                     return Resources.UIQuestionLibrary;
-                case FitDataType.FIT_TYPE_19:
+                case FitDataType.UIResponse:
                     return Resources.UIResponse;
-                case FitDataType.FIT_TYPE_240:
+                case FitDataType.UserProfile:
                     return Resources.UserProfile;
-                case FitDataType.FIT_TYPE_25:
+                case FitDataType.Vector:
                     return Resources.Vector;
-                case FitDataType.FIT_TYPE_9:
+                case FitDataType.Weight:
                     return Resources.WellnessWeight;
-                case FitDataType.FIT_TYPE_5:
+                case FitDataType.Workouts:
                     return Resources.Workouts;
-                case FitDataType.FIT_TYPE_241:
+                case FitDataType.IQApps:
                     return Resources.Apps;
                 default:
                     return Resources.FitFile;    

@@ -40,7 +40,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
                         default:
                             return Resources.SyncWaitingTransfer;
                     }
-                case CoreSyncFileState.Busy:
+                case CoreSyncFileState.Running:
                     switch (status.Phase)
                     {
                         case CoreSyncFilePhase.Download:
@@ -50,8 +50,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
                         default:
                             return Resources.SyncActionTransferring;
                     }
-                // Done and any unlisted state both show as done.
-                case CoreSyncFileState.Done:
+                // Finished and any unlisted state both show as done.
+                case CoreSyncFileState.Finished:
                 default:
                     return Resources.Done;
             }

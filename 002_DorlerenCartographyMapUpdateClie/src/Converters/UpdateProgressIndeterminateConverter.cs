@@ -29,8 +29,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
 
             // never show indeterninate progress if user interaction isn't ready
             // or the operation is done
-            if (barrier.HasFlag(OperationBarrier.UserInteractionNotReady) ||
-                operationPhase == OperationPhase.Done)
+            if (barrier.HasFlag(OperationBarrier.WaitingForUserInput) ||
+                operationPhase == OperationPhase.Succeeded)
             {
                 // These two checks run before the barrier checks, so a done operation stays false
                 // even when a blocking barrier flag is also set.
@@ -38,10 +38,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             }
 
             // never show linear progress in these cases, there is no linear progress yet
-            if (barrier.HasFlag(OperationBarrier.ServiceUnavailable) ||
-                barrier.HasFlag(OperationBarrier.UserCancelled) ||
-                barrier.HasFlag(OperationBarrier.LowBattery) ||
-                barrier.HasFlag(OperationBarrier.NetworkUnavailable))
+            if (barrier.HasFlag(OperationBarrier.WaitingForDeviceLock) ||
+                barrier.HasFlag(OperationBarrier.WaitingForUserRestart) ||
+                barrier.HasFlag(OperationBarrier.WaitingForDevice) ||
+                barrier.HasFlag(OperationBarrier.WaitingForBuild))
             {
                 // Any one of these flags is enough, whatever the phase.
                 return true;
@@ -51,12 +51,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             // order here is likely the chronological order of actual operations
             switch (operationPhase)
             {
-                case OperationPhase.WaitCheckForUpdates: // scanning transfer state
-                case OperationPhase.CheckForUpdates: // scanning for updates
-                case OperationPhase.Unknown: // operation hasn't started yet or phase hasn't been identified yet
-                case OperationPhase.AnnounceMapDownload: // we are telling dorleren servers a map is coming
-                case OperationPhase.PartialUpdateUserApproval: // waiting for user to approve a partial map update
-                case OperationPhase.WaitPartialUpdateUserApproval: // waiting for user input in desktop UI
+                case OperationPhase.NotStarted: // operation hasn't started yet or phase hasn't been identified yet
+                case OperationPhase.Activating: // we are telling dorleren servers a map is coming
                     return true;
                 default:
                     // Every phase not listed above, including those added later, falls back to the

@@ -8,7 +8,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 	using System.Linq;
 	using System.Xml.Linq;
 	using Dorleren.Cartography.MapUpdate.Client.Core;
-	using Dorleren.Cartography.MapUpdate.Client.Core.Common;
 	using Dorleren.Cartography.MapUpdate.CoreLibrary;
 	using Dorleren.Cartography.MapUpdate.CoreLibrary.OAuth;
 	using Dorleren.Cartography.MapUpdate.CoreLibrary.Sync;
@@ -34,11 +33,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 
 			GLog.Info("Migrating devices from lifetime uninstall.");
 			var nameMap = new Dictionary<string, string>();
-			if (File.Exists(Constants.LifetimeFriendlyNameFile))
+			if (File.Exists(Express::Constants.LifetimeFriendlyNameFile))
 			{
 				try
 				{
-					var lines = File.ReadAllLines(Constants.LifetimeFriendlyNameFile);
+					var lines = File.ReadAllLines(Express::Constants.LifetimeFriendlyNameFile);
 					foreach (var line in lines)
 					{
 						// Each line must split into exactly two comma parts, e.g. "1234,My Device"
@@ -59,16 +58,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 				}
 				catch (IOException ex)
 				{
-					GLog.Warning("Unable to parse friendly names from lifetime config file: {0}", Constants.LifetimeFriendlyNameFile);
+					GLog.Warning("Unable to parse friendly names from lifetime config file: {0}", Express::Constants.LifetimeFriendlyNameFile);
 					GLog.Warning(ex);
 				}
 			}
 			else
 			{
-				GLog.Warning("Lifetime friendly name file does not exist: {0}. Skipping.", Constants.LifetimeFriendlyNameFile);
+				GLog.Warning("Lifetime friendly name file does not exist: {0}. Skipping.", Express::Constants.LifetimeFriendlyNameFile);
 			}
 
-			var deviceDirectories = Directory.GetDirectories(Constants.LifetimeConfigPath);
+			var deviceDirectories = Directory.GetDirectories(Express::Constants.LifetimeConfigPath);
 			foreach (var deviceDirectory in deviceDirectories)
 			{
 				var configFile = Path.Combine(deviceDirectory, "Dorleren\\garmindevice.xml");
@@ -97,11 +96,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 			{
 				// The delete runs even when some devices failed above; those failures are only
 				// logged.
-				Directory.Delete(Constants.LifetimeConfigPath, true);
+				Directory.Delete(Express::Constants.LifetimeConfigPath, true);
 			}
 			catch (IOException ex)
 			{
-				GLog.Warning("Unable to delete lifetime uninstall config directory: {0}", Constants.LifetimeConfigPath);
+				GLog.Warning("Unable to delete lifetime uninstall config directory: {0}", Express::Constants.LifetimeConfigPath);
 				GLog.Warning(ex);
 			}
 		}
@@ -140,9 +139,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 				var friendlyName = deviceElement.ParseElementAnyNS<string>("FriendlyName");
 				var regEmail = deviceElement.ParseElementAnyNS<string>("RegistrationEmail");
 				var mktgInfo = deviceElement.ParseElementAnyNS<bool>("MarketingInfoAccepted");
-				// Only an empty email with marketing not accepted gives SkippedProduct; an email
-				// or accepted marketing info gives Done.
-				var regState = string.IsNullOrEmpty(regEmail) && !mktgInfo ? CoreDeviceRegistrationState.SkippedProduct : CoreDeviceRegistrationState.Done;
+				// Only an empty email with marketing not accepted gives Postponed; an email
+				// or accepted marketing info gives Registered.
+				var regState = string.IsNullOrEmpty(regEmail) && !mktgInfo ? CoreDeviceRegistrationState.Postponed : CoreDeviceRegistrationState.Registered;
 
 				try
 				{
@@ -169,13 +168,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 
 		public static void MigrateAntAgentExpressFitDevices()
 		{
-			var expressFitUsbDevicesPath = Constants.ExpressFitDeviceDirectory;
+			var expressFitUsbDevicesPath = Express::Constants.ExpressFitDeviceDirectory;
 			if (Directory.Exists(expressFitUsbDevicesPath))
 			{
 				MigrateExpressFitUsbDevices(expressFitUsbDevicesPath);
 			}
 
-			var antAgentDevicesPath = Constants.AntAgentDeviceDirectory;
+			var antAgentDevicesPath = Express::Constants.AntAgentDeviceDirectory;
 			if (Directory.Exists(antAgentDevicesPath))
 			{
 				MigrateExpressFitAntDevices(antAgentDevicesPath);
@@ -305,10 +304,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 				string capabilitiesPath = null;
 				DeviceMountPoint.StorageType storageType;
 				// A FIT data type is checked first, so a device with both sections is migrated as
-				// ConnectIQ.
+				// AntFS.
 				if (supportsFit)
 				{
-					storageType = DeviceMountPoint.StorageType.ConnectIQ;
+					storageType = DeviceMountPoint.StorageType.AntFS;
 					capabilitiesPath = GPath.SafeCombine(deviceDirectory.FullName, "DeviceCapabilities.FIT");
 					if (!File.Exists(capabilitiesPath))
 					{
@@ -318,7 +317,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 				}
 				else if (HasDorlerenModeSection(document))
 				{
-					storageType = DeviceMountPoint.StorageType.ModeSwitching;
+					storageType = DeviceMountPoint.StorageType.DorlerenModeAnt;
 					// Mode-switching devices send their device xml itself as the capabilities
 					// data.
 					capabilitiesPath = deviceXmlPath;

@@ -165,13 +165,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Models
                 string path;
                 switch (ApplicationType)
                 {
-                    case AppType.WIDGET:
+                    case AppType.Widget:
                         path = string.Format(Constants.DefaultWidgetsImage, GetType().Assembly.GetName().Name);
                         break;
-                    case AppType.DATAFIELD :
+                    case AppType.DataField :
                         path = string.Format(Constants.DefaultDataFieldsImage, GetType().Assembly.GetName().Name);
                         break;
-                    case AppType.WATCHFACE :
+                    case AppType.WatchFace :
                         path = string.Format(Constants.DefaultWatchFacesImage, GetType().Assembly.GetName().Name);
                         break;
                     // Any type not listed above gets the generic apps image.

@@ -142,8 +142,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Models
 
             // When the DTO lists several audio or image previews, only the first of each type is
             // used.
-            var previewAudio = dto.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.GarageAudio);
-            var previewImage = dto.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.GaragePreview);
+            var previewAudio = dto.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.PreviewAudio);
+            var previewImage = dto.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.PreviewImage);
             // A missing preview, or one with a null or empty path, gives an empty string rather
             // than null, so bindings always receive a string.
             PreviewAudioUrl = (null == previewAudio || string.IsNullOrEmpty(previewAudio.RemoteFullPath)) ? string.Empty : previewAudio.RemoteFullPath;

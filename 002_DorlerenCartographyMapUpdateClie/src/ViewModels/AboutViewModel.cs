@@ -112,7 +112,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 try
                 {
                     m_appUpdate = CoreService.Instance.GetApplicationUpdate(GEnvironment.GetApplicationVersion(),
-                        "express-windows", CacheBehavior.BypassCache);
+                        "express-windows", CacheBehavior.ServerOnly);
                     if (m_appUpdate == null)
                     {
                         return Resources.ApplicationUpToDate;
@@ -120,7 +120,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
                     var updateOptions = new CoreUpdateOptionsDto
                     {
-                        Priority = CoreUpdatePriority.Immediately
+                        Priority = CoreUpdatePriority.Required
                     };
                     CoreService.Instance.StartUpdate(m_appUpdate.Key, updateOptions);
                     // Handlers are added on each check that finds an update and are never removed,
@@ -207,12 +207,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 return;
             }
-            if (status.Stage == CoreUpdateStage.Success)
+            if (status.Stage == CoreUpdateStage.Complete)
             {
                 PercentComplete = 100;
                 IsDownloadDone = true;
             }
-            else if (status.Stage == CoreUpdateStage.Failure)
+            else if (status.Stage == CoreUpdateStage.Failed)
             {
                 GLog.Warning("Required update failed to download.");
             }
@@ -227,7 +227,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
             // Progress is only taken from running downloads; other states leave the last
             // percentage in place.
-            if (status.State != CoreDownloadState.Running)
+            if (status.State != CoreDownloadState.Downloading)
             {
                 return;
             }

@@ -42,7 +42,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 // For computer-only installs the bundle name is shown in place of the region, when
                 // one exists.
-                if (SelectedInstallLocations.Locations == CoreInstallLocations.ComputerOnly && !String.IsNullOrEmpty(m_bundleName))
+                if (SelectedInstallLocations.Locations == CoreInstallLocations.Computer && !String.IsNullOrEmpty(m_bundleName))
                 {
                     return m_bundleName;
                 }
@@ -71,12 +71,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         /// </summary>
         public bool ComputerInstallSelected 
         {
-            get { return SelectedInstallLocations.Locations.HasFlag(CoreInstallLocations.ComputerOnly); }
+            get { return SelectedInstallLocations.Locations.HasFlag(CoreInstallLocations.Computer); }
         }
 
         public bool DeviceInstallSelected 
         {
-            get { return SelectedInstallLocations.Locations.HasFlag(CoreInstallLocations.DeviceOnly); }
+            get { return SelectedInstallLocations.Locations.HasFlag(CoreInstallLocations.Unit); }
         }
 
         public IEnumerable<InstallLocationsItem> InstallLocations
@@ -142,17 +142,17 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             var installLocations = new List<InstallLocationsItem>();
             // Options are added in the order device, both, computer, and the first one added
             // becomes the default selection.
-            if (map.SupportedInstallLocations.HasFlag(CoreInstallLocations.DeviceOnly))
+            if (map.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit))
             {
-                installLocations.Add(new InstallLocationsItem { Locations = CoreInstallLocations.DeviceOnly , DisplayName = Resources.DeviceOnly});
+                installLocations.Add(new InstallLocationsItem { Locations = CoreInstallLocations.Unit , DisplayName = Resources.DeviceOnly});
             }
-            if (map.SupportedInstallLocations.HasFlag(CoreInstallLocations.Both))
+            if (map.SupportedInstallLocations.HasFlag(CoreInstallLocations.UnitAndComputer))
             {
-                installLocations.Add(new InstallLocationsItem { Locations = CoreInstallLocations.Both , DisplayName = Resources.DeviceAndComputer});
+                installLocations.Add(new InstallLocationsItem { Locations = CoreInstallLocations.UnitAndComputer , DisplayName = Resources.DeviceAndComputer});
             }
-            if (map.SupportedInstallLocations.HasFlag(CoreInstallLocations.ComputerOnly))
+            if (map.SupportedInstallLocations.HasFlag(CoreInstallLocations.Computer))
             {
-                installLocations.Add(new InstallLocationsItem { Locations = CoreInstallLocations.ComputerOnly , DisplayName = Resources.ComputerOnly});
+                installLocations.Add(new InstallLocationsItem { Locations = CoreInstallLocations.Computer , DisplayName = Resources.ComputerOnly});
             }
 
             InstallLocations = installLocations;

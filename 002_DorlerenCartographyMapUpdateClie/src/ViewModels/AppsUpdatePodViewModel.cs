@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
-using Dorleren.Cartography.MapUpdate.Client.Core.Launch;
 using Dorleren.Cartography.MapUpdate.Client.Core.Models;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
@@ -92,7 +91,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             get
             {
-                return OperationPhase.None;
+                return OperationPhase.NotStarted;
             }
         }
 
@@ -186,7 +185,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                         // trip per available app update.
                         if (!IsAppUpdateOnDevice(appUpdate, device))
                         {
-                            UpdateModel update = new UpdateModel(appUpdate, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Internal, null);
+                            UpdateModel update = new UpdateModel(appUpdate, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Unit, null);
                             updateModels.Add(update);
                         }
                     }

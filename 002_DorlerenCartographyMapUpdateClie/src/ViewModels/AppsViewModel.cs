@@ -34,6 +34,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Threading;
+    // Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+    using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
 
     #endregion
 
@@ -160,7 +162,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                         DownloadedText = Properties.Resources.DownloadedWatchFaces;
                         InstalledText = Properties.Resources.InstalledWatchFaces;
                         break;
-                    case AppType.App:
+                    case AppType.WatchApp:
                         AppManageTitle = Properties.Resources.Applications;
                         AppManageTitleLower = Properties.Resources.ApplicationsLower;
                         DownloadedText = Properties.Resources.DownloadedApps;
@@ -409,7 +411,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // collection.
                 lock (m_installedAppsLock)
                 {
-                    if (AppContentType == AppType.App)
+                    if (AppContentType == AppType.WatchApp)
                     {
                         if (InstalledApps != null)
                         {
@@ -650,11 +652,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 var numberOfWatchFaces = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.WatchFace);
                 var numberOfDataFields = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.DataField);
                 var numberOfWidgets = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.Widget);
-                var numberOfApps = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.App);
+                var numberOfApps = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.WatchApp);
 
                 switch (AppContentType)
                 {
-                    case AppType.App:
+                    case AppType.WatchApp:
                         // Example: 3 watch faces, 1 data field and 2 widgets in store apps, plus 4
                         // non-preloaded entries in InstalledApps, give 3 + 1 + 2 + 4 = 10 slots
                         // while managing apps.
@@ -759,7 +761,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (m_currentDevice.IsConnected == false)
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() => m_modalService.NavigateTo(new DeviceConnRequiredViewModel(m_modalService, m_deviceRepo)));
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
             }
         }
 
@@ -772,13 +774,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 IsApplyingChanges = false;
 
                 DispatcherHelper.CheckBeginInvokeOnUI(() => m_modalService.NavigateTo(new DeviceConnRequiredViewModel(m_modalService, m_deviceRepo)));
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
             }
         }
 
         private void CurrentDeviceSwitched(object sender, KnownDeviceEventArgs e)
         {
-            ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+            ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
         }
 
         #endregion
@@ -795,12 +797,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_currentDevice = m_deviceRepo.CurrentDevice;
             if (m_currentDevice == null || !m_currentDevice.IsConnected)
             {
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 return;
             }
             else if (m_currentDevice.NeedsNewOAuthData || m_currentDevice.NeedsReAuthentication)
             {
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 return;
             }
 
@@ -811,7 +813,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 m_deviceRepo.CurrentDevice.DataTypes.Contains("IQDataFields") == false &&
                 m_deviceRepo.CurrentDevice.DataTypes.Contains("IQWidgets") == false)
             {
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 return;
             }
 
@@ -848,7 +850,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             // Any state other than Inactive marks a sync as running; the flag is cleared only when
             // the sync completes.
-            if (syncStatus.State != CoreSyncState.Inactive)
+            if (syncStatus.State != CoreSyncState.Finished)
             {
                 IsSyncing = true;
             }
@@ -885,14 +887,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 GLog.Warning("Failed to retrieve installed apps space for device: {0} in Manage {1} Screen", m_currentDevice.UnitID, AppContentType.ToString());
                 GLog.Warning(e.ToString());
 
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 IsLoadingContent = false;
                 return;
             }
 
             if (appsResponse == null)
             {
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 IsLoadingContent = false;
                 return;
             }
@@ -990,7 +992,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 GLog.Warning("Failed to retrieve downloaded apps for device: {0}", unitId);
                 GLog.Warning(error);
 
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 IsLoadingContent = false;
                 return;
             }
@@ -998,7 +1000,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (m_currentDevice.IsConnected == false)
             {
                 IsLoadingContent = false;
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 return;
             }
 
@@ -1077,7 +1079,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                     case AppType.WatchFace:
                         WatchFacesSize += iqStoreApp.FileSize;
                         break;
-                    case AppType.App:
+                    case AppType.WatchApp:
                         ApplicationsSize += iqStoreApp.FileSize;
                         break;
                     case AppType.Widget:
@@ -1117,7 +1119,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 GLog.Warning("Failed to retrieve apps icons.");
                 GLog.Warning(error);
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                 IsLoadingContent = false;
                 return;
             }
@@ -1212,7 +1214,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (changes)
             {
                 var vm = new ApplyChangesViewModel(m_modalService);
-                m_modalService.NavigateTo(vm, result =>
+                m_modalService.NavigateTo<ApplyChangesOptions>(vm, result =>
                 {
                     switch (result)
                     {
@@ -1226,7 +1228,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                         case ApplyChangesOptions.DontApply:
                         {
                             // Navigate back to the main.
-                            ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                            ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
                             break;
                         }
 
@@ -1239,7 +1241,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
             else
             {
-                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
             }
         }
 
@@ -1401,7 +1403,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 {
                     var permissoinsViewModel = new PermissionsViewModel(m_modalService, appsWithPermissions);
 
-                    m_modalService.NavigateTo(permissoinsViewModel, result =>
+                    m_modalService.NavigateTo<List<AppItemModel>>(permissoinsViewModel, result =>
                         {
                             appItemRequests.AddRange(result.Select(appItemModel => new AppItemRequest() { appId = appItemModel.AppId.ToString(), internalVersionNumber = appItemModel.Version }));
 
@@ -1507,7 +1509,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
             IsApplyingChanges = false;
             this.RaisePropertyChanged(() => DissableApply);
-            ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
+            ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
         }
 
         /// <summary>
@@ -1655,7 +1657,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             GLog.Info("Going to connect IQ store website.");
 
             // Apps map to "application"; other types use their lower-case enum name.
-            var type = m_appContentType == AppType.App ? "application" : m_appContentType.ToString().ToLower();
+            var type = m_appContentType == AppType.WatchApp ? "application" : m_appContentType.ToString().ToLower();
 
             var url = string.Format(Core.Constants.ConnectIqStoreForDeviceUrl, m_currentDevice.FirmwarePartNumber, m_currentDevice.UnitID, type);
             try

@@ -489,7 +489,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         public void ResetPath()
         {
             // Unlike Browse, any failure while saving the default path is not caught here.
-            BackupPath = Constants.BackupPath;
+            BackupPath = Client.Core.Constants.BackupPath;
             DisplaySuccessMessage();
             UpdateBackUpList();
             Messenger.Default.Send(string.Empty, "BackupPathChangedToken");
@@ -503,7 +503,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // The final false argument is passed through unchanged to the queue.
             OperationQueue.QueueDeviceFileTransfer(
                 m_deviceRepo.CurrentDevice,
-                DeviceFileTransferType.BackUp,
+                DeviceFileTransferType.Backup,
                 BackupPath,
                 false);
             // Set as soon as the job is queued, not when it starts, so the view shows busy at
@@ -641,7 +641,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // when the operation failed partway.
             UpdateBackUpList();
             IsBackingUp = false;
-            if (progress.Phase == OperationPhase.OperationSucceeded)
+            if (progress.Phase == OperationPhase.Succeeded)
             {
                 IsBackupSuccessful = true;
                 BackupCompleteMessage = Resources.BackupComplete;
@@ -670,7 +670,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         private void OnRestoreFinished(IDeviceOpProgress progress)
         {
             IsRestoring = false;
-            if (progress.Phase == OperationPhase.OperationSucceeded)
+            if (progress.Phase == OperationPhase.Succeeded)
             {
                 IsBackupSuccessful = true;
                 BackupCompleteMessage = Resources.RestoreComplete;

@@ -13,11 +13,8 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
-using Dorleren.Cartography.MapUpdate.Client.Core.Utilities;
 using Dorleren.Cartography.MapUpdate.Client.renu.Classes;
 using Dorleren.Cartography.MapUpdate.Client.renu.Classes.Wifi;
-using Dorleren.Cartography.MapUpdate.Client.renu.Port;
-using Dorleren.Cartography.MapUpdate.Client.renu.PortWPF;
 using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
 using Dorleren.Cartography.MapUpdate.Client.renu.Sync;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals;
@@ -31,6 +28,8 @@ using Dorleren.Cartography.MapUpdate.GLib.Testing;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
+// Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
 
 namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 {
@@ -267,10 +266,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             get
             {
                 var device = DeviceRepo.CurrentDevice;
-                // Backup applies only to consumer devices whose firmware part number is not in
+                // Backup applies only to automotive devices whose firmware part number is not in
                 // AndroidDevices.
                 return device != null &&
-                       device.MarketSegment == CoreMarketSegment.Consumer &&
+                       device.MarketSegment == CoreMarketSegment.Automotive &&
                        !AndroidDevices.Contains(device.FirmwarePartNumber);
             }
         }
@@ -301,7 +300,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // and never for golf or automotive devices.
                 return DeviceRepo != null && DeviceRepo.CurrentDevice != null
                     && DeviceRepo.CurrentDevice.ExpansionSlotType != CoreExpansionSlotType.None
-                    && DeviceRepo.CurrentDevice.ExpansionSlotType != CoreExpansionSlotType.Unknown
+                    && DeviceRepo.CurrentDevice.ExpansionSlotType != CoreExpansionSlotType.Unspecified
                     && DeviceRepo.CurrentDevice.MarketSegment != CoreMarketSegment.Golf
                     && DeviceRepo.CurrentDevice.MarketSegment != CoreMarketSegment.Automotive;
             }
@@ -429,7 +428,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             get
             {
-                return UpdateRepo.QueueStatus == QueueStatus.Updating;
+                return UpdateRepo.QueueStatus == QueueStatus.Running;
             }
         }
 
@@ -1080,13 +1079,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                             var free = 0L;
                             var capacity = 0L;
 
-                            // MTP and content-provider storage types are not queried, so free
+                            // Portable-device and ANT storage types are not queried, so free
                             // space and capacity stay 0. The device is checked again here because
                             // it may have been deselected before this task started.
                             if (DeviceRepo.CurrentDevice != null && 
-                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.Mtp &&  
-                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.ContentProvider &&
-                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.SmartContentProvider)
+                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.PortableDevice &&  
+                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.DorlerenModeAnt &&
+                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.AntFS)
                             {
                                 var deviceMountPoint = DeviceRepo.CurrentDevice.MountPoint;
                                 free = DeviceIO.FreeInternalSpace(deviceMountPoint);

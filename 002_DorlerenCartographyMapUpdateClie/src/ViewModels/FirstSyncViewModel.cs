@@ -104,7 +104,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 List<CoreSyncStatusDto> statuses = m_service.GetSyncStatusesForDevice(m_device.UnitID);
                 // Success only when every status has ErrorCode NONE; an empty list also counts as
                 // success, because All is true on an empty sequence.
-                bool success = statuses.All(x => x.ErrorCode == CoreSyncErrorCode.NONE);
+                bool success = statuses.All(x => x.ErrorCode == CoreSyncErrorCode.None);
                 try
                 {
                     // The event may arrive on a worker thread, so closing is marshalled to the UI

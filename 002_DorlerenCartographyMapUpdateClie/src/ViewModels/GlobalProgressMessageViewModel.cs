@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
+// Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
 using Dorleren.Cartography.MapUpdate.Client.Core;
 using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
@@ -41,7 +43,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 		public bool CanCloseGlobalMessage
 		{
-			get { return CurrentGlobalMessageType == GlobalMessageType.Working || CurrentGlobalMessageType == GlobalMessageType.Complete; }
+			get { return CurrentGlobalMessageType == GlobalMessageType.PriorityMessage || CurrentGlobalMessageType == GlobalMessageType.PassiveMessage; }
 		}
 
 		public GlobalMessageType CurrentGlobalMessageType
@@ -78,7 +80,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 		public bool IsGlobalMessageVisible
 		{
-			get { return (CurrentGlobalMessageType == GlobalMessageType.Working || CurrentGlobalMessageType == GlobalMessageType.Error || CurrentGlobalMessageType == GlobalMessageType.Complete); }
+			get { return (CurrentGlobalMessageType == GlobalMessageType.PriorityMessage || CurrentGlobalMessageType == GlobalMessageType.ErrorMessage || CurrentGlobalMessageType == GlobalMessageType.PassiveMessage); }
 		}
 
 		public string InstallingMessage
@@ -103,9 +105,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				if (totalInstallCount == 0)
 				{
 					// Final operations tend to just be a device restart, which may take a while. So, we'll give the user an extra
-					// message stating that it can take a while to restart the device. This comes in as a UIUpdate that intentionally
+					// message stating that it can take a while to restart the device. This comes in as a Restart that intentionally
 					// does not have an estimate, so we don't provide an incomplete time remaining display.
-					if (m_updateRepo.CurrentOperation != null && m_updateRepo.CurrentOperation.Type == DeviceOpType.UIUpdate)
+					if (m_updateRepo.CurrentOperation != null && m_updateRepo.CurrentOperation.Type == DeviceOpType.Restart)
 					{
 						return string.Format("{0}...", Properties.Resources.Finalizing);
 					}
@@ -132,12 +134,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 					return Properties.Resources.KeepDeviceWithin3Meters;
 				}
 
-				if (m_updateRepo.CurrentOperation != null && m_updateRepo.CurrentOperation.Type == DeviceOpType.UIUpdate)
+				if (m_updateRepo.CurrentOperation != null && m_updateRepo.CurrentOperation.Type == DeviceOpType.Restart)
 				{
 					return Properties.Resources.DoNotDisconnect;
 				}
 
-				// If nothing is left to run, no hint is shown. The ANT and UIUpdate hints above
+				// If nothing is left to run, no hint is shown. The ANT and Restart hints above
 				// still apply even then.
 				if (currentOperation == null || currentOperation.TotalOperations - currentOperation.CompletedOperations <= 0)
 				{
@@ -149,15 +151,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 					return Properties.Resources.PleaseStandByBackup;
 				}
 
-				if (currentOperation.AllOperationBarriers.HasFlag(OperationBarrier.DeviceRestartRequired))
+				if (currentOperation.AllOperationBarriers.HasFlag(OperationBarrier.WaitingForUserRestart))
 				{
 					// If the device will restart when installing ends, the user should be told not to disconnect or power down.
 					return string.Format("{0} {1}", Properties.Resources.PleaseStandBy, Properties.Resources.DeviceRestartWillBeRequired);
 				}
 
-				// Stand-by is shown only before the software reaches its Install or Finalization
+				// Stand-by is shown only before the software reaches its Copying or Finalizing
 				// phase.
-				if (currentOperation.IsSoftwareUpdateRunning && currentOperation.OverallSoftwareUpdatePhase != OperationPhase.Install && currentOperation.OverallSoftwareUpdatePhase != OperationPhase.Finalization)
+				if (currentOperation.IsSoftwareUpdateRunning && currentOperation.OverallSoftwareUpdatePhase != OperationPhase.Copying && currentOperation.OverallSoftwareUpdatePhase != OperationPhase.Finalizing)
 				{
 					return Properties.Resources.PleaseStandByUpdate;
 				}
@@ -228,12 +230,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 					restartOp = null;
 					restartDorlerenConnectCount = 0;
 
-					// Operations still in the Finalization phase after the queue failed are
+					// Operations still in the Finalizing phase after the queue failed are
 					// counted as the failed items. With exactly one, its DisplayName is shown;
 					// with two or more, only the count is shown.
 					foreach (IDeviceOpProgress op in m_updateRepo.RunningOperations)
 					{
-						if (op.Phase == OperationPhase.Finalization)
+						if (op.Phase == OperationPhase.Finalizing)
 						{
 							restartDorlerenConnectCount++;
 							restartOp = op;
@@ -241,9 +243,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 					}
 
 					// Sync failures are checked before the install counts. A failed sync that sits
-					// in Finalization is also counted above, but it is reported with a sync text
+					// in Finalizing is also counted above, but it is reported with a sync text
 					// rather than an install text.
-					var syncFailures = m_updateRepo.RunningOperations.Where(x => x.Phase == OperationPhase.Finalization && (x.Type == DeviceOpType.SyncActivity || x.Type == DeviceOpType.SyncMonitoring)).ToList();
+					var syncFailures = m_updateRepo.RunningOperations.Where(x => x.Phase == OperationPhase.Finalizing && (x.Type == DeviceOpType.SyncDownload || x.Type == DeviceOpType.SyncUpload)).ToList();
 
 					if (syncFailures.Any())
 					{
@@ -271,7 +273,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 					return string.Empty;
 				}
 
-				if (m_updateRepo.CurrentQueueProgress != null && m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.DeviceRestartRequired))
+				if (m_updateRepo.CurrentQueueProgress != null && m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.WaitingForUserRestart))
 				{
 					return Properties.Resources.DeviceNeedsRestart;
 				}
@@ -282,7 +284,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				}
 
 				// This is the fallback when no case above matched. ErrorVisibility decides whether
-				// this text is shown at all, for example when the DeviceConnectionRequired barrier
+				// this text is shown at all, for example when the WaitingForDevice barrier
 				// is set.
 				return Properties.Resources.DeviceConnectionRequired;
 			}
@@ -297,8 +299,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				// empty banner hidden.
 				bool hasFailed = m_updateRepo.CurrentQueueProgress != null
 					&& ((m_updateRepo.CurrentQueueProgress.HasFailed && m_updateRepo.RunningOperations.Count() > 0)
-						|| m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.DeviceRestartRequired)
-						|| m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.DeviceConnectionRequired));
+						|| m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.WaitingForUserRestart)
+						|| m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.WaitingForDevice));
 
 				bool deviceNeedsReAuth = m_deviceRepo.CurrentDevice != null && m_deviceRepo.CurrentDevice.NeedsNewOAuthData;
 				bool deviceNeedsLastAuth = m_deviceRepo.CurrentDevice != null && m_deviceRepo.CurrentDevice.NeedsReAuthentication;
@@ -316,7 +318,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 				var hasFailed = m_updateRepo.CurrentQueueProgress != null && 
 				                (m_updateRepo.CurrentQueueProgress.HasFailed && m_updateRepo.RunningOperations.Count() > 0 
-				                  || m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.DeviceRestartRequired) );
+				                  || m_updateRepo.CurrentQueueProgress.AllOperationBarriers.HasFlag(OperationBarrier.WaitingForUserRestart) );
 
 				bool needsReAuth = m_deviceRepo.CurrentDevice != null && m_deviceRepo.CurrentDevice.NeedsNewOAuthData;
 
@@ -392,8 +394,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				IClientDevice device = m_deviceRepo.CurrentDevice;
 
 				// The prompt appears only when idle, for a device whose usage choice has not been
-				// made yet (null), and never for the factory-service segment.
-				bool result = !IsRunning && device != null && (!device.CanSendUsageData.HasValue && device.MarketSegment != CoreMarketSegment.FactoryService);
+				// made yet (null), and never for a device without a segment.
+				bool result = !IsRunning && device != null && (!device.CanSendUsageData.HasValue && device.MarketSegment != CoreMarketSegment.Unspecified);
 				return result;
 			}
 		}
@@ -407,7 +409,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				// CurrentQueueProgress is dereferenced without a null check. This relies on the
 				// device checks short-circuiting first, so it is reached only for a current ANT
 				// device.
-				bool result = device != null && device.IsAntDevice && m_updateRepo.CurrentQueueProgress.IsSyncRunning && m_updateRepo.CurrentQueueProgress.OverallSyncPhase == OperationPhase.Search;
+				bool result = device != null && device.IsAntDevice && m_updateRepo.CurrentQueueProgress.IsSyncRunning && m_updateRepo.CurrentQueueProgress.OverallSyncPhase == OperationPhase.Preparing;
 
 				return result;
 			}
@@ -495,9 +497,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 		private void CloseGlobalMessage()
 		{
-			// Broadcasts None so every registered banner, including this one, clears through
+			// Broadcasts PassiveHide so every registered banner, including this one, clears through
 			// GlobalMessageRequested.
-			GlobalBannerMessage.Send(string.Empty, GlobalMessageType.None, null);
+			GlobalBannerMessage.Send(string.Empty, GlobalMessageType.PassiveHide, null);
 			RaisePropertyChanged(() => IsGlobalMessageVisible);
 		}
 
@@ -527,23 +529,23 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				{
 					switch (type)
 					{
-						case DeviceOpType.InstallMap:
+						case DeviceOpType.MapUpdate:
 							// The pod flags are OR-ed together, so a failed map and a failed sync
 							// expand both pods. Op types not listed leave the value at None.
 							updatePodTypeToExpand |= UpdatePodType.Map;
 							break;
-						case DeviceOpType.InstallSoftware:
+						case DeviceOpType.SoftwareUpdate:
 							updatePodTypeToExpand |= UpdatePodType.Software;
 							break;
-						case DeviceOpType.SyncActivity:
-						case DeviceOpType.SyncMonitoring:
+						case DeviceOpType.SyncDownload:
+						case DeviceOpType.SyncUpload:
 							updatePodTypeToExpand |= UpdatePodType.Sync;
 							break;
 					}
 				}
 
 				var parameters = new System.Collections.Generic.Dictionary<string, object> { { "PodsToExpand", updatePodTypeToExpand } };
-				ChangeScreenMessage.Send(ScreenType.Update, parameters);
+				ChangeScreenMessage.Send(ScreenType.MainUpdate, parameters);
 			}
 			else
 			{
@@ -600,9 +602,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 		{
 			// Clear these messages when the user switches devices to avoid stale information about
 			// devices they are no longer concerned with.
-			if (CurrentGlobalMessageType == GlobalMessageType.Working)
+			if (CurrentGlobalMessageType == GlobalMessageType.PriorityMessage)
 			{
-				CurrentGlobalMessageType = GlobalMessageType.None;
+				CurrentGlobalMessageType = GlobalMessageType.PassiveHide;
 			}
 
 			UpdateUI();
@@ -617,7 +619,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 		{
 			// Searching counts as connected, so the connect-stick error is not shown while the
 			// stick is being looked for.
-			if (connectedStatus == AntStickStatus.Connected || connectedStatus == AntStickStatus.Searching)
+			if (connectedStatus == AntStickStatus.ConnectedAvailable || connectedStatus == AntStickStatus.ConnectedUnknown)
 			{
 				IsAntStickConnected = true;
 			}

@@ -131,7 +131,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels {
 			if (newEulas.Any()) {
 				var eulaModal = new EulaViewModel(newEulas, m_eulaService, m_modalService);
 				// Nothing is queued if the user declines; the ticks stay as they are.
-				m_modalService.NavigateTo(eulaModal, didAgree => {
+				m_modalService.NavigateTo<bool>(eulaModal, didAgree => {
 					if (didAgree) {
 						StartLanguagePacks(updates);
 					}

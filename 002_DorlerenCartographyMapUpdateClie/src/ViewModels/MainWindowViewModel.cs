@@ -11,6 +11,8 @@ using System.Windows.Input;
 using System.Windows.Shell;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
+// Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
 using Dorleren.Cartography.MapUpdate.Client.Core;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
@@ -172,7 +174,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         /// <summary>
         /// Taskbar state is worked out each time it is read. It is None when there is no queue or
         /// the queue is not running, Error when the queue has failed, Paused while it waits for the
-        /// user, the network or a USB connection, and Normal otherwise.
+        /// user, a device restart or the device, and Normal otherwise.
         /// </summary>
         public TaskbarItemProgressState GlobalProgressState
         {
@@ -193,8 +195,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
                 OperationBarrier barriers = m_currentQueueProgress.AllOperationBarriers;
                 if (barriers.HasFlag(OperationBarrier.WaitingForUserInput) ||
-                    barriers.HasFlag(OperationBarrier.WaitingForUserInputOrBadNetwork) ||
-                    barriers.HasFlag(OperationBarrier.WaitingForDeviceToBeConnectedUsb))
+                    barriers.HasFlag(OperationBarrier.WaitingForUserRestart) ||
+                    barriers.HasFlag(OperationBarrier.WaitingForDevice))
                 {
                     GlobalPercentComplete = 100.0;
                     return TaskbarItemProgressState.Paused;
@@ -289,7 +291,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 SetDefaultProxy(m_service.GetProxySettings(), false);
                 m_service.StopActiveUpdates();
-                m_service.SetDownloadMode(CoreDownloadMode.Active);
+                m_service.SetDownloadMode(CoreDownloadMode.Foreground);
 
                 if (CoreOverride.SuppressAppUpdate)
                 {
@@ -298,7 +300,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 else
                 {
                     m_appUpdate = m_service.GetApplicationUpdate(GEnvironment.GetApplicationVersion(), "express-windows",
-                                                                 CacheBehavior.UseCache);
+                                                                 CacheBehavior.CacheOrServer);
                 }
 
                 notifications = m_service.GetNotifications();
@@ -442,7 +444,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // Instance_UpdateStatusChanged can rely on m_appUpdate not being null.
                 m_service.UpdateStatusChanged += Instance_UpdateStatusChanged;
 
-                var updateOpts = new CoreUpdateOptionsDto {Priority = CoreUpdatePriority.High};
+                var updateOpts = new CoreUpdateOptionsDto {Priority = CoreUpdatePriority.Required};
                 // The options are passed as a copy built from updateOpts.
                 m_service.StartUpdate(m_appUpdate.Key, new CoreUpdateOptionsDto(updateOpts));
             }
@@ -462,7 +464,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
 
         /// <summary>
-        /// Cleanup moves the service back to passive downloads after this view model's handlers are
+        /// Cleanup moves the service back to background downloads after this view model's handlers are
         /// detached.
         /// </summary>
         public override void Cleanup()
@@ -475,7 +477,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             DeviceRepository.DeviceAttached -= DeviceRepo_DeviceAttached;
             DeviceRepository.DeviceForgotten -= DeviceRepo_DeviceForgotten;
             DeviceRepository.CurrentDeviceSwitched -= DeviceRepository_CurrentDeviceSwitched;
-            CoreService.Instance.SetDownloadMode(CoreDownloadMode.Passive);
+            CoreService.Instance.SetDownloadMode(CoreDownloadMode.Background);
             base.Cleanup();
         }
 
@@ -484,7 +486,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             //If its never been set, set it.
             if (String.IsNullOrWhiteSpace(Settings.Default.BackupPath))
             {
-                Settings.Default.BackupPath = Constants.BackupPath;
+                Settings.Default.BackupPath = Client.Core.Constants.BackupPath;
                 Settings.Default.Save();
             }
             //If its never been set, set it.
@@ -576,20 +578,20 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             #region Ab#23731
             switch (message.Screen)
             {
-                case ScreenType.Device:
+                case ScreenType.DeviceInfo:
                     // Each argument is optional. A missing key gives the zero value of its enum,
                     // or AppType.Unknown. A value of another type still throws on the cast.
                     var deviceInfoPod = (DeviceInfoPod) (args != null && args.ContainsKey("pod") ? (int) args["pod"] : 0);
                     m_navVM.DeviceSelected(deviceInfoPod);
                     break;
-                case ScreenType.MoreApps:
+                case ScreenType.Free:
                     m_navVM.ExtrasSelected();
                     break;
-                case ScreenType.Update:
+                case ScreenType.MainUpdate:
                     var expandPod = (UpdatePodType) (args != null && args.ContainsKey("PodsToExpand") ? (int) args["PodsToExpand"] : 0);
                     m_navVM.UpdatesSelected(expandPod);
                     break;
-                case ScreenType.ManageApps:
+                case ScreenType.AppsManage:
                     var appType = (args != null && args.ContainsKey("AppManage")) ? (AppType) args["AppManage"] : AppType.Unknown;
                     m_navVM.AppsManageSelected(appType);
                     break;
@@ -605,12 +607,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         private void UpdateNotifications(List<CoreNotificationDto> notifications)
         {
             // A null or empty list keeps the earlier notifications and leaves the flag unchanged.
-            // A Fatal notification opens the list right away.
+            // A Critical notification opens the list right away.
             if (notifications != null && notifications.Count > 0)
             {
                 m_notifications = notifications;
                 HasNewNotification = true;
-                if (notifications.Any(x => x.Level == CoreNotificationLevel.Fatal))
+                if (notifications.Any(x => x.Level == CoreNotificationLevel.Critical))
                 {
                     DisplayNotifications();
                 }
@@ -850,7 +852,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         private void DisplayNotifications()
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                m_modalService.NavigateTo<bool>(new MessageBoxView(MessageBoxView.Buttons.OK, m_notifications, m_modalService))
+                m_modalService.NavigateTo<bool>(new MessageBoxView(MessageBoxView.Buttons.OK, m_notifications, m_modalService), null)
             );
         }
 
@@ -952,7 +954,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         private void ServiceOnApiStatusChanged(CoreApiStatus status)
         {
-            if (status == CoreApiStatus.Ready)
+            if (status == CoreApiStatus.Available)
             {
                 List<CoreDeviceDto> allDevices = null;
                 List<CoreDeviceDto> newDevices = null;
@@ -1019,11 +1021,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                         if (opQueue != null)
                         {
                             IDeviceOpProgress opProg = opQueue.CurrentOperation;
-                            // A known device restarting in WaitForDeviceReady can show up as
+                            // A known device restarting in a Restart operation can show up as
                             // unsupported for a moment, so detection stops here. Those ids are
                             // already recorded and will not be reported again.
                             if (opProg != null &&
-                                opProg.Type == DeviceOpType.WaitForDeviceReady)
+                                opProg.Type == DeviceOpType.Restart)
                             {
                                 GLog.Info("Ignoring unsupported device detection while devices are restarting.");
                                 return;

@@ -62,12 +62,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             get
             {
-                // Every segment other than Golf, including Outdoor, gets the maps header graphic.
+                // Every segment other than Golf, including Recreation, gets the maps header graphic.
                 switch (DeviceRepo.CurrentDevice.MarketSegment)
                 {
                     case CoreMarketSegment.Golf:
                         return ExpressConstants.GolfHeaderGraphic;
-                    case CoreMarketSegment.Outdoor:
+                    case CoreMarketSegment.Recreation:
                     default:
                         return ExpressConstants.MapsHeaderGraphic;
                 }
@@ -218,7 +218,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 {"pod", DeviceInfoPod.Reinstall}
             };
 
-            ChangeScreenMessage.Send(ScreenType.Install, args);
+            ChangeScreenMessage.Send(ScreenType.DeviceInfo, args);
         }
 
         /// <summary>
@@ -241,9 +241,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                     var installLocations = dto.SupportedInstallLocations;
                     // When the device is one of the supported locations, the model is limited to
                     // the device alone. Computer-side installs are then modelled separately below.
-                    if (dto.SupportedInstallLocations.HasFlag(CoreInstallLocations.Device))
+                    if (dto.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit))
                     {
-                        installLocations = CoreInstallLocations.Device;
+                        installLocations = CoreInstallLocations.Unit;
                     }
 
                     var update = new UpdateModel(dto, DeviceRepo, queue, m_updateRepo, m_modalService, installLocations);
@@ -257,7 +257,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // installs currently running. For example, map key "A" matches operation key
                 // "ComputerInstall" + "A".
                 var computerInstalls = m_updateRepo.MapUpdates
-                    .Where(x => x.SupportedInstallLocations.HasFlag(CoreInstallLocations.Device))
+                    .Where(x => x.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit))
                     .Join(m_updateRepo.RunningOperations, comp => "ComputerInstall" + comp.Key, op => op.Key, (comp, op) => comp);
 
                 updates.AddRange(computerInstalls.Select(install => new UpdateModel(install, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Computer)));
@@ -269,8 +269,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // progress. All others go to the installed-maps list, so a map never appears in
                 // both lists.
                 var commonReinstalls = m_updateRepo.MapReinstalls.Join(m_updateRepo.RunningOperations, map => map.Key, op => op.Key, (map, op) => map);
-                installedMaps.AddRange(m_updateRepo.MapReinstalls.Except(commonReinstalls).Select(installed => new UpdateModel(installed, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Device)));
-                updates.AddRange(commonReinstalls.Select(reinstall => new UpdateModel(reinstall, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Device)));
+                installedMaps.AddRange(m_updateRepo.MapReinstalls.Except(commonReinstalls).Select(installed => new UpdateModel(installed, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Unit)));
+                updates.AddRange(commonReinstalls.Select(reinstall => new UpdateModel(reinstall, DeviceRepo, queue, m_updateRepo, m_modalService, CoreInstallLocations.Unit)));
 
                 var computerReinstalls = m_updateRepo.MapReinstalls
                 .Join(m_updateRepo.RunningOperations, comp => "ComputerInstall" + comp.Key, op => op.Key, (comp, op) => comp);
@@ -323,9 +323,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (model == null)
                 return;
 
-            // Only a reinstall's display name change refreshes Updates; other update types are
+            // Only a map's display name change refreshes Updates; other update types are
             // ignored here.
-            if (model.UpdateType == CoreUpdateType.Reinstall)
+            if (model.UpdateType == CoreUpdateType.Map)
                 RaisePropertyChanged(() => Updates);
         }
 

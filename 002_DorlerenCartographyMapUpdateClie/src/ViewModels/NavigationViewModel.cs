@@ -6,7 +6,8 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Dorleren.Cartography.Device.IO;
+// Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
 using Dorleren.Cartography.MapUpdate.Client.Core;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
@@ -191,12 +192,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         public bool IsCheckingWithServer
         {
-            get { return UpdateRepository.MapAndSoftwareStatus == UpdateStatus.Requesting; }
+            get { return UpdateRepository.MapAndSoftwareStatus == UpdateStatus.CheckingServer; }
         }
 
         /// <summary>
-        /// False with no device or an AnonymousFitnessSync device; otherwise true only when the
-        /// device lists Grit or Trail content, compared by the enum names as strings.
+        /// False with no device or a fitness device; otherwise true only when the
+        /// device lists Vehicle or Voices content, compared by the enum names as strings.
         /// </summary>
         public bool IsExtrasVisible
         {
@@ -204,13 +205,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 IClientDevice currentDevice = m_deviceRepo.CurrentDevice;
                 if (currentDevice == null ||
-                    currentDevice.MarketSegment == CoreMarketSegment.AnonymousFitnessSync)
+                    currentDevice.MarketSegment == CoreMarketSegment.Fitness)
                 {
                     return false;
                 }
 
-                return currentDevice.DataTypes.Contains(CoreGarageContentType.Grit.ToString()) ||
-                       currentDevice.DataTypes.Contains(CoreGarageContentType.Trail.ToString());
+                return currentDevice.DataTypes.Contains(CoreGarageContentType.Vehicle.ToString()) ||
+                       currentDevice.DataTypes.Contains(CoreGarageContentType.Voices.ToString());
             }
         }
 
@@ -347,14 +348,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
 
         /// <summary>
-        /// Only Warning, Success and Error count as visible; any other type, such as Hidden, clears
+        /// Only PriorityMessage, PassiveMessage and ErrorMessage count as visible; any other type, such as a hide, clears
         /// the flag and may let the banners hide.
         /// </summary>
         private void GlobalMessageRequested(GlobalBannerMessage message)
         {
-            m_isGlobalMessageVisible = message.Type == GlobalMessageType.Warning ||
-                                       message.Type == GlobalMessageType.Success ||
-                                       message.Type == GlobalMessageType.Error;
+            m_isGlobalMessageVisible = message.Type == GlobalMessageType.PriorityMessage ||
+                                       message.Type == GlobalMessageType.PassiveMessage ||
+                                       message.Type == GlobalMessageType.ErrorMessage;
             ProcessMessageChange();
         }
         #endregion
@@ -363,13 +364,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 
         /// <summary>
-        /// The same resource text is sent with Hidden when connected, so that banner is cleared
+        /// The same resource text is sent with PriorityHide when connected, so that banner is cleared
         /// rather than left showing.
         /// </summary>
         private void OnIsConnectedChanged(bool isConnected)
         {
             GlobalBannerMessage.Send(Resources.NoInternet,
-                isConnected ? GlobalMessageType.Hidden : GlobalMessageType.Error);
+                isConnected ? GlobalMessageType.PriorityHide : GlobalMessageType.ErrorMessage);
         }
         /// <summary>
         /// Every repository property change is treated as a possible change to the counts and the

@@ -18,7 +18,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Dorleren.Cartography.MapUpdate.GLib;
-using Dorleren.Cartography.MapUpdate.GLib.Ext;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
 using System.Threading.Tasks;
@@ -473,7 +472,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                             Resources.OkButton,
                             Resources.ErrorSyncing);
 
-                    this.m_modalService.NavigateTo(errorModel, (isOkay) =>
+                    this.m_modalService.NavigateTo<bool>(errorModel, (isOkay) =>
                     {
                         m_wasRegistrationSuccessful = false;
                         ResetWidget();
@@ -499,7 +498,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 result.CurrentTrackerName);
 
             //On win, after the user made their choice
-            m_modalService.NavigateTo(model, (overrideResult) =>
+            m_modalService.NavigateTo<RegistrationOverrideOptions>(model, (overrideResult) =>
             {
                 // None means the user made no choice. Any other option re-registers with that
                 // override, so the handler must be subscribed again.
@@ -535,7 +534,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         /// <summary>
         /// Asks whether to take over a device registered to another account. Confirming
-        /// re-registers with the AccountConflict override.
+        /// re-registers with the AddAsActive override.
         /// </summary>
         private void DisplayFactoryResetModal(CoreException error)
         {
@@ -546,7 +545,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                m_modalService.NavigateTo(modal, (shouldOverride) =>
+                m_modalService.NavigateTo<bool>(modal, (shouldOverride) =>
                 {
                     if (shouldOverride)
                     {
@@ -556,7 +555,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
                             CoreService.Instance.BeginRegisterDeviceWithConnect(
                                 m_device.UnitID,
-                                RegistrationOverrideOptions.AccountConflict);
+                                RegistrationOverrideOptions.AddAsActive);
                         }
                         catch (Exception ex)
                         {

@@ -53,7 +53,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // Subscribed before the status is read so a change between the check and the
             // subscription still updates the message.
             CoreService.Instance.ApiStatusChanged += InstanceOnApiStatusChanged;
-            if (CoreService.Instance.ApiStatus != CoreApiStatus.Active)
+            if (CoreService.Instance.ApiStatus != CoreApiStatus.Available)
             {
                 Message = Resources.CoreServiceStopped;
             }
@@ -119,7 +119,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         private void InstanceOnApiStatusChanged(CoreApiStatus status)
         {
-            if (status != CoreApiStatus.Active)
+            if (status != CoreApiStatus.Available)
             {
                 Message = Resources.CoreServiceStopped;
             }
@@ -138,7 +138,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 Message = Resources.AttachDevice;
             }
-            else if (m_deviceRepo.CurrentDevice.DeviceStorageType == Device.DataTypes.DeviceMountPoint.StorageType.Mapsource)
+            else if (m_deviceRepo.CurrentDevice.DeviceStorageType == Device.DataTypes.DeviceMountPoint.StorageType.DorlerenModeUsb)
             {
                 //This device is a Dorleren Mode device
                 Message = Resources.DorlerenModeSupport;

@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using System.Collections.Generic;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
@@ -74,15 +74,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         if (DownloadProgress != null && DownloadProgress.Phase != OperationPhase.Canceled)
         {
           itemCount += DownloadProgress.SyncStatusDto.Files.Count;
-          isSearchingForDevice = (DownloadProgress.Phase == OperationPhase.Counting);
+          isSearchingForDevice = (DownloadProgress.Phase == OperationPhase.Preparing);
         }
 
         if (UploadProgress != null && UploadProgress.Phase != OperationPhase.Canceled)
         {
           itemCount += UploadProgress.SyncStatusDto.Files.Count;
           // This overwrites the download's value, so when both exist only the upload's counting
-          // phase decides the searching message.
-          isSearchingForDevice = (UploadProgress.Phase == OperationPhase.Counting);
+          // Preparing phase decides the searching message.
+          isSearchingForDevice = (UploadProgress.Phase == OperationPhase.Preparing);
         }
 
         string message = string.Empty;
@@ -150,7 +150,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         // This looks only at the download, so an upload on its own leaves the subtitle empty.
         if (DownloadProgress != null)
         {
-          if(DownloadProgress.SyncStatusDto.State == CoreSyncState.CompletedSuccess)
+          if(DownloadProgress.SyncStatusDto.State == CoreSyncState.Finished)
           {
             return Resources.SyncComplete;
           }
@@ -373,7 +373,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
         // Only the first sync of each type is tracked, and any others of the same type are
         // ignored.
-        this.DownloadProgress = syncs.FirstOrDefault(x => x.SyncStatusDto.Type == CoreSyncType.Download);
+        this.DownloadProgress = syncs.FirstOrDefault(x => x.SyncStatusDto.Type == CoreSyncType.SyncDownload);
         if (this.DownloadProgress != null)
         {
           this.DownloadProgress.PropertyChanged += ProgressPropertyChanged;
@@ -382,7 +382,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
           this.UploadProgress.PropertyChanged -= ProgressPropertyChanged;
         }
-        this.UploadProgress = syncs.FirstOrDefault(x => x.SyncStatusDto.Type == CoreSyncType.Upload);
+        this.UploadProgress = syncs.FirstOrDefault(x => x.SyncStatusDto.Type == CoreSyncType.SyncUpload);
         if (this.UploadProgress != null)
         {
           this.UploadProgress.PropertyChanged += ProgressPropertyChanged;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
-using Dorleren.Cartography.MapUpdate.Client.Core.Launch;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Models;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
@@ -73,7 +72,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 // Both conditions are needed: the repository can report new updates while this
                 // pod's own list is empty.
-                return m_updateRepo.MapAndSoftwareStatus == UpdateStatus.NewAvailable && Updates.Any();
+                return m_updateRepo.MapAndSoftwareStatus == UpdateStatus.UpdatesRetrieved && Updates.Any();
             }
         }
 
@@ -242,7 +241,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         private string GetErrorTextForUpdates(IEnumerable<UpdateModel> updates)
         {
             // Updates with no progress yet count as having no error.
-            var errorUpdates = updates.Where(x => x.DeviceOpProgress != null && x.DeviceOpProgress.ErrorCode != DeviceOpErrorCode.Success);
+            var errorUpdates = updates.Where(x => x.DeviceOpProgress != null && x.DeviceOpProgress.ErrorCode != DeviceOpErrorCode.None);
             if (!errorUpdates.Any())
             {
                 return null;
@@ -256,15 +255,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
             // MaskOpType keeps only the operation-type bits, so any error code within the same
             // operation class maps to the same message.
-            switch ((DeviceOpErrorCode)((int)errorUpdates.First().DeviceOpProgress.ErrorCode & (int)DeviceOpErrorCode.MaskOpType))
+            switch ((DeviceOpErrorCode)((int)errorUpdates.First().DeviceOpProgress.ErrorCode & (int)DeviceOpErrorCode.CategoryMask))
             {
-                case DeviceOpErrorCode.DownloadDir:
-                case DeviceOpErrorCode.InstallDir:
-                case DeviceOpErrorCode.DownloadCompetingProcess:
+                case DeviceOpErrorCode.WriteError:
+                case DeviceOpErrorCode.ReadError:
+                case DeviceOpErrorCode.MapError:
                 {
                     return Resources.UpdateErrorInstallation;
                 }
-                case DeviceOpErrorCode.Download:
+                case DeviceOpErrorCode.DownloadError:
                 {
                     return Resources.UpdateErrorDownload;
                 }

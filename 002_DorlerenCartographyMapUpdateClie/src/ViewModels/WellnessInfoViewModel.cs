@@ -833,7 +833,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             SelectedGenderIndex = (int) data.Gender;
             SelectedTimeFormatIndex = (int) data.TimeFormat - 1;
 
-            var isMilitary = (data.TimeFormat == WellnessTimeFormat.Military);
+            var isMilitary = (data.TimeFormat == WellnessTimeFormat.TwentyFour);
             // The lists are replaced before the sleep and wake indices are set, so those indices
             // refer to the list in its final format.
             m_sleepTimes = CreateTimeList(isMilitary);

@@ -16,6 +16,37 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Views
         /// UpdateLayout runs first so ActualHeight is current before the slider is placed above its
         /// slot. Only then do the expand storyboards start.
         /// </summary>
+        /// <summary>
+        /// The view model says when the banners are to show or hide; the handlers move with the
+        /// data context.
+        /// </summary>
+        void NavigationView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var oldViewModel = e.OldValue as ViewModels.NavigationViewModel;
+            if (oldViewModel != null)
+            {
+                oldViewModel.ShowMessages -= ViewModel_ShowMessages;
+                oldViewModel.HideMessages -= ViewModel_HideMessages;
+            }
+
+            var newViewModel = e.NewValue as ViewModels.NavigationViewModel;
+            if (newViewModel != null)
+            {
+                newViewModel.ShowMessages += ViewModel_ShowMessages;
+                newViewModel.HideMessages += ViewModel_HideMessages;
+            }
+        }
+
+        void ViewModel_ShowMessages(object sender, System.EventArgs e)
+        {
+            ShowMessages();
+        }
+
+        void ViewModel_HideMessages(object sender, System.EventArgs e)
+        {
+            HideMessages();
+        }
+
         public void ShowMessages()
         {
             UpdateLayout();

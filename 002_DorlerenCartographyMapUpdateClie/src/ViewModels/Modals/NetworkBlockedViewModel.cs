@@ -5,18 +5,11 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
-using Dorleren.Cartography.MapUpdate.Client.Core.Notification.v2;
-using Dorleren.Cartography.MapUpdate.Client.Core.Proxy;
 using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
-using Dorleren.Cartography.MapUpdate.GLib.Configuration;
 using Dorleren.Cartography.MapUpdate.GLib.IO;
-using Dorleren.Cartography.MapUpdate.GLib.IO.Http;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
-using Dorleren.Cartography.MapUpdate.GLib.Web.DorlerenExpress;
-using Dorleren.Cartography.MapUpdate.GLib.Web.DorlerenExpress.Models;
-using ProductLine = Dorleren.Cartography.MapUpdate.GLib.Configuration.ProductLine;
 
 namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
 {

@@ -2,7 +2,6 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using GalaSoft.MvvmLight.Command;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
-using Dorleren.Cartography.MapUpdate.GLib.Configuration;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
 

@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using GalaSoft.MvvmLight.Command;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
-using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Errors;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
-using Dorleren.Cartography.MapUpdate.Device.DataTypes.GpxSupport;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 
 

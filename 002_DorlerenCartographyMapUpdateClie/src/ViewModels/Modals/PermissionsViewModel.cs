@@ -154,27 +154,27 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
             {
                 switch (p)
                 {
-                    case Permission.POSITION:
+                    case Permission.Positioning:
                         permissions.Add(Resources.PermissionPositioning);
                         break;
 
-                    case Permission.STEPS:
+                    case Permission.Steps:
                         permissions.Add(Resources.PermissionSteps);
                         break;
 
-                    case Permission.SENSOR:
+                    case Permission.Sensor:
                         permissions.Add(Resources.PermissionSensor);
                         break;
 
-                    case Permission.FIT_UPLOAD:
+                    case Permission.Fit:
                         permissions.Add(Resources.PermissionFit);
                         break;
 
-                    case Permission.COMMUNICATION:
+                    case Permission.Communications:
                         permissions.Add(Resources.PermissionCommunications);
                         break;
 
-                    case Permission.USER_PROFILE:
+                    case Permission.UserProfile:
                         permissions.Add(Resources.PermissionUserProfile);
                         break;
                 }
@@ -192,27 +192,27 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
             {
                 switch (p)
                 {
-                    case Permission.COMMUNICATION:
+                    case Permission.Communications:
                         permissions.Add(Resources.PermissionCommunications);
                         break;
 
-                    case Permission.STEPS:
+                    case Permission.Steps:
                         permissions.Add(Resources.PermissionSteps);
                         break;
 
-                    case Permission.SENSOR:
+                    case Permission.Sensor:
                         permissions.Add(Resources.PermissionSensor);
                         break;
 
-                    case Permission.FIT_UPLOAD:
+                    case Permission.Fit:
                         permissions.Add(Resources.PermissionFit);
                         break;
 
-                    case Permission.POSITION:
+                    case Permission.Positioning:
                         permissions.Add(Resources.PermissionPositioning);
                         break;
 
-                    case Permission.USER_PROFILE:
+                    case Permission.UserProfile:
                         permissions.Add(Resources.PermissionUserProfile);
                         break;
                 }

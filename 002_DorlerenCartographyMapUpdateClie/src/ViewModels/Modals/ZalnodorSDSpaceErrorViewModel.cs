@@ -18,7 +18,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
             {
                 // GetTotalInstallKB returns kilobytes, and two divisions by 1024 turn that into
                 // gigabytes.
-                ulong minimumRecommended = m_update.RecommendedContent.GetTotalInstallKB();
+                long minimumRecommended = m_update.RecommendedContent.GetTotalInstallKB();
                 // Rounded up so the card size shown is never below what is needed, e.g. 4,718,592
                 // KB gives 4.5 and is shown as 5.
                 double totalSize = Math.Ceiling((double)minimumRecommended / 1024 / 1024);

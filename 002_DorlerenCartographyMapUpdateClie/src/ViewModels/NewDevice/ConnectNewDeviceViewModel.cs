@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Dorleren.Cartography.MapUpdate.Client.Core.Commands;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
@@ -115,7 +114,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             if (System.Diagnostics.Process.GetProcessesByName("ANT Agent").Any())
             {
                 var genericOk = new GenericOkViewModel(m_modalService, Resources.Warning, Resources.OkButton, Resources.AntAgentDetected, "");
-                m_modalService.NavigateTo(genericOk,
+                m_modalService.NavigateTo<bool>(genericOk,
                     isOk =>
                     {
                         SearchForDevices();
@@ -239,7 +238,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             IsAntHelpShowing = true;
             var antHelpVm = new AntHelpViewModel(m_modalService, true);
-            m_modalService.NavigateTo(antHelpVm, (didRetry) =>
+            m_modalService.NavigateTo<bool>(antHelpVm, (didRetry) =>
             {
                 IsAntHelpShowing = false;
                 if (didRetry)

@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
+// Client.Core has a DispatcherHelper of its own; this code keeps MVVM Light's.
+using DispatcherHelper = GalaSoft.MvvmLight.Threading.DispatcherHelper;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.OAuth;
 using Dorleren.Cartography.MapUpdate.Client.Core;
@@ -14,13 +16,10 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
-using Dorleren.Cartography.MapUpdate.Client.Core.Vm;
 using Dorleren.Cartography.MapUpdate.Client.renu.Classes;
 using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
 using Dorleren.Cartography.MapUpdate.Client.renu.Sync;
-using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Device;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals;
-using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Update;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.GLib;
@@ -216,9 +215,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 }
 
                 // These segments are never treated as compatible, whatever their mount point.
-                if (Device.MarketSegment == CoreMarketSegment.Cachink ||
+                if (Device.MarketSegment == CoreMarketSegment.Unspecified ||
                     Device.MarketSegment == CoreMarketSegment.Unknown ||
-                    Device.MarketSegment == CoreMarketSegment.Training)
+                    Device.MarketSegment == CoreMarketSegment.Unspecified)
                 {
                     Compatible = false;
                 }
@@ -230,10 +229,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 else
                 {
 
-                    // Internal flash storage is only accepted for Meca devices. Others get the
+                    // Dorleren USB mode is only accepted for smartband devices. Others get the
                     // one-time download instructions instead of the default message.
-                    if (Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.internalFlash &&
-                        Device.MarketSegment != CoreMarketSegment.Meca)
+                    if (Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb &&
+                        Device.MarketSegment != CoreMarketSegment.Smartband)
                     {
                         m_customCompatibilityMessage = Resources.DownloadOnetimeInstructions;
                         IsUnsupportedDorlerenMode = true;
@@ -318,8 +317,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
 
             // ANT devices have to be paired before they can be added.
             var isAntDevice = Device.MountPoint != null &&
-                              (Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.ANTdeviceAntModePairing ||
-                               Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.ANTdeviceUsageMode);
+                              (Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt ||
+                               Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS);
             // Only ANT devices need pairing; everything else goes straight to acceptance.
             if (!isAntDevice)
             {
@@ -329,7 +328,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
 
             // An unpaired device first needs ANT pairing enabled. An already paired one goes
             // directly to the pairing screen.
-            if (Device.PairingStatus == PairingStatus.NotPaired)
+            if (Device.PairingStatus == PairingStatus.PairingOff)
             {
                 // we need to enable ANT pairing before connecting
                 var vm = new EnablePairingViewModel(m_modalService);
@@ -363,9 +362,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             // and register.
             if (Device.IsSupportedByConnect)
             {
-                if (Device.MarketSegment == CoreMarketSegment.Meca ||
+                if (Device.MarketSegment == CoreMarketSegment.Smartband ||
                     Device.MarketSegment == CoreMarketSegment.Wellness ||
-                    Device.MarketSegment == CoreMarketSegment.WellnessSpectra)
+                    Device.MarketSegment == CoreMarketSegment.Wellness)
                 {
                     // For these segments, the login config decides whether an account is required
                     // or the device is accepted without registration.
@@ -384,7 +383,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                     // counts as cancel and re-enables the buttons.
                     m_modalService.NavigateTo<SSOLinkAccountOrSkipResult>(new SSOLinkAccountOrSkipViewModel(m_modalService, Device), (result) =>
                     {
-                        if (result == SSOLinkAccountOrSkipResult.LinkAccount)
+                        if (result == SSOLinkAccountOrSkipResult.Link)
                         {
                             ShowCreateAccountOrLoginModal();
                         }
@@ -423,7 +422,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
 
                 // The choice between the create-account widget and the login widget depends on
                 // which option the user picked.
-                string webUrl = (result == SSOCreateAccountOrLoginResult.CreateAccount)
+                string webUrl = (result == SSOCreateAccountOrLoginResult.Create)
                     ? ExpressConstants.SSOCreateAccountWidgetUrl
                     : ExpressConstants.SSOLoginWidgetUrl(false);
 
@@ -474,7 +473,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                     // Wellness devices go through the info screen, which calls AcceptDevice
                     // itself. Return here so the device is not accepted twice.
                     if (Device.MarketSegment == CoreMarketSegment.Wellness ||
-                        Device.MarketSegment == CoreMarketSegment.WellnessSpectra)
+                        Device.MarketSegment == CoreMarketSegment.Wellness)
                     {
                         DisplayWellness(loginResult);
                         return;
@@ -507,10 +506,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         private async void AcceptAndRegister()
         {
             var success = await AcceptDevice();
-            // Wellness3 devices are accepted without showing the registration screen.
+            // Wellness devices are accepted without showing the registration screen.
             if (success && Device != null)
             {
-                if (Device.MarketSegment != CoreMarketSegment.Wellness3)
+                if (Device.MarketSegment != CoreMarketSegment.Wellness)
                 {
                     m_modalService.NavigateTo(new RegisterDeviceViewModel(Device, m_modalService));
                 }
@@ -565,7 +564,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                         CoreService.Instance.SocialProfileRetrievalFinished += OnSocialProfileRetrievalFinished;
                         CoreService.Instance.BeginRetrievingSocialProfileFromServer(Device.UnitID);
                         if (Device.MarketSegment == CoreMarketSegment.Wellness ||
-                            Device.MarketSegment == CoreMarketSegment.WellnessSpectra)
+                            Device.MarketSegment == CoreMarketSegment.Wellness)
                         {
                             ShowFirstSync();
                         }
@@ -586,9 +585,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             var state = m_service.GetSyncStatusesForDevice(Device.UnitID);
             // Shows the first sync screen when there are no sync statuses yet, or when any status
-            // is not NA. For example, an empty list leads to first sync, while two NA statuses go
+            // is not Finished. For example, an empty list leads to first sync, while two Finished statuses go
             // straight to help.
-            if (!state.Any() || state.Any(x => x.State != CoreSyncState.NA))
+            if (!state.Any() || state.Any(x => x.State != CoreSyncState.Finished))
             {
                 m_firstSyncVM = new FirstSyncViewModel(m_modalService, m_updateRepo, Device, m_service);
                 try
@@ -630,7 +629,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             {
                 // Every status is NA here, so the help screen gets success only if none of them
                 // carries an error code.
-                var success = state.All(x => x.ErrorCode == CoreSyncErrorCode.NoError);
+                var success = state.All(x => x.ErrorCode == CoreSyncErrorCode.None);
                 var help = new NewDeviceHelpViewModel(m_modalService, Device.UnitID, success);
 
                 try
@@ -660,9 +659,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 // Add to the repository before switching to the main screen, so that screen
                 // already contains the device.
                 m_deviceRepo.AddDevice(new ClientDevice(coreDevice));
-                ChangeScreenMessage.Send(ScreenType.Main);
+                ChangeScreenMessage.Send(ScreenType.MainUpdate);
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 GLog.Error("Failed to add device in CoreService");
                 GLog.Error(ex);
@@ -714,12 +713,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             try
             {
-                if (File.Exists(Constants.LoginConfig))
+                if (File.Exists(Client.Core.Constants.LoginConfig))
                 {
                     // Only text "0", after trailing whitespace is trimmed, turns logon off. For
                     // example "0\r\n" gives false, while "00" or "1" gives true. A missing or
                     // unreadable file also means the user must log on.
-                    bool logon = File.ReadAllText(Constants.LoginConfig).TrimEnd() != "0";
+                    bool logon = File.ReadAllText(Client.Core.Constants.LoginConfig).TrimEnd() != "0";
                     return logon;
                 }
             }

@@ -387,7 +387,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             m_isAntHelpShowing = true;
             var model = new AntHelpViewModel(m_modalService, true);
             // When the help screen closes and its callback reports true, a new scan is started.
-            m_modalService.NavigateTo(model, didRetry =>
+            m_modalService.NavigateTo<bool>(model, didRetry =>
             {
                 m_isAntHelpShowing = false;
                 if (didRetry)

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Dorleren.Cartography.MapUpdate.Client.Core.Configuration;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
@@ -40,9 +39,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             get
             {
-                // Paired status chooses the pairing wait text; any other status means the device
+                // PairingOn status chooses the pairing wait text; any other status means the device
                 // info is still loading or the user must allow pairing.
-                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.Paired
+                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.PairingOn
                     ? Resources.ParingWait
                     : Resources.LoadingDeviceInfo;
             }
@@ -52,7 +51,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             get
             {
-                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.Paired
+                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.PairingOn
                     ? Resources.Pairing
                     : Resources.AllowPairing;
             }
@@ -62,9 +61,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             get
             {
-                // No body text is shown once the device reports Paired.
+                // No body text is shown once the device reports PairingOn.
                 return m_device.PairingStatus ==
-                       global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.Paired
+                       global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.PairingOn
                     ? null
                     : Resources.AllowPairingInfo;
             }
@@ -131,7 +130,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             // The failure texts are reset on every attempt, so a retry after a passkey failure
             // starts with the generic hints again.
             PairingFailedText =  Resources.PairingFailed;
-            if ( m_device.MarketSegment == CoreMarketSegment.Vivo )
+            if ( m_device.MarketSegment == CoreMarketSegment.Smartband )
             {
                 PairingFailedInfoText = Resources.PairingFailedVivoInfo;
             }

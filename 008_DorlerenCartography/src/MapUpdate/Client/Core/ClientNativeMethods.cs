@@ -32,10 +32,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
         /// <param name="msg">Specifies the message to post.</param>
         /// <param name="wparam">Specifies additional message-specific information.</param>
         /// <param name="lparam">Specifies additional message-specific information.</param>
-        /// <param name="handled">Additional by-reference argument passed to the native call.</param>
         /// <returns><b>true</b> if the method succeeds, <b>false</b> if the method fails.</returns>
         [DllImport("user32", EntryPoint = "PostMessage")]
-        public static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled);
+        public static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);
 
         /// <summary>
         /// Defines a message that is guaranteed to be unique throughout the operating system.

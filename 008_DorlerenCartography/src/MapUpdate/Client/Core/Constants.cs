@@ -165,11 +165,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
         public static readonly bool BooleanFalse = false;
 
-        public static readonly Visibility VisibilityVisible = Visibility.Visible;
+        // Read-only properties rather than fields, so that loading Constants does not need WPF's
+        // Visibility type, which Mono lacks.
+        public static Visibility VisibilityVisible { get { return Visibility.Visible; } }
 
-        public static readonly Visibility VisibilityCollapsed = Visibility.Collapsed;
+        public static Visibility VisibilityCollapsed { get { return Visibility.Collapsed; } }
 
-        public static readonly Visibility VisibilityHidden = Visibility.Hidden;
+        public static Visibility VisibilityHidden { get { return Visibility.Hidden; } }
 
         public static readonly CoreInstallLocations CoreInstallLocationsComputer = CoreInstallLocations.Computer;
 
@@ -279,6 +281,78 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
         public const long MaxPromKBForOlderDevices = 2097152;
 
         public static readonly HashSet<string> EfigsPartNumbers = new HashSet<String> { "006-D0397-00", "006-D0275-02", "006-D0376-00", "006-D0398-00", "006-D0377-00", "006-D0401-00", "006-D0379-00", "006-D0409-00", "006-D0521-00", "006-D0399-00", "006-D0381-00", "006-D0400-00", "006-D0380-00", "006-D0402-00", "006-D0382-00", "006-D0383-00" };
+
+        #region Offline download and computer install
+
+        /// <summary>
+        /// Element names of a download manifest: each File holds a RelativeDLPath, SourceUrl, MD5
+        /// and Size; a files-to-remove list holds Filename elements.
+        /// </summary>
+        public const string File = "File";
+        public const string RelativeDLPath = "RelativeDLPath";
+        public const string SourceUrl = "SourceUrl";
+        public const string MD5 = "MD5";
+        public const string Size = "Size";
+        public const string Filename = "Filename";
+
+        /// <summary>
+        /// Folder of a map DVD (in a region and at its root) that holds the add-on files.
+        /// </summary>
+        public const string Additions = "Additions";
+
+        /// <summary>
+        /// Part of the file name of the installer that installs the full map update.
+        /// </summary>
+        public const string Update = "Update";
+
+        /// <summary>
+        /// Element names of the computer's unlock-code file: a List of Unlock elements, each with
+        /// a Code and a Description.
+        /// </summary>
+        public const string List = "List";
+        public const string Unlock = "Unlock";
+        public const string Code = "Code";
+        public const string Description = "Description";
+
+        public const string BackwardSlash = "\\";
+        public const string ForwardSlash = "/";
+
+        /// <summary>
+        /// Registry value that holds a Dorleren program's install folder.
+        /// </summary>
+        public const string InstallDir = "InstallDir";
+
+        /// <summary>
+        /// The shared data folder the offline downloader keeps its downloads in.
+        /// </summary>
+        public static string ProgramDataPath
+        {
+            get { return GPath.MakeProgramDataPath(); }
+        }
+
+        /// <summary>
+        /// Folder that holds the map bundles installed to the computer.
+        /// </summary>
+        public static string DefaultComputerInstallPath
+        {
+            get { return CoreConstants.DefaultComputerInstallPath; }
+        }
+
+        /// <summary>
+        /// Download hosts the offline downloader picks from when the web services name none: the
+        /// primary host and its mirrors.
+        /// </summary>
+        public static readonly string[] DownloadHosts =
+        {
+            "downloadg.mapvendor.example",
+            "downloadg1.mapvendor.example",
+            "downloadg2.mapvendor.example",
+            "downloadg3.mapvendor.example",
+            "downloadg4.mapvendor.example",
+            "downloadg5.mapvendor.example"
+        };
+
+        #endregion
 
         #region Maps Version CORE and BASE
 

@@ -285,7 +285,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
             //1 day login token == 86400            
             URLToken token = new URLToken(uri.LocalPath, 86400, "<URL_TOKEN_USER>", "", 
-                0, "garmindlm");
+                0, "dorlerendlm");
 
             return host + token.AuthUrl;            
         }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using GalaSoft.MvvmLight.Threading;
 
-using Dorleren.Cartography.MapUpdate.GLib.Error;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 
 using IGLog = Dorleren.Cartography.MapUpdate.GLib.Logging.IGLog;

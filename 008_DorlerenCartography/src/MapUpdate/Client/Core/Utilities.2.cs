@@ -26,7 +26,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
     /// string protection. All state is static, so install progress is tracked for one MSI install
     /// at a time.
     /// </summary>
-    public static class Utilities
+    public static partial class Utilities
     {
         /// <summary>
         /// Passed as the optional entropy to ProtectedData. Text protected with it can only be

@@ -16,7 +16,6 @@ using Microsoft.Win32;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
-using Dorleren.Cartography.MapUpdate.GLib.Error;
 using Dorleren.Cartography.MapUpdate.GLib.IO;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.GLib.Win32;
@@ -27,7 +26,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
     /// <summary>
     /// Useful utilities for CoreClient.
     /// </summary>
-    public static class Utilities
+    public static partial class Utilities
     {
         /// <summary>
         /// Gets the version of the CoreClient assembly.

@@ -170,15 +170,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
             foreach (var type in dataset)
             {
                 // Only types the device allows to be transferred out are searched.
-                if ((type.TransferDirection != TransferDirectionType.OutputOnly) &&
-                    (type.TransferDirection != TransferDirectionType.BothWays))
+                if ((type.TransferDirection != TransferDirectionType.OutputFromUnit) &&
+                    (type.TransferDirection != TransferDirectionType.InputOutput))
                 {
                     GLog.Info("Skipping {0} asset because output transfers are not allowed.", type.Name);
                     continue;
                 }
 
                 GLog.Info("Collecting asset type: {0}", type.Name);
-                if (type.TransferDirection == TransferDirectionType.InputOnly) continue;
+                if (type.TransferDirection == TransferDirectionType.InputToUnit) continue;
 
                 var path = type.FilePath;
                 try
@@ -367,7 +367,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
                 resp = ProtoBuf.Serializer.Deserialize<TransactionResponse>(stream);
             }
 
-            if (resp == null || resp.transaction_status != TransactionStatus.TransactionSuccess)
+            if (resp == null || resp.transaction_status != TransactionStatus.OK)
             {
                 GLog.Warning("Failed to send asset to server: TransactionState:{0}", resp.transaction_status);
                 return false;
@@ -375,7 +375,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
 
             // Only the first service response is checked.
             var sRes = resp.service_response.FirstOrDefault();
-            if (sRes == null || sRes.service_status != ServiceStatus.ServiceSuccess)
+            if (sRes == null || sRes.service_status != ServiceStatus.OK)
             {
                 if (sRes != null && !string.IsNullOrWhiteSpace(sRes.service_err_msg))
                 {
@@ -385,7 +385,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
             }
 
             var assetResponse = sRes.device_asset_response;
-            if (assetResponse == null || assetResponse.device_asset_status != DeviceAssetStatus.DeviceAssetSuccess)
+            if (assetResponse == null || assetResponse.device_asset_status != DeviceAssetStatus.OK)
             {
                 return false;
             }

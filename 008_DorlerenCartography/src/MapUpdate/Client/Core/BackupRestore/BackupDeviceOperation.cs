@@ -194,7 +194,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
             Task.Factory.StartNew(
                 () =>
                 {
-                    m_progress.Barriers &= ~OperationBarrier.WaitingForAsync;       // clear this barrier first
+                    m_progress.Barriers &= ~OperationBarrier.WaitingForDeviceLock;       // clear this barrier first
 
                     // for devices that support COM ports (e.g. bootstraps),
                     // wait until the COM port has been re-attached before starting the backup
@@ -220,7 +220,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
                     // Automatic backups are reported as succeeded even when BackupDevice returns
                     // an error. In that case the error code is not recorded. Only user-started
                     // backups pause two seconds before completing.
-                    if (error == DeviceOpErrorCode.NONE || m_isAutomatic)
+                    if (error == DeviceOpErrorCode.None || m_isAutomatic)
                     {
                         if (!m_isAutomatic)
                         {

@@ -77,7 +77,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
                     {
                         deviceRoot = deviceRoot.ReplaceIgnoreCase("current.gpx", "DorlerenExpressImport.gpx");
                     }
-                    var fileTransfer = TransferObject.CreateFileTransferObject(backupFile, deviceRoot, TransferObject.StorageLocation.Device);
+                    var fileTransfer = TransferObject.CreateFileTransferObject(backupFile, deviceRoot, TransferObject.StorageLocation.Internal);
                     GLog.Info("Restoring file {0} to {1}", backupFile, deviceRoot);
                     filesToRestore.Add(fileTransfer);
                 }
@@ -250,7 +250,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
             foreach (var backupTripFile in backupTripFiles)
             {
                 var tripFileDevicePath = backupTripFile.Replace(backupPath, "");
-                var fileTransfer = TransferObject.CreateFileTransferObject(backupTripFile, tripFileDevicePath, TransferObject.StorageLocation.Device);
+                var fileTransfer = TransferObject.CreateFileTransferObject(backupTripFile, tripFileDevicePath, TransferObject.StorageLocation.Internal);
                 GLog.Info("Merging file {0} to {1}", backupTripFile, tripFileDevicePath);
                 tripTransferObjectList.Add(fileTransfer);
             }
@@ -554,7 +554,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
             // gives "\gpx\DorlerenExpressImport.gpx".
             var currentDevivceParentPath = currentDeviceBackupFolder.Replace(backupPath, "");
             var currentGpxFileName = Path.Combine(currentDevivceParentPath, "DorlerenExpressImport.gpx");
-            return TransferObject.CreateFileTransferObject(gpxPath, currentGpxFileName, TransferObject.StorageLocation.Device);
+            return TransferObject.CreateFileTransferObject(gpxPath, currentGpxFileName, TransferObject.StorageLocation.Internal);
         }
     }
 }

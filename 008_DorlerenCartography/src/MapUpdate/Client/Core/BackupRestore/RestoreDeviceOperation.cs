@@ -169,7 +169,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
 	                m_progress.Phase = OperationPhase.Copying;
 	
 	                var error = DeviceRestorer.RestoreDevice(m_deviceIO, m_device, m_backupPath, UpdateProgress);
-	                if (error == DeviceOpErrorCode.Success)
+	                if (error == DeviceOpErrorCode.None)
 	                {
 	                    GLog.Info("Restore Complete");
 	                    // Gah. For some reason, Qt takes a little bit to decide the finished the copy.

@@ -168,7 +168,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
                 m_progress.Phase = OperationPhase.Copying;
 
                 var error = DeviceRestorer.MergeDevices(m_deviceIO, m_device, m_backupPath, UpdateProgress);
-                if (error == DeviceOpErrorCode.Success)
+                if (error == DeviceOpErrorCode.None)
                 {
                     GLog.Info("Transfer Complete");
                     // Gah. For some reason, Qt takes a little bit to decide the finished the copy.

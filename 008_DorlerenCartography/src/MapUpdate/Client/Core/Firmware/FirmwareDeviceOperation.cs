@@ -56,7 +56,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         /// </summary>
         public bool NeedsRestartWithBackup
         {
-            get { return m_firmware.IsRestartRequired || m_firmware.ChangeSeverity == CoreSoftwareSeverity.Required; }
+            get { return m_firmware.IsRestartRequired || m_firmware.ChangeSeverity == CoreSoftwareSeverity.Critical; }
         }
 
         public FirmwareDeviceOperation(IClientDevice device,
@@ -364,9 +364,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
 
                 // On these storage types the firmware target is addressed by region number instead
                 // of a file path.
-                if (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.NonMountable
-                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.Mountable
-                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DiskMode)
+                if (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS
+                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt
+                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UnmountedButAttached)
                 {
                     devicePath = firmwareRegion.ToString();
                 }
@@ -515,7 +515,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 return DeviceOpErrorCode.None;
             }
             var errorCode = DeviceOpErrorCode.None;
-            if (device.MarketSegment == CoreMarketSegment.OutdoorRecreation
+            if (device.MarketSegment == CoreMarketSegment.Recreation
                 || NeedsRestartWithBackup)
             {
                 // get a guess at the remaining space
@@ -531,7 +531,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 var spaceNeeded = (m_firmware.SoftwareFile.ExpectedKB * 1024) - remainingSpace;
                 if (spaceNeeded > 0)
                 {
-                    if (device.MarketSegment == CoreMarketSegment.OutdoorRecreation)
+                    if (device.MarketSegment == CoreMarketSegment.Recreation)
                     {
                         // OutdoorRecreation devices block here until
                         // ContinueFirmwareOperationAfterPrompt or Cancel is called.
@@ -571,13 +571,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                     List<string> filesToBackup;
                     switch(device.MarketSegment)
                     {
-                        case CoreMarketSegment.MapAndMore:
+                        case CoreMarketSegment.Automotive:
                             filesToBackup = GetMapFilesToBackup(device, firmwareSize);
                             // Files leave the device, so the user is told a restart is needed.
                             m_progress.NeedsRestart = true;
                             break;
-                        case CoreMarketSegment.OutdoorRecreation:
-                        case CoreMarketSegment.OutdoorRecreationSmartWatch:
+                        case CoreMarketSegment.Recreation:
+                        case CoreMarketSegment.Fitness:
                             filesToBackup = GetActivityFilesToBackup(device, firmwareSize);
                             // Activity files are deleted without a copy on the computer.
                             shouldBackup = false;
@@ -718,7 +718,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
             // don't wait for the task to complete
             Task.Factory.StartNew(() =>
             {
-                var opts = new CoreUpdateOptionsDto { Priority = CoreUpdatePriority.High };
+                var opts = new CoreUpdateOptionsDto { Priority = CoreUpdatePriority.Required };
                 // Resets progress before the update starts so values from any earlier run do not
                 // show.
                 m_progress.ResetProgress();
@@ -777,13 +777,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         private void CoreServiceUpdateStatusChanged(CoreUpdateDto update, CoreUpdateStatusDto status)
         {
             // Re-fetched so later steps read the update as it stands once it is ready to install.
-            if (update.Key == m_firmware.Key && status.Stage == CoreUpdateStage.ReadyToInstall)
+            if (update.Key == m_firmware.Key && status.Stage == CoreUpdateStage.Complete)
             {
                 m_firmware = m_coreService.GetUpdate(m_firmware.Key) as CoreSoftwareUpdateDto;
                 m_progress.Barriers &= ~OperationBarrier.WaitingForDownload;
                 m_downloadFinished.Set();
             }
-            else if (update.Key == m_firmware.Key && status.Stage == CoreUpdateStage.Error)
+            else if (update.Key == m_firmware.Key && status.Stage == CoreUpdateStage.Failed)
             {
                 // Download failures end the operation before install. No analytics are sent, and
                 // the core update is stopped.
@@ -819,7 +819,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 }
                 else
                 {
-                    m_installInfo.Result = CoreResult.Error;
+                    m_installInfo.Result = CoreResult.Failure;
                     // Prefers the caught exception. Otherwise the error code name serves as the
                     // message.
                     m_installInfo.Error = m_fatalException != null ? new CoreException(m_fatalException) : new CoreException(Progress.ErrorCode.ToString());
@@ -859,15 +859,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
             // A firmware replaces its own part, so the installed and removed part numbers are the
             // same.
             m_installInfo.RemovedPartNumbers = m_installInfo.InstalledPartNumbers;
-            m_installInfo.SelectedInstallLocations = CoreInstallLocations.Flash;
-            m_installInfo.SupportedInstallLocations = CoreInstallLocations.Flash;
+            m_installInfo.SelectedInstallLocations = CoreInstallLocations.Unit;
+            m_installInfo.SupportedInstallLocations = CoreInstallLocations.Unit;
             // Reports the expected size, not the bytes actually sent.
             m_installInfo.TransferredKB = m_firmware.SoftwareFile.ExpectedKB;
             m_installInfo.UnaffectedPartNumbers.Remove(m_firmware.PartNumber);
 
             var updateStageEndedEvent = new CoreUpdateStageEndedEvent
                                             {
-                                                Stage = CoreAnalyticUpdateStage.Replace,
+                                                Stage = CoreAnalyticUpdateStage.Install,
                                                 UpdateKey = m_firmware.Key,
                                                 UpdateType = CoreUpdateType.Software,
                                                 SoftwareUpdateInfo = firmwareInfo,

@@ -111,6 +111,32 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         /// Determine if the firmware file has a wrapper
         /// </summary>        
         /// <returns>true if the firmware is wrapped</returns>
+        /// <summary>
+        /// True when the file starts with the firmware wrapper marker.
+        /// </summary>
+        public static bool FirmwareHasWrapper(string computerFirmwarePath)
+        {
+            using (Stream stream = new FileStream(computerFirmwarePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (BinaryReader binaryReader = new BinaryReader(stream))
+            {
+                return stream.Length >= sizeof(UInt32) && FirmwareFileHasWrapper(binaryReader);
+            }
+        }
+
+        /// <summary>
+        /// Strips the wrapper into a copy and leaves the downloaded file as it is: the copy's path
+        /// goes out in strippedFirmwarePath and the region number of its 'R' block in regionNumber
+        /// (0 when the file has no wrapper, in which case the copy equals the file). The payload is
+        /// the same whether an ANT link (isAnt) or USB carries it.
+        /// </summary>
+        public static void StripFirmwareHeader(string computerFirmwarePath, bool isAnt, out string strippedFirmwarePath, out int regionNumber)
+        {
+            strippedFirmwarePath = Path.GetTempFileName();
+            File.Copy(computerFirmwarePath, strippedFirmwarePath, true);
+            regionNumber = StripFirmwareHeader(strippedFirmwarePath);
+            GLog.Info("Stripped firmware {0} for {1} into {2}, region {3}", computerFirmwarePath, isAnt ? "ANT" : "USB", strippedFirmwarePath, regionNumber);
+        }
+
         private static bool FirmwareFileHasWrapper(BinaryReader binaryReader)
         {
             var check = binaryReader.ReadUInt32();

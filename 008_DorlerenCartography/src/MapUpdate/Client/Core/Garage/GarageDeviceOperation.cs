@@ -83,7 +83,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
 
             GLog.Info("Starting update: {0}", m_garageUpdate.Key);
 
-            CoreUpdateOptionsDto options = new CoreUpdateOptionsDto() { Priority = CoreUpdatePriority.Express };
+            CoreUpdateOptionsDto options = new CoreUpdateOptionsDto() { Priority = CoreUpdatePriority.Required };
 
             try {
                 CoreService.Instance.StartUpdate(m_garageUpdate.Key, options);
@@ -149,7 +149,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
                 String contentTypePath = GetDeviceFilePath(device, m_garageUpdate.ContentType.ToString());
                 String devicePath = GPath.SafeCombine(contentTypePath, m_garageUpdate.ContentFile.LocalFileName);
                 files = new List<TransferObject>() {
-                    TransferObject.CreateFileTransferObject(m_garageUpdate.ContentFile.LocalFullPath, devicePath, TransferObject.StorageLocation.Device)
+                    TransferObject.CreateFileTransferObject(m_garageUpdate.ContentFile.LocalFullPath, devicePath, TransferObject.StorageLocation.Internal)
                 };
             }
 
@@ -202,7 +202,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
                             String devicePath = GPath.SafeCombine(contentTypePath, entry.FileName);
                             files.Add(TransferObject.CreateFileTransferObject(
                                 GPath.SafeCombine(appSharePath, entry.FileName),
-                                devicePath, TransferObject.StorageLocation.Device));
+                                devicePath, TransferObject.StorageLocation.Internal));
                         }
                     }
                 }
@@ -260,7 +260,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
                 if (Progress.Phase == OperationPhase.Succeeded) {
                     m_installInfo.Result = CoreResult.Success;
                 } else {
-                    m_installInfo.Result = CoreResult.Error;
+                    m_installInfo.Result = CoreResult.Failure;
                     // The captured exception is preferred. Otherwise the error code's name becomes
                     // the message.
                     m_installInfo.Error = m_fatalException != null ? new CoreException(m_fatalException) : new CoreException(Progress.ErrorCode.ToString());
@@ -300,8 +300,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
 
             m_installInfo.InstalledPartNumbers = new List<String>();
             m_installInfo.RemovedPartNumbers = m_installInfo.InstalledPartNumbers;
-            m_installInfo.SelectedInstallLocations = CoreInstallLocations.Device;
-            m_installInfo.SupportedInstallLocations = CoreInstallLocations.Device;
+            m_installInfo.SelectedInstallLocations = CoreInstallLocations.Unit;
+            m_installInfo.SupportedInstallLocations = CoreInstallLocations.Unit;
             // Reports the expected size, not the bytes actually copied.
             m_installInfo.TransferredKB = m_garageUpdate.ContentFile.ExpectedKB;
             m_installInfo.Duration.TimeEnded = DateTime.UtcNow;
@@ -349,9 +349,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
 
         void OnUpdateStatusChanged(CoreUpdateDto update, CoreUpdateStatusDto status) {
             if (update.Key.Equals(m_garageUpdate.Key)) {
-                if (status.Stage == CoreUpdateStage.Download) {
+                if (status.Stage == CoreUpdateStage.Downloading) {
                     m_progress.Phase = OperationPhase.Preparing;
-                } else if (status.Stage == CoreUpdateStage.InstallPending) {
+                } else if (status.Stage == CoreUpdateStage.Complete) {
                     // The DTO from the event replaces the one given at construction. Later steps
                     // read its ContentFile, ContentType and RelatedKeys.
                     m_garageUpdate = update as CoreGarageUpdateDto;
@@ -360,7 +360,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
                     // Called synchronously, so this event handler does not return until the
                     // transfer finishes or is canceled.
                     AwaitAndTransfer();
-                } else if (status.Stage == CoreUpdateStage.Failure) {
+                } else if (status.Stage == CoreUpdateStage.Failed) {
                     m_progress.Phase = OperationPhase.Failed;
                     m_progress.ErrorCode = DeviceOpErrorCode.DownloadError;
                     OnOperationComplete(false);

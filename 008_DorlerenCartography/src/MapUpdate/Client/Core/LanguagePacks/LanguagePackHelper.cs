@@ -262,7 +262,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.LanguagePacks
 				// example, primary "en" with {en, fr, de} gives "en:fr,de".
 				string lpBlock = string.Format("{0}:{1}", s_primaryLocale, string.Join(",", extraLang));
 
-				var transObjLang = TransferObject.CreateDataTransferObject(lpBlock, langaugePackLocation, TransferObject.StorageLocation.Any);
+				var transObjLang = TransferObject.CreateDataTransferObject(lpBlock, langaugePackLocation, TransferObject.StorageLocation.Internal);
 				deviceIO.TransferFileToDevice(device.MountPoint, transObjLang, null);
 			}
 			catch (IOException ex)

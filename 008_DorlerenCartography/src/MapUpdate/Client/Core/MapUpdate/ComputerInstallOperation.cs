@@ -113,7 +113,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             CoreService.Instance.DownloadProgress += OnDownloadProgressChanged;
             CoreService.Instance.UpdateStatusChanged += OnUpdateStatusChanged;
 
-            var options = new CoreMapUpdateOptionsDto { Priority = CoreUpdatePriority.High, InstallLocations = CoreInstallLocations.Computer };
+            var options = new CoreMapUpdateOptionsDto { Priority = CoreUpdatePriority.Required, InstallLocations = CoreInstallLocations.Computer };
             try
             {
                 var st = CoreService.Instance.GetUpdateStatus(m_mapUpdate.Key);
@@ -327,9 +327,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
         {
             var analytics = new CoreUpdateStageEndedEvent
                             {
-                                Stage = CoreAnalyticUpdateStage.InstallMap,
+                                Stage = CoreAnalyticUpdateStage.Install,
                                 UpdateKey = m_mapUpdate.Key,
-                                UpdateType = CoreUpdateType.MapUpdate,
+                                UpdateType = CoreUpdateType.Map,
                                 DeviceInfo =
                                     new CoreAnalyticDeviceInfo
                                     {
@@ -367,7 +367,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             }
             else
             {
-                analytics.InstallInfo.Result = CoreResult.Error;
+                analytics.InstallInfo.Result = CoreResult.Failure;
                 // A failure with no recorded exception, such as a download error, is reported as a
                 // generic CoreException.
                 analytics.InstallInfo.Error = m_fatalException != null ? new CoreException(m_fatalException) : new CoreException("Unknown exception");
@@ -417,7 +417,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 m_progress.Barriers |= OperationBarrier.WaitingForBuild;
                 m_progress.Barriers &= ~OperationBarrier.WaitingForDownload;
             }
-            else if (status.Stage == CoreUpdateStage.Ready)
+            else if (status.Stage == CoreUpdateStage.Complete)
             {
                 //Map build finished successfully
                 m_progress.Barriers &= ~OperationBarrier.WaitingForDownload;
@@ -434,7 +434,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     StartComputerInstall();
                 }
             }
-            else if (status.Stage == CoreUpdateStage.Error)
+            else if (status.Stage == CoreUpdateStage.Failed)
             {
                 // A download or build error cancels the queued elevated install so it never starts
                 // for this key.

@@ -2,25 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Dorleren.Cartography.MapUpdate.Client.Core.Configuration;
-using Dorleren.Cartography.MapUpdate.Client.Core.Configuration.Models;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
+using Dorleren.Cartography.MapUpdate.Client.Core.Interrogator.MapContent.Golf;
 using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Models;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
-using Dorleren.Cartography.MapUpdate.Client.Core.Operation.Disk;
-using Dorleren.Cartography.MapUpdate.Client.Core.Operation.DownLoadInstall;
 using Dorleren.Cartography.MapUpdate.Client.Core.Properties;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
-using Dorleren.Cartography.MapUpdate.Client.Utility.Logging;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
-using Dorleren.Cartography.MapUpdate.CoreLibrary.Exceptions;
-using Dorleren.Cartography.MapUpdate.Data.Xml;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.Device.IO;
-using Dorleren.Cartography.MapUpdate.Device.IO.Messages;
 using Dorleren.Cartography.MapUpdate.GLib;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
 using GalaSoft.MvvmLight;
@@ -100,7 +93,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
       // Every instance registers through the shared constructor. Cleanup must run to remove this
       // registration from the default messenger.
-      Messenger.Default.Register<string>(this, Messages.UserMessages.InterrogatorMenuChangeToken, OnInterrogatorMenuChangeToken);
+      Messenger.Default.Register<string>(this, Tokens.InterrogatorMenuChangeToken, OnInterrogatorMenuChangeToken);
 
       NavBackCommand = new RelayCommand(NavBack);
 
@@ -278,9 +271,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
         switch(Device.ExpansionSlotType)
         {
-          case CoreExpansionSlotType.Sd:
+          case CoreExpansionSlotType.FullSD:
             return "pack://application:,,,/Dorleren.Cartography.MapUpdate.Client.Core;component/Resources/Graphics/Graphic_lrg_SDcard.png";
-          case CoreExpansionSlotType.MicroSd:
+          case CoreExpansionSlotType.MicroSD:
             return "pack://application:,,,/Dorleren.Cartography.MapUpdate.Client.Core;component/Resources/Graphics/Graphic_lrg_microSDcard.png";
           default:
             return "pack://application:,,,/Dorleren.Cartography.MapUpdate.Client.Core;component/Resources/Graphics/temp_sd_pic.png";
@@ -297,10 +290,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
         switch (Device.ExpansionSlotType)
         {
-          case CoreExpansionSlotType.Sd:
+          case CoreExpansionSlotType.FullSD:
             expansionCardSizeString = Resources.SDCard;
             break;
-          case CoreExpansionSlotType.MicroSd: 
+          case CoreExpansionSlotType.MicroSD: 
             expansionCardSizeString = Resources.MicroSDCard;
             break;
           default:
@@ -373,7 +366,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
     private void OnInterrogatorMenuChangeToken(string message)
     {
       // Any message other than the region token returns to the option menu.
-      if (message.Equals(Messages.UserMessages.MoveToRegionSelectOptionToken))
+      if (message.Equals(Tokens.MoveToRegionSelectOptionToken))
       {
         DisplayRegionSelect();
       }
@@ -397,7 +390,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
     public override void Cleanup()
     {
       // This unregisters the same token and handler pair that the shared constructor registered.
-      Messenger.Default.Unregister<string>(this, Messages.UserMessages.InterrogatorMenuChangeToken, OnInterrogatorMenuChangeToken);
+      Messenger.Default.Unregister<string>(this, Tokens.InterrogatorMenuChangeToken, OnInterrogatorMenuChangeToken);
 
       base.Cleanup();
     }

@@ -190,7 +190,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 // For automotive units that store maps on SD, the space check is against the card,
                 // even though the total fits the internal projection.
                 if (Device.MarketSegment == CoreMarketSegment.Automotive &&
-                    Device.MapStorageLocation == CoreMapStorageLocation.SD &&
+                    Device.MapStorageLocation == CoreMapStorageLocation.RemovableMedia &&
                     ZalnodorSDCardKB < totalInstallSize)
                 {
                     GLog.Info("MapInstallConfiguration ({0}): Map will fit on the Zalnodor device, but not on the SD card.", MapUpdate.Key);

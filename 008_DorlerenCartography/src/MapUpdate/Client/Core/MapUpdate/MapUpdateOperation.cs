@@ -203,7 +203,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             if (sd && !string.IsNullOrWhiteSpace(type.DtlxFilePath))
             {
                 destFolder = type.DtlxFilePath;
-                location = TransferObject.StorageLocation.SD;
+                location = TransferObject.StorageLocation.Sd;
             }
             else if (!sd && !string.IsNullOrWhiteSpace(type.FilePath))
             {
@@ -314,7 +314,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             var options = new CoreMapUpdateOptionsDto()
             {
                 SelectedContentPartNumber = MapPartNumber,
-                InstallLocations = CoreInstallLocations.Internal
+                InstallLocations = CoreInstallLocations.Unit
             };
 
             m_progress.ResetProgress(); // This progress i reused after being canceled and potentially reinstalled
@@ -328,7 +328,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 {
                     var mapUpdateOptions = (CoreMapUpdateOptionsDto)CoreService.Instance.GetUpdateOptions(InitialMapUpdate.Key);
                     CoreService.Instance.StopUpdate(InitialMapUpdate.Key);
-                    options.InstallLocations = mapUpdateOptions.InstallLocations | CoreInstallLocations.Internal;
+                    options.InstallLocations = mapUpdateOptions.InstallLocations | CoreInstallLocations.Unit;
                 }
                 Service.StartUpdate(InitialMapUpdate.Key, options);
             }
@@ -436,7 +436,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                         // supported. SupportsSDInstall is checked with the originally selected
                         // part number, before the swap.
                         if (InitialMapUpdate.RecommendedContent.IsSubRegion == true &&
-                            DeviceIO.DirectoryExistsSD(Device.MountPoint) && !DeviceIO.FileExistsSD(Device.MountPoint, "Dorleren\\gmappupdate.gsd") && SupportsSDInstall(selectedPartNumber))
+                            DeviceIO.DirectoryExistsSD(Device.MountPoint, string.Empty) && !DeviceIO.FileExistsSD(Device.MountPoint, "Dorleren\\gmappupdate.gsd") && SupportsSDInstall(selectedPartNumber))
                         {
                             selectedPartNumber = InitialMapUpdate.RecommendedContent.ParentRegionPartNumber;
                             installOnlyOnSD = true;
@@ -482,13 +482,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
                             if (InitialConfiguration.Prerequisites.Contains(MapInstallPrerequisite.SDConfirmationRequired) || InitialConfiguration.Prerequisites.Contains(MapInstallPrerequisite.SDRequired))
                             {
-                                m_installInfo.InterrogatorOptionsShown |= Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.InstallToSDCard;
+                                m_installInfo.InterrogatorOptionsShown |= Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.AddSdCard;
                             }
 
                             if (InitialConfiguration.Prerequisites.Contains(MapInstallPrerequisite.SmallerRegionRequired) ||
                                 InitialConfiguration.Prerequisites.Contains(MapInstallPrerequisite.Under2GBMapRequired))
                             {
-                                m_installInfo.InterrogatorOptionsShown |= Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.OtherRegion;
+                                m_installInfo.InterrogatorOptionsShown |= Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.ChangeRegion;
                             }
 
                             // Update Progress with new state
@@ -499,12 +499,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                         else
                         {
                             //assuming no badge, setting to null state (no selection)
-                            m_installInfo.InterrogatorOptionSelected = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.NONE;
+                            m_installInfo.InterrogatorOptionSelected = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.None;
                             // With no prompt, both analytics fields are reset to NONE.
-                            m_installInfo.InterrogatorOptionsShown = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.NONE;
+                            m_installInfo.InterrogatorOptionsShown = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.None;
 
                             //do we have an SD card available to use?
-                            bool enableSDCheckAccepted = DeviceIO.DirectoryExistsSD(Device.MountPoint);
+                            bool enableSDCheckAccepted = DeviceIO.DirectoryExistsSD(Device.MountPoint, string.Empty);
 
                             // Proceed with install
                             Task.Factory.StartNew(
@@ -560,7 +560,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 m_logger.Info("MapUpdateOperation ({0}): ContinueMapInstall, Map changed", InitialMapUpdate.Key);
 
                 // Swap out the map they have selected -- the selected map will then be redisplayed in the UI
-                m_installInfo.InterrogatorOptionSelected = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.OtherRegion;
+                m_installInfo.InterrogatorOptionSelected = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.ChangeRegion;
                 // Resetting here makes CompleteInstall wait for the new download.
                 // DownloadedMapUpdate is cleared so the old content cannot be installed.
                 DownloadingComplete.Reset();
@@ -576,7 +576,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 var options = new CoreMapUpdateOptionsDto()
                 {
                     SelectedContentPartNumber = MapPartNumber,
-                    InstallLocations = CoreInstallLocations.Internal
+                    InstallLocations = CoreInstallLocations.Unit
                 };
 
                 m_progress.TotalDownloadSize = GetUpdateSize(InitialMapUpdate, MapPartNumber, true);
@@ -689,7 +689,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             // option set, langPacksToDelete stays empty.
             if (strategy.SDAllowed)
             {
-                m_installInfo.InterrogatorOptionSelected = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.InstallToSDCard;
+                m_installInfo.InterrogatorOptionSelected = Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting.CoreInterrogatorOptions.AddSdCard;
                 LanguagePackHelper.ClearLanguagePacks(Device, DeviceIO);
             }
             else if (strategy.RemoveExtraneousFiles)
@@ -764,7 +764,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 // removed since the configuration was built.
                 DeviceIO.RefreshSD(Device.MountPoint);
 
-                if (!DeviceIO.DirectoryExistsSD(Device.MountPoint))
+                if (!DeviceIO.DirectoryExistsSD(Device.MountPoint, string.Empty))
                 {
                     m_logger.Error("MapUpdateOperation SD card is required but missing");
                     m_progress.Phase = OperationPhase.Failed;
@@ -972,8 +972,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 // projection argument.
                 string destPath = InitialConfiguration.Projection.SDMapInstallPath;
                 // The unlock files precede the map file in the transfer list.
-                transferObjects.AddRange(CreateUnlocks(unlock, destPath, TransferObject.StorageLocation.SD));
-                transferObjects.Add(TransferObject.CreateFileTransferObject(sourcePath, destPath, TransferObject.StorageLocation.SD));
+                transferObjects.AddRange(CreateUnlocks(unlock, destPath, TransferObject.StorageLocation.Sd));
+                transferObjects.Add(TransferObject.CreateFileTransferObject(sourcePath, destPath, TransferObject.StorageLocation.Sd));
 
                 try
                 {
@@ -1083,7 +1083,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 // The exception's HResult is masked. A masked value of 19 is reported as
                 // WriteErrorDeviceIsFull, and any other as WriteError.
                 int hResultForExcep = (Marshal.GetHRForException(ex) & FunctionalTestEnum);
-                m_progress.ErrorCode = (hResultForExcep == 19) ? DeviceOpErrorCode.WriteErrorDeviceIsFull : DeviceOpErrorCode.WriteError;
+                m_progress.ErrorCode = (hResultForExcep == 19) ? DeviceOpErrorCode.WriteErrorDeviceFull : DeviceOpErrorCode.WriteError;
                 
                 m_fatalException = ex;
                 GetPostInstallFreeSpace();
@@ -1116,7 +1116,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 string unlFile = Path.ChangeExtension(unlockableFile, "unl");
                 dtos.Add(TransferObject.CreateDataTransferObject(unlock.UnlockCode, unlFile, location));
 
-                string locationName = location == TransferObject.StorageLocation.SD ? "SD" : "Internal";
+                string locationName = location == TransferObject.StorageLocation.Sd ? "SD" : "Internal";
                 m_logger.Info("Write File to {0}: {1} ({2} bytes)", locationName, unlFile, unlock.UnlockCode.Length);
             }
 
@@ -1125,7 +1125,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 string gmaFile = Path.ChangeExtension(unlockableFile, "gma");
                 dtos.Add(TransferObject.CreateDataTransferObject(unlock.Gma, gmaFile, location));
 
-                string locationName = location == TransferObject.StorageLocation.SD ? "SD" : "Internal";
+                string locationName = location == TransferObject.StorageLocation.Sd ? "SD" : "Internal";
                 m_logger.Info("Write File to {0}: {1} ({2} bytes)", locationName, gmaFile, unlock.Gma.Length);
             }
 
@@ -1343,8 +1343,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
                 if (options != null)
                 {
-                    options.InstallLocations &= ~CoreInstallLocations.Internal;
-                    if (options.InstallLocations != CoreInstallLocations.NotInstalled)
+                    options.InstallLocations &= ~CoreInstallLocations.Unit;
+                    if (options.InstallLocations != CoreInstallLocations.None)
                     {
                         Service.StartUpdate(InitialMapUpdate.Key, options);
                     }
@@ -1376,7 +1376,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             }
             else if (m_progress.Phase != OperationPhase.Canceled)
             {
-                m_installInfo.Result = CoreLibrary.EventReporting.CoreResult.Failed;
+                m_installInfo.Result = CoreLibrary.EventReporting.CoreResult.Failure;
                 // Without a captured exception, the error code's name becomes the error text.
                 m_installInfo.Error = m_fatalException != null ? new CoreException(m_fatalException) : new CoreException(m_progress.ErrorCode.ToString());
             }
@@ -1486,7 +1486,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             m_installInfo.RemovedPartNumbers = updateDto.PartNumbersToRemove.Select(x => x.Identifier).ToList();
 
             // The selected location is always recorded as Internal.
-            m_installInfo.SelectedInstallLocations = CoreInstallLocations.Internal;
+            m_installInfo.SelectedInstallLocations = CoreInstallLocations.Unit;
             m_installInfo.SupportedInstallLocations = updateDto.SupportedInstallLocations;
             m_installInfo.Duration.TimeEnded = DateTime.UtcNow;
             
@@ -1503,9 +1503,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             // Send Event
             CoreLibrary.EventReporting.CoreEventReporter.LogAnalyticEvent(new CoreLibrary.EventReporting.CoreUpdateStageEndedEvent()
             {
-                Stage = CoreLibrary.EventReporting.CoreAnalyticUpdateStage.Installation,
+                Stage = CoreLibrary.EventReporting.CoreAnalyticUpdateStage.Install,
                 UpdateKey = updateDto.Key,
-                UpdateType = CoreUpdateType.MapFilter,
+                UpdateType = CoreUpdateType.Map,
                 MapUpdateInfo = mapUpdateInfo,
                 DeviceInfo = new CoreLibrary.EventReporting.CoreAnalyticDeviceInfo()
                 {
@@ -1623,8 +1623,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
             switch (coreUpdateStatusDto.Stage)
             {
-                // An Errored status fails the operation without sending install analytics.
-                case CoreUpdateStage.Errored:
+                // A Failed status fails the operation without sending install analytics.
+                case CoreUpdateStage.Failed:
 
                     // Set state of operation as failed
                     m_progress.Phase = OperationPhase.Failed;
@@ -1633,24 +1633,17 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     OnOperationComplete(false);
                     break;
 
-                case CoreUpdateStage.Stopped:
+                case CoreUpdateStage.Complete:
 
                     // The request is complete
                     m_progress.Barriers &= ~OperationBarrier.WaitingForDownload;
                     m_progress.Barriers &= ~OperationBarrier.WaitingForBuild;
 
-                    // Stopped marks the download as finished. The downloaded dto is stored before
+                    // Complete marks the download (and build) as finished. The downloaded dto is stored before
                     // the event is set, so CompleteInstall never sees it as null after waking.
                     DownloadedMapUpdate = (CoreMapUpdateDto)update;
                     DownloadingComplete.Set();
                     m_logger.Info("MapUpdateOperation ({0}): Download Complete", InitialMapUpdate.Key);
-                    break;
-
-                case CoreUpdateStage.Built:
-
-                    // The mid functionality build is complete
-                    m_progress.Barriers &= ~OperationBarrier.WaitingForBuild;
-                    // Built clears only the build barrier. The download barrier waits for Stopped.
                     break;
             }
         }

@@ -9,7 +9,6 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
-using Dorleren.Cartography.MapUpdate.CoreLibrary.Util;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
@@ -91,8 +90,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
             // The SD card size for this segment also only lowers the limit. Each step keeps the
             // smaller of the two values.
-            if (device.MarketSegment == CoreMarketSegment.ZALNODOR &&
-                device.MapStorageLocation == CoreMapStorageLocation.SD_CARD &&
+            if (device.MarketSegment == CoreMarketSegment.Zalnodor &&
+                device.MapStorageLocation == CoreMapStorageLocation.RemovableMedia &&
                 options.ZalnodorSDCardKB < m_minimumSpace) {
                 this.m_minimumSpace = options.ZalnodorSDCardKB;
             }
@@ -229,7 +228,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     // image file, SelectedContentUrl keeps its earlier value.
                     Task.Factory.StartNew(() =>
                         {
-                            var fileContainingRegionImage = value.Content.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.IMAGE);
+                            var fileContainingRegionImage = value.Content.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.PreviewImage);
 
                             if (fileContainingRegionImage != null)
                             {
@@ -427,7 +426,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     // On confirm the selected region is still installed. On cancel the user stays
                     // on this page to pick again.
                     this.m_modalService.NavigateTo(page, 
-                        (finish) =>
+                        (bool finish) =>
                         {
                             if (finish)
                             {

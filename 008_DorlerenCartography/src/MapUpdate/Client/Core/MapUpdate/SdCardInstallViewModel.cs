@@ -136,7 +136,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
         string strExLocation;
 
         switch(Device.ExpansionSlotType) {
-          case CoreExpansionSlotType.SD:
+          case CoreExpansionSlotType.FullSD:
             strExLocation = Resources.SDCard;
             break;
 
@@ -159,7 +159,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
         string strExLocation;
 
         switch(Device.ExpansionSlotType) {
-          case CoreExpansionSlotType.SD:
+          case CoreExpansionSlotType.FullSD:
             strExLocation = Resources.SDCard;
             break;
 
@@ -180,7 +180,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
         if(Device == null) return string.Empty;
 
         switch(Device.ExpansionSlotType) {
-          case CoreExpansionSlotType.SD:
+          case CoreExpansionSlotType.FullSD:
             return Resources.SDCard;
 
           case CoreExpansionSlotType.MicroSD:
@@ -197,7 +197,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
         if(Device == null) return string.Empty;
 
         switch(Device.ExpansionSlotType) {
-          case CoreExpansionSlotType.SD:
+          case CoreExpansionSlotType.FullSD:
             return "pack://application:,,,/Dorleren.Cartography.MapUpdate.Client.Core;component/Resources/Graphics/Connect_Full_SD_Card.png";
 
           case CoreExpansionSlotType.MicroSD:
@@ -217,7 +217,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
     
         // A BaseMapFile update must be a CoreDeviceUpdateDto at runtime. Any other type throws
         // InvalidCastException in the cast below.
-        if(mapUpdateObject.MapUpdateType == CoreMapUpdateType.BaseMapFile) {
+        if(mapUpdateObject.MapUpdateType == CoreMapUpdateType.Unspecified) {
           region = ((CoreDeviceUpdateDto)mapUpdateObject).DisplayName;
         } else {
           // Prefers the first top-level region. When all content is sub-regions, it falls back to
@@ -330,7 +330,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
       Task.Factory.StartNew(() => {
         var sdTransferObject = TransferObject.CreateDataTransferObject(new byte[0],
                                                                        @"Dorleren\gmappupdate.gsd",
-                                                                       TransferObject.StorageLocation.SDCard);
+                                                                       TransferObject.StorageLocation.Sd);
         try {
           m_deviceIo.TransferFileToDevice(Device.MountPoint, sdTransferObject, null);
         } catch(System.IO.IOException exception) {

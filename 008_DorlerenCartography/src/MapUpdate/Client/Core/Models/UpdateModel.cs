@@ -8,7 +8,6 @@ using Dorleren.Cartography.MapUpdate.Client.Core.LanguagePacks;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
-using Dorleren.Cartography.MapUpdate.Client.Core.Operation.Garage;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.Client.Core.Properties;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
@@ -33,7 +32,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
         /// <param name="modalService"></param>
         /// <param name="installLocation"></param>
         /// <param name="installPath"></param>
-        public UpdateModel(CoreUpdateDto dto, IDeviceRepository deviceRepo, IOperationQueue opQueue, IUpdateRepository updateRepo, IModalService modalService, CoreInstallLocations installLocation = CoreInstallLocations.Device, String installPath = null)
+        public UpdateModel(CoreUpdateDto dto, IDeviceRepository deviceRepo, IOperationQueue opQueue, IUpdateRepository updateRepo, IModalService modalService, CoreInstallLocations installLocation = CoreInstallLocations.Unit, String installPath = null)
         {
             // Assigned through the property so that m_dto is set and the EulaUrl and
             // ShortChangeNotes bindings are raised before the body reads them.
@@ -65,7 +64,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
                     // Single tile install to computer: RecommendedContent does exist & installLocation == Desktop
                     // Map tile update to device: RecommendedContent doesn't exist & installLocation == Device
                     // Map tile update to computer: RecommendedContent doesn't exist & installLocation == Desktop
-                    if (dtoMap.RecommendedContent != null && installLocation != CoreInstallLocations.Desktop)
+                    if (dtoMap.RecommendedContent != null && installLocation != CoreInstallLocations.Computer)
                     {
                         // For a device install with recommended content, the name and sizes come
                         // from the recommended content totals rather than the whole map.
@@ -73,8 +72,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
                         DownloadSize = dtoMap.RecommendedContent.GetTotalDownloadKB();
                         InstallSize = dtoMap.RecommendedContent.GetTotalInstallKB();
                     }
-                    else if (dtoMap.SupportedInstallLocations == CoreInstallLocations.Desktop &&
-                             dtoMap.RecommendedContent == null || installLocation == CoreInstallLocations.Desktop)
+                    else if (dtoMap.SupportedInstallLocations == CoreInstallLocations.Computer &&
+                             dtoMap.RecommendedContent == null || installLocation == CoreInstallLocations.Computer)
                     {
                         // Desktop installs are queued under ComputerOpKey, so the device-key
                         // lookup above is replaced.
@@ -101,20 +100,20 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
                     // unchanged.
                     switch (installLocation)
                     {
-                        case CoreInstallLocations.Device:
-                            if (!dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Device))
+                        case CoreInstallLocations.Unit:
+                            if (!dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit))
                             {
-                                installLocation = CoreInstallLocations.Null;
+                                installLocation = CoreInstallLocations.None;
                             }
                             break;
-                        case CoreInstallLocations.Desktop:
-                            if (!dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Desktop))
+                        case CoreInstallLocations.Computer:
+                            if (!dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Computer))
                             {
-                                installLocation = CoreInstallLocations.Null;
+                                installLocation = CoreInstallLocations.None;
                             }
                             break;
-                        case CoreInstallLocations.Both:
-                            if (dtoMap.SupportedInstallLocations != CoreInstallLocations.Both)
+                        case CoreInstallLocations.UnitAndComputer:
+                            if (dtoMap.SupportedInstallLocations != CoreInstallLocations.UnitAndComputer)
                             {
                                 installLocation = dtoMap.SupportedInstallLocations;
                             }
@@ -223,7 +222,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
         /// <returns></returns>
         public UpdateModel CreateComputerModel()
         {
-            UpdateModel updateModel = new UpdateModel(Dto, m_deviceRepo, m_opQueue, m_updateRepo, m_modalService, CoreInstallLocations.Desktop);
+            UpdateModel updateModel = new UpdateModel(Dto, m_deviceRepo, m_opQueue, m_updateRepo, m_modalService, CoreInstallLocations.Computer);
             return updateModel;
         }
 
@@ -237,13 +236,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
             if (this.UpdateType == CoreUpdateType.Map)
             {
                 var dtoMap = (CoreMapUpdateDto)m_dto;
-                if (dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Device) && this.MapInstallLocations.HasFlag(CoreInstallLocations.Device))
+                if (dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit) && this.MapInstallLocations.HasFlag(CoreInstallLocations.Unit))
                 {
                     // Queued only when the DTO supports the device and this model asked for it, so
                     // a Null location queues nothing.
                     m_opQueue.QueueMapUpdate(m_deviceRepo.CurrentDevice, dtoMap, this.MapPartNumberToInstall, m_updateRepo.SoftwareReinstalls, this.BackupPath);
                 }
-                if (dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Desktop) && this.MapInstallLocations.HasFlag(CoreInstallLocations.Desktop))
+                if (dtoMap.SupportedInstallLocations.HasFlag(CoreInstallLocations.Computer) && this.MapInstallLocations.HasFlag(CoreInstallLocations.Computer))
                 {
                     var bundleName = dtoMap.ComputerInstallDetails.BundleName;
 
@@ -341,7 +340,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
             // the device key.
             if (DeviceOpProgress == null)
             {
-                if (MapInstallLocations == CoreInstallLocations.Desktop)
+                if (MapInstallLocations == CoreInstallLocations.Computer)
                 {
                     DeviceOpProgress = m_opQueue.GetDeviceOpProgresses()
                         .FirstOrDefault(x => x.Key == ComputerOpKey);
@@ -604,7 +603,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
             {
                 var device = m_deviceRepo.CurrentDevice;
                 // Hidden when no device is connected and for the Click market segment.
-                return device != null && device.MarketSegment != CoreMarketSegment.Click;
+                return device != null && device.MarketSegment != CoreMarketSegment.Unknown;
             }
         }
 
@@ -876,11 +875,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
                 // Device and Desktop select their own keys. Any other value, including Both and
                 // Null, falls back to the DTO key or the locale, which equals DeviceOpKey, so
                 // Cancel on a Both model targets the device operation.
-                if (MapInstallLocations == CoreInstallLocations.Device)
+                if (MapInstallLocations == CoreInstallLocations.Unit)
                 {
                     return DeviceOpKey;
                 }
-                if (MapInstallLocations == CoreInstallLocations.Desktop)
+                if (MapInstallLocations == CoreInstallLocations.Computer)
                 {
                     return ComputerOpKey;
                 }

@@ -17,34 +17,24 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Mvvm
 		/// asynchronously. Off-thread listeners may therefore see the event after the caller has
 		/// moved on, and DispatcherHelper must be initialized on the UI thread before first use.
 		/// </summary>
-		protected override void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
+		public override void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression)
 		{
 			DispatcherHelper.CheckBeginInvokeOnUI(() => base.RaisePropertyChanged(propertyExpression));
 		}
 
-		protected override void RaisePropertyChanged(string propertyName)
+		public override void RaisePropertyChanged(string propertyName)
 		{
 			DispatcherHelper.CheckBeginInvokeOnUI(() => base.RaisePropertyChanged(propertyName));
 		}
 
-		protected override void RaisePropertyChanged<T>(string propertyName, T oldValue, T newValue, bool broadcast)
+		public override void RaisePropertyChanged<T>(string propertyName, T oldValue, T newValue, bool broadcast)
 		{
 			DispatcherHelper.CheckBeginInvokeOnUI(() => base.RaisePropertyChanged(propertyName, oldValue, newValue, broadcast));
 		}
 
-		protected override void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression, T oldValue, T newValue, bool broadcast)
+		public override void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression, T oldValue, T newValue, bool broadcast)
 		{
 			DispatcherHelper.CheckBeginInvokeOnUI(() => base.RaisePropertyChanged(propertyExpression, oldValue, newValue, broadcast));
-		}
-
-		protected override void RaisePropertyChanging<T>(Expression<Func<T>> propertyExpression)
-		{
-			DispatcherHelper.CheckBeginInvokeOnUI(() => base.RaisePropertyChanging(propertyExpression));
-		}
-
-		protected override void RaisePropertyChanging(string propertyName)
-		{
-			DispatcherHelper.CheckBeginInvokeOnUI(() => base.RaisePropertyChanging(propertyName));
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 
-using Dorleren.Cartography.MapUpdate.GLib.Error;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using IGLog = Dorleren.Cartography.MapUpdate.GLib.Logging.IGLog;
 

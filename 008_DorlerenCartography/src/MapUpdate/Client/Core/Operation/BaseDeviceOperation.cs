@@ -178,7 +178,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
             // The signal is already reset at this point, so the next WaitForDevice blocks even
             // when false is returned. Only a connected MTP device is restarted here; anything else
             // returns false.
-            if (device.IsConnected && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MTP)
+            if (device.IsConnected && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.PortableDevice)
             {
                 try
                 {

@@ -6,7 +6,6 @@ using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
-using Dorleren.Cartography.MapUpdate.GLib.Services;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
 
 namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
@@ -175,9 +174,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         private void TryTransfer()
         {
             // These devices get no test file and no rate update, and the phase stays Copying.
-            if (Device.DeviceStorageType == DeviceMountPoint.StorageType.Encrypted ||
-                Device.DeviceStorageType == DeviceMountPoint.StorageType.BaseMapLocked ||
-                Device.DeviceStorageType == DeviceMountPoint.StorageType.AutoLock ||
+            if (Device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb ||
+                Device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt ||
+                Device.DeviceStorageType == DeviceMountPoint.StorageType.AntFS ||
                 Device.MarketSegment == CoreMarketSegment.Aviation ||
                 Device.MarketSegment == CoreMarketSegment.Marine)
             {

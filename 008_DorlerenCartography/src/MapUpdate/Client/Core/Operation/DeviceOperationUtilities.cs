@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
-using Dorleren.Cartography.MapUpdate.GLib.Net;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
 
 namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
@@ -21,9 +20,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         /// <returns>matching device op error code</returns>
         public static DeviceOpErrorCode CoreServiceStatusToErrorCode(CoreUpdateStatusDto statusDto)
         {
-            // Only the Done stage is mapped. Any other stage reports None, even if an exception is
+            // Only the Failed stage is mapped. Any other stage reports None, even if an exception is
             // attached.
-            if (statusDto.Stage != CoreUpdateStage.Done)
+            if (statusDto.Stage != CoreUpdateStage.Failed)
             {
                 return DeviceOpErrorCode.None;
             }

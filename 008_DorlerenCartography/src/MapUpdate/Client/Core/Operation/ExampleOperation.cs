@@ -254,7 +254,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
 		/// <returns>device op error if an issue was encountered</returns>
 		DeviceOpErrorCode TryTransfer()
 		{
-			var transfer = TransferObject.CreateFileTransferObject(LocalFilePath, DeviceFilePath, TransferObject.StorageLocation.Fixed);
+			var transfer = TransferObject.CreateFileTransferObject(LocalFilePath, DeviceFilePath, TransferObject.StorageLocation.Internal);
 
 			var errorCode = DeviceOpErrorCode.None;
 			try

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
+using Dorleren.Cartography.MapUpdate.Client.Core.Firmware;
 using Dorleren.Cartography.MapUpdate.Client.Core.LanguagePacks;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
@@ -205,7 +206,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                 CoreMapUpdateOptionsDto options = new CoreMapUpdateOptionsDto
                 {
                     SelectedContentPartNumber = mapFile.RecommendedPartNumber,
-                    InstallLocations = CoreInstallLocations.OnDevice,
+                    InstallLocations = CoreInstallLocations.Unit,
                     ManifestWhiteList =
                         m_languagePack.MapFiles.Select(x => x.Dto.DeliverableFile.RemoteFullPath).ToList()
                 };
@@ -249,7 +250,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
 
                 CoreUpdateOptionsDto options = new CoreUpdateOptionsDto
                 {
-                    Priority = CoreUpdatePriority.HIGH
+                    Priority = CoreUpdatePriority.Required
                 };
 
                 m_logger.Info("LanguagePack {0} starting download: {1}", m_languagePack.Locale, softwareFile.Key);
@@ -404,7 +405,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
 
                 // Software files go to the device path named in their Dto, in internal flash.
                 TransferObject transfer = TransferObject.CreateFileTransferObject(
-                    filePath, @file.Dto.FilePathOnDevice, TransferObject.StorageLocation.InternalFlash);
+                    filePath, @file.Dto.FilePathOnDevice, TransferObject.StorageLocation.Internal);
 
                 transfers.Add(transfer);
             }
@@ -500,7 +501,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                 string path = Path.Combine(type.FilePath, destFileName);
 
                 return TransferObject.CreateFileTransferObject(sourceFile, path,
-                                                               TransferObject.StorageLocation.InternalFlash);
+                                                               TransferObject.StorageLocation.Internal);
             }
 
             return null;
@@ -597,7 +598,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
             switch (status.Stage)
             {
                 // Update has failed
-                case CoreUpdateStage.FAILED:
+                case CoreUpdateStage.Failed:
                     m_logger.Info("LanguagePack {0} file failed: {1}", m_languagePack.Locale, file.Key);
                     file.State = LanguageFileState.Failed;
 
@@ -607,7 +608,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                     VerifyLanguagePackState();
                     break;
 
-                case CoreUpdateStage.DOWNLOADED:
+                case CoreUpdateStage.Complete:
                     m_logger.Info("LanguagePack {0} file downloaded: {1}", m_languagePack.Locale, file.Key);
                     file.State = LanguageFileState.Waiting;
                     // The size is added before VerifyLanguagePackState, which may start the next

@@ -14,7 +14,6 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Models;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.Client.Core.Services;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
-using Dorleren.Cartography.MapUpdate.CoreLibrary.Models;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.GLib;
@@ -263,7 +262,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         private void CheckUsbDorlerenMode()
         {
             // Only devices mounted in USB Dorleren mode need the do-not-disconnect confirmation.
-            if (m_device.DeviceStorageType == DeviceMountPoint.StorageType.USBDorlerenMode)
+            if (m_device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb)
             {
                 m_progress.Barriers |= OperationBarrier.WaitingForDoNotDisconnectConfirmation;
             }
@@ -322,7 +321,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                     {
                         // Card-only updates alone do not justify a backup.
                         var backupUpdates = m_updatesToStart
-                            .Where(x => x.MapInstallLocations != CoreInstallLocations.Card);
+                            .Where(x => x.MapInstallLocations != CoreInstallLocations.None);
                         if (backupUpdates.Any())
                         {
                             GLog.Info("Queueing backup");

@@ -656,11 +656,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 					// Only ALIEN_UNKNOWN_STORAGE and NONALIEN_UNKNOWN_STORAGE are actionable.
 					// MVMCORE-1375 & MVMCORE-1414
 
-					device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UNKNOWN_STORAGE ||
+					device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UnmountedButAttached ||
 					// 'Normal' case when device is mounted appropriately.
 					// Don't remount devices already mounted at the correct mount point
 					(
-						device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.XD_TYPE_DRIVE &&
+						device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage &&
 						// Being defensive with case of strings, in case Core changes
 						!string.Format(RemountUtilities.DeviceRemountDirectory, device.UnitID).EqualsIgnoreCase(device.MountPoint.Value.ToString())
 					));
@@ -670,8 +670,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 		{
 			return m_remountDevices &&
 				   device.MountPoint != null &&
-				   (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UNKNOWN_STORAGE ||
-					(device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.XD_TYPE_DRIVE &&
+				   (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UnmountedButAttached ||
+					(device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage &&
 						!string.Format(RemountUtilities.DeviceRemountDirectory, device.UnitId).EqualsIgnoreCase(device.MountPoint.Value.ToString())
 					));
 		}
@@ -683,7 +683,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 				// Only UNKNOWN_STORAGE cards are remounted; the refresh afterwards lets them
 				// arrive as attached devices.
 				var mountableCards = devices
-					.Where(x => x.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UNKNOWN_STORAGE)
+					.Where(x => x.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UnmountedButAttached)
 					.AsParallel();
 				if (mountableCards.Any())
 				{

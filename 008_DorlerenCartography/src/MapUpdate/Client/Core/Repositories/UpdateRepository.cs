@@ -5,7 +5,6 @@ using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.Client.Core.LanguagePacks;
 using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
-using Dorleren.Cartography.MapUpdate.Client.Core.Model;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Properties;
@@ -893,7 +892,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 			{
 				switch (update.Type)
 				{
-					case CoreUpdateType.MapUpdate:			// Map updates go into one of: installable, rejected, or recommended
+					case CoreUpdateType.Map:			// Map updates go into one of: installable, rejected, or recommended
 						var mapUpdate = (CoreMapUpdateDto) update;
 
 						// Rejection is checked first and ends the case, so a rejected map goes
@@ -907,14 +906,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 
 						// Being for sale is not exclusive: the same map can also land in
 						// mapUpdates or mapReinstalls below.
-						if (mapUpdate.MapUpdateType == CoreMapUpdateType.MapsForSale)
+						if (mapUpdate.MapUpdateType == CoreMapUpdateType.Purchasable)
 						{
 							mapsForSale.Add(mapUpdate);
 						}
 
 						// HasFlag matches Device alone or Device combined with Card. Only these
 						// maps are scanned for language content.
-						if (mapUpdate.SupportedInstallLocations.HasFlag(CoreInstallLocations.Device))
+						if (mapUpdate.SupportedInstallLocations.HasFlag(CoreInstallLocations.Unit))
 						{
 							if (update.IsReinstall)
 							{
@@ -931,7 +930,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 						// Exact equality with Card keeps a Device-plus-Card map from being added
 						// twice. Card-only maps never contribute language packs. A map with
 						// neither location lands in no install list.
-						if (mapUpdate.SupportedInstallLocations == CoreInstallLocations.Card)
+						if (mapUpdate.SupportedInstallLocations == CoreInstallLocations.None)
 						{
 							if (update.IsReinstall)
 							{
@@ -945,12 +944,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 
 						break;
 
-					case CoreUpdateType.SoftwareUpdate:
+					case CoreUpdateType.Software:
 						// Defer some software updates since Dorleren would prefer JIT downloads when possible.
-						if (device.MarketSegment == CoreMarketSegment.Fenix3 || 
-						    device.DeviceStorageType == DeviceMountPoint.StorageType.WebBL_Aware ||
-						    device.DeviceStorageType == DeviceMountPoint.StorageType.Mountable ||
-						    device.DeviceStorageType == DeviceMountPoint.StorageType.Mountable_MSC)
+						if (device.MarketSegment == CoreMarketSegment.Fitness || 
+						    device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb ||
+						    device.DeviceStorageType == DeviceMountPoint.StorageType.PortableDevice ||
+						    device.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
 						{
 							// continue moves to the next update in the foreach. Devices matching
 							// these checks get no software entries at all, including reinstalls
@@ -990,7 +989,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 
 						break;
 
-					case CoreUpdateType.AppsUpdate:
+					case CoreUpdateType.Apps:
 						var appUpdate = (CoreAppsUpdateDto) update;
 						// Only app updates with PermissionsChanged set are kept; any other app
 						// update is dropped.

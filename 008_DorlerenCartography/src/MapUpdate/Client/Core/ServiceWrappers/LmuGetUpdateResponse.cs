@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Gps.SupportFiles;
 using Dorleren.Cartography.MapUpdate.Client.Core.LmuServiceReference;
 
 namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers {

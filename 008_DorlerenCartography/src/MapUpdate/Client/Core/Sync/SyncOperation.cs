@@ -67,7 +67,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
             else
             {
                 m_progress = new SyncProgress(newStatus, device);
-                if (CoreSyncState.Complete == syncStatus.State)
+                if (CoreSyncState.Finished == syncStatus.State)
                 {
                     OnOperationComplete(new OperationCompleteArgs(Progress));
                 }
@@ -130,14 +130,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
         {
             if (m_device.UnitID == unitId && m_progress.SyncStatusDto.Type == syncStatus.Type)
             {
-                if (CoreSyncType.SoftwareUpdateCheck == syncStatus.Type
+                if (CoreSyncType.Firmware == syncStatus.Type
                     && syncStatus.OperationKey != m_progress.Key)
                 {
                     return;
                 }
 
                 m_progress.UpdateSyncDto(syncStatus);
-                if (CoreSyncState.Complete == syncStatus.State)
+                if (CoreSyncState.Finished == syncStatus.State)
                 {
                     OnOperationComplete(new OperationCompleteArgs(Progress));
                 }

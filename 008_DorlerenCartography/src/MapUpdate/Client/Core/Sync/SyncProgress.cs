@@ -60,7 +60,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
                 case CoreSyncType.SyncDownload:
                     Type = DeviceOpType.SyncDownload;
                     break;
-                case CoreSyncType.SoftwareUpdateCheck:
+                case CoreSyncType.Firmware:
                     Type = DeviceOpType.SoftwareUpdate;
                     Key = syncDto.OperationKey;
                     break;
@@ -78,7 +78,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
             SyncStatusDto = syncDto;
             RaisePropertyChanged(() => SyncStatusDto);
             this.TransferRate =
-                syncDto.Files.Where(x => CoreSyncFilePhase.Uploading == x.Phase).Sum(x => x.SpeedKBPS);
+                syncDto.Files.Where(x => CoreSyncFilePhase.Upload == x.Phase).Sum(x => x.SpeedKBPS);
             var totalInstallSize = syncDto.Files.Sum(x => x.TotalKB);
             this.TimeRemaining = TransferRateCalculator.CalculateTimeRemaining(
                 totalInstallSize,
@@ -101,13 +101,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
                 case CoreSyncState.Preparing:
                     Phase = OperationPhase.Preparing;
                     break;
-                case CoreSyncState.PostProcessing:
+                case CoreSyncState.Finalizing:
                     Phase = OperationPhase.Finalizing;
                     break;
-                case CoreSyncState.Running:
+                case CoreSyncState.Transferring:
                     Phase = OperationPhase.Copying;
                     break;
-                case CoreSyncState.Complete:
+                case CoreSyncState.Finished:
                     if (CoreSyncErrorCode.None == syncDto.ErrorCode)
                     {
                         Phase = OperationPhase.Succeeded;
@@ -116,22 +116,22 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
                     {
                         switch (syncDto.ErrorCode)
                         {
-                            case CoreSyncErrorCode.SyncError:
+                            case CoreSyncErrorCode.Generic:
                                 ErrorCode = DeviceOpErrorCode.SyncError;
                                 break;
-                            case CoreSyncErrorCode.NetworkError:
+                            case CoreSyncErrorCode.Network:
                                 ErrorCode = DeviceOpErrorCode.SyncErrorNetwork;
                                 break;
-                            case CoreSyncErrorCode.NoAntStickError:
+                            case CoreSyncErrorCode.NoAntStick:
                                 ErrorCode = DeviceOpErrorCode.SyncErrorNoAntStick;
                                 break;
-                            case CoreSyncErrorCode.NoDeviceError:
+                            case CoreSyncErrorCode.AntDeviceNotFound:
                                 ErrorCode = DeviceOpErrorCode.SyncErrorNoAntDevice;
                                 break;
-                            case CoreSyncErrorCode.SyncConflictError:
+                            case CoreSyncErrorCode.TrackerConflict:
                                 ErrorCode = DeviceOpErrorCode.SyncErrorTrackerConflict;
                                 break;
-                            case CoreSyncErrorCode.PartialActivitySyncError:
+                            case CoreSyncErrorCode.PartialFailure:
                                 ErrorCode = DeviceOpErrorCode.SyncErrorPartial;
                                 break;
                         }
