@@ -42,16 +42,21 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// <summary>
         /// How often a lost session is retried, and how long the session may stay idle before
         /// a Ping checks that the service is still there (and keeps the service's session alive).
+        /// Under Mono a session whose service went away stays Opened and its calls hang until
+        /// they time out, so only this Ping, with its short timeout, finds out.
         /// </summary>
         private static readonly TimeSpan RetryInterval = TimeSpan.FromSeconds(5);
         private static readonly TimeSpan IdleInterval = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan PingTimeout = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan CallTimeout = TimeSpan.FromMinutes(5);
 
         private static readonly Lazy<CoreService> s_instance = new Lazy<CoreService>(() => new CoreService());
 
         private readonly object m_lock = new object();
         private readonly object m_eventLock = new object();
-        private readonly DuplexChannelFactory<ICoreServiceContract> m_factory;
+        private readonly CallbackSink m_sink;
         private readonly Timer m_timer;
+        private DuplexChannelFactory<ICoreServiceContract> m_factory;
         private ICoreServiceContract m_channel;
         private string m_clientName;
         private string m_registeredName;
@@ -63,8 +68,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
 
         private CoreService()
         {
-            m_factory = new DuplexChannelFactory<ICoreServiceContract>(
-                new InstanceContext(new CallbackSink(this)), CreateBinding(), new EndpointAddress(ServiceAddress));
+            m_sink = new CallbackSink(this);
             m_timer = new Timer(_ => KeepConnected(), null, TimeSpan.Zero, RetryInterval);
             // Under Mono closing a duplex channel waits out its timeout, so the session is aborted.
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Drop(m_channel);
@@ -73,9 +77,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         public static CoreService Instance { get { return s_instance.Value; } }
 
         /// <summary>
-        /// net.tcp://localhost:&lt;port&gt;/CoreService; the port comes from the environment variable
+        /// net.tcp://127.0.0.1:&lt;port&gt;/CoreService; the port comes from the environment variable
         /// PortEnvironmentVariable, else the appSettings key PortSettingName, else DefaultPort.
-        /// The service listens on the same address.
+        /// The service listens on the same address, on loopback only (Mono binds to the address
+        /// given; .NET does so with HostNameComparisonMode.Exact).
         /// </summary>
         public static Uri ServiceAddress
         {
@@ -87,12 +92,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 int port;
                 if (!int.TryParse(setting, out port) || port <= 0 || port > 65535)
                     port = DefaultPort;
-                return new Uri(string.Format("net.tcp://localhost:{0}/CoreService", port));
+                return new Uri(string.Format("net.tcp://127.0.0.1:{0}/CoreService", port));
             }
         }
 
         /// <summary>
-        /// The binding both ends use: no security (the service only listens on this machine),
+        /// The binding both ends use: no security (the service listens on loopback only),
         /// large messages for zipped logs, and a receive timeout long enough that an idle session
         /// stays open (kept below int.MaxValue milliseconds, which Mono cannot go past).
         /// </summary>
@@ -103,8 +108,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 MaxReceivedMessageSize = MaxMessageSize,
                 MaxBufferSize = MaxMessageSize,
                 OpenTimeout = TimeSpan.FromSeconds(10),
-                SendTimeout = TimeSpan.FromMinutes(10),
+                SendTimeout = CallTimeout,
                 ReceiveTimeout = TimeSpan.FromDays(20),
+                HostNameComparisonMode = HostNameComparisonMode.Exact,
             };
             binding.ReaderQuotas.MaxArrayLength = MaxMessageSize;
             binding.ReaderQuotas.MaxStringContentLength = MaxMessageSize;
@@ -350,16 +356,21 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
             lock (m_lock)
             {
                 ICoreServiceContract channel = m_channel;
+                DuplexChannelFactory<ICoreServiceContract> factory = null;
                 try
                 {
                     if (channel == null)
                     {
                         if (m_status == CoreApiStatus.Initializing)
                             SetStatus(CoreApiStatus.Connecting);
-                        channel = m_factory.CreateChannel();
+                        // A new factory each time: under Mono aborting a channel disposes its factory.
+                        factory = new DuplexChannelFactory<ICoreServiceContract>(
+                            new InstanceContext(m_sink), CreateBinding(), new EndpointAddress(ServiceAddress));
+                        channel = factory.CreateChannel();
                         ((IClientChannel)channel).Open();
                         ((IClientChannel)channel).Faulted += (s, e) => Drop(channel);
                         m_channel = channel;
+                        m_factory = factory;
                         m_registeredName = null;
                     }
                     string clientName = m_clientName;
@@ -374,10 +385,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                     // Only the first failure is logged; the retry runs every few seconds.
                     if (m_status != CoreApiStatus.Unavailable)
                     {
-                        GLog.Warning(string.Format("CoreService at {0} is unavailable.", m_factory.Endpoint.Address));
+                        GLog.Warning(string.Format("CoreService at {0} is unavailable.", ServiceAddress));
                         GLog.Warning(e);
                     }
                     Drop(channel);
+                    factory?.Abort();
                     SetStatus(CoreApiStatus.Unavailable);
                     throw new CoreServiceUnavailableException(e);
                 }
@@ -387,23 +399,27 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         }
 
         /// <summary>
-        /// Aborts a session (closing a duplex channel hangs under Mono) and forgets it if it is the
-        /// current one.
+        /// Aborts a session (closing a duplex channel hangs under Mono) and forgets it, with its
+        /// factory, if it is the current one.
         /// </summary>
         private void Drop(ICoreServiceContract channel)
         {
             if (channel == null)
                 return;
+            DuplexChannelFactory<ICoreServiceContract> factory = null;
             lock (m_lock)
             {
                 if (ReferenceEquals(channel, m_channel))
                 {
+                    factory = m_factory;
                     m_channel = null;
+                    m_factory = null;
                     m_registeredName = null;
                     SetStatus(CoreApiStatus.Unavailable);
                 }
             }
             ((ICommunicationObject)channel).Abort();
+            factory?.Abort();
         }
 
         /// <summary>
@@ -416,10 +432,22 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 return;
             try
             {
-                if (m_channel == null)
+                ICoreServiceContract channel = m_channel;
+                if (channel == null)
                     Call(c => true);
                 else if (Volatile.Read(ref m_pendingCalls) == 0 && DateTime.UtcNow - m_lastActivity > IdleInterval)
-                    Call(c => c.Ping());
+                {
+                    var context = (IContextChannel)channel;
+                    context.OperationTimeout = PingTimeout;
+                    try
+                    {
+                        Call(c => c.Ping(), channel);
+                    }
+                    finally
+                    {
+                        context.OperationTimeout = CallTimeout;
+                    }
+                }
             }
             catch (Exception)
             {

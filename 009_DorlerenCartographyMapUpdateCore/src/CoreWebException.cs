@@ -46,10 +46,20 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         protected CoreWebException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            HttpStatusCode = info.GetInt32("HttpStatusCode");
-            CustomServerMessage = info.GetString("CustomServerMessage");
-            ServerExceptionMessage = info.GetString("ServerExceptionMessage");
-            ServerExceptionType = info.GetString("ServerExceptionType");
+            // Under Mono a client reads any fault as the first fault type the operation declares,
+            // so a CoreException may arrive here without the four values; they then keep defaults.
+            CustomServerMessage = string.Empty;
+            ServerExceptionMessage = string.Empty;
+            ServerExceptionType = string.Empty;
+            foreach (SerializationEntry entry in info)
+            {
+                if (entry.Name != "HttpStatusCode")
+                    continue;
+                HttpStatusCode = info.GetInt32("HttpStatusCode");
+                CustomServerMessage = info.GetString("CustomServerMessage");
+                ServerExceptionMessage = info.GetString("ServerExceptionMessage");
+                ServerExceptionType = info.GetString("ServerExceptionType");
+            }
         }
 
         [SecurityPermission(SecurityAction.Demand, SerializationFormatter = true)]

@@ -203,8 +203,16 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                     }
 
                     // The channel is disposed even when the client was not registered, so a stray
-                    // call still tears down the channel.
-                    channel.Dispose();
+                    // call still tears down the channel. Mono's callback channel throws from
+                    // Dispose; that must not end the service from a Closed or Faulted handler.
+                    try
+                    {
+                        channel.Dispose();
+                    }
+                    catch( Exception e )
+                    {
+                        GLog.Warning( "Failed to dispose client channel: {0}", e.Message );
+                    }
                 }
             }
         }

@@ -8,6 +8,7 @@ using Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting;
 using Dorleren.Cartography.MapUpdate.CoreService.Device;
 using Dorleren.Cartography.MapUpdate.CoreService.Download;
 using Dorleren.Cartography.MapUpdate.CoreService.EventReporting;
+using Dorleren.Cartography.MapUpdate.CoreService.Sync;
 using Dorleren.Cartography.MapUpdate.CoreService.Update;
 using Dorleren.Cartography.MapUpdate.Device.Detection;
 using Dorleren.Cartography.MapUpdate.Device.Detection.DotNet;
@@ -269,6 +270,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 CoreDownloadManager.Instance.Load();
                 CoreAnalyticRecorder.Instance.Load();
 
+
+                // The sync manager is built before devices attach: an attach starts a sync while
+                // holding the device state lock, which building the sync manager needs too.
+                CoreSyncManager.Instance.Initialize();
 
                 // emulate a device connection event for all already connected devices
                 CoreDeviceManager.Instance.InitializeDeviceLibrary();

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Dorleren.Cartography.MapUpdate.CoreLibrary;
+using Dorleren.Cartography.MapUpdate.CoreLibrary.Messages;
+using Dorleren.Cartography.MapUpdate.Device.DataTypes;
+using Xunit;
+
+namespace Dorleren.Cartography.Tests.Service
+{
+    /// <summary>
+    /// The client class CoreLibrary.CoreService against the real service started by ServiceFixture.
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public class CoreServiceTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+        private readonly ServiceFixture m_service;
+
+        public CoreServiceTests(ServiceFixture service)
+        {
+            m_service = service;
+        }
+
+        [Fact]
+        public void MessageBroadcastByOneClientReachesTheOtherButNotItself()
+        {
+            var first = CoreService.Instance;
+            first.ClientName = "Service Tests";
+            var second = ServiceFixture.NewClient("Service Tests Other");
+            var toFirst = new BlockingCollection<string>();
+            var toSecond = new BlockingCollection<string>();
+            CoreMessageReceivedEventHandler onFirst = m => toFirst.Add(BalloonText(m));
+            first.MessageReceived += onFirst;
+            second.MessageReceived += m => toSecond.Add(BalloonText(m));
+            try
+            {
+                string fromSecond = "from second " + Guid.NewGuid();
+                second.BroadcastMessage(new CoreTrayShowBalloonMessage(fromSecond));
+                string received;
+                Assert.True(toFirst.TryTake(out received, Timeout), "The first client got no message.");
+                Assert.Equal(fromSecond, received);
+
+                // Sent after the first message went out to every client, so an echo of it would
+                // reach the second client before this one.
+                string fromFirst = "from first " + Guid.NewGuid();
+                first.BroadcastMessage(new CoreTrayShowBalloonMessage(fromFirst));
+                Assert.True(toSecond.TryTake(out received, Timeout), "The second client got no message.");
+                Assert.Equal(fromFirst, received);
+            }
+            finally
+            {
+                first.MessageReceived -= onFirst;
+            }
+        }
+
+        [Fact]
+        public void DownloadScheduleSetIsTheOneReadBackAndSaved()
+        {
+            var hours = Enumerable.Range(0, 7).Select(d => Enumerable.Range(0, 24).Select(h => (d + h) % 3 == 0).ToArray()).ToArray();
+            try
+            {
+                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto(hours));
+
+                // Read back on another client's session, so it comes from the service.
+                var readBack = ServiceFixture.Invoke(ServiceFixture.NewClient("Schedule Reader"), c => c.GetDownloadSchedule(), "GetDownloadSchedule");
+                Assert.Equal(hours, readBack.ActiveHours);
+                // Saved too; the service replaces the file on each save, so a read may miss it once.
+                var rows = hours.Select((day, d) => string.Format("<Day{0}>{1}</Day{0}>", d, string.Concat(day.Select(x => x ? 1 : 0))));
+                ServiceFixture.WaitFor(() =>
+                {
+                    try
+                    {
+                        string settings = File.ReadAllText(m_service.SettingsFile);
+                        return rows.All(settings.Contains);
+                    }
+                    catch (IOException)
+                    {
+                        return false;
+                    }
+                }, Timeout, "the schedule in the settings file");
+            }
+            finally
+            {
+                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto());
+            }
+        }
+
+        [Fact]
+        public void AttachedDeviceFolderOnceAcceptedIsListedByGetAllDevices()
+        {
+            var client = CoreService.Instance;
+            long unitId = ServiceFixture.FirstUnitId;
+            ServiceFixture.WaitFor(() => client.GetNewDevices().Concat(client.GetAllDevices()).Any(x => x.UnitId == unitId), Timeout, "the device to be found");
+            if (client.GetNewDevices().Any(x => x.UnitId == unitId))
+                Assert.True(Finishes(client.AcceptDeviceAsync(unitId)), "AcceptDevice did not finish.");
+
+            var device = client.GetAllDevices().Single(x => x.UnitId == unitId);
+            Assert.Equal("Test Navigator", device.Model);
+            Assert.Equal("006-B0001-00", device.SoftwarePartNumber);
+            Assert.Equal(DeviceMountPoint.StorageType.MassStorage, device.MountPoint.DeviceStorageType);
+            Assert.DoesNotContain(client.GetNewDevices(), x => x.UnitId == unitId);
+        }
+
+        [Fact]
+        public void UnknownUnitIdComesBackAsCoreExceptionAndTheSessionGoesOn()
+        {
+            // GetDeviceUpdates declares CoreWebException as its first fault type, GetLastSyncTime only CoreException.
+            foreach (Action call in new Action[] { () => CoreService.Instance.GetLastSyncTime(999), () => CoreService.Instance.GetDeviceUpdates(999) })
+            {
+                var task = Task.Run(call);
+                Assert.True(Finishes(task), "The call hung.");
+                var error = task.Exception?.InnerException;
+                Assert.True(error is CoreException, "Not a CoreException: " + error);
+                Assert.Contains("999", error.Message);
+            }
+
+            Assert.Equal(m_service.ProgramData, CoreService.Instance.GetDataDirectory());
+            Assert.Equal(CoreApiStatus.Available, CoreService.Instance.ApiStatus);
+        }
+
+        private static bool Finishes(Task task)
+        {
+            return ((IAsyncResult)task).AsyncWaitHandle.WaitOne(Timeout);
+        }
+
+        private static string BalloonText(CoreMessage message)
+        {
+            return (message as CoreTrayShowBalloonMessage)?.BalloonText ?? message.Type.ToString();
+        }
+    }
+}
