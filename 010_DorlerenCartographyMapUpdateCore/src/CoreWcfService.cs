@@ -260,7 +260,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
             {
                 try
                 {
-                    action( client );
+                    // One call at a time per client: under Mono the callback channel opens on its
+                    // first call, and a second call meanwhile fails and would drop the client.
+                    lock( client )
+                    {
+                        action( client );
+                    }
                 }
                 catch( Exception exception )
                 {
