@@ -12,6 +12,7 @@ using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
+using Dorleren.Cartography.Tests.Client;
 using Dorleren.Cartography.Tests.Service;
 using Xunit;
 
@@ -51,7 +52,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
             AcceptNewDevice(unitId);
 
             DeviceRepository repo = null;
-            UiThread.Run(() => repo = new DeviceRepository(m_client.GetAllDevices(false).Select(d => new ClientDevice(d)).Cast<IClientDevice>(), m_client, false));
+            UiThread.Invoke(() => repo = new DeviceRepository(m_client.GetAllDevices(false).Select(d => new ClientDevice(d)).Cast<IClientDevice>(), m_client, false));
             try
             {
                 var device = repo.AllDevices.Single(x => x.UnitID == unitId);
@@ -92,7 +93,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
             OperationQueueRepository opRepo = null;
             var antManager = new AntManager();
             var deviceIO = new DeviceIO(new DotNetAgentFactory(antManager, false), antManager);
-            UiThread.Run(() =>
+            UiThread.Invoke(() =>
             {
                 repo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), m_client, false);
                 opRepo = new OperationQueueRepository(repo, m_client, deviceIO);
@@ -118,7 +119,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
                 };
                 var device = repo.AllDevices.Single(x => x.UnitID == unitId);
 
-                UiThread.Run(() => queue.QueueDeviceFileTransfer(device, DeviceFileTransferType.Backup, backupRoot, false));
+                UiThread.Invoke(() => queue.QueueDeviceFileTransfer(device, DeviceFileTransferType.Backup, backupRoot, false));
                 AssertSucceeded(completed, DeviceOpType.Backup);
                 string dated = Directory.GetDirectories(Path.Combine(backupRoot, "Dorleren", "Backups", unitId.ToString())).Single();
                 Assert.Equal(new[] { "gpx/tracks.gpx", "gpx/waypoints.gpx" },
@@ -128,7 +129,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
                 Assert.Contains(Tuple.Create(2L, 2L), seen[DeviceOpType.Backup]);
 
                 File.Delete(Path.Combine(root, "gpx", "waypoints.gpx"));
-                UiThread.Run(() => queue.QueueDeviceFileTransfer(device, DeviceFileTransferType.Restore, dated, false));
+                UiThread.Invoke(() => queue.QueueDeviceFileTransfer(device, DeviceFileTransferType.Restore, dated, false));
                 AssertSucceeded(completed, DeviceOpType.Restore);
                 Assert.Equal(files["gpx/waypoints.gpx"], File.ReadAllBytes(Path.Combine(root, "gpx", "waypoints.gpx")));
                 Assert.Equal(files["gpx/tracks.gpx"], File.ReadAllBytes(Path.Combine(root, "gpx", "tracks.gpx")));

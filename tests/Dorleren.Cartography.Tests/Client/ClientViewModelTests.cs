@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dorleren.Cartography.MapUpdate.Client.Core;
+using Dorleren.Cartography.MapUpdate.Client.Core.Device;
+using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
+using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
+using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
+using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels;
+using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals;
+using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice;
+using Dorleren.Cartography.MapUpdate.CoreLibrary;
+using Dorleren.Cartography.MapUpdate.Device.IO;
+using Dorleren.Cartography.MapUpdate.Device.IO.DotNet;
+using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
+using Dorleren.Cartography.MapUpdate.GLib.Logging;
+using Dorleren.Cartography.Tests.Service;
+using Xunit;
+
+namespace Dorleren.Cartography.Tests.Client
+{
+    /// <summary>
+    /// View models of the WPF client (002) whose logic loads under Mono without WPF types, run on
+    /// a dispatcher thread standing in for the UI thread, against the real service.
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public class ClientViewModelTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+        private readonly ServiceFixture m_service;
+
+        public ClientViewModelTests(ServiceFixture service)
+        {
+            m_service = service;
+        }
+
+        /// <summary>
+        /// A device the service has found but not yet accepted, added through its item on the
+        /// add-device screen: the account offer is skipped, the service accepts it, the client's
+        /// repository holds it, the main screen is asked for and registration is offered.
+        /// </summary>
+        [Fact]
+        public void AddDeviceFlowAcceptsTheNewDeviceThroughTheService()
+        {
+            const long unitId = 3900000081;
+            var client = CoreService.Instance;
+            m_service.AddDevice(unitId);
+            ServiceFixture.WaitFor(() => client.GetNewDevices().Any(x => x.UnitId == unitId), Timeout, "the service to find the new device");
+            var dto = client.GetNewDevices().Single(x => x.UnitId == unitId);
+            Assert.DoesNotContain(client.GetAllDevices(), x => x.UnitId == unitId);
+
+            var modal = new RecordingModal();
+            var screens = new List<ScreenType>();
+            var recipient = new object();
+            ChangeScreenMessage.Register(recipient, m => { lock (screens) screens.Add(m.Screen); });
+            UiThread.TakeErrors();
+            DeviceRepository deviceRepo = null;
+            NewDeviceItemViewModel item = null;
+            try
+            {
+                // As the add-device screen builds and shows its items.
+                UiThread.Invoke(() =>
+                {
+                    deviceRepo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
+                    var deviceIO = new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null);
+                    item = new NewDeviceItemViewModel(new ClientDeviceInfo(dto), deviceRepo, new QueueProgressRepository(), false, modal, deviceIO);
+                    Assert.True(item.SetupDevice(), "SetupDevice turned the device down.");
+                    Assert.True(item.AddDeviceCommand.CanExecute(null));
+                    item.AddDeviceCommand.Execute(null);
+                });
+
+                // The device is supported by Connect (the service does not say otherwise), so an
+                // account is offered first; the user skips it.
+                var linkOrSkip = modal.WaitFor<SSOLinkAccountOrSkipViewModel>(Timeout);
+                Assert.False(UiThread.Invoke(() => item.AddDeviceCommand.CanExecute(null)), "A second add can start while the first runs.");
+                UiThread.Invoke(() => linkOrSkip.SkipCommand.Execute(null));
+
+                modal.WaitFor<RegisterDeviceViewModel>(Timeout);
+                UiThread.Drain();
+
+                Assert.Contains(client.GetAllDevices(), x => x.UnitId == unitId);
+                Assert.DoesNotContain(client.GetNewDevices(), x => x.UnitId == unitId);
+                var added = UiThread.Invoke(() => deviceRepo.AllDevices.SingleOrDefault(x => x.UnitID == unitId));
+                Assert.NotNull(added);
+                Assert.Equal("Test Navigator", added.Model);
+                Assert.Equal(unitId, UiThread.Invoke(() => deviceRepo.CurrentDevice?.UnitID));
+                lock (screens)
+                    Assert.Contains(ScreenType.MainUpdate, screens);
+                Assert.Empty(modal.Shown.OfType<GenericOkViewModel>());
+                Assert.Empty(UiThread.TakeErrors());
+            }
+            finally
+            {
+                GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(recipient);
+                if (item != null)
+                    UiThread.Invoke(() => item.Cleanup());
+                deviceRepo?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The map and software pods show what the current queue's progress (the real
+        /// OperationQueueProgress an operation queue keeps) makes of its operations, follow it as
+        /// its timer re-reads them, and follow the repository to another queue's progress.
+        /// </summary>
+        [Fact]
+        public void UpdatePodsReadTheRunningOperationsFromTheQueueProgress()
+        {
+            var client = CoreService.Instance;
+            var modal = new RecordingModal();
+            var updateRepo = new QueueProgressRepository();
+            var mapChanges = new List<string>();
+            var offThread = new List<string>();
+            // Operations report their progress from worker threads once the UI thread exists.
+            UiThread.Drain();
+            var copying = new DeviceOpProgress { Key = "map-1", Type = DeviceOpType.MapUpdate, Phase = OperationPhase.Copying, Barriers = OperationBarrier.WaitingForDevice };
+            var waiting = new DeviceOpProgress { Key = "map-2", Type = DeviceOpType.MapUpdate, Phase = OperationPhase.NotStarted, Barriers = OperationBarrier.WaitingForDownload };
+            var software = new DeviceOpProgress { Key = "sw-1", Type = DeviceOpType.SoftwareUpdate, Phase = OperationPhase.Preparing };
+            var prepare = new DeviceOpProgress { Key = "prepare", Type = DeviceOpType.PrepareUpdates, Phase = OperationPhase.Preparing, Barriers = OperationBarrier.WaitingForUserDriveSpace };
+            OperationQueueProgress progress = null;
+            OperationQueueProgress next = null;
+            DeviceRepository deviceRepo = null;
+            MapUpdatePodViewModel mapPod = null;
+            SoftwareUpdatePodViewModel softwarePod = null;
+            UiThread.TakeErrors();
+            try
+            {
+                UiThread.Invoke(() =>
+                {
+                    progress = new OperationQueueProgress(3900000082, client, GLog.Writer);
+                    updateRepo.CurrentQueueProgress = progress;
+                    deviceRepo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
+                    var queueRepo = new OperationQueueRepository(deviceRepo, client, new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null));
+                    mapPod = new MapUpdatePodViewModel(deviceRepo, updateRepo, queueRepo, modal);
+                    softwarePod = new SoftwareUpdatePodViewModel(deviceRepo, updateRepo, queueRepo, modal);
+                    var ui = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+                    mapPod.PropertyChanged += (s, e) =>
+                    {
+                        lock (mapChanges)
+                        {
+                            mapChanges.Add(e.PropertyName);
+                            if (!ui.CheckAccess())
+                                offThread.Add(e.PropertyName);
+                        }
+                    };
+
+                    // As the queue hands its operations over when they change.
+                    progress.QueueChanged(new IDeviceOpProgress[] { copying, waiting, software, prepare }, null);
+                });
+
+                lock (mapChanges)
+                    Assert.Subset(new HashSet<string>(mapChanges), new HashSet<string> { "IsPodUpdateRunning", "OverallUpdatePhase", "OverallUpdateBarriers" });
+                UiThread.Invoke(() =>
+                {
+                    // The map operation stuck on the device outweighs the one waiting for its download.
+                    Assert.True(mapPod.IsPodUpdateRunning);
+                    Assert.Equal(OperationPhase.Copying, mapPod.OverallUpdatePhase);
+                    Assert.Equal(OperationBarrier.WaitingForDevice, mapPod.OverallUpdateBarriers);
+                    Assert.True(softwarePod.IsPodUpdateRunning);
+                    Assert.Equal(OperationPhase.Preparing, softwarePod.OverallUpdatePhase);
+                    Assert.Equal(OperationBarrier.None, softwarePod.OverallUpdateBarriers);
+                    // The updates screen asks the user about the drive space, the only barrier a user answers.
+                    Assert.Equal(OperationBarrier.WaitingForUserDriveSpace, UpdatesViewModel.GetUserBarrier(progress.AllOperationBarriers));
+                });
+
+                // The device is back and copying goes on: the progress's timer re-reads the
+                // operations off the UI thread, and the pod hears of it on the UI thread.
+                lock (mapChanges)
+                    mapChanges.Clear();
+                copying.Barriers = OperationBarrier.None;
+                ServiceFixture.WaitFor(() => UiThread.Invoke(() => mapPod.OverallUpdateBarriers == OperationBarrier.WaitingForDownload), Timeout, "the pod to show the next barrier");
+                UiThread.Drain();
+                lock (mapChanges)
+                {
+                    Assert.Contains("OverallUpdateBarriers", mapChanges);
+                    Assert.Empty(offThread);
+                }
+
+                // Another device's queue becomes current: the pods follow its progress and no
+                // longer hear the old one.
+                UiThread.Invoke(() =>
+                {
+                    next = new OperationQueueProgress(3900000083, client, GLog.Writer);
+                    updateRepo.CurrentQueueProgress = next;
+                    progress.Reset();
+                    lock (mapChanges)
+                        mapChanges.Clear();
+                    progress.QueueChanged(new IDeviceOpProgress[] { copying }, null);
+                    lock (mapChanges)
+                        Assert.Empty(mapChanges);
+
+                    next.QueueChanged(new IDeviceOpProgress[] { software }, null);
+                    lock (mapChanges)
+                        Assert.Contains("IsPodUpdateRunning", mapChanges);
+                    Assert.False(mapPod.IsPodUpdateRunning);
+                    Assert.Equal(OperationPhase.NotStarted, mapPod.OverallUpdatePhase);
+                    Assert.True(softwarePod.IsPodUpdateRunning);
+                });
+                Assert.Empty(UiThread.TakeErrors());
+            }
+            finally
+            {
+                UiThread.Invoke(() =>
+                {
+                    progress?.Reset();
+                    next?.Reset();
+                    mapPod?.Cleanup();
+                    softwarePod?.Cleanup();
+                });
+                deviceRepo?.Dispose();
+            }
+        }
+    }
+}
