@@ -828,8 +828,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 			update.ProductKey = updateInfo.ProductKey ?? String.Empty;
 			update.IsReinstall = updateInfo.IsReinstall;
 			update.CanAutoStart = updateInfo.CanAutoStartDownload;
-			// This holds a single entry, which is null when the server sent no notes.
-			update.ReleaseNotes = new List<string> { updateInfo.ReleaseNotes };
+			// This holds a single entry, which is empty when the server sent no notes.
+			update.ReleaseNotes = new List<string> { updateInfo.ReleaseNotes ?? String.Empty };
 
 		}
 

@@ -484,7 +484,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             {
                 var deviceStatus = this.GetSyncStatusesForDevice(unitID).FirstOrDefault(x => x.Error != null);
                 var syncEx = deviceStatus == null ? null : deviceStatus.Error;
-                CoreRemoteService.Instance.TransmitSyncEventReport(CoreDeviceManager.Instance.GetDevice(unitID), syncEx);
+                // A device not (or no longer) in the known list, such as a new device's first
+                // sync, gets no report.
+                CoreDevice reportedDevice;
+                if (CoreDeviceManager.Instance.TryGetDevice(unitID, out reportedDevice))
+                {
+                    CoreRemoteService.Instance.TransmitSyncEventReport(reportedDevice, syncEx);
+                }
             }
         }
 
@@ -1272,7 +1278,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // type, ignoring case.
             DeviceDataType dataType = device.DataTypes.Where(x => x.Name.EqualsIgnoreCase(fileMessage.DeviceXmlDataType) && x.TransferDirection.HasFlag(TransferDirectionType.Input)).FirstOrDefault(x => x.FilePath != null);
 
-            GAssert.IsNotNull(() => dataType, "Unsupported content type: {0}", fileMessage.DeviceXmlDataType);
+            // No such data type: null, which PrepareForSync skips, as it does any file with no path.
+            if (dataType == null)
+            {
+                GLog.Warning("Unsupported content type: {0}", fileMessage.DeviceXmlDataType);
+                return null;
+            }
 
             // A fresh GUID gives each download its own name, so files of the same kind do not
             // overwrite each other.

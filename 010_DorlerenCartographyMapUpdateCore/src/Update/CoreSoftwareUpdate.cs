@@ -131,6 +131,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
 
         private static void GrantEveryoneReadAccess(string directory)
         {
+            // Mono has no Windows ACLs elsewhere (PlatformNotSupportedException); there the
+            // folder's file mode already lets other accounts read it.
+            if (System.Environment.OSVersion.Platform != System.PlatformID.Win32NT)
+                return;
             var security = Directory.GetAccessControl(directory);
             var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             security.PurgeAccessRules(everyone);

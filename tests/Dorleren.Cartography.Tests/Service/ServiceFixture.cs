@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Threading;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.Tests.Device;
+using Dorleren.Cartography.Tests.WebServices;
 using Xunit;
 
 namespace Dorleren.Cartography.Tests.Service
@@ -53,12 +54,26 @@ namespace Dorleren.Cartography.Tests.Service
                 { CoreService.PortEnvironmentVariable, Port.ToString() },
                 { "DORLEREN_DEVICE_ROOTS", string.Join(Path.PathSeparator.ToString(), DeviceRoots) },
             };
+            // The service's web services are the stand-in server, which knows the first device.
+            WebServices = new WebServicesServer(Folder, Home, FirstUnitId);
+            foreach (var pair in WebServices.Environment)
+                ServiceEnvironment[pair.Key] = pair.Value;
             // The client class reads the port each time it opens its session.
             Environment.SetEnvironmentVariable(CoreService.PortEnvironmentVariable, Port.ToString());
-            Start();
+            try
+            {
+                Start();
+            }
+            catch (Exception)
+            {
+                WebServices.Dispose();
+                throw;
+            }
         }
 
         public string Folder { get; }
+        /// <summary>The stand-in web services the service is pointed at.</summary>
+        public WebServicesServer WebServices { get; }
         public string ProgramData { get; }
         /// <summary>The service's HOME; its settings file lies in Home/.config/Dorleren/Core Update Service.</summary>
         public string Home { get; }
@@ -195,6 +210,7 @@ namespace Dorleren.Cartography.Tests.Service
         public void Dispose()
         {
             Stop();
+            WebServices.Dispose();
         }
 
         private static bool IsRunning(int pid)
