@@ -45,7 +45,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// </summary>
         public static string KeepRunningConfig
         {
-            get { return GPath.SafeCombine(CommonAppDataPath, "KeepRunning.config"); }
+            get { return GPath.SafeCombine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dorleren", "Express", "keeprunning.config"); }
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Globalization;
 using System.Diagnostics;
 using System.Text;
+using Dorleren.Cartography.MapUpdate.GLib.IO;
 
 namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
 {
@@ -38,10 +39,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
     private static String EventDirDateFormatString { get { return "yyyy-MM-dd"; } }
 
     private static string AppDataPath { get { return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData); } }
-    private static string ProgramDataPath { get { return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData); } }
+    private static string ProgramDataPath { get { return GPath.ProgramDataPath; } }
     private static string TempDataPath { get { return Path.GetTempPath(); } }
 
-    private static string LogDirectoryPath { get { return Path.Combine(ProgramDataPath, @"Dorleren\Logs"); } }
+    private static string LogDirectoryPath { get { return Path.Combine(ProgramDataPath, "Logs"); } }
 
     private static Dictionary<string, string> LogLocations
     {
@@ -521,7 +522,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
 
     private void AddEvents(ZipFile zipFile, string eventType, string subDir)
     {
-      string location = Path.Combine(ProgramDataPath, @"Dorleren\Events", subDir);
+      string location = Path.Combine(ProgramDataPath, "Events", subDir);
 
       WriteLine(string.Format("Searching for {0} events in {1}", eventType, location));
 

@@ -169,7 +169,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
             var activeUpdateKeys = m_updates.Values.Where(x => ((ICoreInternalUpdate)x).Status.IsActive).Select(x => x.Key).ToList();
 
             return new XElement(elementName)
-                .AddList("CanceledUpdates", m_canceledUpdateKeys.ToList())
+                .AddList("CanceledUpdates", m_canceledUpdateKeys.Keys.ToList())
                 .AddDictionary("InstalledUpdates", "Update", "Key", "UnitId", m_installedUpdateKeys.ToDictionary(x => x))
                 .AddList("ActiveUpdates", activeUpdateKeys)
                 .AddElement("IsUpdateAutoStartEnabled", m_isUpdateAutoStartEnabled)

@@ -7,7 +7,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
     public enum ApplicationComponent
     {
         Unspecified,
-        Express,
+        ExpressClient,
         CoreService,
         Tray,
         ElevatedInstaller,

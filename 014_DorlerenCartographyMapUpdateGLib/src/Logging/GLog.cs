@@ -79,7 +79,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
             }
             if (name.IndexOf(".Client", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                return ApplicationComponent.Express;
+                return ApplicationComponent.ExpressClient;
             }
             ApplicationComponent component;
             var last = name.Substring(name.LastIndexOf('.') + 1);

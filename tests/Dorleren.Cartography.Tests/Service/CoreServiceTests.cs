@@ -6,6 +6,9 @@ using System.Threading.Tasks;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.Messages;
 using Dorleren.Cartography.MapUpdate.Device.DataTypes;
+using Dorleren.Cartography.MapUpdate.GLib.Logging;
+using Dorleren.Cartography.Tests.WebServices;
+using Ionic.Zip;
 using Xunit;
 
 namespace Dorleren.Cartography.Tests.Service
@@ -119,6 +122,43 @@ namespace Dorleren.Cartography.Tests.Service
 
             Assert.Equal(m_service.ProgramData, CoreService.Instance.GetDataDirectory());
             Assert.Equal(CoreApiStatus.Available, CoreService.Instance.ApiStatus);
+        }
+
+        [Fact]
+        public void DownloadingUpdateCancelledStaysCancelled()
+        {
+            var client = CoreService.Instance;
+            client.ClientName = "Service Tests";
+            string key = WebServicesTests.RetrieveUpdates().OfType<CoreSoftwareUpdateDto>().Single().Key;
+            // While downloads are paused a started update waits in Downloading.
+            ServiceFixture.Invoke(client, c => { c.PauseDownloads(); return true; }, "PauseDownloads");
+            try
+            {
+                client.StartUpdate(key, new CoreUpdateOptionsDto());
+                ServiceFixture.WaitFor(() => client.GetUpdateStatus(key).Stage == CoreUpdateStage.Downloading, Timeout, "the download");
+
+                Assert.True(ServiceFixture.Invoke(client, c => c.CancelUpdate(key), "CancelUpdate"));
+                WebServicesTests.RetrieveUpdates();
+                Assert.Equal(CoreUpdateStage.Canceled, client.GetUpdateStatus(key).Stage);
+            }
+            finally
+            {
+                ServiceFixture.Invoke(client, c => { c.ResumeDownloads(); return true; }, "ResumeDownloads");
+            }
+        }
+
+        [Fact]
+        public void CollectedLogsHoldTheServiceLog()
+        {
+            // A client log beside the service's, as the client writes it.
+            string clientLogs = Directory.CreateDirectory(Path.Combine(m_service.ProgramData, "Logs", ApplicationComponent.ExpressClient.ToString())).FullName;
+            File.WriteAllText(Path.Combine(clientLogs, "ExpressClientLog_[" + DateTime.Now.ToString("yyyy-MM-dd") + "].txt"), "client");
+
+            var results = CoreService.Instance.CollectLogs();
+
+            Assert.True(results.HasLogs);
+            using (var zip = ZipFile.Read(new MemoryStream(results.LogData)))
+                Assert.Contains("Logs/CoreService/" + Path.GetFileName(Directory.GetFiles(m_service.LogFolder).Max()), zip.EntryFileNames);
         }
 
         private static bool Finishes(Task task)
