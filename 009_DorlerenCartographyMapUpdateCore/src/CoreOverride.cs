@@ -8,7 +8,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
     /// service and its clients at the servers it should use (a test run at this machine). Each
     /// value comes from the environment variable named beside it, or else from the appSettings
     /// key of the same name as the property in the program's .config file. A URL that is not set
-    /// is empty; a switch that is not set is off ("true" or "1" turns it on).
+    /// is empty (BandwidthTestUrl: the code's own address); a switch that is not set is off
+    /// ("true" or "1" turns it on).
     /// </summary>
     public static class CoreOverride
     {
@@ -60,6 +61,18 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         public static string SsoBaseUrl
         {
             get { return ReadSetting("SsoBaseUrl", "DORLEREN_SSO_BASE_URL"); }
+        }
+
+        /// <summary>
+        /// The file downloaded to measure the bandwidth. DORLEREN_BANDWIDTH_TEST_URL.
+        /// </summary>
+        public static string BandwidthTestUrl
+        {
+            get
+            {
+                var value = ReadSetting("BandwidthTestUrl", "DORLEREN_BANDWIDTH_TEST_URL");
+                return value.Length == 0 ? "http://download.mapvendor.example/dlm/temp.tmp" : value;
+            }
         }
 
         /// <summary>

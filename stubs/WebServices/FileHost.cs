@@ -1,6 +1,7 @@
 // Stand-in for the maker's download hosts (CDN): serves the files below the data folder's files/
-// at /files/<path>, with byte ranges so that downloads can resume, and the download manifests of
-// map contents at /manifests/<unitId>/<updatePartNumber>/<contentPartNumber or "computer">.xml.
+// at /files/<path> (those below files/dlm/ also at /dlm/<path>, the bandwidth test file), with
+// byte ranges so that downloads can resume, and the download manifests of map contents at
+// /manifests/<unitId>/<updatePartNumber>/<contentPartNumber or "computer">.xml.
 using System;
 using System.Globalization;
 using System.IO;

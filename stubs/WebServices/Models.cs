@@ -75,6 +75,8 @@ namespace Dorleren.Cartography.Stubs.WebServices
         public string ReleaseNotes { get; set; }
         public bool CanAutoStartDownload { get; set; }
         public bool IsReinstall { get; set; }
+        /// <summary>A PurchaseNow update is refused as not purchased unless set; only a test sets it.</summary>
+        public bool Purchased { get; set; }
         /// <summary>What can be installed on the unit.</summary>
         public List<ContentData> Contents { get; set; } = new List<ContentData>();
         /// <summary>Files of the computer install, offered through a manifest.</summary>

@@ -16,7 +16,8 @@
 //                            computer-install files, files to remove), upload data types,
 //                            notifications, ephemeris file. See Models.cs (UnitData).
 //   files/…                  what the download hosts serve at /files/…; sizes and MD5s handed
-//                            out are computed from these files.
+//                            out are computed from these files. files/dlm/… is served at /dlm/…
+//                            too: files/dlm/temp.tmp is the bandwidth test file.
 //   application-updates.json [{applicationName, version, file, isRequired, canInstallSilently}]
 //   notifications.json       [{title, message, type, level, linkText, linkUrl}] for everyone
 //   garage.json              [{id, contentType, displayName, description, file, previewImages, …}]
@@ -37,7 +38,7 @@
 // Paths served (http and https alike):
 //   POST /Rce/ProtobufApi/<Service>/<Method>                       ProtobufApi.cs
 //   GET  /UploadConfigurationService/UnitUploadSettings/<unitId>   DeviceApi.cs
-//   GET  /files/<path>, /manifests/<unitId>/<update>/<content|computer>.xml   FileHost.cs, ProtobufApi.cs
+//   GET  /files/<path>, /dlm/<path>, /manifests/<unitId>/<update>/<content|computer>.xml   FileHost.cs, ProtobufApi.cs
 //   /sso/…, /connect/…, /oauth-service/…, /user-service-1.0/…, /userprofile-service/…   AccountApi.cs
 //   /device-service/…, /activity-search-service-1.2/…, /upload-service/…, /wellness-service/…   DeviceApi.cs
 //   /appstore/…                                                    AppStoreApi.cs
@@ -116,6 +117,11 @@ namespace Dorleren.Cartography.Stubs.WebServices
                     return FileHost.Serve(request, store.ServedFile(path.Substring("/files/".Length)));
                 }
 
+                if (path.StartsWith("/dlm/", StringComparison.Ordinal))
+                {
+                    return FileHost.Serve(request, store.ServedFile(path.Substring(1)));
+                }
+
                 var segments = path.Trim('/').Split('/');
                 long unitId;
                 if (segments[0] == "manifests" && segments.Length == 4 && long.TryParse(segments[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out unitId))
@@ -152,6 +158,7 @@ namespace Dorleren.Cartography.Stubs.WebServices
             Console.WriteLine("export DORLEREN_CONNECT_BASE_URL={0}/connect/", store.HttpBase);
             Console.WriteLine("export DORLEREN_CONNECTIQ_STORE_URL={0}/appstore/", store.HttpBase);
             Console.WriteLine("export DORLEREN_SSO_BASE_URL={0}/sso/", store.HttpBase);
+            Console.WriteLine("export DORLEREN_BANDWIDTH_TEST_URL={0}/dlm/temp.tmp", store.HttpBase);
             Console.WriteLine("export DORLEREN_OAUTH_CONSUMER_KEY={0}", consumer);
             Console.WriteLine("export DORLEREN_OAUTH_CONSUMER_SECRET={0}", secret);
             Console.WriteLine("READY data={0}", store.Root);

@@ -120,12 +120,18 @@ namespace Dorleren.Cartography.Stubs.WebServices
             return unit;
         }
 
+        /// <summary>The unit's map update to download or activate; a PurchaseNow one only once bought.</summary>
         private MapUpdateData KnownMapUpdate(UnitData unit, string partNumber)
         {
             var update = unit.MapUpdates.FirstOrDefault(x => string.Equals(x.PartNumber, partNumber, StringComparison.OrdinalIgnoreCase));
             if (update == null)
             {
                 throw new ServerErrorException("UnknownUpdateException", string.Format(CultureInfo.InvariantCulture, "Unit {0} has no map update {1}.", unit.UnitId, partNumber));
+            }
+
+            if (update.UpdateType == MapUpdateType.PurchaseNow && !update.Purchased)
+            {
+                throw new ServerErrorException("NotPurchasedException", string.Format(CultureInfo.InvariantCulture, "Map update {1} has not been purchased for unit {0}.", unit.UnitId, partNumber));
             }
 
             return update;

@@ -492,7 +492,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
                 // download a tiny file and time it
 
-                String testUrl = "http://download.mapvendor.example/dlm/temp.tmp";
+                String testUrl = CoreOverride.BandwidthTestUrl;
                 String destPath = Path.GetTempFileName();
 
                 Downloader dl = DownloadManager.Instance.Add(testUrl, destPath, 8, true, false, "", true);

@@ -55,6 +55,24 @@ namespace Dorleren.Cartography.Tests.WebServices
         }
 
         [Fact]
+        public void PurchaseNowMapIsOfferedForSaleButNotActivatedOrDownloaded()
+        {
+            const long unitId = 3900000071;
+            string units = Path.Combine(m_service.WebServices.Data, "units");
+            File.WriteAllText(Path.Combine(units, unitId + ".json"), File.ReadAllText(Path.Combine(units, UnitId + ".json"))
+                .Replace(UnitId.ToString(), unitId.ToString()).Replace("\"Lifetime\"", "\"PurchaseNow\""));
+            m_service.AddDevice(unitId);
+
+            var map = RetrieveUpdates(unitId).OfType<CoreMapUpdateDto>().Single();
+
+            Assert.Equal(CoreMapUpdateType.Purchasable, map.MapUpdateType);
+            Assert.Empty(map.AvailableContent);
+            var refused = Assert.Throws<CoreWebException>(() => Client.ActivateMapUpdate(map.Key, "010-D0001-00"));
+            Assert.Equal("NotPurchasedException", refused.ServerExceptionType);
+            Assert.Throws<CoreException>(() => Client.StartUpdate(map.Key, new CoreMapUpdateOptionsDto { InstallLocations = CoreInstallLocations.Unit, SelectedContentPartNumber = "010-D0001-00" }));
+        }
+
+        [Fact]
         public void SoftwareUpdateIsDownloadedCheckedAndInstalledIntoTheDeviceFolder()
         {
             var software = RetrieveUpdates().OfType<CoreSoftwareUpdateDto>().Single();
@@ -145,16 +163,39 @@ namespace Dorleren.Cartography.Tests.WebServices
             }
         }
 
-        /// <summary>The accepted device's updates, fetched from the server.</summary>
-        private static List<CoreDeviceUpdateDto> RetrieveUpdates()
+        [Fact]
+        public void BandwidthIsMeasuredByDownloadingTheServersTestFile()
         {
-            AcceptDevice();
+            string log = Path.Combine(m_service.WebServices.Data, "server.log");
+            Func<int> fetches = () => File.ReadAllLines(log).Count(x => x.Contains("/dlm/temp.tmp -> 20"));
+            int before = fetches();
+            var measured = new BlockingCollection<double>();
+            CoreBandwidthCalculatedEventHandler onMeasured = measured.Add;
+            Client.BandwidthCalculated += onMeasured;
+            try
+            {
+                Client.BeginCalculatingBandwidth();
+                double bandwidth;
+                Assert.True(measured.TryTake(out bandwidth, Timeout), "No BandwidthCalculated.");
+                Assert.True(bandwidth > 0, "Bandwidth " + bandwidth);
+                Assert.True(fetches() > before, "The test file was not fetched.");
+            }
+            finally
+            {
+                Client.BandwidthCalculated -= onMeasured;
+            }
+        }
+
+        /// <summary>The accepted device's updates, fetched from the server.</summary>
+        private static List<CoreDeviceUpdateDto> RetrieveUpdates(long unitId = ServiceFixture.FirstUnitId)
+        {
+            AcceptDevice(unitId);
             var finished = new BlockingCollection<List<CoreException>>();
-            CoreDeviceUpdateRetrievalFinishedEventHandler onFinished = (unitId, errors) => { if (unitId == UnitId) finished.Add(errors); };
+            CoreDeviceUpdateRetrievalFinishedEventHandler onFinished = (id, errors) => { if (id == unitId) finished.Add(errors); };
             Client.DeviceUpdateRetrievalFinished += onFinished;
             try
             {
-                Client.BeginRetrievingDeviceUpdatesFromServer(UnitId);
+                Client.BeginRetrievingDeviceUpdatesFromServer(unitId);
                 List<CoreException> errors;
                 Assert.True(finished.TryTake(out errors, Timeout), "No DeviceUpdateRetrievalFinished.");
                 Assert.Empty(errors ?? new List<CoreException>());
@@ -163,14 +204,14 @@ namespace Dorleren.Cartography.Tests.WebServices
             {
                 Client.DeviceUpdateRetrievalFinished -= onFinished;
             }
-            return Client.GetDeviceUpdates(UnitId);
+            return Client.GetDeviceUpdates(unitId);
         }
 
-        private static void AcceptDevice()
+        private static void AcceptDevice(long unitId = ServiceFixture.FirstUnitId)
         {
-            ServiceFixture.WaitFor(() => Client.GetNewDevices().Concat(Client.GetAllDevices()).Any(x => x.UnitId == UnitId), Timeout, "the device to be found");
-            if (Client.GetNewDevices().Any(x => x.UnitId == UnitId))
-                Assert.True(Client.AcceptDeviceAsync(UnitId).Wait(Timeout), "AcceptDevice did not finish.");
+            ServiceFixture.WaitFor(() => Client.GetNewDevices().Concat(Client.GetAllDevices()).Any(x => x.UnitId == unitId), Timeout, "the device to be found");
+            if (Client.GetNewDevices().Any(x => x.UnitId == unitId))
+                Assert.True(Client.AcceptDeviceAsync(unitId).Wait(Timeout), "AcceptDevice did not finish.");
         }
 
         /// <summary>
