@@ -322,8 +322,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
                     var hideBalloonMessage = new CoreTrayEnableBalloonMessage(true);
                     CoreService.Instance.BroadcastMessage(hideBalloonMessage);
 
-                    // Switch back to background downloads when the application closes
-                    CoreService.Instance.SetDownloadMode(CoreDownloadMode.Background);
+                    // Switch back to full tracking when the application closes
+                    CoreService.Instance.SetDownloadMode(CoreDownloadMode.Full);
                 }
                 catch (Exception ex)
                 {

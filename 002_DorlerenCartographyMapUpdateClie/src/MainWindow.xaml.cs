@@ -447,7 +447,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             {
                 // Only logs the exit reason; the message is not marked handled, so normal shutdown
                 // continues.
-                AnalyticsManager.LogExitEvent(CoreExitReason.SystemShutdown);
+                AnalyticsManager.LogExitEvent(CoreExitReason.SystemRestart);
             }
             // This is User action to Maximize
             else if (msg == WM_MAXIMIZE)

@@ -146,7 +146,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
             // Log the core launched event
-            LogLaunchEvent(CoreLaunchMethod.FromExecutable);
+            LogLaunchEvent(CoreLaunchMethod.StartupTray);
         }
 
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

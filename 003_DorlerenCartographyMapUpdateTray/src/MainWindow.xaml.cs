@@ -30,7 +30,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
 
     /// <summary>
     /// WM_ENDSESSION. A nonzero wParam means the session is really ending, and that is recorded as
-    /// a system shutdown.
+    /// a user-driven exit.
     /// </summary>
     private const int WM_ENDSESSION = 0x16;
 
@@ -296,7 +296,7 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         case WM_ENDSESSION:
           if ((int)wParam > 0)
           {
-            App.ExitReason = CoreExitReason.SystemShutdown;
+            App.ExitReason = CoreExitReason.UserAction;
           }
           break;
         default:
@@ -755,12 +755,12 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
               iconMessage = Properties.Resources.IconMessageReady;
               message = CreateBubbleMessage(Properties.Resources.BubbleMessageReady, GetDevicesWithStage(updates, CoreUpdateStage.Complete));
             }
-            else if (updateStatus.Stage == CoreUpdateStage.Downloading || updateStatus.Stage == CoreUpdateStage.Building)
+            else if (updateStatus.Stage == CoreUpdateStage.Downloading || updateStatus.Stage == CoreUpdateStage.Delaying)
             {
               scope.Log("Found an in-progress update");
 
               List<string> deviceNames = GetDevicesWithStage(updates, CoreUpdateStage.Downloading);
-              deviceNames.AddRange(GetDevicesWithStage(updates, CoreUpdateStage.Building));
+              deviceNames.AddRange(GetDevicesWithStage(updates, CoreUpdateStage.Delaying));
 
               iconMessage = Properties.Resources.IconMessageDownloading;
               message = CreateBubbleMessage(Properties.Resources.BubbleMessageDownloading, deviceNames);

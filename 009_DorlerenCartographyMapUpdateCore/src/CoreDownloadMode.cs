@@ -9,6 +9,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// Foreground is zero and so the default value of an unset field.
         /// </summary>
         Foreground  = 0,
-        Background  = 1
+        Background  = 1,
+        Full        = 2,
+        Remote      = 3,
+        Multithreaded = 4,
+        Single      = 5
     }
 }

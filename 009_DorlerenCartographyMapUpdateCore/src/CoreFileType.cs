@@ -13,6 +13,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         ManifestContent  = 2,
         Package          = 3,
         PreviewImage     = 4,
-        PreviewAudio     = 5
+        PreviewAudio     = 5,
+        JsonPreview      = 6
     }
 }

@@ -10,6 +10,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// </summary>
         Foreground  = 0, // required for non-background Core usage / direct Core interaction
         Background  = 1, // required for Transmission support
-        Failover    = 2  // indicates host failover procedure
+        Failover    = 2, // indicates host failover procedure
+        Local       = 3,
+        Remote      = 4
     }
 }

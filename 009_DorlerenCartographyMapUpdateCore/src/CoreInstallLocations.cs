@@ -14,6 +14,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// <summary>
         /// UnitAndComputer equals Unit | Computer, 1 + 2 = 3, so either form tests alike.
         /// </summary>
-        UnitAndComputer = 3
+        UnitAndComputer = 3,
+        Card = 4
     }
 }

@@ -16,6 +16,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Lifetime = 1, 
         Onetime = 2, 
         NuMapsGuarantee = 3,
-        Purchasable = 4
+        Purchasable = 4,
+        Activated = 5,
+        BaseMapFile = 6
     }
 }

@@ -15,10 +15,30 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Marine = 7,
         Wellness = 8,
         /// <summary>
-        /// Values 10 and 11 are not used; Smartband is fixed at 12, so new members must not take
-        /// it.
+        /// Smartband is fixed at 12, so new members must not take it.
         /// </summary>
         Zalnodor = 9,
-        Smartband = 12
+        AntSDK = 10,
+        FileSource = 11,
+        Smartband = 12,
+        FitnessEquipment = 13,
+        Equipment = 14,
+        Watch = 15,
+        Consumer = 16,
+        FactoryService = 17,
+        Outdoor = 18,
+        PersonalElectronics = 19,
+        ConveniencePerformance = 20,
+        AnonymousFitnessSync = 21,
+        Cachink = 22,
+        Training = 23,
+        Click = 24,
+        Meca = 25,
+        WellnessSpectra = 26,
+        Wellness3 = 27,
+        OutdoorRecreationSmartWatch = 28,
+        MobileOutdoors = 29,
+        Fenix3 = 30,
+        MobileApp = 31
     }
 }

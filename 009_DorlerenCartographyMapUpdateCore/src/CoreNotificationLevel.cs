@@ -6,11 +6,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
     public enum CoreNotificationLevel : int
     {
         /// <summary>
-        /// Higher values mark more important messages, so levels can be compared numerically.
+        /// From Unspecified to Critical, higher values mark more important messages, so those
+        /// levels can be compared numerically.
         /// </summary>
         Unspecified = 0,
         Info = 1,
         Important = 2,
-        Critical = 3
+        Critical = 3,
+        BankedInfo = 4,
+        Current = 5
     }
 }

@@ -3,11 +3,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
     public enum CoreSoftwareSeverity : int
     {
         /// <summary>
-        /// Higher values mean greater urgency, so severities can be compared numerically.
+        /// From Unspecified to Critical, higher values mean greater urgency, so those severities
+        /// can be compared numerically.
         /// </summary>
         Unspecified = 0,
         Optional    = 1,
         Recommended = 2,
-        Critical    = 3
+        Critical    = 3,
+        LowBattery  = 4
     }
 }

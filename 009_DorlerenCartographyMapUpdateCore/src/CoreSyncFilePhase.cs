@@ -11,6 +11,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// </summary>
         Upload      = 0, // device to computer
         Download    = 1, // activity safe to computer
-        Transfer    = 2  // computer to device
+        Transfer    = 2, // computer to device
+        None        = 3,
+        Copying     = 4,
+        Proxy       = 5
     }
 }

@@ -15,6 +15,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Failed = 3,
         Complete = 4,
         Canceled = 5,
-        Deleted = 6
+        Deleted = 6,
+        Done = 7,
+        Delaying = 8,
+        Built = 9
     }
 }

@@ -12,6 +12,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Software    = 1,
         Map         = 2,
         Garage      = 3,
-        Apps        = 4
+        Apps        = 4,
+        Reinstall   = 5
     }
 }

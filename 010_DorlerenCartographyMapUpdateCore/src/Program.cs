@@ -125,7 +125,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 // Settings and device modules must be loaded before the launch event is logged and
                 // the service starts.
                 Load();
-                LogLaunchEvent(CoreLaunchMethod.Unspecified);
+                LogLaunchEvent(CoreLaunchMethod.Startup);
 
                 // Just queue this thread to clean things up.
                 ThreadPool.QueueUserWorkItem(

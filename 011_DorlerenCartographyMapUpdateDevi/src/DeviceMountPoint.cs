@@ -44,6 +44,22 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
             /// Unmounted volume, attached to device
             /// </summary>
 	        UnmountedButAttached,
+            /// <summary>
+            /// Storage kinds the callers name; no device reader reports them
+            /// </summary>
+	        internalFlash,
+	        AutoLock,
+	        BaseMapLocked,
+	        Encrypted,
+	        ConnectIQ,
+	        ContentProvider,
+	        SmartContentProvider,
+	        DiskMode,
+	        NonMountable,
+	        Mountable,
+	        Mountable_MSC,
+	        WebBL_Aware,
+	        Websocket,
 	    }
 
         /// <summary>

@@ -96,6 +96,11 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
 		/// Pairing status unknown.
 		/// </summary>
 		PairingUnknown = 3,
+
+		/// <summary>
+		/// Device is paired.
+		/// </summary>
+		Paired = 4,
 	};
 
 	/// <summary>

@@ -447,7 +447,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     {
                         using (var reader = m_readerFactory.CreateDeviceReader(mp))
                         {
-                            info = new DeviceInfo(reader, mp, PairingStatus.PairingNotNeeded);
+                            info = new DeviceInfo(reader, mp, PairingStatus.Paired);
                         }
                     }
                     catch (IOException e)
@@ -638,7 +638,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     // PairingOff otherwise.
                     if (!m_antManager.NeedsPairing(pars))
                     {
-                        pairing = PairingStatus.PairingNotNeeded;
+                        pairing = PairingStatus.Paired;
                     }
                     else
                     {

@@ -133,8 +133,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
                 case DeviceOpErrorCode.MapErrorConfigurationFailed:
                     return GlobalResources.ErrorMapMultipleImages;
                 case DeviceOpErrorCode.MapErrorBuildFailed:
-                // A build that fails verification is shown with the same message as a failed build.
-                case DeviceOpErrorCode.MapErrorBuildVerifyFailed:
+                // A cancelled build is shown with the same message as a failed build.
+                case DeviceOpErrorCode.MapComputerBuildCancelled:
                     return GlobalResources.ErrorMapBuildFailed;
                 case DeviceOpErrorCode.MapErrorActivationFailed:
                     return GlobalResources.ErrorMapActivationFailed;

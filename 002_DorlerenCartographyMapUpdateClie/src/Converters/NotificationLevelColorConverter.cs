@@ -29,7 +29,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
                 case CoreNotificationLevel.Important:
                     return new SolidColorBrush(Color.FromRgb(227, 112, 26));
                 case CoreNotificationLevel.Info:
-                case CoreNotificationLevel.Unspecified:
+                case CoreNotificationLevel.Current:
                     return Brushes.Black;
                 default:
                     // Any level not named above, including new values, is drawn dark red.

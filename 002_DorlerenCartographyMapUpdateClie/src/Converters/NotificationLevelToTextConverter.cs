@@ -24,8 +24,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
                 case CoreNotificationLevel.Important:
                     return Resources.NotificationImportant;
                 case CoreNotificationLevel.Info:
-                // An unspecified level is shown with the same text as plain info.
-                case CoreNotificationLevel.Unspecified:
+                // Banked info is shown with the same text as plain info.
+                case CoreNotificationLevel.BankedInfo:
                     return Resources.NotificationInfo;
                 // Levels without a case produce empty text rather than the default value.
                 default:

@@ -38,10 +38,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             }
 
             // never show linear progress in these cases, there is no linear progress yet
-            if (barrier.HasFlag(OperationBarrier.WaitingForDeviceLock) ||
-                barrier.HasFlag(OperationBarrier.WaitingForUserRestart) ||
-                barrier.HasFlag(OperationBarrier.WaitingForDevice) ||
-                barrier.HasFlag(OperationBarrier.WaitingForBuild))
+            if (barrier.HasFlag(OperationBarrier.ServiceUnavailable) ||
+                barrier.HasFlag(OperationBarrier.UserCancelled) ||
+                barrier.HasFlag(OperationBarrier.LowBattery) ||
+                barrier.HasFlag(OperationBarrier.NetworkUnavailable))
             {
                 // Any one of these flags is enough, whatever the phase.
                 return true;
@@ -51,8 +51,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             // order here is likely the chronological order of actual operations
             switch (operationPhase)
             {
+                case OperationPhase.WaitCheckForUpdates: // scanning transfer state
+                case OperationPhase.CheckForUpdates: // scanning for updates
                 case OperationPhase.NotStarted: // operation hasn't started yet or phase hasn't been identified yet
-                case OperationPhase.Activating: // we are telling dorleren servers a map is coming
+                case OperationPhase.AnnounceMapDownload: // we are telling dorleren servers a map is coming
+                case OperationPhase.PartialUpdateUserApproval: // waiting for user to approve a partial map update
+                case OperationPhase.WaitPartialUpdateUserApproval: // waiting for user input in desktop UI
                     return true;
                 default:
                     // Every phase not listed above, including those added later, falls back to the

@@ -26,7 +26,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Converters
             var barrier = (OperationBarrier)values[1];
             var bps = System.Convert.ToDouble(values[2]);
             var suffix = string.Empty;
-            if ((phase == OperationPhase.Preparing) || barrier.HasFlag(OperationBarrier.WaitingForDownload))
+            if ((phase == OperationPhase.Download) || barrier.HasFlag(OperationBarrier.WaitingForDownload))
             {
                 // Rates above 1024 switch to megabytes: 2048 becomes "2 MB/s"-style text, while
                 // exactly 1024 stays in kilobytes.

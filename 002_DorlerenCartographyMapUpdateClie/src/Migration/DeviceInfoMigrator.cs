@@ -304,10 +304,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 				string capabilitiesPath = null;
 				DeviceMountPoint.StorageType storageType;
 				// A FIT data type is checked first, so a device with both sections is migrated as
-				// AntFS.
+				// ConnectIQ.
 				if (supportsFit)
 				{
-					storageType = DeviceMountPoint.StorageType.AntFS;
+					storageType = DeviceMountPoint.StorageType.ConnectIQ;
 					capabilitiesPath = GPath.SafeCombine(deviceDirectory.FullName, "DeviceCapabilities.FIT");
 					if (!File.Exists(capabilitiesPath))
 					{

@@ -761,7 +761,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (m_currentDevice.IsConnected == false)
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() => m_modalService.NavigateTo(new DeviceConnRequiredViewModel(m_modalService, m_deviceRepo)));
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
             }
         }
 
@@ -774,13 +774,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 IsApplyingChanges = false;
 
                 DispatcherHelper.CheckBeginInvokeOnUI(() => m_modalService.NavigateTo(new DeviceConnRequiredViewModel(m_modalService, m_deviceRepo)));
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
             }
         }
 
         private void CurrentDeviceSwitched(object sender, KnownDeviceEventArgs e)
         {
-            ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+            ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
         }
 
         #endregion
@@ -797,12 +797,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_currentDevice = m_deviceRepo.CurrentDevice;
             if (m_currentDevice == null || !m_currentDevice.IsConnected)
             {
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 return;
             }
             else if (m_currentDevice.NeedsNewOAuthData || m_currentDevice.NeedsReAuthentication)
             {
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 return;
             }
 
@@ -813,7 +813,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 m_deviceRepo.CurrentDevice.DataTypes.Contains("IQDataFields") == false &&
                 m_deviceRepo.CurrentDevice.DataTypes.Contains("IQWidgets") == false)
             {
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 return;
             }
 
@@ -887,14 +887,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 GLog.Warning("Failed to retrieve installed apps space for device: {0} in Manage {1} Screen", m_currentDevice.UnitID, AppContentType.ToString());
                 GLog.Warning(e.ToString());
 
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 IsLoadingContent = false;
                 return;
             }
 
             if (appsResponse == null)
             {
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 IsLoadingContent = false;
                 return;
             }
@@ -992,7 +992,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 GLog.Warning("Failed to retrieve downloaded apps for device: {0}", unitId);
                 GLog.Warning(error);
 
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 IsLoadingContent = false;
                 return;
             }
@@ -1000,7 +1000,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (m_currentDevice.IsConnected == false)
             {
                 IsLoadingContent = false;
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 return;
             }
 
@@ -1119,7 +1119,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 GLog.Warning("Failed to retrieve apps icons.");
                 GLog.Warning(error);
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                 IsLoadingContent = false;
                 return;
             }
@@ -1228,7 +1228,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                         case ApplyChangesOptions.DontApply:
                         {
                             // Navigate back to the main.
-                            ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                            ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
                             break;
                         }
 
@@ -1241,7 +1241,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
             else
             {
-                ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+                ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
             }
         }
 
@@ -1509,7 +1509,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
             IsApplyingChanges = false;
             this.RaisePropertyChanged(() => DissableApply);
-            ChangeScreenMessage.Send(ScreenType.MainUpdate, null);
+            ChangeScreenMessage.Send(ScreenType.FirstScreen, null);
         }
 
         /// <summary>

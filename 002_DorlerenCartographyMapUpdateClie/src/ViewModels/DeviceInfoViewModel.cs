@@ -266,10 +266,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             get
             {
                 var device = DeviceRepo.CurrentDevice;
-                // Backup applies only to automotive devices whose firmware part number is not in
+                // Backup applies only to consumer devices whose firmware part number is not in
                 // AndroidDevices.
                 return device != null &&
-                       device.MarketSegment == CoreMarketSegment.Automotive &&
+                       device.MarketSegment == CoreMarketSegment.Consumer &&
                        !AndroidDevices.Contains(device.FirmwarePartNumber);
             }
         }
@@ -1079,13 +1079,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                             var free = 0L;
                             var capacity = 0L;
 
-                            // Portable-device and ANT storage types are not queried, so free
+                            // MTP and content-provider storage types are not queried, so free
                             // space and capacity stay 0. The device is checked again here because
                             // it may have been deselected before this task started.
                             if (DeviceRepo.CurrentDevice != null && 
                                 DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.PortableDevice &&  
-                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.DorlerenModeAnt &&
-                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.AntFS)
+                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.ContentProvider &&
+                                DeviceRepo.CurrentDevice.DeviceStorageType != DeviceMountPoint.StorageType.SmartContentProvider)
                             {
                                 var deviceMountPoint = DeviceRepo.CurrentDevice.MountPoint;
                                 free = DeviceIO.FreeInternalSpace(deviceMountPoint);

@@ -394,8 +394,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				IClientDevice device = m_deviceRepo.CurrentDevice;
 
 				// The prompt appears only when idle, for a device whose usage choice has not been
-				// made yet (null), and never for a device without a segment.
-				bool result = !IsRunning && device != null && (!device.CanSendUsageData.HasValue && device.MarketSegment != CoreMarketSegment.Unspecified);
+				// made yet (null), and never for the factory-service segment.
+				bool result = !IsRunning && device != null && (!device.CanSendUsageData.HasValue && device.MarketSegment != CoreMarketSegment.FactoryService);
 				return result;
 			}
 		}
@@ -409,7 +409,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 				// CurrentQueueProgress is dereferenced without a null check. This relies on the
 				// device checks short-circuiting first, so it is reached only for a current ANT
 				// device.
-				bool result = device != null && device.IsAntDevice && m_updateRepo.CurrentQueueProgress.IsSyncRunning && m_updateRepo.CurrentQueueProgress.OverallSyncPhase == OperationPhase.Preparing;
+				bool result = device != null && device.IsAntDevice && m_updateRepo.CurrentQueueProgress.IsSyncRunning && m_updateRepo.CurrentQueueProgress.OverallSyncPhase == OperationPhase.Search;
 
 				return result;
 			}
@@ -619,7 +619,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 		{
 			// Searching counts as connected, so the connect-stick error is not shown while the
 			// stick is being looked for.
-			if (connectedStatus == AntStickStatus.ConnectedAvailable || connectedStatus == AntStickStatus.ConnectedUnknown)
+			if (connectedStatus == AntStickStatus.ConnectedAvailable || connectedStatus == AntStickStatus.Searching)
 			{
 				IsAntStickConnected = true;
 			}

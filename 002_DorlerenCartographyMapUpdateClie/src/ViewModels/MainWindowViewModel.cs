@@ -174,7 +174,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         /// <summary>
         /// Taskbar state is worked out each time it is read. It is None when there is no queue or
         /// the queue is not running, Error when the queue has failed, Paused while it waits for the
-        /// user, a device restart or the device, and Normal otherwise.
+        /// user, the network or a USB connection, and Normal otherwise.
         /// </summary>
         public TaskbarItemProgressState GlobalProgressState
         {
@@ -195,7 +195,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
                 OperationBarrier barriers = m_currentQueueProgress.AllOperationBarriers;
                 if (barriers.HasFlag(OperationBarrier.WaitingForUserInput) ||
-                    barriers.HasFlag(OperationBarrier.WaitingForUserRestart) ||
+                    barriers.HasFlag(OperationBarrier.WaitingForUserInputOrBadNetwork) ||
                     barriers.HasFlag(OperationBarrier.WaitingForDevice))
                 {
                     GlobalPercentComplete = 100.0;

@@ -62,12 +62,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             get
             {
-                // Every segment other than Golf, including Recreation, gets the maps header graphic.
+                // Every segment other than Golf, including Outdoor, gets the maps header graphic.
                 switch (DeviceRepo.CurrentDevice.MarketSegment)
                 {
                     case CoreMarketSegment.Golf:
                         return ExpressConstants.GolfHeaderGraphic;
-                    case CoreMarketSegment.Recreation:
+                    case CoreMarketSegment.Outdoor:
                     default:
                         return ExpressConstants.MapsHeaderGraphic;
                 }
@@ -218,7 +218,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 {"pod", DeviceInfoPod.Reinstall}
             };
 
-            ChangeScreenMessage.Send(ScreenType.DeviceInfo, args);
+            ChangeScreenMessage.Send(ScreenType.Install, args);
         }
 
         /// <summary>
@@ -323,9 +323,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (model == null)
                 return;
 
-            // Only a map's display name change refreshes Updates; other update types are
+            // Only a reinstall's display name change refreshes Updates; other update types are
             // ignored here.
-            if (model.UpdateType == CoreUpdateType.Map)
+            if (model.UpdateType == CoreUpdateType.Reinstall)
                 RaisePropertyChanged(() => Updates);
         }
 

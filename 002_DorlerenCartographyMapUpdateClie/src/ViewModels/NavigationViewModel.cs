@@ -196,7 +196,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
 
         /// <summary>
-        /// False with no device or a fitness device; otherwise true only when the
+        /// False with no device or an AnonymousFitnessSync device; otherwise true only when the
         /// device lists Vehicle or Voices content, compared by the enum names as strings.
         /// </summary>
         public bool IsExtrasVisible
@@ -205,7 +205,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 IClientDevice currentDevice = m_deviceRepo.CurrentDevice;
                 if (currentDevice == null ||
-                    currentDevice.MarketSegment == CoreMarketSegment.Fitness)
+                    currentDevice.MarketSegment == CoreMarketSegment.AnonymousFitnessSync)
                 {
                     return false;
                 }

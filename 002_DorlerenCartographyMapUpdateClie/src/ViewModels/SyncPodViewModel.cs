@@ -74,15 +74,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         if (DownloadProgress != null && DownloadProgress.Phase != OperationPhase.Canceled)
         {
           itemCount += DownloadProgress.SyncStatusDto.Files.Count;
-          isSearchingForDevice = (DownloadProgress.Phase == OperationPhase.Preparing);
+          isSearchingForDevice = (DownloadProgress.Phase == OperationPhase.Counting);
         }
 
         if (UploadProgress != null && UploadProgress.Phase != OperationPhase.Canceled)
         {
           itemCount += UploadProgress.SyncStatusDto.Files.Count;
           // This overwrites the download's value, so when both exist only the upload's counting
-          // Preparing phase decides the searching message.
-          isSearchingForDevice = (UploadProgress.Phase == OperationPhase.Preparing);
+          // phase decides the searching message.
+          isSearchingForDevice = (UploadProgress.Phase == OperationPhase.Counting);
         }
 
         string message = string.Empty;

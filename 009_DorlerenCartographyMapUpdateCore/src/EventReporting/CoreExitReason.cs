@@ -8,6 +8,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting
         Unspecified,
         UserExit,
         SystemShutdown,
-        ApplicationCrash
+        ApplicationCrash,
+        UserAction,
+        SystemRestart
     }
 }

@@ -12,6 +12,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting
         Unspecified = 1,
         FreeUpSpace = 2,
         AddSdCard = 4,
-        ChangeRegion = 8
+        ChangeRegion = 8,
+        AdditionalBackups = 16,
+        MinimumSpaceRequired = 32,
+        LowStoragePercentage = 64
     }
 }

@@ -10,6 +10,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting
         FromInstaller,
         FromDeviceDetect,
         FromTrayMenu,
-        FromNotification
+        FromNotification,
+        Startup,
+        StartupTray
     }
 }

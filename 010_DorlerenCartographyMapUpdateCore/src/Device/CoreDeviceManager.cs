@@ -337,10 +337,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                     foreach (CoreDevice device in devicesMissingSupported)
                     {
                         // Asynchronously call Connect for market segments that need it
-                        if (device.MarketSegment == CoreMarketSegment.Recreation ||
-                            device.MarketSegment == CoreMarketSegment.Wellness ||
+                        if (device.MarketSegment == CoreMarketSegment.Outdoor ||
+                            device.MarketSegment == CoreMarketSegment.Recreation ||
+                            device.MarketSegment == CoreMarketSegment.PersonalElectronics ||
                             device.MarketSegment == CoreMarketSegment.Golf ||
-                            device.MarketSegment == CoreMarketSegment.Fitness
+                            device.MarketSegment == CoreMarketSegment.ConveniencePerformance
                             )
                         {
                             CoreDevice deviceToCheck = device;
@@ -639,7 +640,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 
             // The initial sync is always user-initiated. It updates firmware only for the
             // PersonalElectronics segment.
-            CoreSyncManager.Instance.StartSync(newDevice, userInitiated: true, initiatedFromClient: true, updateFirmware: newDevice.MarketSegment == CoreMarketSegment.Wellness);
+            CoreSyncManager.Instance.StartSync(newDevice, userInitiated: true, initiatedFromClient: true, updateFirmware: newDevice.MarketSegment == CoreMarketSegment.PersonalElectronics);
 
             if (CoreDevice_Ephemeris.EphemerisDataType(newDevice) != null)
             {
@@ -1211,7 +1212,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                             // The unit id is cast to uint without overflow checks to match the
                             // reader's type. Values above uint range are truncated.
                             AntDeviceReader deviceReader = new AntDeviceReader(unchecked((uint)unitId), friendlyName, stream);
-                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 1, 0, PairingStatus.PairingNotNeeded,
+                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 1, 0, PairingStatus.Paired,
                                 null);
                             DeviceMountPoint mountPoint =
                                 DeviceMountPoint.CreateAntFSMountPoint(deviceIdentifier);
@@ -1223,7 +1224,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                         {
                             stream = new MemoryStream(fitData);
                             DorlerenModeMigrationReader deviceReader = new DorlerenModeMigrationReader(stream, 2);
-                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 2, 0, PairingStatus.PairingNotNeeded,
+                            DeviceIdentifier deviceIdentifier = new DeviceIdentifier(unitId, 2, 0, PairingStatus.Paired,
                                 null);
                             DeviceMountPoint mountPoint =
                                 DeviceMountPoint.CreateAntDorlerenModeMountPoint(deviceIdentifier);
@@ -2377,10 +2378,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
         {
             switch (device.MarketSegment)
             {
-                case CoreMarketSegment.Fitness:
+                case CoreMarketSegment.Outdoor:
+                case CoreMarketSegment.ConveniencePerformance:
                 case CoreMarketSegment.Recreation:
                 case CoreMarketSegment.Golf:
-                case CoreMarketSegment.Wellness:
+                case CoreMarketSegment.PersonalElectronics:
                     {
                         // A synchronous server call. Callers run it on a pool thread or while the
                         // detail-retrieval flag is set.

@@ -436,10 +436,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 			{
 				CoreHostType ignoredType;
 
-				// Background mode skips foreground hosts, and every other mode skips background hosts.
+				// Remote mode skips local hosts, and every other mode skips remote hosts.
 				switch (DownloadMode) {
-				case CoreDownloadMode.Background: ignoredType = CoreHostType.Foreground; break;
-				default: ignoredType = CoreHostType.Background; break;
+				case CoreDownloadMode.Remote: ignoredType = CoreHostType.Local; break;
+				default: ignoredType = CoreHostType.Remote; break;
 				}
 
 				var host = file.AvailableHosts

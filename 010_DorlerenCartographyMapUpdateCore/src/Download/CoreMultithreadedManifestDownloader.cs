@@ -36,7 +36,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
         {
             get
             {
-                return CoreDownloadMode.Foreground;
+                return CoreDownloadMode.Multithreaded;
             }
         }
 

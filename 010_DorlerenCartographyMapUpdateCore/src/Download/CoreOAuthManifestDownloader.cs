@@ -22,7 +22,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
         protected override CoreDownloadMode DownloadMode
         {
-            get { return CoreDownloadMode.Foreground; }
+            get { return CoreDownloadMode.Single; }
         }
 
         protected override bool ShouldCollectAnalytics

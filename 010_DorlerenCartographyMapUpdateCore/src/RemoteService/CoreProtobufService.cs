@@ -1015,7 +1015,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 						break;
 
 					case UrlTypeEnum.JsonPreview:
-						type = CoreFileType.Unspecified;
+						type = CoreFileType.JsonPreview;
 						contentList = coreResult.PreviewFiles;
 						break;
 
@@ -1474,9 +1474,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 					var serverInterrogators = new List<ExpressInterrogatorOption>();
 					var coreInterrogators = coreEvent.InstallInfo.InterrogatorOptionsShown;
-					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.FreeUpSpace);
-					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.AddSdCard);
-					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.ChangeRegion);
+					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.AdditionalBackups);
+					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.MinimumSpaceRequired);
+					AddInterrogatorOptionIfHasFlag(serverInterrogators, coreInterrogators, CoreInterrogatorOptions.LowStoragePercentage);
 					serverEvent.InstallInfo.InterrogatorOptionsShown = serverInterrogators;
 					serverEvent.InstallInfo.InterrogatorOptionSelected = ConvertInterrogatorOption(coreEvent.InstallInfo.InterrogatorOptionSelected);
 
@@ -1603,13 +1603,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 
 		private ExpressInterrogatorOption ConvertInterrogatorOption(CoreInterrogatorOptions option) {
 			switch (option) {
-				case CoreInterrogatorOptions.FreeUpSpace:
+				case CoreInterrogatorOptions.AdditionalBackups:
 					return ExpressInterrogatorOption.AdditionalBackups;
 
-				case CoreInterrogatorOptions.AddSdCard:
+				case CoreInterrogatorOptions.MinimumSpaceRequired:
 					return ExpressInterrogatorOption.MinimumSpaceRequired;
 
-				case CoreInterrogatorOptions.ChangeRegion:
+				case CoreInterrogatorOptions.LowStoragePercentage:
 					return ExpressInterrogatorOption.LowStoragePercentage;
 
 				default:

@@ -268,7 +268,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                 return;
             }
 
-            if (device.MarketSegment == CoreMarketSegment.Smartband || device.MarketSegment == CoreMarketSegment.Fitness)
+            if (device.MarketSegment == CoreMarketSegment.Watch || device.MarketSegment == CoreMarketSegment.Equipment)
             {
                 CoreOAuthDto oauth;
                 // Watch and equipment devices need stored OAuth credentials before any server
@@ -299,14 +299,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             if (!initiatedFromClient)
             {
-                if (device.MarketSegment == CoreMarketSegment.Unknown)
+                if (device.MarketSegment == CoreMarketSegment.AntSDK)
                 {
                     // Automatic syncs of AntSDK devices always include firmware.
                     startFirmware = true;
                 }
                 else
                 {
-                    if (device.MarketSegment == CoreMarketSegment.Fitness || device.MarketSegment == CoreMarketSegment.Unknown)
+                    if (device.MarketSegment == CoreMarketSegment.FitnessEquipment || device.MarketSegment == CoreMarketSegment.FileSource)
                     {
                         if (device.MountPoint != null
                             && device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage)
@@ -445,7 +445,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
                     // A bad ANT stick is blamed only for ANT devices and only when no more
                     // specific cause matched above; Busy counts as a working stick.
-                    if (DeviceManager.Instance.AntStickStatus != AntStickStatus.ConnectedAvailable && DeviceManager.Instance.AntStickStatus != AntStickStatus.ConnectedUnavailable && isAnt)
+                    if (DeviceManager.Instance.AntStickStatus != AntStickStatus.ConnectedAvailable && DeviceManager.Instance.AntStickStatus != AntStickStatus.Busy && isAnt)
                     {
                         status.ErrorCode = CoreSyncErrorCode.NoAntStick;
                     }
@@ -867,7 +867,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             // Beacon syncs count as user initiated, so the upload runs even with an empty download
             // queue. Firmware is requested only for AntSDK devices.
-            this.StartSync(device, true, false, device.MarketSegment == CoreMarketSegment.Unknown);
+            this.StartSync(device, true, false, device.MarketSegment == CoreMarketSegment.AntSDK);
         }
 
         /// <summary>
@@ -1278,12 +1278,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
             // type, ignoring case.
             DeviceDataType dataType = device.DataTypes.Where(x => x.Name.EqualsIgnoreCase(fileMessage.DeviceXmlDataType) && x.TransferDirection.HasFlag(TransferDirectionType.Input)).FirstOrDefault(x => x.FilePath != null);
 
-            // No such data type: null, which PrepareForSync skips, as it does any file with no path.
-            if (dataType == null)
-            {
-                GLog.Warning("Unsupported content type: {0}", fileMessage.DeviceXmlDataType);
-                return null;
-            }
+            GAssert.IsNotNull(() => dataType, "Unsupported content type: {0}", fileMessage.DeviceXmlDataType);
 
             // A fresh GUID gives each download its own name, so files of the same kind do not
             // overwrite each other.
@@ -1513,7 +1508,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
                     DisplayName = "Sync File",
                     OperationKey = op.Key,
                     State = CoreSyncFileState.Waiting,
-                    Phase = CoreSyncFilePhase.Download,
+                    Phase = CoreSyncFilePhase.Proxy,
                     Type = fitType.FitType
                 };
                 syncStatus.Files.Add(fileStatus);
@@ -1563,7 +1558,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         {
             // Proxy folders are only kept for ANT devices that are not AntSDK, so for others the
             // watcher has no folder to react to.
-            if(!device.IsAnt() || device.MarketSegment == CoreMarketSegment.Unknown)
+            if(!device.IsAnt() || device.MarketSegment == CoreMarketSegment.AntSDK)
             {
                 return;
             }

@@ -156,12 +156,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
 
         /// <summary>
         /// Map updates saved for restoring are listed first. DistinctBy keeps the first entry per
-        /// key, so a pending restore entry wins over a live update with the same key.
+        /// key, so a pending restore entry wins over a live update with the same key. Activated map
+        /// updates are never persisted this way.
         /// </summary>
         public XElement Serialize(string elementName)
         {
+            // It's possible that we try to persist an activated map update, so handle it.
             var mapUpdatesToPersist = new List<CoreMapUpdate>(m_mapUpdatesToRestore.Values);
-            mapUpdatesToPersist.AddRange(UpdatesOfType<CoreMapUpdate>());
+            mapUpdatesToPersist.AddRange(UpdatesOfType<CoreMapUpdate>().Where(x => x.MapUpdateType != CoreMapUpdateType.Activated));
             mapUpdatesToPersist = mapUpdatesToPersist.DistinctBy(x => x.Key).ToList();
 
             // Only keys go out here. On load they become m_restartableUpdateKeys, and the next

@@ -427,14 +427,14 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 
         /// <summary>
         /// Reports Disconnected when no stick is plugged in. When a stick appears, this only
-        /// moves out of Disconnected or Unknown; it never marks the stick ConnectedAvailable, since only
+        /// moves out of Disconnected or IncorrectInstallation; it never marks the stick ConnectedAvailable, since only
         /// Init does that.
         /// </summary>
         public void UpdateAntStickConnectionStatus()
         {
             if (ANT_Common.getNumDetectedUSBDevices() > 0)
             {
-                if (AntStickStatus == AntStickStatus.Disconnected || AntStickStatus == AntStickStatus.Unknown)
+                if (AntStickStatus == AntStickStatus.Disconnected || AntStickStatus == AntStickStatus.IncorrectInstallation)
                 {
                     AntStickStatus = AntStickStatus.ConnectedUnknown;
                 }

@@ -24,12 +24,13 @@ namespace Dorleren.Cartography.Tests.Device
   <MassStorageMode>
     <DataType><Name>FIT_TYPE_4</Name><File><Location><Path>Dorleren/Activities</Path><FileExtension>FIT</FileExtension></Location><TransferDirection>OutputFromUnit</TransferDirection></File></DataType>
     <DataType><Name>Map</Name><File><Location><Path>Map</Path><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
+    <DataType><Name>IQWatchApps</Name><File><Location><Path>Dorleren/Apps</Path><FileExtension>PRG</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <UpdateFile><PartNumber>006-B0001-00</PartNumber><Version><Major>4</Major><Minor>20</Minor></Version></UpdateFile>
   </MassStorageMode></Device>";
 
         public static string MakeDevice(string root, long unitId)
         {
-            Directory.CreateDirectory(Path.Combine(root, "Dorleren"));
+            Directory.CreateDirectory(Path.Combine(root, "Dorleren", "Apps"));
             File.WriteAllText(Path.Combine(root, "Dorleren", "DorlerenDevice.xml"), string.Format(DeviceXml, unitId));
             return root;
         }

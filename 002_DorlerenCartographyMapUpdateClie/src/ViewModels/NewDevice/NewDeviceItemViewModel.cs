@@ -215,9 +215,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 }
 
                 // These segments are never treated as compatible, whatever their mount point.
-                if (Device.MarketSegment == CoreMarketSegment.Unspecified ||
+                if (Device.MarketSegment == CoreMarketSegment.Cachink ||
                     Device.MarketSegment == CoreMarketSegment.Unknown ||
-                    Device.MarketSegment == CoreMarketSegment.Unspecified)
+                    Device.MarketSegment == CoreMarketSegment.Training)
                 {
                     Compatible = false;
                 }
@@ -229,10 +229,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 else
                 {
 
-                    // Dorleren USB mode is only accepted for smartband devices. Others get the
+                    // Internal flash storage is only accepted for Meca devices. Others get the
                     // one-time download instructions instead of the default message.
-                    if (Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb &&
-                        Device.MarketSegment != CoreMarketSegment.Smartband)
+                    if (Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.internalFlash &&
+                        Device.MarketSegment != CoreMarketSegment.Meca)
                     {
                         m_customCompatibilityMessage = Resources.DownloadOnetimeInstructions;
                         IsUnsupportedDorlerenMode = true;
@@ -362,9 +362,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             // and register.
             if (Device.IsSupportedByConnect)
             {
-                if (Device.MarketSegment == CoreMarketSegment.Smartband ||
+                if (Device.MarketSegment == CoreMarketSegment.Meca ||
                     Device.MarketSegment == CoreMarketSegment.Wellness ||
-                    Device.MarketSegment == CoreMarketSegment.Wellness)
+                    Device.MarketSegment == CoreMarketSegment.WellnessSpectra)
                 {
                     // For these segments, the login config decides whether an account is required
                     // or the device is accepted without registration.
@@ -473,7 +473,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                     // Wellness devices go through the info screen, which calls AcceptDevice
                     // itself. Return here so the device is not accepted twice.
                     if (Device.MarketSegment == CoreMarketSegment.Wellness ||
-                        Device.MarketSegment == CoreMarketSegment.Wellness)
+                        Device.MarketSegment == CoreMarketSegment.WellnessSpectra)
                     {
                         DisplayWellness(loginResult);
                         return;
@@ -506,10 +506,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         private async void AcceptAndRegister()
         {
             var success = await AcceptDevice();
-            // Wellness devices are accepted without showing the registration screen.
+            // Wellness3 devices are accepted without showing the registration screen.
             if (success && Device != null)
             {
-                if (Device.MarketSegment != CoreMarketSegment.Wellness)
+                if (Device.MarketSegment != CoreMarketSegment.Wellness3)
                 {
                     m_modalService.NavigateTo(new RegisterDeviceViewModel(Device, m_modalService));
                 }
@@ -564,7 +564,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                         CoreService.Instance.SocialProfileRetrievalFinished += OnSocialProfileRetrievalFinished;
                         CoreService.Instance.BeginRetrievingSocialProfileFromServer(Device.UnitID);
                         if (Device.MarketSegment == CoreMarketSegment.Wellness ||
-                            Device.MarketSegment == CoreMarketSegment.Wellness)
+                            Device.MarketSegment == CoreMarketSegment.WellnessSpectra)
                         {
                             ShowFirstSync();
                         }
@@ -585,9 +585,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             var state = m_service.GetSyncStatusesForDevice(Device.UnitID);
             // Shows the first sync screen when there are no sync statuses yet, or when any status
-            // is not Finished. For example, an empty list leads to first sync, while two Finished statuses go
+            // is not NA. For example, an empty list leads to first sync, while two NA statuses go
             // straight to help.
-            if (!state.Any() || state.Any(x => x.State != CoreSyncState.Finished))
+            if (!state.Any() || state.Any(x => x.State != CoreSyncState.NA))
             {
                 m_firstSyncVM = new FirstSyncViewModel(m_modalService, m_updateRepo, Device, m_service);
                 try
@@ -659,7 +659,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 // Add to the repository before switching to the main screen, so that screen
                 // already contains the device.
                 m_deviceRepo.AddDevice(new ClientDevice(coreDevice));
-                ChangeScreenMessage.Send(ScreenType.MainUpdate);
+                ChangeScreenMessage.Send(ScreenType.Main);
             }
             catch (Exception ex)
             {

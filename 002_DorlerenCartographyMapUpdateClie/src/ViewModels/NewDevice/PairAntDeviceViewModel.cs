@@ -39,9 +39,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             get
             {
-                // PairingOn status chooses the pairing wait text; any other status means the device
+                // Paired status chooses the pairing wait text; any other status means the device
                 // info is still loading or the user must allow pairing.
-                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.PairingOn
+                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.Paired
                     ? Resources.ParingWait
                     : Resources.LoadingDeviceInfo;
             }
@@ -51,7 +51,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             get
             {
-                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.PairingOn
+                return m_device.PairingStatus == global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.Paired
                     ? Resources.Pairing
                     : Resources.AllowPairing;
             }
@@ -61,9 +61,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         {
             get
             {
-                // No body text is shown once the device reports PairingOn.
+                // No body text is shown once the device reports Paired.
                 return m_device.PairingStatus ==
-                       global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.PairingOn
+                       global::Dorleren.Cartography.MapUpdate.Device.DataTypes.PairingStatus.Paired
                     ? null
                     : Resources.AllowPairingInfo;
             }

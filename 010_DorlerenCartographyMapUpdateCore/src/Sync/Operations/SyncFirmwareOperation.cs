@@ -545,7 +545,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     return y.IsPrimaryFirmware ? -1 : y.IsRestartRequired ? 0 : 1;
                 }
                 // Next, put low-battery firmware.
-                else if (x.ChangeSeverity == CoreSoftwareSeverity.Critical)
+                else if (x.ChangeSeverity == CoreSoftwareSeverity.LowBattery)
                 {
                     // Low-battery firmware ranks below primary and restart-required firmware, and
                     // ties with anything else.
@@ -557,7 +557,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     // Regular firmware ranks below primary, restart-required and low-battery
                     // firmware, and ties otherwise.
                     return (y.IsPrimaryFirmware || y.IsRestartRequired ||
-                        y.ChangeSeverity == CoreSoftwareSeverity.Critical) ? -1 : 0;
+                        y.ChangeSeverity == CoreSoftwareSeverity.LowBattery) ? -1 : 0;
                 }
             }
         }

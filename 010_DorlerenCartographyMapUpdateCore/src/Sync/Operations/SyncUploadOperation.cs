@@ -350,7 +350,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         {
                             GLog.Error("Error looking for upload files");
                             GLog.Error(e);
-                            // The scan goes on with the next data type.
+                            // An IOException ends the whole operation only for mobile app devices;
+                            // other devices go on with the next data type.
+                            if (this.m_device.MarketSegment == CoreMarketSegment.MobileApp)
+                            {
+                                OnFinished(e);
+                                return;
+                            }
                         }
 
                         // iOS and Android rarely provide a file datatype in uploadType, only a FitName.
@@ -536,7 +542,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     DisplayName = dateString.ToString(),
                     OperationKey = Key,
                     State = CoreSyncFileState.Waiting,
-                    Phase = CoreSyncFilePhase.Transfer,
+                    Phase = CoreSyncFilePhase.Copying,
                     TotalKB = totalKb
                 };
                 status.Type = fitTypeEntry != null ? fitTypeEntry.FitType : FitDataType.Invalid;
@@ -630,7 +636,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                         DisplayName = dateString.ToString(),
                         OperationKey = Key,
                         State = CoreSyncFileState.Waiting,
-                        Phase = CoreSyncFilePhase.Upload,
+                        Phase = CoreSyncFilePhase.None,
                         TotalKB = 0
                     };
                     status.Type = Constants.FitDataTypes.Values.FirstOrDefault(x => x.FitName == dataType.DataTypeName) != null
@@ -698,7 +704,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                             // A finished copy counts as half the file's progress; the upload
                             // provides the rest.
                             m_currentFileStatus.Progress = 0.5;
-                            m_currentFileStatus.Phase = CoreSyncFilePhase.Upload;
+                            m_currentFileStatus.Phase = CoreSyncFilePhase.None;
                             m_currentFileStatus.State = CoreSyncFileState.Waiting;
                             CoreSyncManager.Instance.UpdateSyncStatus(this.Device.UnitId, m_syncStatus);
                         }
@@ -1084,7 +1090,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         }
 
         /// <summary>
-        /// Mass-storage devices get a copy of the file in the archive, and a name with
+        /// Mass-storage, non-mobile devices get a copy of the file in the archive, and a name with
         /// no extension is given ".fit". Only weight and blood pressure files without an error are
         /// deleted and recorded, so other types are never added to UploadRecords.
         /// </summary>
@@ -1094,7 +1100,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             var isMassStorage = mountPoint != null &&
                             (mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS ||
                              mountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage);
-            if (isMassStorage)
+            if (isMassStorage && this.Device.MarketSegment != CoreMarketSegment.MobileApp)
             {
                 var gcDir = GPath.SafeCombine(GPath.ProgramDataPath, "DorlerenConnect", this.Device.UnitId.ToString(CultureInfo.InvariantCulture));
                 if (Directory.Exists(gcDir))

@@ -364,9 +364,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
 
                 // On these storage types the firmware target is addressed by region number instead
                 // of a file path.
-                if (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS
-                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt
-                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UnmountedButAttached)
+                if (device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.NonMountable
+                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.Mountable
+                    || device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DiskMode)
                 {
                     devicePath = firmwareRegion.ToString();
                 }
@@ -577,7 +577,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                             m_progress.NeedsRestart = true;
                             break;
                         case CoreMarketSegment.Recreation:
-                        case CoreMarketSegment.Fitness:
+                        case CoreMarketSegment.OutdoorRecreationSmartWatch:
                             filesToBackup = GetActivityFilesToBackup(device, firmwareSize);
                             // Activity files are deleted without a copy on the computer.
                             shouldBackup = false;

@@ -196,7 +196,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             SetMapsToRemove(prom, nMap, suppMap1);
             // The file-system scan is skipped for outdoor devices that store maps on SD. Their
             // removal size is taken from the declared sizes below instead.
-            if (Device.MarketSegment != CoreMarketSegment.Recreation || Device.MapStorageLocation != CoreMapStorageLocation.RemovableMedia)
+            if (Device.MarketSegment != CoreMarketSegment.MobileOutdoors || Device.MapStorageLocation != CoreMapStorageLocation.RemovableMedia)
             {
                 // This must run before the two Adjust routines, which rewrite and extend the raw
                 // sets it fills, and before sizing, which reads them.
@@ -222,7 +222,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 
 
             // Get Expected Internal + Recommended (Pilot and Voyager). The size could change due to 0 file restriction also.
-            if (Device.MarketSegment == CoreMarketSegment.Recreation && Device.MapStorageLocation == CoreMapStorageLocation.RemovableMedia)
+            if (Device.MarketSegment == CoreMarketSegment.MobileOutdoors && Device.MapStorageLocation == CoreMapStorageLocation.RemovableMedia)
             {
                 // The internal figure comes from the first OEM volume whose name begins with
                 // "internal", in any case. The free space reported for the mount point is kept
@@ -240,7 +240,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
            
             Int64 mapFilesToRemoveKB = 0;
 
-            if (Device.MarketSegment == CoreMarketSegment.Recreation && Device.MapStorageLocation == CoreMapStorageLocation.RemovableMedia)
+            if (Device.MarketSegment == CoreMarketSegment.MobileOutdoors && Device.MapStorageLocation == CoreMapStorageLocation.RemovableMedia)
             {
                 // These sizes come from the update description, not from the device, and entries
                 // with zero or negative size are left out of the sum. In this branch the SD

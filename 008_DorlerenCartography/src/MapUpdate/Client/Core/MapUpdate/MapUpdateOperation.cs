@@ -1645,6 +1645,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     DownloadingComplete.Set();
                     m_logger.Info("MapUpdateOperation ({0}): Download Complete", InitialMapUpdate.Key);
                     break;
+
+                case CoreUpdateStage.Built:
+
+                    // The mid functionality build is complete
+                    m_progress.Barriers &= ~OperationBarrier.WaitingForBuild;
+                    // Built clears only the build barrier. The download barrier waits for Stopped.
+                    break;
             }
         }
 

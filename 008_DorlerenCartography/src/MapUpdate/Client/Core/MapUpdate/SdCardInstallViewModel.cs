@@ -217,7 +217,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
     
         // A BaseMapFile update must be a CoreDeviceUpdateDto at runtime. Any other type throws
         // InvalidCastException in the cast below.
-        if(mapUpdateObject.MapUpdateType == CoreMapUpdateType.Unspecified) {
+        if(mapUpdateObject.MapUpdateType == CoreMapUpdateType.BaseMapFile) {
           region = ((CoreDeviceUpdateDto)mapUpdateObject).DisplayName;
         } else {
           // Prefers the first top-level region. When all content is sub-regions, it falls back to

@@ -603,7 +603,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
             {
                 var device = m_deviceRepo.CurrentDevice;
                 // Hidden when no device is connected and for the Click market segment.
-                return device != null && device.MarketSegment != CoreMarketSegment.Unknown;
+                return device != null && device.MarketSegment != CoreMarketSegment.Click;
             }
         }
 

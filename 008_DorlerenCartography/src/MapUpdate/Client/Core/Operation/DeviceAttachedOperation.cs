@@ -174,9 +174,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         private void TryTransfer()
         {
             // These devices get no test file and no rate update, and the phase stays Copying.
-            if (Device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb ||
-                Device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt ||
-                Device.DeviceStorageType == DeviceMountPoint.StorageType.AntFS ||
+            if (Device.DeviceStorageType == DeviceMountPoint.StorageType.Encrypted ||
+                Device.DeviceStorageType == DeviceMountPoint.StorageType.BaseMapLocked ||
+                Device.DeviceStorageType == DeviceMountPoint.StorageType.AutoLock ||
                 Device.MarketSegment == CoreMarketSegment.Aviation ||
                 Device.MarketSegment == CoreMarketSegment.Marine)
             {

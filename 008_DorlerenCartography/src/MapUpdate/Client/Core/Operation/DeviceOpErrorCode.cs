@@ -34,6 +34,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         MapErrorComputerInstallMsiFailed = 0x3005,
         MapErrorComputerInstallElevateFailed = 0x3006,
         MapErrorInvalidPartNumber = 0x3007,
+        MapComputerBuildCancelled = 0x3008,
 
         DownloadError = 0x4000,
         DownloadErrorConnectionLost = 0x4001,

@@ -20,9 +20,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         /// <returns>matching device op error code</returns>
         public static DeviceOpErrorCode CoreServiceStatusToErrorCode(CoreUpdateStatusDto statusDto)
         {
-            // Only the Failed stage is mapped. Any other stage reports None, even if an exception is
+            // Only the Done stage is mapped. Any other stage reports None, even if an exception is
             // attached.
-            if (statusDto.Stage != CoreUpdateStage.Failed)
+            if (statusDto.Stage != CoreUpdateStage.Done)
             {
                 return DeviceOpErrorCode.None;
             }

@@ -66,6 +66,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
       /// Waiting for the user to confirm that the device has been disconnected
       /// from the computer
       /// </summary>
-      WaitingForDoNotDisconnectConfirmation = ( 1 << 9 )
+      WaitingForDoNotDisconnectConfirmation = ( 1 << 9 ),
+      /// <summary>
+      /// Barriers the client's views name; no operation sets them.
+      /// </summary>
+      ServiceUnavailable = ( 1 << 10 ),
+      UserCancelled = ( 1 << 11 ),
+      LowBattery = ( 1 << 12 ),
+      NetworkUnavailable = ( 1 << 13 ),
+      WaitingForUserInputOrBadNetwork = ( 1 << 14 )
    }
 }

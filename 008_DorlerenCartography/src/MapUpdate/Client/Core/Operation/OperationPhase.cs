@@ -52,6 +52,18 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
       /// <summary>
       /// Indicates that the operation was cancelled before completion.
       /// </summary>
-      Canceled
+      Canceled,
+
+      /// <summary>
+      /// Phases the client's views and converters name; no operation sets them.
+      /// </summary>
+      WaitCheckForUpdates,
+      CheckForUpdates,
+      AnnounceMapDownload,
+      PartialUpdateUserApproval,
+      WaitPartialUpdateUserApproval,
+      Download,
+      Counting,
+      Search
    }
 }

@@ -190,7 +190,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                 GLog.Warning(e);
             }
 
-            foreach (CoreSyncStatusDto syncStatus in syncStatuses.Where(x => x.ErrorCode == CoreSyncErrorCode.None))
+            foreach (CoreSyncStatusDto syncStatus in syncStatuses.Where(x => x.State != CoreSyncState.Failed))
             {
                 QueueSyncOperation(deviceRepository.AllDevices.First(x => x.UnitID == unitID), syncStatus);
             }
@@ -1002,7 +1002,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                 // m_syncKeys stops a repeated status for the same key from queuing a second sync.
                 // A Failed state removes the key, so the next non-failed status for it queues a
                 // new sync.
-                if (syncStatus.ErrorCode == CoreSyncErrorCode.None)
+                if (syncStatus.State != CoreSyncState.Failed)
                 {
                     if (!m_syncKeys.Contains(syncStatus.Key))
                     {

@@ -321,7 +321,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                     {
                         // Card-only updates alone do not justify a backup.
                         var backupUpdates = m_updatesToStart
-                            .Where(x => x.MapInstallLocations != CoreInstallLocations.None);
+                            .Where(x => x.MapInstallLocations != CoreInstallLocations.Card);
                         if (backupUpdates.Any())
                         {
                             GLog.Info("Queueing backup");

@@ -29,6 +29,13 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
         /// <summary>
         /// Connected and reporting normally
         /// </summary>
-        ConnectedAvailable
+        ConnectedAvailable,
+
+        /// <summary>
+        /// States the callers name; the ANT manager does not report them
+        /// </summary>
+        Busy,
+        Searching,
+        IncorrectInstallation
     }
 }
