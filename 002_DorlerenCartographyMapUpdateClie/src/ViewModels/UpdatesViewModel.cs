@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Dorleren.Cartography.MapUpdate.Client.Core.Interrogator.MapContent.Golf;
+using Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate;
 using Dorleren.Cartography.MapUpdate.Client.Core.Modal;
 using Dorleren.Cartography.MapUpdate.Client.Core.Models;
 using Dorleren.Cartography.MapUpdate.Client.Core.Mvvm;
@@ -10,6 +10,7 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.Client.Core.Services;
 using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
+using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.GLib.Testing;
 using GalaSoft.MvvmLight.Command;
@@ -21,7 +22,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
     /// The updates screen: hosts the map, software, apps-update, sync and apps pods and the info
     /// pods for the current device, starts updates through a prepare-updates operation, and turns
     /// the user barriers that operation raises (licence agreements, USB mode, drive space, golf map
-    /// choice) into their modals, passing each answer back to the device's operation queue.
+    /// choice) and a map update's wait for the user's install choice into their modals, passing
+    /// each answer back to the device's operation queue.
     /// </summary>
     public class UpdatesViewModel : ScreenViewModel
     {
@@ -32,6 +34,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         private readonly IOperationQueueRepository m_queueRepo;
         private readonly IModalService m_modalService;
         private readonly IEulaServiceAgent m_eulaService;
+        private readonly IDeviceIO m_deviceIO;
         private readonly List<UpdatePodViewModel> m_updatePods;
         private readonly object m_barrierLock = new object();
 
@@ -52,7 +55,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         /// queued from another screen still gets its answers.
         /// </summary>
         public UpdatesViewModel(IDeviceRepository deviceRepo, IUpdateRepository updateRepo, IOperationQueueRepository queueRepo,
-                                IModalService modalService, IEulaServiceAgent eulaService,
+                                IModalService modalService, IEulaServiceAgent eulaService, IDeviceIO deviceIO,
                                 MapUpdatePodViewModel mapUpdatePod, SoftwareUpdatePodViewModel softwareUpdatePod,
                                 AppsUpdatePodViewModel appsUpdatePod, SyncPodViewModel syncPod, AppsPodViewModel appsPod,
                                 AviationInfoPodViewModel aviationInfoPod, PurchasableInfoPodViewModel purchasableInfoPod)
@@ -69,6 +72,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_queueRepo = queueRepo;
             m_modalService = modalService;
             m_eulaService = eulaService;
+            m_deviceIO = deviceIO;
 
             MapUpdatePod = mapUpdatePod;
             SoftwareUpdatePod = softwareUpdatePod;
@@ -322,8 +326,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
 
         /// <summary>
-        /// The user barrier a prepare operation waits on, in the order the operation raises them;
-        /// None when it waits on nothing the user must answer.
+        /// The user barrier a prepare operation (or a map update, WaitingForUserInput) waits on, in
+        /// the order the operation raises them; None when it waits on nothing the user must answer.
         /// </summary>
         public static OperationBarrier GetUserBarrier(OperationBarrier barriers)
         {
@@ -332,15 +336,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 OperationBarrier.WaitingForUserEulas,
                 OperationBarrier.WaitingForDoNotDisconnectConfirmation,
                 OperationBarrier.WaitingForUserDriveSpace,
-                OperationBarrier.WaitingForUserGolfMapChoice
+                OperationBarrier.WaitingForUserGolfMapChoice,
+                OperationBarrier.WaitingForUserInput
             };
 
             return userBarriers.FirstOrDefault(x => barriers.HasFlag(x));
         }
 
         /// <summary>
-        /// Opens the modal for the user barrier of the prepare operation of the current queue, if
-        /// it has one and none is open yet.
+        /// Opens the modal for the user barrier of the prepare operation or map update of the
+        /// current queue, if it has one and none is open yet.
         /// </summary>
         private void CheckBarriers()
         {
@@ -357,7 +362,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
 
             var prepareOp = queue.GetDeviceOpProgresses()
-                .FirstOrDefault(x => x.Type == DeviceOpType.PrepareUpdates && !x.IsComplete);
+                .FirstOrDefault(x => (x.Type == DeviceOpType.PrepareUpdates || x.Type == DeviceOpType.MapUpdate) && !x.IsComplete && GetUserBarrier(x.Barriers) != OperationBarrier.None);
             if (prepareOp == null)
             {
                 return;
@@ -374,7 +379,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 m_barrierShowing = barrier;
             }
 
-            GLog.Info("Prepare operation {0} waits for {1}", prepareOp.Key, barrier);
+            GLog.Info("Operation {0} waits for {1}", prepareOp.Key, barrier);
             DispatcherHelper.CheckBeginInvokeOnUI(() => ShowBarrierModal(barrier, queue, prepareOp));
         }
 
@@ -384,6 +389,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         /// </summary>
         private void ShowBarrierModal(OperationBarrier barrier, IOperationQueue queue, IDeviceOpProgress prepareOp)
         {
+            var device = m_deviceRepo.AllDevices.FirstOrDefault(x => x.UnitID == queue.UnitID);
             switch (barrier)
             {
                 case OperationBarrier.WaitingForUserEulas:
@@ -417,9 +423,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 }
                 case OperationBarrier.WaitingForUserGolfMapChoice:
                 {
-                    // The golf map modal passes the choice to the queue itself.
+                    // The interrogator's golf map page passes the choice to the queue itself.
                     var availableMaps = queue.GetAvailableGolfMaps(prepareOp.Key);
-                    m_modalService.NavigateTo<bool>(new GolfMapsViewModel(m_modalService, queue, prepareOp, availableMaps), didContinue => BarrierAnswered());
+                    m_modalService.NavigateTo<bool>(new InterrogatorViewModel(device, m_deviceIO, m_queueRepo, prepareOp, m_modalService, availableMaps), didContinue => BarrierAnswered());
+                    break;
+                }
+                case OperationBarrier.WaitingForUserInput:
+                {
+                    // The map does not fit as it is: the interrogator's pages pass the choice to the queue.
+                    var options = queue.GetMapInstallOptions(prepareOp.Key);
+                    m_modalService.NavigateTo<bool>(new InterrogatorViewModel(device, m_deviceIO, m_queueRepo, prepareOp, options, m_modalService), didContinue => BarrierAnswered());
                     break;
                 }
                 default:

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Dorleren.Cartography.MapUpdate.Client.Core;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
+using Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate;
 using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
+using Dorleren.Cartography.MapUpdate.Client.Core.Services;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice;
@@ -15,6 +18,7 @@ using Dorleren.Cartography.MapUpdate.Device.IO.DotNet;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.Tests.Service;
+using Dorleren.Cartography.Tests.WebServices;
 using Xunit;
 
 namespace Dorleren.Cartography.Tests.Client
@@ -207,6 +211,72 @@ namespace Dorleren.Cartography.Tests.Client
                     mapPod?.Cleanup();
                     softwarePod?.Cleanup();
                 });
+                deviceRepo?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A map update whose install has a prerequisite (the client's own switch that always asks
+        /// requires a smaller region) waits for the user; the updates screen opens the interrogator
+        /// for it, and the region chosen on its region page moves the update on, into the place of
+        /// the device's preprogrammed map.
+        /// </summary>
+        [Fact]
+        public void MapUpdateWaitingForUserInputGoesOnWithTheRegionChosenInTheInterrogator()
+        {
+            var client = CoreService.Instance;
+            if (client.ClientName == null)
+                client.ClientName = "Client View Model Tests";
+            var map = WebServicesTests.RetrieveUpdates().OfType<CoreMapUpdateDto>().Single();
+            var modal = new RecordingModal();
+            var updateRepo = new QueueProgressRepository();
+            DeviceRepository deviceRepo = null;
+            OperationQueueRepository queueRepo = null;
+            IOperationQueue queue = null;
+            InterrogatorViewModel interrogator = null;
+            Environment.SetEnvironmentVariable("DORLEREN_FORCE_INTERROGATOR", "1");
+            UiThread.TakeErrors();
+            try
+            {
+                UiThread.Invoke(() =>
+                {
+                    deviceRepo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
+                    var deviceIO = new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null);
+                    queueRepo = new OperationQueueRepository(deviceRepo, client, deviceIO);
+                    var device = new ClientDevice(client.GetAllDevices().Single(x => x.UnitId == ServiceFixture.FirstUnitId));
+                    deviceRepo.AddDevice(device);
+                    queue = queueRepo.GetOperationQueue(device.UnitID);
+                    updateRepo.CurrentQueueProgress = queue.QueueProgress;
+                    // The pods play no part in the barriers.
+                    new UpdatesViewModel(deviceRepo, updateRepo, queueRepo, modal, new EulaServiceAgent(), deviceIO, null, null, null, null, null, null, null);
+                    queue.QueueMapUpdate(device, map, map.RecommendedContent.PartNumber);
+                });
+
+                interrogator = modal.WaitFor<InterrogatorViewModel>(Timeout);
+                var progress = UiThread.Invoke(() => queue.GetDeviceOpProgresses().Single(x => x.Key == map.Key));
+                Assert.Equal(OperationBarrier.WaitingForUserInput, progress.Barriers & OperationBarrier.WaitingForUserInput);
+                UiThread.Invoke(() =>
+                {
+                    // The intro lists what the install needs.
+                    Assert.Equal(new[] { "A smaller region is needed to fit the device." }, Assert.IsType<InterrogatorIntroViewModel>(interrogator.CurrentView).Prerequisites);
+                    Assert.True(interrogator.CanChangeRegion);
+                    interrogator.DisplayRegionSelectCommand.Execute(null);
+                    // As its continue command does for a device without speech data (that command's
+                    // method names a WPF message box, which Mono cannot load).
+                    ((RegionSelectViewModel)interrogator.CurrentView).FinishRegionSelect();
+                });
+
+                ServiceFixture.WaitFor(() => progress.IsComplete, Timeout, "the map update to finish");
+                Assert.Equal(OperationPhase.Succeeded, progress.Phase);
+                Assert.True(File.Exists(Path.Combine(m_service.DeviceRoots[0], "Map", "gmapprom.img")));
+                Assert.Empty(UiThread.TakeErrors());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DORLEREN_FORCE_INTERROGATOR", null);
+                if (interrogator != null)
+                    UiThread.Invoke(() => interrogator.Cleanup());
+                queueRepo?.Dispose();
                 deviceRepo?.Dispose();
             }
         }

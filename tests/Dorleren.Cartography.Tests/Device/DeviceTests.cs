@@ -24,6 +24,7 @@ namespace Dorleren.Cartography.Tests.Device
   <MassStorageMode>
     <DataType><Name>FIT_TYPE_4</Name><File><Location><Path>Dorleren/Activities</Path><FileExtension>FIT</FileExtension></Location><TransferDirection>OutputFromUnit</TransferDirection></File></DataType>
     <DataType><Name>Map</Name><File><Location><Path>Map</Path><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
+    <DataType><Name>PreProgrammedMaps</Name><File><Location><Path>Map</Path><BaseName>gmapprom</BaseName><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <UpdateFile><PartNumber>006-B0001-00</PartNumber><Version><Major>4</Major><Minor>20</Minor></Version></UpdateFile>
   </MassStorageMode></Device>";
 

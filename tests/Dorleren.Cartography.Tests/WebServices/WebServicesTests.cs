@@ -146,7 +146,7 @@ namespace Dorleren.Cartography.Tests.WebServices
         }
 
         /// <summary>The accepted device's updates, fetched from the server.</summary>
-        private static List<CoreDeviceUpdateDto> RetrieveUpdates()
+        internal static List<CoreDeviceUpdateDto> RetrieveUpdates()
         {
             AcceptDevice();
             var finished = new BlockingCollection<List<CoreException>>();

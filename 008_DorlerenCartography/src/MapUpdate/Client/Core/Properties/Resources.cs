@@ -70,6 +70,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Properties
         /// <summary>Display name of a device firmware (software) update.</summary>
         public static string Firmware { get { return ResourceManager.GetString("Firmware", Culture); } }
 
+        /// <summary>Install choice of the interrogator: free space on the device.</summary>
+        public static string FreeSpaceInterrogatorOption { get { return ResourceManager.GetString("FreeSpaceInterrogatorOption", Culture); } }
+
         /// <summary>Phase text while an update is copied to the device.</summary>
         public static string Installing { get { return ResourceManager.GetString("Installing", Culture); } }
 
@@ -78,6 +81,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Properties
 
         /// <summary>Message of InterrogatorFailedException and FirmwareValidationException.</summary>
         public static string InterrogatorFailed { get { return ResourceManager.GetString("InterrogatorFailed", Culture); } }
+
+        /// <summary>Heading of the interrogator's first page, above what the install needs and the install choices.</summary>
+        public static string InterrogatorIntro { get { return ResourceManager.GetString("InterrogatorIntro", Culture); } }
 
         /// <summary>Language code of this resource set, passed to the computer map installer as its LANG property.</summary>
         public static string Language { get { return ResourceManager.GetString("Language", Culture); } }
@@ -225,6 +231,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Properties
 
         /// <summary>Prompt above the list of regions to choose from.</summary>
         public static string PleaseSelectOne { get { return ResourceManager.GetString("PleaseSelectOne", Culture); } }
+
+        /// <summary>Install choice of the interrogator: choose another region.</summary>
+        public static string RegionInterrogatorOption { get { return ResourceManager.GetString("RegionInterrogatorOption", Culture); } }
 
         /// <summary>Description line of the device restart operation.</summary>
         public static string RestartRequired { get { return ResourceManager.GetString("RestartRequired", Culture); } }
