@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using System.Threading;
@@ -86,11 +85,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         {
             get
             {
-                string setting = Environment.GetEnvironmentVariable(PortEnvironmentVariable);
-                if (string.IsNullOrWhiteSpace(setting))
-                    setting = ConfigurationSettings.AppSettings[PortSettingName];
                 int port;
-                if (!int.TryParse(setting, out port) || port <= 0 || port > 65535)
+                if (!int.TryParse(CoreOverride.ReadSetting(PortSettingName, PortEnvironmentVariable), out port) || port <= 0 || port > 65535)
                     port = DefaultPort;
                 return new Uri(string.Format("net.tcp://127.0.0.1:{0}/CoreService", port));
             }
@@ -150,7 +146,6 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         public event CoreDevicesAttachedEventHandler DevicesAttached;
         public event CoreDevicesAttachedEventHandlerV2 DevicesAttachedV2;
         public event CoreUnsupportedDevicesAttachedEventHandler UnsupportedDevicesAttached;
-        public event CoreDevicesDetachedEventHandler DevicesDetached;
         public event CoreDevicesDetachedEventHandlerV2 DevicesDetachedV2;
         public event CoreDevicesUpdatedEventHandler DevicesUpdated;
         public event CoreDeviceUpdateRetrievalFinishedEventHandler DeviceUpdateRetrievalFinished;
@@ -175,97 +170,393 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
 
         #region Operations
 
-        public void BroadcastMessage(CoreMessage message) => Call(c => c.BroadcastMessage(message));
-        public void NotifyEventOccurred() => Call(c => c.NotifyEventOccurred());
-        public List<CoreNotificationDto> GetNotifications() => Call(c => c.GetNotifications());
-        public CoreApplicationUpdateDto GetApplicationUpdate(string currentClientVersion, string appName, CacheBehavior cacheBehavior) => Call(c => c.GetApplicationUpdate(currentClientVersion, appName, cacheBehavior));
-        public void SetClientLanguage(string localeCode) => Call(c => c.SetClientLanguage(localeCode));
+        public void BroadcastMessage(CoreMessage message)
+        {
+            Call(c => c.BroadcastMessage(message));
+        }
+
+        public void NotifyEventOccurred()
+        {
+            Call(c => c.NotifyEventOccurred());
+        }
+
+        public List<CoreNotificationDto> GetNotifications()
+        {
+            return Call(c => c.GetNotifications());
+        }
+
+        public CoreApplicationUpdateDto GetApplicationUpdate(string currentClientVersion, string appName, CacheBehavior cacheBehavior)
+        {
+            return Call(c => c.GetApplicationUpdate(currentClientVersion, appName, cacheBehavior));
+        }
+
+        public void SetClientLanguage(string localeCode)
+        {
+            Call(c => c.SetClientLanguage(localeCode));
+        }
 
         // Garage
-        public List<CoreGarageUpdateDto> GetGarageContent() => Call(c => c.GetGarageContent());
-        public void BeginRetrievingGarageContentFromServer() => Call(c => c.BeginRetrievingGarageContentFromServer());
+        public List<CoreGarageUpdateDto> GetGarageContent()
+        {
+            return Call(c => c.GetGarageContent());
+        }
+
+        public void BeginRetrievingGarageContentFromServer()
+        {
+            Call(c => c.BeginRetrievingGarageContentFromServer());
+        }
 
         // Devices
-        public void BeginRefreshingAttachedDevices(bool includeIgnored) => Call(c => c.BeginRefreshingAttachedDevices(includeIgnored));
-        public void IgnoreDevice(long unitId, bool permanent) => Call(c => c.IgnoreDevice(unitId, permanent));
-        public Task<CoreDeviceDto> AcceptDeviceAsync(long unitId) => CallAsync((c, done) => c.BeginAcceptDevice(unitId, done, null), (c, result) => c.EndAcceptDevice(result));
-        public Task<bool> AuthenticateDeviceAsync(long unitId, string clientName) => CallAsync((c, done) => c.BeginAuthenticateDevice(unitId, clientName, done, null), (c, result) => c.EndAuthenticateDevice(result));
-        public Task<CoreDeviceDto> GetNewAntDeviceAsync(List<CoreDeviceDto> blacklist) => CallAsync((c, done) => c.BeginGetNewAntDevice(blacklist, done, null), (c, result) => c.EndGetNewAntDevice(result));
-        public void SetDeviceFriendlyName(long unitId, string friendlyName) => Call(c => c.SetDeviceFriendlyName(unitId, friendlyName));
-        public void SetDeviceLanguagePacks(long unitId, List<string> locales) => Call(c => c.SetDeviceLanguagePacks(unitId, locales));
-        public void SetDeviceRejectedMaps(long unitId, List<string> rejectedMaps) => Call(c => c.SetDeviceRejectedMaps(unitId, rejectedMaps));
-        public void SetDeviceCanSendUsageData(long unitId, bool canSendUsageData) => Call(c => c.SetDeviceCanSendUsageData(unitId, canSendUsageData));
-        public void SetDeviceShouldAlwaysBackup(long unitId, bool shouldAlwaysBackup) => Call(c => c.SetDeviceShouldAlwaysBackup(unitId, shouldAlwaysBackup));
-        public void SetDeviceHasSeenActivityTrackerError(long unitId, bool hasSeenActivityTrackerError) => Call(c => c.SetDeviceHasSeenActivityTrackerError(unitId, hasSeenActivityTrackerError));
-        public void SetDeviceHistoricalTransferRate(long unitId, double transferRate) => Call(c => c.SetDeviceHistoricalTransferRate(unitId, transferRate));
-        public List<CoreDeviceDto> GetAllDevices(bool includeUnsupported = false) => Call(c => c.GetAllDevices(includeUnsupported));
-        public List<CoreDeviceDto> GetNewDevices() => Call(c => c.GetNewDevices());
-        public void ForgetDevice(long unitId) => Call(c => c.ForgetDevice(unitId));
-        public DateTime GetLastSyncTime(long unitId) => Call(c => c.GetLastSyncTime(unitId));
-        public List<CoreDeviceUpdateDto> GetDeviceUpdates(long unitId) => Call(c => c.GetDeviceUpdates(unitId));
-        public void BeginRetrievingDeviceUpdatesFromServer(long unitId) => Call(c => c.BeginRetrievingDeviceUpdatesFromServer(unitId));
-        public CoreUpdateRetrievalStatus GetDeviceUpdateRetrievalStatus(long unitId) => Call(c => c.GetDeviceUpdateRetrievalStatus(unitId));
-        public void RegisterContactForDevice(long unitId, string emailAddress, bool didOptIn) => Call(c => c.RegisterContactForDevice(unitId, emailAddress, didOptIn));
-        public void PostponeDeviceRegistration(long unitId) => Call(c => c.PostponeDeviceRegistration(unitId));
-        public CoreDeviceDto MigrateAntDevice(long unitId, DeviceMountPoint.StorageType storageType, byte[] fitData, byte[] passKey, string friendlyName, CoreDeviceRegistrationState registrationState) => Call(c => c.MigrateAntDevice(unitId, storageType, fitData, passKey, friendlyName, registrationState));
-        public CoreDeviceDto MigrateXmlDevice(long unitId, string deviceXml, string friendlyName, CoreDeviceRegistrationState registrationState) => Call(c => c.MigrateXmlDevice(unitId, deviceXml, friendlyName, registrationState));
-        public void BeginRetrievingDeviceDetailsFromServer(long unitId) => Call(c => c.BeginRetrievingDeviceDetailsFromServer(unitId));
-        public CoreDeviceDetailRetrievalStatus GetDeviceDetailRetrievalStatus(long unitId) => Call(c => c.GetDeviceDetailRetrievalStatus(unitId));
-        public bool IsAntStickConnected(bool forceRefresh) => Call(c => c.IsAntStickConnected(forceRefresh));
+        public void BeginRefreshingAttachedDevices(bool includeIgnored)
+        {
+            Call(c => c.BeginRefreshingAttachedDevices(includeIgnored));
+        }
+
+        public void IgnoreDevice(long unitId, bool permanent)
+        {
+            Call(c => c.IgnoreDevice(unitId, permanent));
+        }
+
+        public Task<CoreDeviceDto> AcceptDeviceAsync(long unitId)
+        {
+            return CallAsync((c, done) => c.BeginAcceptDevice(unitId, done, null), (c, result) => c.EndAcceptDevice(result));
+        }
+
+        public Task<bool> AuthenticateDeviceAsync(long unitId, string clientName)
+        {
+            return CallAsync((c, done) => c.BeginAuthenticateDevice(unitId, clientName, done, null), (c, result) => c.EndAuthenticateDevice(result));
+        }
+
+        public Task<CoreDeviceDto> GetNewAntDeviceAsync(List<CoreDeviceDto> blacklist)
+        {
+            return CallAsync((c, done) => c.BeginGetNewAntDevice(blacklist, done, null), (c, result) => c.EndGetNewAntDevice(result));
+        }
+
+        public void SetDeviceFriendlyName(long unitId, string friendlyName)
+        {
+            Call(c => c.SetDeviceFriendlyName(unitId, friendlyName));
+        }
+
+        public void SetDeviceLanguagePacks(long unitId, List<string> locales)
+        {
+            Call(c => c.SetDeviceLanguagePacks(unitId, locales));
+        }
+
+        public void SetDeviceRejectedMaps(long unitId, List<string> rejectedMaps)
+        {
+            Call(c => c.SetDeviceRejectedMaps(unitId, rejectedMaps));
+        }
+
+        public void SetDeviceCanSendUsageData(long unitId, bool canSendUsageData)
+        {
+            Call(c => c.SetDeviceCanSendUsageData(unitId, canSendUsageData));
+        }
+
+        public void SetDeviceShouldAlwaysBackup(long unitId, bool shouldAlwaysBackup)
+        {
+            Call(c => c.SetDeviceShouldAlwaysBackup(unitId, shouldAlwaysBackup));
+        }
+
+        public void SetDeviceHasSeenActivityTrackerError(long unitId, bool hasSeenActivityTrackerError)
+        {
+            Call(c => c.SetDeviceHasSeenActivityTrackerError(unitId, hasSeenActivityTrackerError));
+        }
+
+        public void SetDeviceHistoricalTransferRate(long unitId, double transferRate)
+        {
+            Call(c => c.SetDeviceHistoricalTransferRate(unitId, transferRate));
+        }
+
+        public List<CoreDeviceDto> GetAllDevices(bool includeUnsupported = false)
+        {
+            return Call(c => c.GetAllDevices(includeUnsupported));
+        }
+
+        public List<CoreDeviceDto> GetNewDevices()
+        {
+            return Call(c => c.GetNewDevices());
+        }
+
+        public void ForgetDevice(long unitId)
+        {
+            Call(c => c.ForgetDevice(unitId));
+        }
+
+        public DateTime GetLastSyncTime(long unitId)
+        {
+            return Call(c => c.GetLastSyncTime(unitId));
+        }
+
+        public List<CoreDeviceUpdateDto> GetDeviceUpdates(long unitId)
+        {
+            return Call(c => c.GetDeviceUpdates(unitId));
+        }
+
+        public void BeginRetrievingDeviceUpdatesFromServer(long unitId)
+        {
+            Call(c => c.BeginRetrievingDeviceUpdatesFromServer(unitId));
+        }
+
+        public CoreUpdateRetrievalStatus GetDeviceUpdateRetrievalStatus(long unitId)
+        {
+            return Call(c => c.GetDeviceUpdateRetrievalStatus(unitId));
+        }
+
+        public void RegisterContactForDevice(long unitId, string emailAddress, bool didOptIn)
+        {
+            Call(c => c.RegisterContactForDevice(unitId, emailAddress, didOptIn));
+        }
+
+        public void PostponeDeviceRegistration(long unitId)
+        {
+            Call(c => c.PostponeDeviceRegistration(unitId));
+        }
+
+        public CoreDeviceDto MigrateAntDevice(long unitId, DeviceMountPoint.StorageType storageType, byte[] fitData, byte[] passKey, string friendlyName, CoreDeviceRegistrationState registrationState)
+        {
+            return Call(c => c.MigrateAntDevice(unitId, storageType, fitData, passKey, friendlyName, registrationState));
+        }
+
+        public CoreDeviceDto MigrateXmlDevice(long unitId, string deviceXml, string friendlyName, CoreDeviceRegistrationState registrationState)
+        {
+            return Call(c => c.MigrateXmlDevice(unitId, deviceXml, friendlyName, registrationState));
+        }
+
+        public void BeginRetrievingDeviceDetailsFromServer(long unitId)
+        {
+            Call(c => c.BeginRetrievingDeviceDetailsFromServer(unitId));
+        }
+
+        public CoreDeviceDetailRetrievalStatus GetDeviceDetailRetrievalStatus(long unitId)
+        {
+            return Call(c => c.GetDeviceDetailRetrievalStatus(unitId));
+        }
+
+        public bool IsAntStickConnected(bool forceRefresh)
+        {
+            return Call(c => c.IsAntStickConnected(forceRefresh));
+        }
 
         // Updates
-        public List<CoreUpdateDto> GetAllKnownUpdates() => Call(c => c.GetAllKnownUpdates());
-        public CoreUpdateDto GetUpdate(string updateKey) => Call(c => c.GetUpdate(updateKey));
-        public CoreUpdateStatusDto GetUpdateStatus(string updateKey) => Call(c => c.GetUpdateStatus(updateKey));
-        public CoreUpdateOptionsDto GetUpdateOptions(string updateKey) => Call(c => c.GetUpdateOptions(updateKey));
-        public void StartUpdate(string updateKey, CoreUpdateOptionsDto options) => Call(c => c.StartUpdate(updateKey, options));
-        public bool StopUpdate(string updateKey) => Call(c => c.StopUpdate(updateKey));
-        public bool DeleteUpdate(string updateKey) => Call(c => c.DeleteUpdate(updateKey));
-        public List<CoreUnlockDto> ActivateMapUpdate(string updateKey, string partNumber = null) => Call(c => c.ActivateMapUpdate(updateKey, partNumber));
-        public void CompleteDeviceUpdate(string updateKey) => Call(c => c.CompleteDeviceUpdate(updateKey));
-        public bool StopActiveUpdates() => Call(c => c.StopActiveUpdates());
+        public List<CoreUpdateDto> GetAllKnownUpdates()
+        {
+            return Call(c => c.GetAllKnownUpdates());
+        }
+
+        public CoreUpdateDto GetUpdate(string updateKey)
+        {
+            return Call(c => c.GetUpdate(updateKey));
+        }
+
+        public CoreUpdateStatusDto GetUpdateStatus(string updateKey)
+        {
+            return Call(c => c.GetUpdateStatus(updateKey));
+        }
+
+        public CoreUpdateOptionsDto GetUpdateOptions(string updateKey)
+        {
+            return Call(c => c.GetUpdateOptions(updateKey));
+        }
+
+        public void StartUpdate(string updateKey, CoreUpdateOptionsDto options)
+        {
+            Call(c => c.StartUpdate(updateKey, options));
+        }
+
+        public bool StopUpdate(string updateKey)
+        {
+            return Call(c => c.StopUpdate(updateKey));
+        }
+
+        public bool DeleteUpdate(string updateKey)
+        {
+            return Call(c => c.DeleteUpdate(updateKey));
+        }
+
+        public List<CoreUnlockDto> ActivateMapUpdate(string updateKey, string partNumber = null)
+        {
+            return Call(c => c.ActivateMapUpdate(updateKey, partNumber));
+        }
+
+        public void CompleteDeviceUpdate(string updateKey)
+        {
+            Call(c => c.CompleteDeviceUpdate(updateKey));
+        }
+
+        public bool StopActiveUpdates()
+        {
+            return Call(c => c.StopActiveUpdates());
+        }
 
         // Downloads and settings
-        public void SetDownloadSchedule(CoreDownloadScheduleDto schedule) => Call(c => c.SetDownloadSchedule(schedule));
-        public void SetDownloadMode(CoreDownloadMode mode) => Call(c => c.SetDownloadMode(mode));
-        public CoreProxySettingsDto GetProxySettings() => Call(c => c.GetProxySettings());
-        public void SetProxySettings(CoreProxySettingsDto proxySettings) => Call(c => c.SetProxySettings(proxySettings));
-        public double GetLastKnownBandwidth() => Call(c => c.GetLastKnownBandwidth());
-        public void BeginCalculatingBandwidth() => Call(c => c.BeginCalculatingBandwidth());
-        public string GetDataDirectory() => Call(c => c.GetDataDirectory());
-        public void SetDataDirectory(string path = null) => Call(c => c.SetDataDirectory(path));
-        public int SendLogsToServer(byte[] logData, string referenceCode) => Call(c => c.SendLogsToServer(logData, referenceCode));
-        public CoreLogCollectorResults CollectLogs() => Call(c => c.CollectLogs());
+        public void SetDownloadSchedule(CoreDownloadScheduleDto schedule)
+        {
+            Call(c => c.SetDownloadSchedule(schedule));
+        }
+
+        public void SetDownloadMode(CoreDownloadMode mode)
+        {
+            Call(c => c.SetDownloadMode(mode));
+        }
+
+        public CoreProxySettingsDto GetProxySettings()
+        {
+            return Call(c => c.GetProxySettings());
+        }
+
+        public void SetProxySettings(CoreProxySettingsDto proxySettings)
+        {
+            Call(c => c.SetProxySettings(proxySettings));
+        }
+
+        public double GetLastKnownBandwidth()
+        {
+            return Call(c => c.GetLastKnownBandwidth());
+        }
+
+        public void BeginCalculatingBandwidth()
+        {
+            Call(c => c.BeginCalculatingBandwidth());
+        }
+
+        public string GetDataDirectory()
+        {
+            return Call(c => c.GetDataDirectory());
+        }
+
+        public void SetDataDirectory(string path = null)
+        {
+            Call(c => c.SetDataDirectory(path));
+        }
+
+        public int SendLogsToServer(byte[] logData, string referenceCode)
+        {
+            return Call(c => c.SendLogsToServer(logData, referenceCode));
+        }
+
+        public CoreLogCollectorResults CollectLogs()
+        {
+            return Call(c => c.CollectLogs());
+        }
 
         // OAuth
-        public CoreOAuthDto GetOAuthToken(string url, string ticket) => Call(c => c.GetOAuthToken(url, ticket));
-        public CoreOAuthDto MigrateOAuthToken(string token) => Call(c => c.MigrateOAuthToken(token));
-        public void SetOAuthData(long unitId, CoreOAuthDto oauth) => Call(c => c.SetOAuthData(unitId, oauth));
+        public CoreOAuthDto GetOAuthToken(string url, string ticket)
+        {
+            return Call(c => c.GetOAuthToken(url, ticket));
+        }
+
+        public CoreOAuthDto MigrateOAuthToken(string token)
+        {
+            return Call(c => c.MigrateOAuthToken(token));
+        }
+
+        public void SetOAuthData(long unitId, CoreOAuthDto oauth)
+        {
+            Call(c => c.SetOAuthData(unitId, oauth));
+        }
 
         // Apps
-        public void BeginRetrievingDownloadedAppsFromServer(long unitId, AppType appType) => Call(c => c.BeginRetrievingDownloadedAppsFromServer(unitId, appType));
-        public void BeginRetrievingAppsIconsFromServer(List<string> appIds) => Call(c => c.BeginRetrievingAppsIconsFromServer(appIds));
-        public void BeginInstallApps(InstallAppsRequest installAppsRequest) => Call(c => c.BeginInstallApps(installAppsRequest));
-        public AppsResponse GetInstalledApps(GetInstalledAppsRequest request) => Call(c => c.GetInstalledApps(request));
-        public AppsResponse UpdateInstalledApps(UpdateInstalledAppsRequest request) => Call(c => c.UpdateInstalledApps(request));
+        public void BeginRetrievingDownloadedAppsFromServer(long unitId, AppType appType)
+        {
+            Call(c => c.BeginRetrievingDownloadedAppsFromServer(unitId, appType));
+        }
+
+        public void BeginRetrievingAppsIconsFromServer(List<string> appIds)
+        {
+            Call(c => c.BeginRetrievingAppsIconsFromServer(appIds));
+        }
+
+        public void BeginInstallApps(InstallAppsRequest installAppsRequest)
+        {
+            Call(c => c.BeginInstallApps(installAppsRequest));
+        }
+
+        public AppsResponse GetInstalledApps(GetInstalledAppsRequest request)
+        {
+            return Call(c => c.GetInstalledApps(request));
+        }
+
+        public AppsResponse UpdateInstalledApps(UpdateInstalledAppsRequest request)
+        {
+            return Call(c => c.UpdateInstalledApps(request));
+        }
+
         /// <summary>The answer comes through CoreAppsAutoUpdateRetrievalFinished.</summary>
-        public void BeginGetAppsAutoUpdate(long unitId) => Call(c => c.GetAppsAutoUpdateFromServer(unitId));
-        public bool SetAppsAutoUpdate(long unitId, bool autoUpdate) => Call(c => c.SetAppsAutoUpdate(unitId, autoUpdate));
+        public void BeginGetAppsAutoUpdate(long unitId)
+        {
+            Call(c => c.GetAppsAutoUpdateFromServer(unitId));
+        }
+
+        public bool SetAppsAutoUpdate(long unitId, bool autoUpdate)
+        {
+            return Call(c => c.SetAppsAutoUpdate(unitId, autoUpdate));
+        }
 
         // Sync and Connect
-        public void BeginRegisterDeviceWithConnect(long unitId, RegistrationOverrideOptions overrideOption = RegistrationOverrideOptions.None) => Call(c => c.BeginRegisterDeviceWithConnect(unitId, overrideOption));
-        public void BeginRetrievingSocialProfileFromServer(long unitId) => Call(c => c.BeginRetrievingSocialProfileFromServer(unitId));
-        public List<CoreSyncStatusDto> GetSyncStatusesForDevice(long unitId) => Call(c => c.GetSyncStatusesForDevice(unitId));
-        public CoreSyncStatusDto GetSyncStatus(long unitId, CoreSyncType type) => Call(c => c.GetSyncStatus(unitId, type));
-        public bool StartSync(long unitId, bool userInitiated, bool updateFirmware) => Call(c => c.StartSync(unitId, userInitiated, updateFirmware));
-        public CoreConnectAccountDto GetConnectAccount(long unitId) => Call(c => c.GetConnectAccount(unitId));
-        public bool SendWellnessDataToConnect(long unitId, CoreWellnessDataDto wellnessData) => Call(c => c.SendWellnessDataToConnect(unitId, wellnessData));
-        public CoreWellnessDataDto GetWellnessDataFromConnect(long unitId) => Call(c => c.GetWellnessDataFromConnect(unitId));
-        public void SendTimezoneToConnect(long unitId) => Call(c => c.SendTimezoneToConnect(unitId));
-        public string GetAuthenticatedConnectUrl(long unitId) => Call(c => c.GetAuthenticatedConnectUrl(unitId));
-        public bool SetDeviceRetiredStatusOnConnect(bool isRetired, long unitId) => Call(c => c.SetDeviceRetiredStatusOnConnect(isRetired, unitId));
-        public bool DeleteDeviceFromConnect(long unitId) => Call(c => c.DeleteDeviceFromConnect(unitId));
-        public bool SetDeviceLanguageOnConnect(long unitId, CoreConstants.ConnectDeviceLanguage language) => Call(c => c.SetDeviceLanguageOnConnect(unitId, language));
+        public void BeginRegisterDeviceWithConnect(long unitId, RegistrationOverrideOptions overrideOption = RegistrationOverrideOptions.None)
+        {
+            Call(c => c.BeginRegisterDeviceWithConnect(unitId, overrideOption));
+        }
+
+        public void BeginRetrievingSocialProfileFromServer(long unitId)
+        {
+            Call(c => c.BeginRetrievingSocialProfileFromServer(unitId));
+        }
+
+        public List<CoreSyncStatusDto> GetSyncStatusesForDevice(long unitId)
+        {
+            return Call(c => c.GetSyncStatusesForDevice(unitId));
+        }
+
+        public CoreSyncStatusDto GetSyncStatus(long unitId, CoreSyncType type)
+        {
+            return Call(c => c.GetSyncStatus(unitId, type));
+        }
+
+        public bool StartSync(long unitId, bool userInitiated, bool updateFirmware)
+        {
+            return Call(c => c.StartSync(unitId, userInitiated, updateFirmware));
+        }
+
+        public CoreConnectAccountDto GetConnectAccount(long unitId)
+        {
+            return Call(c => c.GetConnectAccount(unitId));
+        }
+
+        public bool SendWellnessDataToConnect(long unitId, CoreWellnessDataDto wellnessData)
+        {
+            return Call(c => c.SendWellnessDataToConnect(unitId, wellnessData));
+        }
+
+        public CoreWellnessDataDto GetWellnessDataFromConnect(long unitId)
+        {
+            return Call(c => c.GetWellnessDataFromConnect(unitId));
+        }
+
+        public void SendTimezoneToConnect(long unitId)
+        {
+            Call(c => c.SendTimezoneToConnect(unitId));
+        }
+
+        public string GetAuthenticatedConnectUrl(long unitId)
+        {
+            return Call(c => c.GetAuthenticatedConnectUrl(unitId));
+        }
+
+        public bool SetDeviceRetiredStatusOnConnect(bool isRetired, long unitId)
+        {
+            return Call(c => c.SetDeviceRetiredStatusOnConnect(isRetired, unitId));
+        }
+
+        public bool DeleteDeviceFromConnect(long unitId)
+        {
+            return Call(c => c.DeleteDeviceFromConnect(unitId));
+        }
+
+        public bool SetDeviceLanguageOnConnect(long unitId, CoreConstants.ConnectDeviceLanguage language)
+        {
+            return Call(c => c.SetDeviceLanguageOnConnect(unitId, language));
+        }
 
         #endregion
 
@@ -288,23 +579,23 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 channel = channel ?? GetChannel();
                 return call(channel);
             }
-            catch (FaultException<CoreWebException> e) when (e.Detail != null)
-            {
-                throw e.Detail;
-            }
-            catch (FaultException<CoreException> e) when (e.Detail != null)
-            {
-                throw e.Detail;
-            }
             catch (FaultException e)
             {
+                var webFault = e as FaultException<CoreWebException>;
+                if (webFault != null && webFault.Detail != null)
+                    throw webFault.Detail;
+                var coreFault = e as FaultException<CoreException>;
+                if (coreFault != null && coreFault.Detail != null)
+                    throw coreFault.Detail;
                 GLog.Warning(string.Format("CoreService {0} faulted: {1}", operation, e.Message));
                 if (((ICommunicationObject)channel).State == CommunicationState.Faulted)
                     Drop(channel);
                 throw new CoreServiceCallFailedException(string.Format("Call to CoreService {0} failed.", operation), e);
             }
-            catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is ObjectDisposedException)
+            catch (Exception e)
             {
+                if (!(e is CommunicationException || e is TimeoutException || e is ObjectDisposedException))
+                    throw;
                 GLog.Warning(string.Format("Call to CoreService {0} failed; dropping the session.", operation));
                 GLog.Warning(e);
                 Drop(channel);
@@ -468,14 +759,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 m_status = status;
             }
             GLog.Info(string.Format("CoreService status: {0}", status));
-            Raise(() => ApiStatusChanged?.Invoke(status));
+            Raise(() => ApiStatusChanged, handler => handler(status));
         }
 
         /// <summary>
         /// Raises an event on the thread pool, in the order the service sent them, so that handlers
         /// may call the service again and a failing handler does not break the session.
         /// </summary>
-        private void Raise(Action raise)
+        private void Raise<T>(Func<T> getHandler, Action<T> raise) where T : class
         {
             lock (m_eventLock)
             {
@@ -483,7 +774,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 {
                     try
                     {
-                        raise();
+                        T handler = getHandler();
+                        if (handler != null)
+                            raise(handler);
                     }
                     catch (Exception e)
                     {
@@ -509,30 +802,125 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
                 m_owner = owner;
             }
 
-            public void OnAttachedDevicesRefreshFinished(CoreException error) => m_owner.Raise(() => m_owner.AttachedDevicesRefreshFinished?.Invoke(error));
-            public void OnDevicesAttached(List<CoreDeviceDto> knownDevicesJustAttached, List<CoreDeviceDto> newDevicesJustAttached) => m_owner.Raise(() => m_owner.DevicesAttached?.Invoke(knownDevicesJustAttached, newDevicesJustAttached));
-            public void OnDevicesAttachedV2(List<CoreDeviceDto> knownDevices, List<CoreDeviceDto> newDevices) => m_owner.Raise(() => m_owner.DevicesAttachedV2?.Invoke(knownDevices, newDevices));
-            public void OnUnsupportedDevicesAttached(List<CoreDeviceDto> devicesJustAttached) => m_owner.Raise(() => m_owner.UnsupportedDevicesAttached?.Invoke(devicesJustAttached));
-            public void OnDevicesDetached(List<CoreDeviceDto> devicesJustDetached) => m_owner.Raise(() => m_owner.DevicesDetached?.Invoke(devicesJustDetached));
-            public void OnDevicesDetachedV2(List<CoreDeviceDto> known, List<CoreDeviceDto> unknown) => m_owner.Raise(() => m_owner.DevicesDetachedV2?.Invoke(known, unknown));
-            public void OnDevicesUpdated(List<CoreDeviceDto> devicesJustUpdated, List<CoreDeviceDetailRetrievalStatus> statuses) => m_owner.Raise(() => m_owner.DevicesUpdated?.Invoke(devicesJustUpdated, statuses));
-            public void OnDeviceUpdateRetrievalFinished(long unitId, List<CoreException> errors) => m_owner.Raise(() => m_owner.DeviceUpdateRetrievalFinished?.Invoke(unitId, errors));
-            public void OnGarageContentRetrievalFinished(CoreException error) => m_owner.Raise(() => m_owner.GarageContentRetrievalFinished?.Invoke(error));
-            public void OnUpdateStatusChanged(CoreUpdateDto update, CoreUpdateStatusDto status) => m_owner.Raise(() => m_owner.UpdateStatusChanged?.Invoke(update, status));
-            public void OnDownloadProgress(CoreUpdateDto update, CoreDownloadStatusDto status) => m_owner.Raise(() => m_owner.DownloadProgress?.Invoke(update, status));
-            public void OnMessageReceived(CoreMessage message) => m_owner.Raise(() => m_owner.MessageReceived?.Invoke(message));
-            public void OnBandwidthCalculated(double bandwidth) => m_owner.Raise(() => m_owner.BandwidthCalculated?.Invoke(bandwidth));
-            public void OnAuthenticationFail(CoreException error) => m_owner.Raise(() => m_owner.AuthenticationFail?.Invoke(error));
-            public void OnRegisterDeviceFinished(long unitId, CoreSyncDeviceRegistrationDto result, CoreException error) => m_owner.Raise(() => m_owner.RegisterDeviceFinished?.Invoke(unitId, result, error));
-            public void OnSocialProfileRetrievalFinished(long unitId, CoreSocialProfileDto result, CoreException error) => m_owner.Raise(() => m_owner.SocialProfileRetrievalFinished?.Invoke(unitId, result, error));
-            public void OnSyncStatusChanged(long unitId, CoreSyncStatusDto syncStatus) => m_owner.Raise(() => m_owner.SyncStatusChanged?.Invoke(unitId, syncStatus));
-            public void OnSyncComplete(long unitId) => m_owner.Raise(() => m_owner.SyncComplete?.Invoke(unitId));
-            public void OnSyncAuthenticationFail(long unitId) => m_owner.Raise(() => m_owner.SyncAuthenticationFail?.Invoke(unitId));
-            public void OnAntSickConnectionChanged(AntStickStatus status) => m_owner.Raise(() => m_owner.AntStickConnectionStatus?.Invoke(status));
-            public void OnInstallAppsFinished(InstallAppsRequest request, List<InstallAppsResponse> result, CoreException error) => m_owner.Raise(() => m_owner.InstallAppsFinished?.Invoke(request, result, error));
-            public void OnDownloadedAppsRetrievalFinished(long unitId, List<AppItem> result, CoreException error) => m_owner.Raise(() => m_owner.DownloadedAppsRetrievalFinished?.Invoke(unitId, result, error));
-            public void OnAppsAutoUpdateRetrievalFinished(long unitId, bool result, CoreException error) => m_owner.Raise(() => m_owner.CoreAppsAutoUpdateRetrievalFinished?.Invoke(unitId, result, error));
-            public void OnAppsIconsRetrievalFinished(List<string> appIds, List<AppIcon> result, CoreException error) => m_owner.Raise(() => m_owner.AppsIconsRetrievalFinished?.Invoke(appIds, result, error));
+            public void OnAttachedDevicesRefreshFinished(CoreException error)
+            {
+                m_owner.Raise(() => m_owner.AttachedDevicesRefreshFinished, handler => handler(error));
+            }
+
+            public void OnDevicesAttached(List<CoreDeviceDto> knownDevicesJustAttached, List<CoreDeviceDto> newDevicesJustAttached)
+            {
+                m_owner.Raise(() => m_owner.DevicesAttached, handler => handler(knownDevicesJustAttached, newDevicesJustAttached));
+            }
+
+            public void OnDevicesAttachedV2(List<CoreDeviceDto> knownDevices, List<CoreDeviceDto> newDevices)
+            {
+                m_owner.Raise(() => m_owner.DevicesAttachedV2, handler => handler(knownDevices, newDevices));
+            }
+
+            public void OnUnsupportedDevicesAttached(List<CoreDeviceDto> devicesJustAttached)
+            {
+                m_owner.Raise(() => m_owner.UnsupportedDevicesAttached, handler => handler(devicesJustAttached));
+            }
+
+            public void OnDevicesDetached(List<CoreDeviceDto> devicesJustDetached)
+            {
+                // Clients listen to OnDevicesDetachedV2, which the service sends right after this one.
+            }
+
+            public void OnDevicesDetachedV2(List<CoreDeviceDto> known, List<CoreDeviceDto> unknown)
+            {
+                m_owner.Raise(() => m_owner.DevicesDetachedV2, handler => handler(known, unknown));
+            }
+
+            public void OnDevicesUpdated(List<CoreDeviceDto> devicesJustUpdated, List<CoreDeviceDetailRetrievalStatus> statuses)
+            {
+                m_owner.Raise(() => m_owner.DevicesUpdated, handler => handler(devicesJustUpdated, statuses));
+            }
+
+            public void OnDeviceUpdateRetrievalFinished(long unitId, List<CoreException> errors)
+            {
+                m_owner.Raise(() => m_owner.DeviceUpdateRetrievalFinished, handler => handler(unitId, errors));
+            }
+
+            public void OnGarageContentRetrievalFinished(CoreException error)
+            {
+                m_owner.Raise(() => m_owner.GarageContentRetrievalFinished, handler => handler(error));
+            }
+
+            public void OnUpdateStatusChanged(CoreUpdateDto update, CoreUpdateStatusDto status)
+            {
+                m_owner.Raise(() => m_owner.UpdateStatusChanged, handler => handler(update, status));
+            }
+
+            public void OnDownloadProgress(CoreUpdateDto update, CoreDownloadStatusDto status)
+            {
+                m_owner.Raise(() => m_owner.DownloadProgress, handler => handler(update, status));
+            }
+
+            public void OnMessageReceived(CoreMessage message)
+            {
+                m_owner.Raise(() => m_owner.MessageReceived, handler => handler(message));
+            }
+
+            public void OnBandwidthCalculated(double bandwidth)
+            {
+                m_owner.Raise(() => m_owner.BandwidthCalculated, handler => handler(bandwidth));
+            }
+
+            public void OnAuthenticationFail(CoreException error)
+            {
+                m_owner.Raise(() => m_owner.AuthenticationFail, handler => handler(error));
+            }
+
+            public void OnRegisterDeviceFinished(long unitId, CoreSyncDeviceRegistrationDto result, CoreException error)
+            {
+                m_owner.Raise(() => m_owner.RegisterDeviceFinished, handler => handler(unitId, result, error));
+            }
+
+            public void OnSocialProfileRetrievalFinished(long unitId, CoreSocialProfileDto result, CoreException error)
+            {
+                m_owner.Raise(() => m_owner.SocialProfileRetrievalFinished, handler => handler(unitId, result, error));
+            }
+
+            public void OnSyncStatusChanged(long unitId, CoreSyncStatusDto syncStatus)
+            {
+                m_owner.Raise(() => m_owner.SyncStatusChanged, handler => handler(unitId, syncStatus));
+            }
+
+            public void OnSyncComplete(long unitId)
+            {
+                m_owner.Raise(() => m_owner.SyncComplete, handler => handler(unitId));
+            }
+
+            public void OnSyncAuthenticationFail(long unitId)
+            {
+                m_owner.Raise(() => m_owner.SyncAuthenticationFail, handler => handler(unitId));
+            }
+
+            public void OnAntSickConnectionChanged(AntStickStatus status)
+            {
+                m_owner.Raise(() => m_owner.AntStickConnectionStatus, handler => handler(status));
+            }
+
+            public void OnInstallAppsFinished(InstallAppsRequest request, List<InstallAppsResponse> result, CoreException error)
+            {
+                m_owner.Raise(() => m_owner.InstallAppsFinished, handler => handler(request, result, error));
+            }
+
+            public void OnDownloadedAppsRetrievalFinished(long unitId, List<AppItem> result, CoreException error)
+            {
+                m_owner.Raise(() => m_owner.DownloadedAppsRetrievalFinished, handler => handler(unitId, result, error));
+            }
+
+            public void OnAppsAutoUpdateRetrievalFinished(long unitId, bool result, CoreException error)
+            {
+                m_owner.Raise(() => m_owner.CoreAppsAutoUpdateRetrievalFinished, handler => handler(unitId, result, error));
+            }
+
+            public void OnAppsIconsRetrievalFinished(List<string> appIds, List<AppIcon> result, CoreException error)
+            {
+                m_owner.Raise(() => m_owner.AppsIconsRetrievalFinished, handler => handler(appIds, result, error));
+            }
         }
     }
 }

@@ -29,8 +29,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
             {
                 return SetThreadExecutionStateNative(esFlags);
             }
-            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+            catch (Exception exception)
             {
+                if (!(exception is DllNotFoundException || exception is EntryPointNotFoundException))
+                    throw;
                 GLog.Warning("Cannot set the thread execution state: {0}", exception.Message);
                 return 0;
             }

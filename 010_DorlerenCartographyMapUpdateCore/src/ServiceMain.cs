@@ -99,8 +99,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
                 {
                     RegisterServiceCtrlHandlerEx(ServiceName, m_callback, IntPtr.Zero);
                 }
-                catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+                catch (Exception exception)
                 {
+                    if (!(exception is DllNotFoundException || exception is EntryPointNotFoundException))
+                        throw;
                     // Not on Windows (mono-service): no service control handler, so no device notifications.
                     GLog.Warning("Cannot register for service events; device notifications are off.");
                     GLog.Warning(exception);

@@ -86,8 +86,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 			{
 				UnregisterDeviceNotification(m_deviceEventHandle);
 			}
-			catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+			catch (Exception exception)
 			{
+				if (!(exception is DllNotFoundException || exception is EntryPointNotFoundException))
+					throw;
 				// Not on Windows (mono-service): Start never registered, so there is nothing to undo.
 				GLog.Warning("Cannot unregister device notifications.");
 				GLog.Warning(exception);

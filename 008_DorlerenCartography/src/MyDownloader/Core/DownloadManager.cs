@@ -35,7 +35,7 @@ namespace Dorleren.Cartography.MyDownloader.Core
         /// </summary>
         public Downloader Add(string url, string localFile, int segments, bool autoStart, bool checkMd5, string md5, bool overwrite)
         {
-            var downloader = new Downloader(this, ResourceLocation.FromURL(url), localFile, segments, checkMd5, md5, overwrite);
+            var downloader = new Downloader(this, ResourceLocation.FromURL(url), localFile, checkMd5, md5, overwrite);
 
             lock (m_downloads)
                 m_downloads.Add(downloader);

@@ -28,7 +28,7 @@ namespace Dorleren.Cartography.MyDownloader.Core
         private long m_transfered;
         private double m_rate;
 
-        internal Downloader(DownloadManager manager, ResourceLocation rl, string localFile, int segments,
+        internal Downloader(DownloadManager manager, ResourceLocation rl, string localFile,
                             bool checkMd5, string md5, bool overwrite)
         {
             m_manager = manager;
@@ -36,7 +36,6 @@ namespace Dorleren.Cartography.MyDownloader.Core
             m_overwrite = overwrite;
             ResourceLocation = rl;
             LocalFile = localFile;
-            RequestedSegments = segments;
             Md5Override = md5;
             Mirrors = new List<ResourceLocation>();
             Errors = new List<Exception>();
@@ -48,11 +47,6 @@ namespace Dorleren.Cartography.MyDownloader.Core
         public List<ResourceLocation> Mirrors { get; private set; }
 
         public string LocalFile { get; private set; }
-
-        /// <summary>
-        /// Segment count asked for when the download was added; the transfer uses one connection.
-        /// </summary>
-        public int RequestedSegments { get; private set; }
 
         /// <summary>
         /// Expected MD5 (hex) of the file; checked after the transfer when the download was added
@@ -261,10 +255,7 @@ namespace Dorleren.Cartography.MyDownloader.Core
 
                 RemoteFileInfo = new RemoteFileInfo
                 {
-                    MimeType = response.ContentType,
-                    AcceptRanges = partial || string.Equals(response.Headers[HttpResponseHeader.AcceptRanges], "bytes", StringComparison.OrdinalIgnoreCase),
                     FileSize = response.ContentLength < 0 ? -1 : start + response.ContentLength,
-                    LastModified = response.LastModified,
                     FullHeader = response.Headers.ToString()
                 };
 

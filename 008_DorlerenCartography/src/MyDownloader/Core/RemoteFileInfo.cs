@@ -1,5 +1,3 @@
-using System;
-
 namespace Dorleren.Cartography.MyDownloader.Core
 {
     /// <summary>
@@ -7,20 +5,10 @@ namespace Dorleren.Cartography.MyDownloader.Core
     /// </summary>
     public class RemoteFileInfo
     {
-        public string MimeType { get; set; }
-
-        /// <summary>
-        /// True when the server answers byte-range requests, so a paused download can go on
-        /// where it stopped.
-        /// </summary>
-        public bool AcceptRanges { get; set; }
-
         /// <summary>
         /// Size of the whole file in bytes; -1 when the server did not say.
         /// </summary>
         public long FileSize { get; set; }
-
-        public DateTime LastModified { get; set; }
 
         /// <summary>
         /// The response headers as received, one per line.

@@ -51,8 +51,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
             {
                 return SetThreadExecutionStateNative(esFlags);
             }
-            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            catch (Exception e)
             {
+                if (!(e is DllNotFoundException || e is EntryPointNotFoundException))
+                    throw;
                 GLog.Warning("SetThreadExecutionState({0}) is not available here: {1}", esFlags, e.Message);
                 return 0;
             }
