@@ -165,13 +165,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Models
                 string path;
                 switch (ApplicationType)
                 {
-                    case AppType.Widget:
+                    case AppType.WIDGET:
                         path = string.Format(Constants.DefaultWidgetsImage, GetType().Assembly.GetName().Name);
                         break;
-                    case AppType.DataField :
+                    case AppType.DATAFIELD :
                         path = string.Format(Constants.DefaultDataFieldsImage, GetType().Assembly.GetName().Name);
                         break;
-                    case AppType.WatchFace :
+                    case AppType.WATCHFACE :
                         path = string.Format(Constants.DefaultWatchFacesImage, GetType().Assembly.GetName().Name);
                         break;
                     // Any type not listed above gets the generic apps image.

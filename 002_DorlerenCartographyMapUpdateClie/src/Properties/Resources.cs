@@ -648,22 +648,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Properties
 
         public static string Totals { get { return ResourceManager.GetString("Totals", Culture); } }
 
-        public static string TourAppsBody { get { return ResourceManager.GetString("TourAppsBody", Culture); } }
-
-        public static string TourAppsTitle { get { return ResourceManager.GetString("TourAppsTitle", Culture); } }
-
-        public static string TourDeviceBody { get { return ResourceManager.GetString("TourDeviceBody", Culture); } }
-
-        public static string TourDeviceTitle { get { return ResourceManager.GetString("TourDeviceTitle", Culture); } }
-
-        public static string TourSettingsBody { get { return ResourceManager.GetString("TourSettingsBody", Culture); } }
-
-        public static string TourSettingsTitle { get { return ResourceManager.GetString("TourSettingsTitle", Culture); } }
-
-        public static string TourUpdatesBody { get { return ResourceManager.GetString("TourUpdatesBody", Culture); } }
-
-        public static string TourUpdatesTitle { get { return ResourceManager.GetString("TourUpdatesTitle", Culture); } }
-
         public static string TrackingEvents { get { return ResourceManager.GetString("TrackingEvents", Culture); } }
 
         public static string TrackingRecords { get { return ResourceManager.GetString("TrackingRecords", Culture); } }

@@ -156,13 +156,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // type the device lacks leaves its box property holding any earlier instance.
             if (m_deviceRepo.CurrentDevice.DataTypes.Contains("IQWatchFaces"))
             {
-                WatchFacesBox = new AppBoxViewModel(AppType.WatchFace, m_deviceRepo, m_deviceIO, m_coreService);
+                WatchFacesBox = new AppBoxViewModel(AppType.Watchface, m_deviceRepo, m_deviceIO, m_coreService);
                 m_appsList.Add(WatchFacesBox);
             }
 
             if (m_deviceRepo.CurrentDevice.DataTypes.Contains("IQWatchApps"))
             {
-                WatchAppsBox = new AppBoxViewModel(AppType.WatchApp, m_deviceRepo, m_deviceIO, m_coreService);
+                WatchAppsBox = new AppBoxViewModel(AppType.Watchapp, m_deviceRepo, m_deviceIO, m_coreService);
                 m_appsList.Add(WatchAppsBox);
             }
 
@@ -174,7 +174,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
             if (m_deviceRepo.CurrentDevice.DataTypes.Contains("IQDataFields"))
             {
-                DataFieldsBox = new AppBoxViewModel(AppType.DataField, m_deviceRepo, m_deviceIO, m_coreService);
+                DataFieldsBox = new AppBoxViewModel(AppType.Datafield, m_deviceRepo, m_deviceIO, m_coreService);
                 m_appsList.Add(DataFieldsBox);
             }
             
@@ -269,7 +269,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // Only the first data field in installed order that has a matching icon supplies the
             // box icon; later matches are ignored. Icon ids are compared as strings against
             // AppId.ToString().
-            foreach (var iqStoreApp in m_storeApps.Where(iqStoreApp => iqStoreApp.AppType == AppType.DataField))
+            foreach (var iqStoreApp in m_storeApps.Where(iqStoreApp => iqStoreApp.AppType == AppType.Datafield))
             {
                 var found = false;
                 foreach (var appIcon in result.Where(appIcon => Equals(appIcon.AppId, iqStoreApp.AppId.ToString())))
@@ -287,7 +287,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 }
             }
 
-            foreach (var iqStoreApp in m_storeApps.Where(iqStoreApp => iqStoreApp.AppType == AppType.WatchApp))
+            foreach (var iqStoreApp in m_storeApps.Where(iqStoreApp => iqStoreApp.AppType == AppType.Watchapp))
             {
                 var found = false;
                 foreach (var appIcon in result.Where(appIcon => Equals(appIcon.AppId, iqStoreApp.AppId.ToString())))
@@ -303,7 +303,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 }
             }
 
-            foreach (var iqStoreApp in m_storeApps.Where(iqStoreApp => iqStoreApp.AppType == AppType.WatchFace))
+            foreach (var iqStoreApp in m_storeApps.Where(iqStoreApp => iqStoreApp.AppType == AppType.Watchface))
             {
                 var found = false;
                 foreach (var appIcon in result.Where(appIcon => Equals(appIcon.AppId, iqStoreApp.AppId.ToString())))

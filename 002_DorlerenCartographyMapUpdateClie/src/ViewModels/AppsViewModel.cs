@@ -162,7 +162,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                         DownloadedText = Properties.Resources.DownloadedWatchFaces;
                         InstalledText = Properties.Resources.InstalledWatchFaces;
                         break;
-                    case AppType.WatchApp:
+                    case AppType.App:
                         AppManageTitle = Properties.Resources.Applications;
                         AppManageTitleLower = Properties.Resources.ApplicationsLower;
                         DownloadedText = Properties.Resources.DownloadedApps;
@@ -411,7 +411,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // collection.
                 lock (m_installedAppsLock)
                 {
-                    if (AppContentType == AppType.WatchApp)
+                    if (AppContentType == AppType.App)
                     {
                         if (InstalledApps != null)
                         {
@@ -652,11 +652,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 var numberOfWatchFaces = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.WatchFace);
                 var numberOfDataFields = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.DataField);
                 var numberOfWidgets = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.Widget);
-                var numberOfApps = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.WatchApp);
+                var numberOfApps = m_storeApps.Count(iqStoreApp => iqStoreApp.AppType == AppType.App);
 
                 switch (AppContentType)
                 {
-                    case AppType.WatchApp:
+                    case AppType.App:
                         // Example: 3 watch faces, 1 data field and 2 widgets in store apps, plus 4
                         // non-preloaded entries in InstalledApps, give 3 + 1 + 2 + 4 = 10 slots
                         // while managing apps.
@@ -1079,7 +1079,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                     case AppType.WatchFace:
                         WatchFacesSize += iqStoreApp.FileSize;
                         break;
-                    case AppType.WatchApp:
+                    case AppType.App:
                         ApplicationsSize += iqStoreApp.FileSize;
                         break;
                     case AppType.Widget:
@@ -1657,7 +1657,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             GLog.Info("Going to connect IQ store website.");
 
             // Apps map to "application"; other types use their lower-case enum name.
-            var type = m_appContentType == AppType.WatchApp ? "application" : m_appContentType.ToString().ToLower();
+            var type = m_appContentType == AppType.App ? "application" : m_appContentType.ToString().ToLower();
 
             var url = string.Format(Core.Constants.ConnectIqStoreForDeviceUrl, m_currentDevice.FirmwarePartNumber, m_currentDevice.UnitID, type);
             try

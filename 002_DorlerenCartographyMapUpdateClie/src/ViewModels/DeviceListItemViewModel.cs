@@ -8,8 +8,8 @@ using Dorleren.Cartography.MapUpdate.GLib.Testing;
 namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 {
     /// <summary>
-    /// A known device in the device list: its name and picture, and whether its operation queue is
-    /// busy, followed from the queue's progress.
+    /// A known device in the device list: its name and picture, and whether its operation queue
+    /// failed, followed from the queue's progress.
     /// </summary>
     public class DeviceListItemViewModel : NotifyOnUIThreadViewModelBase, IDeviceListItemViewModel
     {
@@ -72,11 +72,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             get { return m_device.IsConnected; }
         }
 
-        public bool IsUpdating
-        {
-            get { return m_queueProgress != null && m_queueProgress.IsRunning; }
-        }
-
         public bool HasFailed
         {
             get { return m_queueProgress != null && m_queueProgress.HasFailed; }
@@ -94,11 +89,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         private void QueueProgressOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsRunning")
-            {
-                RaisePropertyChanged(() => IsUpdating);
-            }
-            else if (e.PropertyName == "HasFailed")
+            if (e.PropertyName == "HasFailed")
             {
                 RaisePropertyChanged(() => HasFailed);
             }

@@ -24,20 +24,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         private bool m_isLoading;
 
         /// <summary>
-        /// The downloaded agreement texts, one per address that could be read.
-        /// </summary>
-        public List<string> EulaTexts
-        {
-            get { return m_eulaTexts; }
-            private set
-            {
-                m_eulaTexts = value;
-                RaisePropertyChanged(() => EulaTexts);
-                RaisePropertyChanged(() => EulaText);
-            }
-        }
-
-        /// <summary>
         /// All the agreements as one text, separated by blank lines.
         /// </summary>
         public string EulaText
@@ -99,7 +85,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                     }
                     else
                     {
-                        EulaTexts = task.Result;
+                        m_eulaTexts = task.Result;
+                        RaisePropertyChanged(() => EulaText);
                     }
 
                     IsLoading = false;

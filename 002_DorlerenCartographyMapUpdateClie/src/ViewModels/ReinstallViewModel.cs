@@ -59,13 +59,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 m_maps.ForEach(x => x.Cleanup());
                 m_maps = value;
                 RaisePropertyChanged(() => Maps);
-                RaisePropertyChanged(() => HasMaps);
             }
-        }
-
-        public bool HasMaps
-        {
-            get { return m_maps.Any(); }
         }
 
         public RelayCommand<UpdateModel> ReinstallCommand { get; private set; }

@@ -329,7 +329,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         /// The user barrier a prepare operation (or a map update, WaitingForUserInput) waits on, in
         /// the order the operation raises them; None when it waits on nothing the user must answer.
         /// </summary>
-        public static OperationBarrier GetUserBarrier(OperationBarrier barriers)
+        private static OperationBarrier GetUserBarrier(OperationBarrier barriers)
         {
             var userBarriers = new[]
             {

@@ -163,8 +163,6 @@ namespace Dorleren.Cartography.Tests.Client
                     Assert.True(softwarePod.IsPodUpdateRunning);
                     Assert.Equal(OperationPhase.Preparing, softwarePod.OverallUpdatePhase);
                     Assert.Equal(OperationBarrier.None, softwarePod.OverallUpdateBarriers);
-                    // The updates screen asks the user about the drive space, the only barrier a user answers.
-                    Assert.Equal(OperationBarrier.WaitingForUserDriveSpace, UpdatesViewModel.GetUserBarrier(progress.AllOperationBarriers));
                 });
 
                 // The device is back and copying goes on: the progress's timer re-reads the

@@ -13,6 +13,7 @@ using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
 using Dorleren.Cartography.Tests.Client;
+using Dorleren.Cartography.Tests.Device;
 using Dorleren.Cartography.Tests.Service;
 using Xunit;
 
@@ -26,14 +27,6 @@ namespace Dorleren.Cartography.Tests.ClientCore
     public class ClientCoreTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
-
-        // Backups are read from the data-type folders with lower-cased paths, so the folder is lower case.
-        private const string DeviceXml = @"<Device xmlns=""http://www.dorleren.com/xmlschemas/DorlerenDevice/v2"">
-  <Model><PartNumber>006-B0001-00</PartNumber><SoftwareVersion>420</SoftwareVersion><Description>Test Navigator</Description></Model>
-  <Id>{0}</Id>
-  <MassStorageMode>
-    <DataType><Name>GPSData</Name><File><Location><Path>gpx</Path><FileExtension>GPX</FileExtension></Location><TransferDirection>InputOutput</TransferDirection></File></DataType>
-  </MassStorageMode></Device>";
 
         private readonly ServiceFixture m_service;
         private readonly CoreService m_client = CoreService.Instance;
@@ -151,8 +144,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
         private string Attach(long unitId, IDictionary<string, byte[]> files)
         {
             string staging = Path.Combine(TestEnvironment.NewFolder("device"), unitId.ToString());
-            Directory.CreateDirectory(Path.Combine(staging, "Dorleren"));
-            File.WriteAllText(Path.Combine(staging, "Dorleren", "DorlerenDevice.xml"), string.Format(DeviceXml, unitId));
+            DeviceTests.MakeDevice(staging, unitId);
             foreach (var file in files)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(staging, file.Key)));

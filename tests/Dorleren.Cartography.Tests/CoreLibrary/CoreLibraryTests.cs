@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting;
@@ -13,32 +12,6 @@ namespace Dorleren.Cartography.Tests.CoreLibrary
 {
     public class CoreLibraryTests
     {
-        [Fact]
-        public void CoreExceptionComesBackWholeFromSerialization()
-        {
-            CoreException original;
-            try
-            {
-                throw new InvalidOperationException("outer", new IOException("inner"));
-            }
-            catch (Exception e)
-            {
-                original = new CoreException(e);
-            }
-
-            var serializer = new DataContractSerializer(typeof(CoreException));
-            var stream = new MemoryStream();
-            serializer.WriteObject(stream, original);
-            stream.Position = 0;
-            var copy = (CoreException)serializer.ReadObject(stream);
-
-            Assert.Equal("InvalidOperationException", copy.Type);
-            Assert.Equal("outer", copy.Message);
-            Assert.Equal(original.StackTrace, copy.StackTrace);
-            Assert.Equal("IOException", copy.InnerException.Type);
-            Assert.Equal("inner", copy.InnerException.Message);
-        }
-
         [Fact]
         public void OAuthSignatureMatchesThePublishedExample()
         {

@@ -18,6 +18,7 @@ namespace Dorleren.Cartography.Tests.Device
     /// </summary>
     public class DeviceTests
     {
+        // Backups are read from the data-type folders with lower-cased paths, so the gpx folder is lower case.
         private const string DeviceXml = @"<Device xmlns=""http://www.dorleren.com/xmlschemas/DorlerenDevice/v2"">
   <Model><PartNumber>006-B0001-00</PartNumber><SoftwareVersion>420</SoftwareVersion><Description>Test Navigator</Description></Model>
   <Id>{0}</Id>
@@ -26,10 +27,11 @@ namespace Dorleren.Cartography.Tests.Device
     <DataType><Name>Map</Name><File><Location><Path>Map</Path><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <DataType><Name>IQWatchApps</Name><File><Location><Path>Dorleren/Apps</Path><FileExtension>PRG</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <DataType><Name>PreProgrammedMaps</Name><File><Location><Path>Map</Path><BaseName>gmapprom</BaseName><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
+    <DataType><Name>GPSData</Name><File><Location><Path>gpx</Path><FileExtension>GPX</FileExtension></Location><TransferDirection>InputOutput</TransferDirection></File></DataType>
     <UpdateFile><PartNumber>006-B0001-00</PartNumber><Version><Major>4</Major><Minor>20</Minor></Version></UpdateFile>
   </MassStorageMode></Device>";
 
-        public static string MakeDevice(string root, long unitId)
+        internal static string MakeDevice(string root, long unitId)
         {
             Directory.CreateDirectory(Path.Combine(root, "Dorleren", "Apps"));
             File.WriteAllText(Path.Combine(root, "Dorleren", "DorlerenDevice.xml"), string.Format(DeviceXml, unitId));

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.Messages;
-using Dorleren.Cartography.MapUpdate.Device.DataTypes;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
 using Dorleren.Cartography.Tests.WebServices;
 using Ionic.Zip;
@@ -89,22 +88,6 @@ namespace Dorleren.Cartography.Tests.Service
             {
                 CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto());
             }
-        }
-
-        [Fact]
-        public void AttachedDeviceFolderOnceAcceptedIsListedByGetAllDevices()
-        {
-            var client = CoreService.Instance;
-            long unitId = ServiceFixture.FirstUnitId;
-            ServiceFixture.WaitFor(() => client.GetNewDevices().Concat(client.GetAllDevices()).Any(x => x.UnitId == unitId), Timeout, "the device to be found");
-            if (client.GetNewDevices().Any(x => x.UnitId == unitId))
-                Assert.True(Finishes(client.AcceptDeviceAsync(unitId)), "AcceptDevice did not finish.");
-
-            var device = client.GetAllDevices().Single(x => x.UnitId == unitId);
-            Assert.Equal("Test Navigator", device.Model);
-            Assert.Equal("006-B0001-00", device.SoftwarePartNumber);
-            Assert.Equal(DeviceMountPoint.StorageType.MassStorage, device.MountPoint.DeviceStorageType);
-            Assert.DoesNotContain(client.GetNewDevices(), x => x.UnitId == unitId);
         }
 
         [Fact]

@@ -231,7 +231,7 @@ namespace Dorleren.Cartography.Tests.WebServices
         }
 
         /// <summary>A FIT activity file holding one file_id message (type, maker, product, serial, time created).</summary>
-        private static byte[] FitFile(uint serial, uint timeCreated)
+        internal static byte[] FitFile(uint serial, uint timeCreated)
         {
             var records = new List<byte> { 0x40, 0, 0, 0, 0, 5, 0, 1, 0x00, 1, 2, 0x84, 2, 2, 0x84, 3, 4, 0x8C, 4, 4, 0x86, 0x00, 4, 1, 0, 1, 0 };
             records.AddRange(BitConverter.GetBytes(serial));

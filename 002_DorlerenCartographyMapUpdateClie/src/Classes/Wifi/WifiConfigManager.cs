@@ -13,9 +13,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Classes.Wifi
 {
     /// <summary>
     /// Reads and writes the Wi-Fi set-up files of a Wi-Fi device. The device leaves what it knows
-    /// (scanned and stored networks, its limits, whether it needs credentials) in its OUT file as a
-    /// WifiSetupDevice message; the networks to keep, and the account credentials when there are
-    /// new ones, go back in its IN file as a WifiSetupAgent message.
+    /// (scanned and stored networks, its limits) in its OUT file as a WifiSetupDevice message; the
+    /// networks to keep, and the account credentials when there are new ones, go back in its IN
+    /// file as a WifiSetupAgent message.
     /// </summary>
     public class WifiConfigManager
     {
@@ -48,14 +48,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Classes.Wifi
         }
 
         /// <summary>
-        /// How many networks the device can store; 0 when the device gave no limit.
-        /// </summary>
-        public int MaxAccessPoints
-        {
-            get { return m_limits == null ? 0 : m_limits.max_access_points; }
-        }
-
-        /// <summary>
         /// How many stored networks may be marked preferred; 0 when the device gave no limit.
         /// </summary>
         public int MaxFavorites
@@ -71,19 +63,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Classes.Wifi
         {
             get { return MaxFavorites > 0 && m_storedAccessPoints.Count(x => x.favorite) >= MaxFavorites; }
         }
-
-        /// <summary>
-        /// True when as many networks are stored as the device allows.
-        /// </summary>
-        public bool HasMaxedAccessPoints
-        {
-            get { return MaxAccessPoints > 0 && m_storedAccessPoints.Count >= MaxAccessPoints; }
-        }
-
-        /// <summary>
-        /// True when the device said it has no account credentials to upload with.
-        /// </summary>
-        public bool NeedsCredentials { get; private set; }
 
         #endregion Properties
 
@@ -171,7 +150,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Classes.Wifi
                 }
 
                 m_limits = setup.limits;
-                NeedsCredentials = setup.needs_credentials;
                 m_storedAccessPoints.AddRange(setup.stored_aps);
                 m_scannedAccessPoints.AddRange(setup.scanned_aps);
             }

@@ -46,11 +46,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
         public ObservableCollection<ScannedAccessPoint> ScannedNetworks { get; private set; }
 
         /// <summary>
-        /// True when the manager was opened while adding a device, so closing it skips the set-up.
-        /// </summary>
-        public bool ComeFromWelcomeScreen { get; private set; }
-
-        /// <summary>
         /// True while the device's files are read or written.
         /// </summary>
         public bool IsBusy
@@ -102,7 +97,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
             m_deviceIO = deviceIO;
             m_ssoAction = ssoAction;
             m_device = deviceRepo.CurrentDevice;
-            ComeFromWelcomeScreen = comeFromWelcomeScreen;
 
             StoredNetworks = new ObservableCollection<WifiAccessPointItemViewModel>();
             ScannedNetworks = new ObservableCollection<ScannedAccessPoint>();
