@@ -97,7 +97,9 @@ namespace Dorleren.Cartography.Stubs.WebServices
         public FileToRemove ContentToReplace { get; set; }
         /// <summary>
         /// The content's files, paths below files/. Sent as bundle URLs relative to the download
-        /// hosts, or, with UseManifest, as one manifest URL that lists them.
+        /// hosts, or, with UseManifest, as one manifest URL that lists them. The service builds
+        /// the image of a top-level content from the listed file named manifest.xml (an Image
+        /// with its FileList) and the files beside it; see data-sample.
         /// </summary>
         public List<InstallFileData> Files { get; set; } = new List<InstallFileData>();
         public bool UseManifest { get; set; }

@@ -70,7 +70,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 			var deviceDirectories = Directory.GetDirectories(Express::Constants.LifetimeConfigPath);
 			foreach (var deviceDirectory in deviceDirectories)
 			{
-				var configFile = Path.Combine(deviceDirectory, "Dorleren\\garmindevice.xml");
+				var configFile = Path.Combine(deviceDirectory, "Dorleren\\DorlerenDevice.xml");
 				try
 				{
 					var deviceXml = XElement.Load(configFile);

@@ -342,6 +342,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
             IsSetupIncomplete          = device.IsSetupIncomplete;
             PairingStatus              = device.PairingStatus;
             ActiveLanguage             = device.ActiveLanguage;
+            MaxIqApps                  = device.MaxIqApps;
+            MaxIqAppsBytes             = device.MaxIqAppsBytes;
 
             // Each collection is cleared before it is refilled, so a null list on the device
             // leaves it empty rather than stale.

@@ -9,6 +9,7 @@ using Dorleren.Cartography.MapUpdate.Client.Core.Messaging;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.Client.Core.Services;
+using Dorleren.Cartography.MapUpdate.Client.renu.Migration;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals;
 using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice;
@@ -17,6 +18,7 @@ using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
 using Dorleren.Cartography.MapUpdate.GLib.Logging;
+using Dorleren.Cartography.Tests.Device;
 using Dorleren.Cartography.Tests.Service;
 using Dorleren.Cartography.Tests.WebServices;
 using Xunit;
@@ -100,6 +102,37 @@ namespace Dorleren.Cartography.Tests.Client
                     UiThread.Invoke(() => item.Cleanup());
                 deviceRepo?.Dispose();
             }
+        }
+
+        /// <summary>
+        /// A device the lifetime uninstaller (018) left in Lifetime Conversion/&lt;id&gt;/Dorleren,
+        /// named in LifetimeNames.txt, is migrated into the service by the client's startup step;
+        /// the folder is then removed. The client's application data folder is XDG_CONFIG_HOME.
+        /// </summary>
+        [Fact]
+        public void LifetimeDeviceLeftByTheUninstallerIsMigratedIntoTheService()
+        {
+            const long unitId = 3900000091;
+            string appData = TestEnvironment.NewFolder("appdata");
+            string conversion = Path.Combine(appData, "Dorleren", "Express", "Lifetime Conversion");
+            DeviceTests.MakeDevice(Path.Combine(conversion, unitId.ToString()), unitId);
+            File.WriteAllText(Path.Combine(conversion, "LifetimeNames.txt"), unitId + ",Old Car\n");
+            var client = CoreService.Instance;
+            if (client.ClientName == null)
+                client.ClientName = "Migration Tests";
+            string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            try
+            {
+                DeviceInfoMigrator.MigrateLifetimeDevices();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            }
+
+            Assert.Equal("Old Car", client.GetAllDevices().Single(x => x.UnitId == unitId).FriendlyName);
+            Assert.False(Directory.Exists(conversion));
         }
 
         /// <summary>
@@ -268,7 +301,8 @@ namespace Dorleren.Cartography.Tests.Client
 
                 ServiceFixture.WaitFor(() => progress.IsComplete, Timeout, "the map update to finish");
                 Assert.Equal(OperationPhase.Succeeded, progress.Phase);
-                Assert.True(File.Exists(Path.Combine(m_service.DeviceRoots[0], "Map", "gmapprom.img")));
+                // The content comes through a manifest: the device gets the image the service built.
+                Assert.StartsWith("DCMI", File.ReadAllText(Path.Combine(m_service.DeviceRoots[0], "Map", "gmapprom.img")));
                 Assert.Empty(UiThread.TakeErrors());
             }
             finally

@@ -27,7 +27,8 @@ namespace Dorleren.Cartography.Tests.Device
     <DataType><Name>IQWatchApps</Name><File><Location><Path>Dorleren/Apps</Path><FileExtension>PRG</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <DataType><Name>PreProgrammedMaps</Name><File><Location><Path>Map</Path><BaseName>gmapprom</BaseName><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <UpdateFile><PartNumber>006-B0001-00</PartNumber><Version><Major>4</Major><Minor>20</Minor></Version></UpdateFile>
-  </MassStorageMode></Device>";
+  </MassStorageMode>
+  <Extensions><IQAppExt xmlns=""http://www.dorleren.com/xmlschemas/IqExt/v1""><MaxApps>16</MaxApps><AppSpace>1048576</AppSpace></IQAppExt></Extensions></Device>";
 
         public static string MakeDevice(string root, long unitId)
         {

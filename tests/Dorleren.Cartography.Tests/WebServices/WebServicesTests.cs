@@ -154,6 +154,7 @@ namespace Dorleren.Cartography.Tests.WebServices
 
                 // The device folder lists no apps yet: the unit gets the app at its next sync.
                 var device = Client.GetAllDevices().Single(x => x.UnitId == UnitId);
+                Assert.Equal(new object[] { 16, 1048576L }, new object[] { device.MaxIqApps, device.MaxIqAppsBytes });
                 Assert.Empty(Client.GetInstalledApps(new GetInstalledAppsRequest(device)).StoreApps);
             }
             finally
