@@ -389,6 +389,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         }
 
         // Downloads and settings
+        public CoreDownloadScheduleDto GetDownloadSchedule()
+        {
+            return Call(c => c.GetDownloadSchedule());
+        }
+
         public void SetDownloadSchedule(CoreDownloadScheduleDto schedule)
         {
             Call(c => c.SetDownloadSchedule(schedule));

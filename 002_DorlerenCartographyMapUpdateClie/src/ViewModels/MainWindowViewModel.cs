@@ -866,7 +866,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             if (!m_isSettingsOpen)
             {
                 m_isSettingsOpen = true;
-                m_contentGridModal.NavigateTo(m_settingsVM, delegate { m_isSettingsOpen = false; });
+                // The schedule is read again on each opening.
+                m_settingsVM.ScheduleVM.Activate();
+                m_contentGridModal.NavigateTo(m_settingsVM, delegate { m_isSettingsOpen = false; m_settingsVM.ScheduleVM.Deactivate(); });
             }
         }
         #endregion

@@ -103,10 +103,22 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         protected override void OnActivate()
         {
+            Schedule = CoreService.Instance.GetDownloadSchedule();
+            // Monday-first cultures show Sunday's row last, the reverse of ConvertScheduleToDefault.
+            if (Utilities.Culture.DateTimeFormat.FirstDayOfWeek == DayOfWeek.Monday)
+            {
+                Schedule.ActiveHours = Schedule.ActiveHours.Skip(1).Concat(Schedule.ActiveHours.Take(1)).ToArray();
+            }
         }
 
         public void SaveSchedule()
         {
+            // A schedule never loaded is not sent, so the service keeps its own.
+            if (Schedule == null)
+            {
+                return;
+            }
+
             // Monday-first cultures edit the rows in Monday-first order, so they are rotated back
             // before saving. The rotation changes Schedule in place.
             if (Utilities.Culture.DateTimeFormat.FirstDayOfWeek == DayOfWeek.Monday)
@@ -154,8 +166,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
         private void SetDaysOfTheWeek()
         {
-            // This check must match the one in SaveSchedule, or the labels and the saved rows will
-            // disagree.
+            // This check must match the ones in OnActivate and SaveSchedule, or the labels and the
+            // rows will disagree.
             if (Utilities.Culture.DateTimeFormat.FirstDayOfWeek != DayOfWeek.Monday)
             {
                 m_daysOfTheWeek[0] = Resources.Sunday;

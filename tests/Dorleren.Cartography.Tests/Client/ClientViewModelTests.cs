@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Dorleren.Cartography.MapUpdate.Client.Core;
@@ -99,6 +100,38 @@ namespace Dorleren.Cartography.Tests.Client
                 if (item != null)
                     UiThread.Invoke(() => item.Cleanup());
                 deviceRepo?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The download schedule set on the service shows when Settings opens (Monday first, as a
+        /// German culture's labels are) and is still the service's each time Settings is closed.
+        /// </summary>
+        [Fact]
+        public void SettingsShowTheDownloadScheduleAndKeepItWhenClosed()
+        {
+            var hours = Enumerable.Range(0, 7).Select(d => Enumerable.Range(0, 24).Select(h => (d + h) % 3 == 0).ToArray()).ToArray();
+            var culture = Utilities.Culture;
+            Utilities.Culture = new CultureInfo("de-DE");
+            try
+            {
+                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto(hours));
+                var schedule = new ScheduleViewModel();
+                // Settings opened and closed twice, as the main window and SettingsViewModel do
+                // (SettingsViewModel holds WPF's Grid, which Mono lacks).
+                for (int i = 0; i < 2; i++)
+                {
+                    schedule.Activate();
+                    Assert.Equal(hours.Skip(1).Concat(hours.Take(1)), schedule.Schedule.ActiveHours);
+                    schedule.SaveSchedule();
+                    schedule.Deactivate();
+                    Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
+                }
+            }
+            finally
+            {
+                Utilities.Culture = culture;
+                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto());
             }
         }
 

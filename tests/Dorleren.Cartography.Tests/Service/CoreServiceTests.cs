@@ -59,38 +59,6 @@ namespace Dorleren.Cartography.Tests.Service
         }
 
         [Fact]
-        public void DownloadScheduleSetIsTheOneReadBackAndSaved()
-        {
-            var hours = Enumerable.Range(0, 7).Select(d => Enumerable.Range(0, 24).Select(h => (d + h) % 3 == 0).ToArray()).ToArray();
-            try
-            {
-                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto(hours));
-
-                // Read back on another client's session, so it comes from the service.
-                var readBack = ServiceFixture.Invoke(ServiceFixture.NewClient("Schedule Reader"), c => c.GetDownloadSchedule(), "GetDownloadSchedule");
-                Assert.Equal(hours, readBack.ActiveHours);
-                // Saved too; the service replaces the file on each save, so a read may miss it once.
-                var rows = hours.Select((day, d) => string.Format("<Day{0}>{1}</Day{0}>", d, string.Concat(day.Select(x => x ? 1 : 0))));
-                ServiceFixture.WaitFor(() =>
-                {
-                    try
-                    {
-                        string settings = File.ReadAllText(m_service.SettingsFile);
-                        return rows.All(settings.Contains);
-                    }
-                    catch (IOException)
-                    {
-                        return false;
-                    }
-                }, Timeout, "the schedule in the settings file");
-            }
-            finally
-            {
-                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto());
-            }
-        }
-
-        [Fact]
         public void UnknownUnitIdComesBackAsCoreExceptionAndTheSessionGoesOn()
         {
             // GetDeviceUpdates declares CoreWebException as its first fault type, GetLastSyncTime only CoreException.

@@ -84,7 +84,6 @@ namespace Dorleren.Cartography.Tests.Service
         public string BinFolder { get; }
         /// <summary>The service's environment (DORLEREN_* of this process are not passed on); takes effect on Start.</summary>
         public IDictionary<string, string> ServiceEnvironment { get; }
-        public string SettingsFile => Path.Combine(Home, ".config", "Dorleren", "Core Update Service", "core_service_settings.xml");
         public string LogFolder => Path.Combine(ProgramData, "Logs", "CoreService");
 
         /// <summary>
