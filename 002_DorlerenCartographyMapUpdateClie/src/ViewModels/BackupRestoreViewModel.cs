@@ -202,7 +202,17 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
             private set
             {
+                if (m_operationQueue != null)
+                {
+                    m_operationQueue.OperationComplete -= OnOperationComplete;
+                    m_operationQueue.QueueChanged -= OperationQueueOnQueueChanged;
+                }
                 m_operationQueue = value;
+                if (m_operationQueue != null)
+                {
+                    m_operationQueue.OperationComplete += OnOperationComplete;
+                    m_operationQueue.QueueChanged += OperationQueueOnQueueChanged;
+                }
                 RaisePropertyChanged(() => OperationQueue);
             }
         }
@@ -432,7 +442,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_deviceRepo.CurrentDevicePropertiesChanged += DeviceRepoOnCurrentDevicePropertiesChanged;
             // Reads CurrentDevice.UnitID directly, so activation expects a device to be attached.
             OperationQueue = m_opQueueRepo.GetOperationQueue(DeviceRepo.CurrentDevice.UnitID);
-            OperationQueue.OperationComplete += OnOperationComplete;
         }
 
         /// <summary>
@@ -447,6 +456,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // Detaches from the queue held now, which after a device switch is the newly assigned
             // queue.
             OperationQueue.OperationComplete -= OnOperationComplete;
+            OperationQueue.QueueChanged -= OperationQueueOnQueueChanged;
             base.Cleanup();
         }
 

@@ -25,8 +25,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels {
 
             // Both commands share DisableButtons, so after either one runs, neither can fire
             // again.
-            this.OpenMapUpdaterCommand = new RelayCommand(OpenMapUpdater, () => !DisableButtons);
-            this.CloseCommand = new RelayCommand(Close, () => !DisableButtons);
+            this.OpenMapUpdaterCommand = new RelayCommand(OpenMapUpdater, () => !DisableButtons, keepTargetAlive: true);
+            this.CloseCommand = new RelayCommand(Close, () => !DisableButtons, keepTargetAlive: true);
             
             m_modalService = modalService;
         }

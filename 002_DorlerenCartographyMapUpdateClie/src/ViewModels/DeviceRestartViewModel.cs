@@ -57,7 +57,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels {
             m_deviceRepo.DeviceAttached += DeviceRepo_DeviceAttached;
 
             // Disabled once Continue runs, so a second click cannot trigger another GoBackward.
-            ContinueCommand = new RelayCommand(Continue, () => !DisableButtons);
+            ContinueCommand = new RelayCommand(Continue, () => !DisableButtons, keepTargetAlive: true);
             ScanForDeviceCommand = new RelayCommand(ScanForDevice);
         }
 

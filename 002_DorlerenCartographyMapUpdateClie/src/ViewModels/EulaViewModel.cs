@@ -77,7 +77,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_eulaService = eulaService;
             m_modalService = modalService;
 
-            AcceptCommand = new RelayCommand(Accept, () => !IsLoading);
+            AcceptCommand = new RelayCommand(Accept, () => !IsLoading, keepTargetAlive: true);
             DeclineCommand = new RelayCommand(Decline);
 
             LoadEulas();

@@ -51,7 +51,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_deviceRepo = deviceRepo;
             m_queueRepo = queueRepo;
 
-            TransferCommand = new RelayCommand(Transfer, () => SelectedSource != null && !IsTransferring);
+            TransferCommand = new RelayCommand(Transfer, () => SelectedSource != null && !IsTransferring, keepTargetAlive: true);
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_modalService = modalService;
             BackupList = backupList.ToList();
 
-            RestoreCommand = new RelayCommand(Restore, () => SelectedBackup != null);
+            RestoreCommand = new RelayCommand(Restore, () => SelectedBackup != null, keepTargetAlive: true);
             CancelCommand = new RelayCommand(Cancel);
 
             SelectedBackup = selectedBackup ?? BackupList.FirstOrDefault();

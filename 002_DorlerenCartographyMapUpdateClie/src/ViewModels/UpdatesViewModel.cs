@@ -83,8 +83,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             PurchasableInfoPod = purchasableInfoPod;
             m_updatePods = new List<UpdatePodViewModel> { mapUpdatePod, softwareUpdatePod, appsUpdatePod };
 
-            CheckForUpdatesCommand = new RelayCommand(CheckForUpdates, () => !IsCheckingForUpdates);
-            InstallAllCommand = new RelayCommand(InstallAll, () => CanInstallAll);
+            CheckForUpdatesCommand = new RelayCommand(CheckForUpdates, () => !IsCheckingForUpdates, keepTargetAlive: true);
+            InstallAllCommand = new RelayCommand(InstallAll, () => CanInstallAll, keepTargetAlive: true);
             InstallUpdateCommand = new RelayCommand<UpdateModel>(InstallUpdate);
 
             m_updateRepo.PropertyChanged += UpdateRepoOnPropertyChanged;

@@ -28,7 +28,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             m_deviceRepo = deviceRepo;
 
             AddDeviceCommand = new RelayCommand(AddDevice);
-            ContinueCommand = new RelayCommand(Continue, () => HasCurrentDevice);
+            ContinueCommand = new RelayCommand(Continue, () => HasCurrentDevice, keepTargetAlive: true);
         }
 
         public SplashViewModel SplashVM { get; private set; }

@@ -75,7 +75,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             CurrentTrackerName = currentTrackerName;
             Overrides = overrides.Where(x => x != RegistrationOverrideOptions.None).Distinct().ToList();
 
-            ContinueCommand = new RelayCommand(Continue, () => SelectedOverride != RegistrationOverrideOptions.None);
+            ContinueCommand = new RelayCommand(Continue, () => SelectedOverride != RegistrationOverrideOptions.None, keepTargetAlive: true);
             CancelCommand = new RelayCommand(Cancel);
 
             // The first choice offered is preselected.

@@ -103,6 +103,21 @@ namespace Dorleren.Cartography.Tests.Client
         }
 
         /// <summary>
+        /// A screen's buttons still answer after a garbage collection: the command's condition,
+        /// a lambda sharing its closure with the constructor's argument checks, is kept alive.
+        /// </summary>
+        [Fact]
+        public void DeviceNotSupportedButtonsOutliveAGarbageCollection()
+        {
+            // As the main window shows it for a device the client does not support.
+            var screen = UiThread.Invoke(() => new DeviceNotSupportedViewModel(new RecordingModal()));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.True(UiThread.Invoke(() => screen.CloseCommand.CanExecute(null)));
+        }
+
+        /// <summary>
         /// The map and software pods show what the current queue's progress (the real
         /// OperationQueueProgress an operation queue keeps) makes of its operations, follow it as
         /// its timer re-reads them, and follow the repository to another queue's progress.

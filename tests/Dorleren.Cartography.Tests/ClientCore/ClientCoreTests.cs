@@ -8,6 +8,8 @@ using System.Threading;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
+using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
+using Dorleren.Cartography.MapUpdate.Client.renu.ViewModels;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
 using Dorleren.Cartography.MapUpdate.Device.IO;
 using Dorleren.Cartography.MapUpdate.Device.IO.DotNet;
@@ -19,8 +21,9 @@ using Xunit;
 namespace Dorleren.Cartography.Tests.ClientCore
 {
     /// <summary>
-    /// 008's repositories and operation queue on the client's UI thread, against the real service
-    /// started by ServiceFixture, wired as the client program wires them.
+    /// 008's repositories and operation queue (and the backup screen over them) on the client's UI
+    /// thread, against the real service started by ServiceFixture, wired as the client program
+    /// wires them.
     /// </summary>
     [Collection(ServiceCollection.Name)]
     public class ClientCoreTests
@@ -33,6 +36,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
   <Id>{0}</Id>
   <MassStorageMode>
     <DataType><Name>GPSData</Name><File><Location><Path>gpx</Path><FileExtension>GPX</FileExtension></Location><TransferDirection>InputOutput</TransferDirection></File></DataType>
+    <DataType><Name>Vehicle</Name><File><Location><Path>vehicle</Path><FileExtension>srf</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
   </MassStorageMode></Device>";
 
         private readonly ServiceFixture m_service;
@@ -63,7 +67,7 @@ namespace Dorleren.Cartography.Tests.ClientCore
 
                 var detached = new ManualResetEventSlim();
                 repo.DeviceDetached += (s, e) => { if (e.Device.UnitID == unitId) detached.Set(); };
-                Detach(root);
+                Detach(root, unitId);
                 Assert.True(detached.Wait(Timeout), "The repository did not follow the detach.");
                 Assert.False(repo.AllDevices.Single(x => x.UnitID == unitId).IsConnected);
             }
@@ -87,18 +91,8 @@ namespace Dorleren.Cartography.Tests.ClientCore
             string backupRoot = TestEnvironment.NewFolder("backups");
             var dto = AcceptNewDevice(unitId);
 
-            // Started empty, as on a first run, so that only this device gets a queue; the device
-            // comes in as an accepted new device does.
-            DeviceRepository repo = null;
-            OperationQueueRepository opRepo = null;
-            var antManager = new AntManager();
-            var deviceIO = new DeviceIO(new DotNetAgentFactory(antManager, false), antManager);
-            UiThread.Invoke(() =>
-            {
-                repo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), m_client, false);
-                opRepo = new OperationQueueRepository(repo, m_client, deviceIO);
-                repo.AddDevice(new ClientDevice(dto));
-            });
+            OperationQueueRepository opRepo;
+            var repo = Connect(dto, out opRepo);
             try
             {
                 var queue = opRepo.GetOperationQueue(unitId);
@@ -141,8 +135,117 @@ namespace Dorleren.Cartography.Tests.ClientCore
             {
                 opRepo.Dispose();
                 repo.Dispose();
-                Detach(root);
+                Detach(root, unitId);
             }
+        }
+
+        /// <summary>
+        /// The backup screen, opened on one device, follows the switch to a device plugged in
+        /// later: a restore of that device's backup chosen there shows its running progress and
+        /// is noticed when it ends.
+        /// </summary>
+        [Fact]
+        public void BackupScreenFollowsTheQueueOfTheDeviceSwitchedTo()
+        {
+            const long firstId = 3900000075, unitId = 3900000073;
+            string firstRoot = Attach(firstId, new Dictionary<string, byte[]>());
+            var first = AcceptNewDevice(firstId);
+            string root = Attach(unitId, new Dictionary<string, byte[]> { { "gpx/tracks.gpx", Payload(1000, 5) } });
+            var dto = AcceptNewDevice(unitId);
+            string oldPath = Settings.Default.BackupPath;
+            Settings.Default.BackupPath = TestEnvironment.NewFolder("backups");
+            string backup = Path.Combine(Settings.Default.BackupPath, "Dorleren", "Backups", unitId.ToString(), "2025-01-01", "gpx");
+            Directory.CreateDirectory(backup);
+            File.WriteAllBytes(Path.Combine(backup, "waypoints.gpx"), Payload(3000, 3));
+            var shown = new ConcurrentBag<IDeviceOpProgress>();
+            var modal = new RecordingModal();
+            BackupRestoreViewModel screen = null;
+            OperationQueueRepository opRepo;
+            var repo = Connect(first, out opRepo);
+            UiThread.Invoke(() =>
+            {
+                screen = new BackupRestoreViewModel(repo, opRepo, new QueueProgressRepository(), modal);
+                screen.Activate();
+                screen.PropertyChanged += (s, e) => { if (e.PropertyName == "RestoreProgress" && screen.RestoreProgress != null) shown.Add(screen.RestoreProgress); };
+                // Plugged in, the new device becomes the current one.
+                repo.AddDevice(new ClientDevice(dto));
+                screen.StartRestoreCommand.Execute(null);
+                modal.Shown.OfType<RestoreViewModel>().Single().RestoreCommand.Execute(null);
+            });
+            try
+            {
+                ServiceFixture.WaitFor(() => screen.BackupCompleteMessage != null, Timeout, "the screen to notice the end of the restore");
+                Assert.Equal(Resources.RestoreComplete, screen.BackupCompleteMessage);
+                Assert.True(screen.IsBackupSuccessful);
+                Assert.Equal(Payload(3000, 3), File.ReadAllBytes(Path.Combine(root, "gpx", "waypoints.gpx")));
+                Assert.Contains(shown, x => x.Type == DeviceOpType.Restore && x.TotalInstalled == x.TotalInstallSize && x.TotalInstalled > 0);
+            }
+            finally
+            {
+                UiThread.Invoke(() => screen.Deactivate());
+                Settings.Default.BackupPath = oldPath;
+                opRepo.Dispose();
+                repo.Dispose();
+                Detach(firstRoot, firstId);
+                Detach(root, unitId);
+            }
+        }
+
+        /// <summary>
+        /// An extras item (a vehicle) that the web services offer, queued for the device: the
+        /// service downloads it, the operation copies it into the device's vehicle folder and ends
+        /// as succeeded.
+        /// </summary>
+        [Fact]
+        public void GarageItemIsCopiedOntoTheDeviceAndSucceeds()
+        {
+            const long unitId = 3900000074;
+            string root = Attach(unitId, new Dictionary<string, byte[]>());
+            Directory.CreateDirectory(Path.Combine(root, "vehicle"));
+            var dto = AcceptNewDevice(unitId);
+            string files = Path.Combine(m_service.WebServices.Data, "files", "garage");
+            Directory.CreateDirectory(files);
+            File.WriteAllBytes(Path.Combine(files, "car.srf"), Payload(5000, 11));
+            File.WriteAllText(Path.Combine(m_service.WebServices.Data, "garage.json"), @"[{ ""id"": 7, ""contentType"": ""Vehicle"", ""displayName"": ""Car"", ""file"": ""garage/car.srf"" }]");
+            m_client.BeginRetrievingGarageContentFromServer();
+            ServiceFixture.WaitFor(() => m_client.GetGarageContent().Any(), Timeout, "the garage content");
+            OperationQueueRepository opRepo;
+            var repo = Connect(dto, out opRepo);
+            try
+            {
+                var queue = opRepo.GetOperationQueue(unitId);
+                var completed = new BlockingCollection<IDeviceOpProgress>();
+                queue.OperationComplete += (s, e) => completed.Add(e.Progress);
+                UiThread.Invoke(() => queue.QueueGarageUpdate(repo.CurrentDevice, m_client.GetGarageContent().Single(), new QueueProgressRepository()));
+                AssertSucceeded(completed, DeviceOpType.GarageUpdate);
+                Assert.Equal(Payload(5000, 11), File.ReadAllBytes(Path.Combine(root, "vehicle", "car.srf")));
+            }
+            finally
+            {
+                opRepo.Dispose();
+                repo.Dispose();
+                Detach(root, unitId);
+            }
+        }
+
+        /// <summary>
+        /// The client's repositories, started empty as on a first run, so that only the devices
+        /// added get a queue; the device comes in as an accepted new device does.
+        /// </summary>
+        private DeviceRepository Connect(CoreDeviceDto dto, out OperationQueueRepository opRepo)
+        {
+            DeviceRepository repo = null;
+            OperationQueueRepository queues = null;
+            var antManager = new AntManager();
+            var deviceIO = new DeviceIO(new DotNetAgentFactory(antManager, false), antManager);
+            UiThread.Invoke(() =>
+            {
+                repo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), m_client, false);
+                queues = new OperationQueueRepository(repo, m_client, deviceIO);
+                repo.AddDevice(new ClientDevice(dto));
+            });
+            opRepo = queues;
+            return repo;
         }
 
         /// <summary>
@@ -165,12 +268,14 @@ namespace Dorleren.Cartography.Tests.ClientCore
         }
 
         /// <summary>
-        /// Takes the device folder out of its root, as unplugging does, freeing the root.
+        /// Takes the device folder out of its root, as unplugging does, freeing the root once the
+        /// service has seen it go (a root emptied and filled between two of its looks is no change).
         /// </summary>
-        private static void Detach(string root)
+        private void Detach(string root, long unitId)
         {
             if (Directory.Exists(root))
                 Directory.Move(root, Path.Combine(TestEnvironment.NewFolder("unplugged"), "device"));
+            ServiceFixture.WaitFor(() => !m_client.GetAllDevices().Any(x => x.UnitId == unitId && new ClientDevice(x).IsConnected), Timeout, "the service to see " + unitId + " unplugged");
         }
 
         private CoreDeviceDto AcceptNewDevice(long unitId)

@@ -168,7 +168,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             // successful add.
             DeviceAdded = added;
 
-            AddDeviceCommand = new RelayCommand(AddDevice, () => !DisableButtons);
+            AddDeviceCommand = new RelayCommand(AddDevice, () => !DisableButtons, keepTargetAlive: true);
 
             m_service.DevicesUpdated += ServiceOnDevicesUpdated;
             GInternet.IsConnectedChanged += InternetConnectionChanged;

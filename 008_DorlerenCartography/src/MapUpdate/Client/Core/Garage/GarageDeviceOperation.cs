@@ -158,6 +158,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
                 GLog.Error("GarageDeviceOperation failed with error code {0}", err);
                 m_progress.Phase = OperationPhase.Failed;
                 m_progress.ErrorCode = err;
+            } else {
+                m_progress.Phase = OperationPhase.Succeeded;
             }
 
             // True is passed even after a transfer error, so install analytics are still sent with

@@ -146,13 +146,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             // SelectionChanged, which reads both.
             SelectedRegionItem = RegionItems.FirstOrDefault();
             
-            this.BrowseCommand = new RelayCommand(() => Browse());
-            this.ClosePopupCommand = new RelayCommand(() => ClosePopup());
-            this.DisplayPopupCommand = new RelayCommand(() => DisplayPopup());
-            this.OpenBaseCampLinkCommand = new RelayCommand(() => OpenBaseCampLink());
-            this.NavBackCommand = new RelayCommand(() => NavBack());
-            this.CheckRegionForASRPromptCommand = new RelayCommand(() => this.CheckRegionForASRPrompt());
-            this.SelectionChangedCommand = new RelayCommand(() => this.SelectionChanged());
+            this.BrowseCommand = new RelayCommand(() => Browse(), keepTargetAlive: true);
+            this.ClosePopupCommand = new RelayCommand(() => ClosePopup(), keepTargetAlive: true);
+            this.DisplayPopupCommand = new RelayCommand(() => DisplayPopup(), keepTargetAlive: true);
+            this.OpenBaseCampLinkCommand = new RelayCommand(() => OpenBaseCampLink(), keepTargetAlive: true);
+            this.NavBackCommand = new RelayCommand(() => NavBack(), keepTargetAlive: true);
+            this.CheckRegionForASRPromptCommand = new RelayCommand(() => this.CheckRegionForASRPrompt(), keepTargetAlive: true);
+            this.SelectionChangedCommand = new RelayCommand(() => this.SelectionChanged(), keepTargetAlive: true);
         }
 
         public bool CanMoveForward

@@ -47,7 +47,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate {
 
       // Disabled while a scan runs. The IsCheckingSd setter raises CanExecuteChanged to keep the
       // button in step.
-      ContinueCommand = new RelayCommand(VerifySpaceOnSd, () => !IsCheckingSd);
+      ContinueCommand = new RelayCommand(VerifySpaceOnSd, () => !IsCheckingSd, keepTargetAlive: true);
       NavBackCommand = new RelayCommand(NavBack);
       NavigateCommand = new RelayCommand(Navigate);
 

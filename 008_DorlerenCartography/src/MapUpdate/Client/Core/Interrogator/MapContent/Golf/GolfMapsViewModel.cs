@@ -78,8 +78,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Interrogator.MapContent.Gol
 
 			MapCheckedCommand = new RelayCommand<GolfRegionListItem>(MapSelectionChanged);
 			ViewCourseListCommand = new RelayCommand<GolfRegionListItem>(ViewCourseList);
-			ZoomCommand = new RelayCommand<GolfRegionListItem>((item) => ZoomedItem = item);
-			UnZoomCommand = new RelayCommand(() => ZoomedItem = null);
+			ZoomCommand = new RelayCommand<GolfRegionListItem>((item) => ZoomedItem = item, keepTargetAlive: true);
+			UnZoomCommand = new RelayCommand(() => ZoomedItem = null, keepTargetAlive: true);
 			ContinueCommand = new RelayCommand(Continue, ContinueCommandCanExecute);
 			CancelCommand = new RelayCommand(Cancel);
 		}
