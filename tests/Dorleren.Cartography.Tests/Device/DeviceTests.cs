@@ -28,6 +28,7 @@ namespace Dorleren.Cartography.Tests.Device
     <DataType><Name>IQWatchApps</Name><File><Location><Path>Dorleren/Apps</Path><FileExtension>PRG</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <DataType><Name>PreProgrammedMaps</Name><File><Location><Path>Map</Path><BaseName>gmapprom</BaseName><FileExtension>img</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <DataType><Name>GPSData</Name><File><Location><Path>gpx</Path><FileExtension>GPX</FileExtension></Location><TransferDirection>InputOutput</TransferDirection></File></DataType>
+    <DataType><Name>Vehicle</Name><File><Location><Path>vehicle</Path><FileExtension>srf</FileExtension></Location><TransferDirection>InputToUnit</TransferDirection></File></DataType>
     <UpdateFile><PartNumber>006-B0001-00</PartNumber><Version><Major>4</Major><Minor>20</Minor></Version></UpdateFile>
   </MassStorageMode>
   <Extensions><IQAppExt xmlns=""http://www.dorleren.com/xmlschemas/IqExt/v1""><MaxApps>16</MaxApps><AppSpace>1048576</AppSpace></IQAppExt></Extensions></Device>";
