@@ -10,7 +10,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         /// </summary>
         Foreground  = 0,
         Background  = 1,
-        Full        = 2,
+        Full        = Background,
         Remote      = 3,
         Multithreaded = 4,
         Single      = 5

@@ -11,7 +11,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Foreground  = 0, // required for non-background Core usage / direct Core interaction
         Background  = 1, // required for Transmission support
         Failover    = 2, // indicates host failover procedure
-        Local       = 3,
-        Remote      = 4
+        Local       = Foreground,
+        Remote      = Background
     }
 }

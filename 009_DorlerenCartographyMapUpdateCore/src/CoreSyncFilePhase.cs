@@ -12,8 +12,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Upload      = 0, // device to computer
         Download    = 1, // activity safe to computer
         Transfer    = 2, // computer to device
-        None        = 3,
-        Copying     = 4,
-        Proxy       = 5
+        None        = Upload,
+        Copying     = Transfer,
+        Proxy       = Download
     }
 }

@@ -16,8 +16,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Complete = 4,
         Canceled = 5,
         Deleted = 6,
-        Done = 7,
-        Delaying = 8,
+        Done = Failed,
+        Delaying = Building,
         Built = 9
     }
 }

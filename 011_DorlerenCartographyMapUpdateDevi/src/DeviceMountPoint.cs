@@ -51,7 +51,6 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
 	        AutoLock,
 	        BaseMapLocked,
 	        Encrypted,
-	        ConnectIQ,
 	        ContentProvider,
 	        SmartContentProvider,
 	        DiskMode,
@@ -60,6 +59,10 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
 	        Mountable_MSC,
 	        WebBL_Aware,
 	        Websocket,
+            /// <summary>
+            /// ANT-FS, under the name the client's migration uses
+            /// </summary>
+	        ConnectIQ = AntFS,
 	    }
 
         /// <summary>

@@ -98,9 +98,9 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
 		PairingUnknown = 3,
 
 		/// <summary>
-		/// Device is paired.
+		/// Device is paired: no pairing is needed.
 		/// </summary>
-		Paired = 4,
+		Paired = PairingNotNeeded,
 	};
 
 	/// <summary>

@@ -9,7 +9,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting
         UserExit,
         SystemShutdown,
         ApplicationCrash,
-        UserAction,
-        SystemRestart
+        UserAction = SystemShutdown,
+        SystemRestart = SystemShutdown
     }
 }

@@ -11,7 +11,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting
         FromDeviceDetect,
         FromTrayMenu,
         FromNotification,
-        Startup,
-        StartupTray
+        Startup = Unspecified,
+        StartupTray = FromExecutable
     }
 }

@@ -35,8 +35,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
         Translate,
         AddDevice,
         AppsManage,
-        FirstScreen,
-        Main,
-        Install,
+        FirstScreen = MainUpdate,
+        Main = MainUpdate,
+        Install = DeviceInfo,
 	} 
 }

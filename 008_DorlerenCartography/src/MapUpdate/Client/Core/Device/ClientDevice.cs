@@ -68,12 +68,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Device
         {
             get
             {
-                // Both Ant and Websocket storage count here. This reads MountPoint's storage type,
+                // Both ANT storage types (ANT-FS and Dorleren mode over ANT) count here. This reads MountPoint's storage type,
                 // not the DeviceStorageType property, which is copied separately from the dto and
                 // is not checked against it.
                 return MountPoint != null
                     && (MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS
-                        || MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.Websocket);
+                        || MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt);
             }
         }
 

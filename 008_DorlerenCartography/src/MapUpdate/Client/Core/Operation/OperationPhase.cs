@@ -59,11 +59,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
       /// </summary>
       WaitCheckForUpdates,
       CheckForUpdates,
-      AnnounceMapDownload,
       PartialUpdateUserApproval,
       WaitPartialUpdateUserApproval,
-      Download,
-      Counting,
-      Search
+
+      /// <summary>
+      /// Names the client's views and converters use for the phases above.
+      /// </summary>
+      AnnounceMapDownload = Activating,
+      Download = Preparing,
+      Counting = Preparing,
+      Search = Preparing
    }
 }

@@ -1000,9 +1000,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
             lock (m_lock)
             {
                 // m_syncKeys stops a repeated status for the same key from queuing a second sync.
-                // A Failed state removes the key, so the next non-failed status for it queues a
-                // new sync.
-                if (syncStatus.State != CoreSyncState.Failed)
+                // A Failed state or an error code removes the key, so the next non-failed status
+                // for it queues a new sync.
+                if (syncStatus.State != CoreSyncState.Failed && syncStatus.ErrorCode == CoreSyncErrorCode.None)
                 {
                     if (!m_syncKeys.Contains(syncStatus.Key))
                     {

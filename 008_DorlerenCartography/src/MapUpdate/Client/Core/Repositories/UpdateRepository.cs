@@ -946,10 +946,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 
 					case CoreUpdateType.Software:
 						// Defer some software updates since Dorleren would prefer JIT downloads when possible.
-						if (device.MarketSegment == CoreMarketSegment.Fenix3 || 
-						    device.DeviceStorageType == DeviceMountPoint.StorageType.WebBL_Aware ||
-						    device.DeviceStorageType == DeviceMountPoint.StorageType.Mountable ||
-						    device.DeviceStorageType == DeviceMountPoint.StorageType.Mountable_MSC)
+						if (device.MarketSegment == CoreMarketSegment.Fitness || 
+						    device.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeUsb ||
+						    device.DeviceStorageType == DeviceMountPoint.StorageType.PortableDevice ||
+						    device.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
 						{
 							// continue moves to the next update in the foreach. Devices matching
 							// these checks get no software entries at all, including reinstalls

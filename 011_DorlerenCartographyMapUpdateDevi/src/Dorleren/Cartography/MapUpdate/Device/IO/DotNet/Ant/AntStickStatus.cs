@@ -32,10 +32,14 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
         ConnectedAvailable,
 
         /// <summary>
-        /// States the callers name; the ANT manager does not report them
+        /// A state the callers name; the ANT manager does not report it
         /// </summary>
-        Busy,
-        Searching,
-        IncorrectInstallation
+        IncorrectInstallation,
+
+        /// <summary>
+        /// Names the callers use for the connected states above
+        /// </summary>
+        Busy = ConnectedUnavailable,
+        Searching = ConnectedUnknown
     }
 }
