@@ -92,7 +92,7 @@ namespace Dorleren.Cartography.Tests.Client
                 Assert.Equal("Test Navigator", added.Model);
                 Assert.Equal(unitId, UiThread.Invoke(() => deviceRepo.CurrentDevice?.UnitID));
                 lock (screens)
-                    Assert.Contains(ScreenType.Main, screens);
+                    Assert.Contains(ScreenType.MainUpdate, screens);
                 Assert.Empty(modal.Shown.OfType<GenericOkViewModel>());
                 Assert.Empty(UiThread.TakeErrors());
             }

@@ -17,6 +17,7 @@ using Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant;
 using Dorleren.Cartography.Tests.Client;
 using Dorleren.Cartography.Tests.Device;
 using Dorleren.Cartography.Tests.Service;
+using Dorleren.Cartography.Tests.WebServices;
 using Xunit;
 
 namespace Dorleren.Cartography.Tests.ClientCore
@@ -211,6 +212,37 @@ namespace Dorleren.Cartography.Tests.ClientCore
                 UiThread.Invoke(() => queue.QueueGarageUpdate(repo.CurrentDevice, m_client.GetGarageContent().Single(), new QueueProgressRepository()));
                 AssertSucceeded(completed, DeviceOpType.GarageUpdate);
                 Assert.Equal(Payload(5000, 11), File.ReadAllBytes(Path.Combine(root, "vehicle", "car.srf")));
+            }
+            finally
+            {
+                opRepo.Dispose();
+                repo.Dispose();
+                Detach(root, unitId);
+            }
+        }
+
+        /// <summary>
+        /// A map update whose download the web services fail (the manifest of its content names a
+        /// file the download host lacks, and the server answers 500): the service reports the
+        /// update failed, and the client's operation ends failed with the download error's code.
+        /// </summary>
+        [Fact]
+        public void MapUpdateFailedByTheServerEndsWithItsErrorCode()
+        {
+            const long unitId = 3900000076;
+            WebServicesTests.AddUnit(m_service, unitId, "maps/europe/europe.map", "maps/europe/withdrawn.map");
+            string root = Attach(unitId, new Dictionary<string, byte[]>());
+            var dto = AcceptNewDevice(unitId);
+            var map = WebServicesTests.RetrieveUpdates(unitId).OfType<CoreMapUpdateDto>().Single();
+            OperationQueueRepository opRepo;
+            var repo = Connect(dto, out opRepo);
+            try
+            {
+                var queue = opRepo.GetOperationQueue(unitId);
+                UiThread.Invoke(() => queue.QueueMapUpdate(repo.CurrentDevice, map, map.RecommendedContent.PartNumber));
+                var progress = UiThread.Invoke(() => queue.GetDeviceOpProgresses().Single(x => x.Key == map.Key));
+                ServiceFixture.WaitFor(() => progress.IsComplete, Timeout, "the map update to end");
+                Assert.Equal(new object[] { OperationPhase.Failed, DeviceOpErrorCode.DownloadError }, new object[] { progress.Phase, progress.ErrorCode });
             }
             finally
             {

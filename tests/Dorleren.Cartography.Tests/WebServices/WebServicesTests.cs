@@ -58,9 +58,7 @@ namespace Dorleren.Cartography.Tests.WebServices
         public void PurchaseNowMapIsOfferedForSaleButNotActivatedOrDownloaded()
         {
             const long unitId = 3900000071;
-            string units = Path.Combine(m_service.WebServices.Data, "units");
-            File.WriteAllText(Path.Combine(units, unitId + ".json"), File.ReadAllText(Path.Combine(units, UnitId + ".json"))
-                .Replace(UnitId.ToString(), unitId.ToString()).Replace("\"Lifetime\"", "\"PurchaseNow\""));
+            AddUnit(m_service, unitId, "\"Lifetime\"", "\"PurchaseNow\"");
             m_service.AddDevice(unitId);
 
             var map = RetrieveUpdates(unitId).OfType<CoreMapUpdateDto>().Single();
@@ -122,6 +120,30 @@ namespace Dorleren.Cartography.Tests.WebServices
             Assert.True(Client.StartSync(UnitId, true, false), "StartSync refused.");
 
             string uploads = Path.Combine(m_service.WebServices.Data, "uploads", UnitId.ToString());
+            ServiceFixture.WaitFor(() => Directory.Exists(uploads) && Directory.GetFiles(uploads, "*.fit").Any(x => File.ReadAllBytes(x).SequenceEqual(fit)), Timeout, "the upload");
+        }
+
+        /// <summary>
+        /// A fitness unit (the server's device type 4): the service asks the server whether it is
+        /// supported, and its sync uploads its activity.
+        /// </summary>
+        [Fact]
+        public void FitnessDeviceIsAskedAboutAndItsSyncUploadsAFitFile()
+        {
+            const long unitId = 3900000061;
+            AddUnit(m_service, unitId, "\"Automotive\"", "\"Fitness\"");
+            string activities = Directory.CreateDirectory(Path.Combine(m_service.AddDevice(unitId), "Dorleren", "Activities")).FullName;
+            AcceptDevice(unitId);
+            ServiceFixture.WaitFor(() => Client.GetAllDevices().Single(x => x.UnitId == unitId).IsSupportedByConnect.HasValue, Timeout, "the support check");
+            var device = Client.GetAllDevices().Single(x => x.UnitId == unitId);
+            Assert.Equal(new object[] { CoreMarketSegment.Fitness, true }, new object[] { device.MarketSegment, device.IsSupportedByConnect });
+            SignIn(unitId);
+            byte[] fit = FitFile((uint)unitId, (uint)(DateTime.UtcNow - new DateTime(1989, 12, 31)).TotalSeconds);
+            File.WriteAllBytes(Path.Combine(activities, "ACT01.FIT"), fit);
+
+            Assert.True(Client.StartSync(unitId, true, false), "StartSync refused.");
+
+            string uploads = Path.Combine(m_service.WebServices.Data, "uploads", unitId.ToString());
             ServiceFixture.WaitFor(() => Directory.Exists(uploads) && Directory.GetFiles(uploads, "*.fit").Any(x => File.ReadAllBytes(x).SequenceEqual(fit)), Timeout, "the upload");
         }
 
@@ -187,6 +209,14 @@ namespace Dorleren.Cartography.Tests.WebServices
             }
         }
 
+        /// <summary>Has the server know a unit as it knows the first device, with one text of its data replaced.</summary>
+        internal static void AddUnit(ServiceFixture service, long unitId, string text, string replacement)
+        {
+            string units = Path.Combine(service.WebServices.Data, "units");
+            File.WriteAllText(Path.Combine(units, unitId + ".json"), File.ReadAllText(Path.Combine(units, UnitId + ".json"))
+                .Replace(UnitId.ToString(), unitId.ToString()).Replace(text, replacement));
+        }
+
         /// <summary>The accepted device's updates, fetched from the server.</summary>
         internal static List<CoreDeviceUpdateDto> RetrieveUpdates(long unitId = ServiceFixture.FirstUnitId)
         {
@@ -219,7 +249,7 @@ namespace Dorleren.Cartography.Tests.WebServices
         /// Signs in at the server as the client's sign-in page does, then hands the ticket to the
         /// service, which gets the account's token and keeps it for the device.
         /// </summary>
-        private void SignIn()
+        private void SignIn(long unitId = ServiceFixture.FirstUnitId)
         {
             JObject signedIn;
             using (var web = new WebClient())
@@ -228,7 +258,7 @@ namespace Dorleren.Cartography.Tests.WebServices
                 signedIn = JObject.Parse(Encoding.UTF8.GetString(web.UploadValues(m_service.WebServices.HttpBase + "/sso/signin", new NameValueCollection { { "username", "tester" }, { "password", "any" } })));
             }
             var oauth = Client.GetOAuthToken((string)signedIn["service"], (string)signedIn["ticket"]);
-            Client.SetOAuthData(UnitId, oauth);
+            Client.SetOAuthData(unitId, oauth);
         }
 
         /// <summary>A FIT activity file holding one file_id message (type, maker, product, serial, time created).</summary>
