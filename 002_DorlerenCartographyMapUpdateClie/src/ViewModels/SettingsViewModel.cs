@@ -243,7 +243,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             try
             {
 
-                Directory.CreateDirectory(CoreConstants.CommonAppDataPath);
+                Directory.CreateDirectory(Path.GetDirectoryName(CoreConstants.KeepRunningConfig));
                 if (IsSetToKeepRunning)
                 {
                     File.WriteAllText(CoreConstants.KeepRunningConfig, "1");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -160,6 +161,38 @@ namespace Dorleren.Cartography.Tests.Client
                     schedule.Deactivate();
                     Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
                 }
+            }
+            finally
+            {
+                Utilities.Culture = culture;
+                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto());
+            }
+        }
+
+        /// <summary>
+        /// An hour ticked on the Settings schedule reaches the service when Settings closes. Each
+        /// hour box of the schedule's template (ViewTemplates.xaml) has its day's row as data
+        /// context and is bound by index (`{Binding [hour]}`), which WPF writes through the row's
+        /// IList indexer; the rows are Monday first here, the service's Sunday first.
+        /// </summary>
+        [Fact]
+        public void ScheduleHourTickedInSettingsReachesTheService()
+        {
+            var hours = new CoreDownloadScheduleDto().ActiveHours;
+            var culture = Utilities.Culture;
+            Utilities.Culture = new CultureInfo("de-DE");
+            try
+            {
+                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto(hours));
+                var schedule = new ScheduleViewModel();
+                schedule.Activate();
+                // Monday's 3 o'clock box.
+                var monday = (IList)schedule.Schedule.ActiveHours[0];
+                monday[3] = !(bool)monday[3];
+                schedule.SaveSchedule();
+                schedule.Deactivate();
+                hours[1][3] = !hours[1][3];
+                Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
             }
             finally
             {
