@@ -139,10 +139,11 @@ namespace Dorleren.Cartography.Tests.Client
 
         /// <summary>
         /// The download schedule set on the service shows when Settings opens (Monday first, as a
-        /// German culture's labels are) and is still the service's each time Settings is closed.
+        /// German culture's labels are), is still the service's each time Settings is closed, and
+        /// takes an hour ticked in its box, which the template binds by index into its day's row.
         /// </summary>
         [Fact]
-        public void SettingsShowTheDownloadScheduleAndKeepItWhenClosed()
+        public void SettingsShowTheDownloadScheduleAndSendWhatIsTicked()
         {
             var hours = Enumerable.Range(0, 7).Select(d => Enumerable.Range(0, 24).Select(h => (d + h) % 3 == 0).ToArray()).ToArray();
             var culture = Utilities.Culture;
@@ -161,32 +162,8 @@ namespace Dorleren.Cartography.Tests.Client
                     schedule.Deactivate();
                     Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
                 }
-            }
-            finally
-            {
-                Utilities.Culture = culture;
-                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto());
-            }
-        }
-
-        /// <summary>
-        /// An hour ticked on the Settings schedule reaches the service when Settings closes. Each
-        /// hour box of the schedule's template (ViewTemplates.xaml) has its day's row as data
-        /// context and is bound by index (`{Binding [hour]}`), which WPF writes through the row's
-        /// IList indexer; the rows are Monday first here, the service's Sunday first.
-        /// </summary>
-        [Fact]
-        public void ScheduleHourTickedInSettingsReachesTheService()
-        {
-            var hours = new CoreDownloadScheduleDto().ActiveHours;
-            var culture = Utilities.Culture;
-            Utilities.Culture = new CultureInfo("de-DE");
-            try
-            {
-                CoreService.Instance.SetDownloadSchedule(new CoreDownloadScheduleDto(hours));
-                var schedule = new ScheduleViewModel();
+                // Monday's 3 o'clock box ({Binding [3]}: WPF writes through the row's IList indexer).
                 schedule.Activate();
-                // Monday's 3 o'clock box.
                 var monday = (IList)schedule.Schedule.ActiveHours[0];
                 monday[3] = !(bool)monday[3];
                 schedule.SaveSchedule();
