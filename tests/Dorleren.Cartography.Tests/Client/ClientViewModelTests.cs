@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -138,10 +139,11 @@ namespace Dorleren.Cartography.Tests.Client
 
         /// <summary>
         /// The download schedule set on the service shows when Settings opens (Monday first, as a
-        /// German culture's labels are) and is still the service's each time Settings is closed.
+        /// German culture's labels are), is still the service's each time Settings is closed, and
+        /// takes an hour ticked in its box, which the template binds by index into its day's row.
         /// </summary>
         [Fact]
-        public void SettingsShowTheDownloadScheduleAndKeepItWhenClosed()
+        public void SettingsShowTheDownloadScheduleAndSendWhatIsTicked()
         {
             var hours = Enumerable.Range(0, 7).Select(d => Enumerable.Range(0, 24).Select(h => (d + h) % 3 == 0).ToArray()).ToArray();
             var culture = Utilities.Culture;
@@ -160,6 +162,14 @@ namespace Dorleren.Cartography.Tests.Client
                     schedule.Deactivate();
                     Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
                 }
+                // Monday's 3 o'clock box ({Binding [3]}: WPF writes through the row's IList indexer).
+                schedule.Activate();
+                var monday = (IList)schedule.Schedule.ActiveHours[0];
+                monday[3] = !(bool)monday[3];
+                schedule.SaveSchedule();
+                schedule.Deactivate();
+                hours[1][3] = !hours[1][3];
+                Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
             }
             finally
             {
