@@ -22,8 +22,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
     /// The updates screen: hosts the map, software, apps-update, sync and apps pods and the info
     /// pods for the current device, starts updates through a prepare-updates operation, and turns
     /// the user barriers that operation raises (licence agreements, USB mode, drive space, golf map
-    /// choice) and a map update's wait for the user's install choice into their modals, passing
-    /// each answer back to the device's operation queue.
+    /// choice), a map update's wait for the user's install choice and a software update's wait for
+    /// leave to delete activities into their modals, passing each answer back to the device's
+    /// operation queue.
     /// </summary>
     public class UpdatesViewModel : ScreenViewModel
     {
@@ -326,8 +327,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
 
         /// <summary>
-        /// The user barrier a prepare operation (or a map update, WaitingForUserInput) waits on, in
-        /// the order the operation raises them; None when it waits on nothing the user must answer.
+        /// The user barrier a prepare operation (or a map or software update, WaitingForUserInput)
+        /// waits on, in the order the operation raises them; None when it waits on nothing the user
+        /// must answer.
         /// </summary>
         private static OperationBarrier GetUserBarrier(OperationBarrier barriers)
         {
@@ -344,8 +346,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         }
 
         /// <summary>
-        /// Opens the modal for the user barrier of the prepare operation or map update of the
-        /// current queue, if it has one and none is open yet.
+        /// Opens the modal for the user barrier of the prepare operation, map update or software
+        /// update of the current queue, if it has one and none is open yet.
         /// </summary>
         private void CheckBarriers()
         {
@@ -362,7 +364,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
 
             var prepareOp = queue.GetDeviceOpProgresses()
-                .FirstOrDefault(x => (x.Type == DeviceOpType.PrepareUpdates || x.Type == DeviceOpType.MapUpdate) && !x.IsComplete && GetUserBarrier(x.Barriers) != OperationBarrier.None);
+                .FirstOrDefault(x => (x.Type == DeviceOpType.PrepareUpdates || x.Type == DeviceOpType.MapUpdate || x.Type == DeviceOpType.SoftwareUpdate) && !x.IsComplete && GetUserBarrier(x.Barriers) != OperationBarrier.None);
             if (prepareOp == null)
             {
                 return;
@@ -425,20 +427,47 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 {
                     // The interrogator's golf map page passes the choice to the queue itself.
                     var availableMaps = queue.GetAvailableGolfMaps(prepareOp.Key);
-                    m_modalService.NavigateTo<bool>(new InterrogatorViewModel(device, m_deviceIO, m_queueRepo, prepareOp, m_modalService, availableMaps), didContinue => BarrierAnswered());
+                    m_modalService.NavigateTo<bool>(new InterrogatorViewModel(device, m_deviceIO, m_queueRepo, prepareOp, m_modalService, availableMaps), didContinue => InterrogatorClosed(queue, prepareOp, didContinue));
                     break;
                 }
                 case OperationBarrier.WaitingForUserInput:
                 {
+                    if (prepareOp.Type == DeviceOpType.SoftwareUpdate)
+                    {
+                        // A Recreation device lacks space for the firmware: going on deletes its
+                        // oldest activities, going back cancels the update.
+                        m_modalService.NavigateTo<bool>(new DeleteActivitiesViewModel(m_modalService), didContinue =>
+                        {
+                            BarrierAnswered();
+                            queue.OnFirmwareContinuePrompt(!didContinue);
+                        });
+                        break;
+                    }
+
                     // The map does not fit as it is: the interrogator's pages pass the choice to the queue.
                     var options = queue.GetMapInstallOptions(prepareOp.Key);
-                    m_modalService.NavigateTo<bool>(new InterrogatorViewModel(device, m_deviceIO, m_queueRepo, prepareOp, options, m_modalService), didContinue => BarrierAnswered());
+                    m_modalService.NavigateTo<bool>(new InterrogatorViewModel(device, m_deviceIO, m_queueRepo, prepareOp, options, m_modalService), didContinue => InterrogatorClosed(queue, prepareOp, didContinue));
                     break;
                 }
                 default:
                     BarrierAnswered();
                     break;
             }
+        }
+
+        /// <summary>
+        /// The interrogator's pages pass the user's choice to the queue and close it with true (so
+        /// does a failed operation); closed without one, the waiting operation is cancelled, so that
+        /// it no longer holds the device's queue.
+        /// </summary>
+        private void InterrogatorClosed(IOperationQueue queue, IDeviceOpProgress waitingOp, bool didContinue)
+        {
+            if (!didContinue)
+            {
+                queue.CancelOperation(waitingOp.Key);
+            }
+
+            BarrierAnswered();
         }
 
         private void BarrierAnswered()

@@ -39,6 +39,8 @@ namespace Dorleren.Cartography.Tests.Client
         public ClientViewModelTests(ServiceFixture service)
         {
             m_service = service;
+            if (CoreService.Instance.ClientName == null)
+                CoreService.Instance.ClientName = "Client View Model Tests";
         }
 
         /// <summary>
@@ -303,36 +305,8 @@ namespace Dorleren.Cartography.Tests.Client
         [Fact]
         public void MapUpdateWaitingForUserInputGoesOnWithTheRegionChosenInTheInterrogator()
         {
-            var client = CoreService.Instance;
-            if (client.ClientName == null)
-                client.ClientName = "Client View Model Tests";
-            var map = WebServicesTests.RetrieveUpdates().OfType<CoreMapUpdateDto>().Single();
-            var modal = new RecordingModal();
-            var updateRepo = new QueueProgressRepository();
-            DeviceRepository deviceRepo = null;
-            OperationQueueRepository queueRepo = null;
-            IOperationQueue queue = null;
-            InterrogatorViewModel interrogator = null;
-            Environment.SetEnvironmentVariable("DORLEREN_FORCE_INTERROGATOR", "1");
-            UiThread.TakeErrors();
-            try
+            WithInterrogator((screen, progress, interrogator) =>
             {
-                UiThread.Invoke(() =>
-                {
-                    deviceRepo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
-                    var deviceIO = new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null);
-                    queueRepo = new OperationQueueRepository(deviceRepo, client, deviceIO);
-                    var device = new ClientDevice(client.GetAllDevices().Single(x => x.UnitId == ServiceFixture.FirstUnitId));
-                    deviceRepo.AddDevice(device);
-                    queue = queueRepo.GetOperationQueue(device.UnitID);
-                    updateRepo.CurrentQueueProgress = queue.QueueProgress;
-                    // The pods play no part in the barriers.
-                    new UpdatesViewModel(deviceRepo, updateRepo, queueRepo, modal, new EulaServiceAgent(), deviceIO, null, null, null, null, null, null, null);
-                    queue.QueueMapUpdate(device, map, map.RecommendedContent.PartNumber);
-                });
-
-                interrogator = modal.WaitFor<InterrogatorViewModel>(Timeout);
-                var progress = UiThread.Invoke(() => queue.GetDeviceOpProgresses().Single(x => x.Key == map.Key));
                 Assert.Equal(OperationBarrier.WaitingForUserInput, progress.Barriers & OperationBarrier.WaitingForUserInput);
                 UiThread.Invoke(() =>
                 {
@@ -349,15 +323,141 @@ namespace Dorleren.Cartography.Tests.Client
                 Assert.Equal(OperationPhase.Succeeded, progress.Phase);
                 // The content comes through a manifest: the device gets the image the service built.
                 Assert.StartsWith("DCMI", File.ReadAllText(Path.Combine(m_service.DeviceRoots[0], "Map", "gmapprom.img")));
+            });
+        }
+
+        /// <summary>
+        /// The interrogator closed without a choice cancels the map update waiting for it, so that
+        /// the device's queue is free again and the interrogator does not open again.
+        /// </summary>
+        [Fact]
+        public void InterrogatorClosedWithoutAChoiceCancelsTheWaitingMapUpdate()
+        {
+            WithInterrogator((screen, progress, interrogator) =>
+            {
+                UiThread.Invoke(() => interrogator.NavBackCommand.Execute(null));
+
+                ServiceFixture.WaitFor(() => progress.IsComplete, Timeout, "the map update to end");
+                Assert.Equal(OperationPhase.Canceled, progress.Phase);
+                UiThread.Drain();
+                Assert.Null(UiThread.Invoke(() => screen.Queue.CurrentOperation));
+                Assert.Single(screen.Modal.Shown.OfType<InterrogatorViewModel>());
+            });
+        }
+
+        /// <summary>
+        /// A software update for a Recreation device (the server's Outdoor type) whose storage is
+        /// full waits for leave to delete activities, and the updates screen asks for it: Back
+        /// cancels the update; queued again, it goes on with Continue, deleting the oldest activity
+        /// to make room, and installs the firmware.
+        /// </summary>
+        [Fact]
+        public void SoftwareUpdateShortOfSpaceGoesOnOnlyWhenTheUserLetsActivitiesBeDeleted()
+        {
+            const long unitId = 3900000101;
+            string units = Path.Combine(m_service.WebServices.Data, "units");
+            File.WriteAllText(Path.Combine(units, unitId + ".json"), File.ReadAllText(Path.Combine(units, ServiceFixture.FirstUnitId + ".json"))
+                .Replace(ServiceFixture.FirstUnitId.ToString(), unitId.ToString()).Replace("\"Automotive\"", "\"Outdoor\""));
+            string root = m_service.AddDevice(unitId);
+            string activity = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "Dorleren", "Activities")).FullName, "OLD.FIT");
+            File.WriteAllBytes(activity, new byte[4096]);
+            var software = WebServicesTests.RetrieveUpdates(unitId).OfType<CoreSoftwareUpdateDto>().Single();
+            ServiceFixture.WaitFor(() => CoreService.Instance.GetAllDevices().Single(x => x.UnitId == unitId).MarketSegment == CoreMarketSegment.Recreation, Timeout, "the device's details");
+            UiThread.TakeErrors();
+            using (var screen = new UpdatesScreen(unitId, FullDeviceIO.Of(new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null))))
+            {
+                var progress = screen.Start(queue => queue.QueueFirmwareUpdate(screen.Device, software), software.Key);
+                var prompt = screen.Modal.WaitFor<DeleteActivitiesViewModel>(Timeout);
+                UiThread.Invoke(() => prompt.NavBackCommand.Execute(null));
+                ServiceFixture.WaitFor(() => progress.IsComplete, Timeout, "the software update to end");
+                Assert.Equal(OperationPhase.Canceled, progress.Phase);
+                Assert.True(File.Exists(activity));
+
+                progress = screen.Start(queue => queue.QueueFirmwareUpdate(screen.Device, software), software.Key);
+                ServiceFixture.WaitFor(() => screen.Modal.Shown.OfType<DeleteActivitiesViewModel>().Count() == 2, Timeout, "the second prompt");
+                UiThread.Invoke(() => screen.Modal.Shown.OfType<DeleteActivitiesViewModel>().Last().ContinueCommand.Execute(null));
+                ServiceFixture.WaitFor(() => progress.IsComplete, Timeout, "the software update to finish");
+                Assert.Equal(OperationPhase.Succeeded, progress.Phase);
+                Assert.False(File.Exists(activity));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(m_service.WebServices.Data, "files", "fw", "GUPDATE.GCD")), File.ReadAllBytes(Path.Combine(root, "Dorleren", "GUPDATE.GCD")));
                 Assert.Empty(UiThread.TakeErrors());
             }
-            finally
+        }
+
+        /// <summary>
+        /// Queues the map update the server offers for the first device, with the client's switch
+        /// that always asks for an install choice set, and hands the test the updates screen, the
+        /// update's progress and the interrogator the screen opens for it.
+        /// </summary>
+        private static void WithInterrogator(Action<UpdatesScreen, IDeviceOpProgress, InterrogatorViewModel> test)
+        {
+            var map = WebServicesTests.RetrieveUpdates().OfType<CoreMapUpdateDto>().Single();
+            InterrogatorViewModel interrogator = null;
+            Environment.SetEnvironmentVariable("DORLEREN_FORCE_INTERROGATOR", "1");
+            UiThread.TakeErrors();
+            using (var screen = new UpdatesScreen(ServiceFixture.FirstUnitId, new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null)))
             {
-                Environment.SetEnvironmentVariable("DORLEREN_FORCE_INTERROGATOR", null);
-                if (interrogator != null)
-                    UiThread.Invoke(() => interrogator.Cleanup());
-                queueRepo?.Dispose();
-                deviceRepo?.Dispose();
+                try
+                {
+                    var progress = screen.Start(queue => queue.QueueMapUpdate(screen.Device, map, map.RecommendedContent.PartNumber), map.Key);
+                    interrogator = screen.Modal.WaitFor<InterrogatorViewModel>(Timeout);
+                    test(screen, progress, interrogator);
+                    Assert.Empty(UiThread.TakeErrors());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("DORLEREN_FORCE_INTERROGATOR", null);
+                    if (interrogator != null)
+                        UiThread.Invoke(() => interrogator.Cleanup());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The updates screen as the program joins it for a device the service knows: the device's
+        /// repository and operation queue, and the screen answering the queue's barriers through a
+        /// recording modal service (the pods play no part in them).
+        /// </summary>
+        private sealed class UpdatesScreen : IDisposable
+        {
+            private DeviceRepository m_deviceRepo;
+            private OperationQueueRepository m_queueRepo;
+
+            public UpdatesScreen(long unitId, IDeviceIO deviceIO)
+            {
+                var client = CoreService.Instance;
+                UiThread.Invoke(() =>
+                {
+                    m_deviceRepo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
+                    m_queueRepo = new OperationQueueRepository(m_deviceRepo, client, deviceIO);
+                    Device = new ClientDevice(client.GetAllDevices().Single(x => x.UnitId == unitId));
+                    m_deviceRepo.AddDevice(Device);
+                    Queue = m_queueRepo.GetOperationQueue(unitId);
+                    var updateRepo = new QueueProgressRepository { CurrentQueueProgress = Queue.QueueProgress };
+                    new UpdatesViewModel(m_deviceRepo, updateRepo, m_queueRepo, Modal, new EulaServiceAgent(), deviceIO, null, null, null, null, null, null, null);
+                });
+            }
+
+            public RecordingModal Modal { get; } = new RecordingModal();
+            public IOperationQueue Queue { get; private set; }
+            public ClientDevice Device { get; private set; }
+
+            /// <summary>
+            /// Queues an operation on the UI thread, as the screens do, and returns its progress.
+            /// </summary>
+            public IDeviceOpProgress Start(Action<IOperationQueue> queueOperation, string key)
+            {
+                return UiThread.Invoke(() =>
+                {
+                    queueOperation(Queue);
+                    return Queue.GetDeviceOpProgresses().Single(x => x.Key == key);
+                });
+            }
+
+            public void Dispose()
+            {
+                m_queueRepo?.Dispose();
+                m_deviceRepo?.Dispose();
             }
         }
     }

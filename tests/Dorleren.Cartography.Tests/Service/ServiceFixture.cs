@@ -29,7 +29,7 @@ namespace Dorleren.Cartography.Tests.Service
     public sealed class ServiceFixture : IDisposable
     {
         public const long FirstUnitId = 3900000011;
-        private const int DeviceSlots = 4;
+        private const int DeviceSlots = 6;
         private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(30);
 
         private string m_lockFile;

@@ -537,6 +537,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                         // ContinueFirmwareOperationAfterPrompt or Cancel is called.
                         m_progress.Barriers |= OperationBarrier.WaitingForUserInput;
                         m_userPrompt.Wait(m_cancelSource.Token);
+                        m_progress.Barriers &= ~OperationBarrier.WaitingForUserInput;
                     }
                     // The shortfall is passed as BackupForFirmwareUpdate's firmwareSize argument.
                     errorCode = BackupForFirmwareUpdate(device, spaceNeeded);
