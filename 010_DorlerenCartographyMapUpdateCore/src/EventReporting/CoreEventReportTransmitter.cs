@@ -104,7 +104,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
         {
           string queuedEventReportPath = CoreEventReporter.ErrorEventReportPath;
           // If the directory doesn't exist, then it is impossible for there to be any queued event reports.
-          GDirectory.EnsureExists(PathType.File, queuedEventReportPath);
+          GDirectory.EnsureExists(PathType.Directory, queuedEventReportPath);
           // Eligible directories are prefixed with "Queued_".
           string[] queuedEventReportDirs = Directory.GetDirectories(queuedEventReportPath, "Queued_*");
           if (!queuedEventReportDirs.Any())
@@ -195,7 +195,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
         {
           string handledExceptionEventReportPath = CoreEventReporter.HandledExceptionEventReportPath;
           // If the directory doesn't exist, then it is impossible for there to be any queued event reports.
-          GDirectory.EnsureExists(PathType.File, handledExceptionEventReportPath);
+          GDirectory.EnsureExists(PathType.Directory, handledExceptionEventReportPath);
           // Eligible directories are prefixed with "Queued_".
           string[] queuedEventReportDirs = Directory.GetDirectories(handledExceptionEventReportPath, "Queued_*");
           if (!queuedEventReportDirs.Any())
@@ -278,7 +278,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
         {
           string queuedEventReportPath = CoreEventReporter.AnalyticEventReportPath;
           // If the directory doesn't exist, then it is impossible for there to be any queued event reports.
-          GDirectory.EnsureExists(PathType.File, queuedEventReportPath);
+          GDirectory.EnsureExists(PathType.Directory, queuedEventReportPath);
           // Eligible directories are prefixed with "Queued_".
           string[] queuedEventReportDirs = Directory.GetDirectories(queuedEventReportPath, "Queued_*");
           if (!queuedEventReportDirs.Any())

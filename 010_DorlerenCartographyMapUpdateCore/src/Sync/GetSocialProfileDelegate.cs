@@ -73,7 +73,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             // The directory is created even when there is no image to fetch, so later code can
             // count on it existing.
-            GDirectory.EnsureExists(PathType.File, directory);
+            GDirectory.EnsureExists(PathType.Directory, directory);
             if (!string.IsNullOrEmpty(url))
             {
                 try

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Dorleren.Cartography.MapUpdate.CoreLibrary;
+using Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.Sync.ConnectIq;
 using Dorleren.Cartography.Tests.Service;
 using Newtonsoft.Json.Linq;
@@ -162,6 +163,25 @@ namespace Dorleren.Cartography.Tests.WebServices
                 Client.InstallAppsFinished -= onInstalled;
                 Client.DownloadedAppsRetrievalFinished -= onDownloaded;
             }
+        }
+
+        [Fact]
+        public void ClientExitEventReachesTheServersAnalytics()
+        {
+            // The client queues the event under its shared data folder, which here is this test
+            // run's own, so the queued folder is moved to the service's before it is notified.
+            CoreEventReporter.ShouldNotifyService = false;
+            string marker = "page-" + Guid.NewGuid().ToString("N");
+            CoreEventReporter.LogAnalyticEvent(new CoreExitEvent { ExitReason = CoreExitReason.UserExit, PageHistory = { new CorePageView { PageName = marker } } });
+            string queued = Directory.GetDirectories(CoreEventReporter.AnalyticEventReportPath, "Queued_*")
+                .Single(x => File.ReadAllText(Path.Combine(x, CoreEventReporter.EventXmlFileName)).Contains(marker));
+            string analytics = Directory.CreateDirectory(Path.Combine(m_service.ProgramData, "Events", "Analytics")).FullName;
+            Directory.Move(queued, Path.Combine(analytics, Path.GetFileName(queued)));
+
+            Client.NotifyEventOccurred();
+
+            string events = Path.Combine(m_service.WebServices.Data, "events", "analytic.jsonl");
+            ServiceFixture.WaitFor(() => File.Exists(events) && File.ReadAllText(events).Contains(marker), Timeout, "the exit event");
         }
 
         [Fact]
