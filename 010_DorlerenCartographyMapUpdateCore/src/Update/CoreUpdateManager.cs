@@ -1486,8 +1486,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
             }
 
             // Cancelled keys are persisted so that AddNewDeviceUpdate can put a refreshed copy of
-            // the same update straight back into Cancelled. Any other stage takes the key out of
-            // that set again.
+            // the same update straight back into Cancelled. Any other stage but Deleted (a
+            // retrieval deletes the old copy first) takes the key out of that set again.
             if (stage == CoreUpdateStage.Canceled)
             {
                 if (m_canceledUpdateKeys.TryAdd(update.Key, update.Key))
@@ -1495,7 +1495,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                     needsSave = true;
                 }
             }
-            else
+            else if (stage != CoreUpdateStage.Deleted)
             {
                 string dummy;
                 if (m_canceledUpdateKeys.TryRemove(update.Key, out dummy))

@@ -122,4 +122,61 @@ namespace Dorleren.Cartography.Tests.Service
             return (message as CoreTrayShowBalloonMessage)?.BalloonText ?? message.Type.ToString();
         }
     }
+
+    /// <summary>
+    /// Tests that restart the service, on a service of their own: a restart ends what other tests
+    /// count on from the first session (software updates are not kept over it, and a device's
+    /// Connect support is decided anew at load).
+    /// </summary>
+    public class CoreServiceRestartTests : IClassFixture<ServiceFixture>
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+        private readonly ServiceFixture m_service;
+
+        public CoreServiceRestartTests(ServiceFixture service)
+        {
+            m_service = service;
+        }
+
+        [Fact]
+        public void MapUpdateCancelledWhileDownloadingStaysCancelledOverRetrievalsAndARestartUntilStarted()
+        {
+            var client = CoreService.Instance;
+            client.ClientName = "Service Tests";
+            string key = WebServicesTests.RetrieveUpdates().OfType<CoreMapUpdateDto>().Single().Key;
+            var options = new CoreMapUpdateOptionsDto { InstallLocations = CoreInstallLocations.Unit, SelectedContentPartNumber = "010-D0001-00" };
+            Action pause = () => ServiceFixture.Invoke(client, c => { c.PauseDownloads(); return true; }, "PauseDownloads");
+            Action startWhilePaused = () =>
+            {
+                client.StartUpdate(key, options);
+                ServiceFixture.WaitFor(() => client.GetUpdateStatus(key).Stage == CoreUpdateStage.Downloading, Timeout, "the download");
+            };
+            pause();
+            try
+            {
+                startWhilePaused();
+                Assert.True(ServiceFixture.Invoke(client, c => c.CancelUpdate(key), "CancelUpdate"));
+
+                // Restarted as if the map check interval ran out at every retrieval, so that each
+                // fetches the map updates from the server; the second replaces the cancelled copy.
+                m_service.Stop();
+                string settings = Path.Combine(m_service.Home, ".config", "Dorleren", "Core Update Service", "core_service_settings.xml");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("<MapUpdateCheckInterval>P7D<", "<MapUpdateCheckInterval>PT0S<"));
+                m_service.Start();
+                for (int retrieval = 0; retrieval < 2; retrieval++)
+                {
+                    WebServicesTests.RetrieveUpdates();
+                    Assert.Equal(CoreUpdateStage.Canceled, client.GetUpdateStatus(key).Stage);
+                }
+
+                pause();
+                startWhilePaused();
+                Assert.True(ServiceFixture.Invoke(client, c => c.CancelUpdate(key), "CancelUpdate"));
+            }
+            finally
+            {
+                ServiceFixture.Invoke(client, c => { c.ResumeDownloads(); return true; }, "ResumeDownloads");
+            }
+        }
+    }
 }

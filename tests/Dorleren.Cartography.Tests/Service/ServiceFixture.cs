@@ -145,6 +145,9 @@ namespace Dorleren.Cartography.Tests.Service
         /// </summary>
         public void Start()
         {
+            // A session left from a stopped service hangs its calls; under Mono only the client
+            // class's idle Ping finds it gone.
+            WaitFor(() => CoreService.Instance.ApiStatus != CoreApiStatus.Available, TimeSpan.FromMinutes(1), "the client to find the stopped service gone");
             m_lockFile = Path.Combine(Folder, "service-" + Guid.NewGuid().ToString("N") + ".lock");
             string output = Path.Combine(Folder, "mono-service.out");
             var info = new ProcessStartInfo("/bin/sh")
