@@ -38,7 +38,6 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Wellness3 = 27,
         OutdoorRecreationSmartWatch = Fitness,
         MobileOutdoors = 29,
-        Fenix3 = 30,
         MobileApp = 31
     }
 }

@@ -13,7 +13,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         Info = 1,
         Important = 2,
         Critical = 3,
-        BankedInfo = Unspecified,
-        Current = Unspecified
+        BankedInfo = 4,
+        Current = 5
     }
 }

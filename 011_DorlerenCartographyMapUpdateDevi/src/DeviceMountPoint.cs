@@ -56,9 +56,6 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
 	        DiskMode,
 	        NonMountable,
 	        Mountable,
-	        Mountable_MSC,
-	        WebBL_Aware,
-	        Websocket,
             /// <summary>
             /// ANT-FS, under the name the client's migration uses
             /// </summary>

@@ -68,10 +68,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 					}
 					else
 					{
-						// Picking the add-device item opens the add-device screen instead of selecting a
+						// Picking the add-device item opens the help screen instead of selecting a
 						// device. Rebuilding the list drops that selection, so the item is not
 						// left shown as current.
-						ChangeScreenMessage.Send(ScreenType.AddDevice);
+						ChangeScreenMessage.Send(ScreenType.About);
 						SetupDeviceListItems();
 					}
 				}

@@ -595,6 +595,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                     var appType = (args != null && args.ContainsKey("AppManage")) ? (AppType) args["AppManage"] : AppType.Unknown;
                     m_navVM.AppsManageSelected(appType);
                     break;
+                case ScreenType.About:
+                    DisplayHelp();
+                    break;
             }
             #endregion
             

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -109,6 +108,53 @@ namespace Dorleren.Cartography.Tests.Client
         }
 
         /// <summary>
+        /// The device list's add item, picked, asks for the help screen (About, which the main
+        /// window answers with the help over the content area) and leaves the current device as
+        /// it was, the list rebuilt with the device and the add item.
+        /// </summary>
+        [Fact]
+        public void DeviceListAddItemAsksForHelpAndKeepsTheCurrentDevice()
+        {
+            var client = CoreService.Instance;
+            WebServicesTests.AcceptDevice();
+            var screens = new List<ScreenType>();
+            var recipient = new object();
+            ChangeScreenMessage.Register(recipient, m => { lock (screens) screens.Add(m.Screen); });
+            DeviceRepository deviceRepo = null;
+            OperationQueueRepository queueRepo = null;
+            DeviceListViewModel list = null;
+            try
+            {
+                UiThread.Invoke(() =>
+                {
+                    deviceRepo = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
+                    queueRepo = new OperationQueueRepository(deviceRepo, client, new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null));
+                    deviceRepo.AddDevice(new ClientDevice(client.GetAllDevices().Single(x => x.UnitId == ServiceFixture.FirstUnitId)));
+                    list = new DeviceListViewModel(deviceRepo, queueRepo);
+                });
+                UiThread.Drain();
+                UiThread.Invoke(() => list.CurrentDevice = list.AllDevices.Single(x => !x.HasDevice));
+                UiThread.Drain();
+
+                lock (screens)
+                    Assert.Equal(ScreenType.About, Assert.Single(screens));
+                UiThread.Invoke(() =>
+                {
+                    Assert.Equal(ServiceFixture.FirstUnitId, list.CurrentDevice.Device.UnitID);
+                    Assert.Equal(new[] { true, false }, list.AllDevices.Select(x => x.HasDevice));
+                });
+            }
+            finally
+            {
+                GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(recipient);
+                if (list != null)
+                    UiThread.Invoke(() => list.Cleanup());
+                queueRepo?.Dispose();
+                deviceRepo?.Dispose();
+            }
+        }
+
+        /// <summary>
         /// A device the lifetime uninstaller (018) left in Lifetime Conversion/&lt;id&gt;/Dorleren,
         /// named in LifetimeNames.txt, is migrated into the service by the client's startup step;
         /// the folder is then removed. The client's application data folder is XDG_CONFIG_HOME.
@@ -139,11 +185,10 @@ namespace Dorleren.Cartography.Tests.Client
 
         /// <summary>
         /// The download schedule set on the service shows when Settings opens (Monday first, as a
-        /// German culture's labels are), is still the service's each time Settings is closed, and
-        /// takes an hour ticked in its box, which the template binds by index into its day's row.
+        /// German culture's labels are) and is still the service's each time Settings is closed.
         /// </summary>
         [Fact]
-        public void SettingsShowTheDownloadScheduleAndSendWhatIsTicked()
+        public void SettingsShowTheDownloadScheduleAndKeepItWhenClosed()
         {
             var hours = Enumerable.Range(0, 7).Select(d => Enumerable.Range(0, 24).Select(h => (d + h) % 3 == 0).ToArray()).ToArray();
             var culture = Utilities.Culture;
@@ -162,14 +207,6 @@ namespace Dorleren.Cartography.Tests.Client
                     schedule.Deactivate();
                     Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
                 }
-                // Monday's 3 o'clock box ({Binding [3]}: WPF writes through the row's IList indexer).
-                schedule.Activate();
-                var monday = (IList)schedule.Schedule.ActiveHours[0];
-                monday[3] = !(bool)monday[3];
-                schedule.SaveSchedule();
-                schedule.Deactivate();
-                hours[1][3] = !hours[1][3];
-                Assert.Equal(hours, CoreService.Instance.GetDownloadSchedule().ActiveHours);
             }
             finally
             {

@@ -258,7 +258,7 @@ namespace Dorleren.Cartography.Tests.WebServices
             return Client.GetDeviceUpdates(unitId);
         }
 
-        private static void AcceptDevice(long unitId = ServiceFixture.FirstUnitId)
+        internal static void AcceptDevice(long unitId = ServiceFixture.FirstUnitId)
         {
             ServiceFixture.WaitFor(() => Client.GetNewDevices().Concat(Client.GetAllDevices()).Any(x => x.UnitId == unitId), Timeout, "the device to be found");
             if (Client.GetNewDevices().Any(x => x.UnitId == unitId))
