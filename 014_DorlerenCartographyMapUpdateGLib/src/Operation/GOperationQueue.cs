@@ -324,6 +324,10 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
         /// win its locks again.
         /// </summary>
         private void Operation_ResourceLocksChanged(IGOperation operation) {
+            // Called outside m_stateLock, so releasing semaphores never happens while holding
+            // queue state. Released before the operation is requeued, so a pass already pending
+            // cannot continue it and record its new locks under its Key first.
+            ReleaseSystemLocks(operation);
             lock (m_stateLock) {
                 if (IsOperationRunning(operation)) {
                     m_runningOperations.RemoveWhere(x => x.Key == operation.Key);
@@ -331,9 +335,6 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
                     OnOperationIsRunningChanged(operation, false);
                 }
             }
-            // Called outside m_stateLock, so releasing semaphores never happens while holding
-            // queue state.
-            ReleaseSystemLocks(operation);
             CheckContinueOperationsAsync();
         }
         #endregion

@@ -149,6 +149,8 @@ namespace Dorleren.Cartography.Tests.Client
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(recipient);
                 if (list != null)
                     UiThread.Invoke(() => list.Cleanup());
+                // The repository leaves its queues listening to the service's sync statuses.
+                (queueRepo?.GetOperationQueue(ServiceFixture.FirstUnitId) as OperationQueue)?.CleanUp();
                 queueRepo?.Dispose();
                 deviceRepo?.Dispose();
             }
