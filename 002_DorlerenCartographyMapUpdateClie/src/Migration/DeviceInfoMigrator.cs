@@ -46,9 +46,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Migration
 						var items = line.Split(new[] { ',' });
 						if (items.Length == 2)
 						{
-							// A repeated unit id makes Add throw ArgumentException, which the
-							// IOException handler below does not catch.
-							nameMap.Add(items[0], items[1]);
+							// A repeated unit id keeps the last name listed for it.
+							nameMap[items[0]] = items[1];
 						}
 						else
 						{
