@@ -206,6 +206,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.Models
         {
             ApplicationType = appType;
             DataType = dataType;
+            Guid parsedAppId;
+            if (Guid.TryParse(appId, out parsedAppId)) AppId = parsedAppId;
             Author = author;
             Size = size;
             Name = name;
