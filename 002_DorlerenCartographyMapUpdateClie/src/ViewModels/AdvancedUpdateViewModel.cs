@@ -205,8 +205,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             // Resetting the flags is needed because Updates may still hold the same items if the
             // reload leaves the list unchanged.
-            foreach (var update in Updates)
-                update.IsChecked = false;
+            if (Updates != null)
+                foreach (var update in Updates)
+                    update.IsChecked = false;
 
             LoadUpdates();
         }
