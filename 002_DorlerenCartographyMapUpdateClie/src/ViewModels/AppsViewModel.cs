@@ -724,7 +724,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             NumberOfInstalledAppsList = new ObservableList<bool>();
 
             // One meter entry per app slot on the device, all empty until the sizes load.
-            for (int i = 0; i < m_currentDevice.MaxIqApps; i++)
+            for (int i = 0; m_currentDevice != null && i < m_currentDevice.MaxIqApps; i++)
             {
                 NumberOfInstalledAppsList.Add(false);
             }
@@ -1363,6 +1363,17 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             foreach (IqStoreApp iqStoreApp in m_newStoreApps)
             {
                 m_newOrderedAppIds.Add(iqStoreApp.AppId);
+            }
+
+            // Installed items keep the order the user gave them, within the positions they take.
+            var installedOrder = InstalledApps.Select(app => app.AppId).Where(id => m_newOrderedAppIds.Contains(id)).ToList();
+            var installedSlot = 0;
+            for (int i = 0; i < m_newOrderedAppIds.Count; i++)
+            {
+                if (installedOrder.Contains(m_newOrderedAppIds[i]))
+                {
+                    m_newOrderedAppIds[i] = installedOrder[installedSlot++];
+                }
             }
 
             if (appsToDelete.Count > 0)
