@@ -1036,8 +1036,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // completion.
             CoreService.Instance.CoreAppsAutoUpdateRetrievalFinished -= GetAppsAutoUpdatesFinished;
 
-            //if the failed request doesn't match our current device, then we can issue another request
-            if ((DeviceRepo.CurrentDevice.UnitID != unitId) && (error != null))
+            //if the request doesn't match our current device, then we can issue another request
+            if (DeviceRepo.CurrentDevice.UnitID != unitId)
             {
                 GetAppsAutoUpdates();
             }
