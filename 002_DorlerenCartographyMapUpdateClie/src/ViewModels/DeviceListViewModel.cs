@@ -131,10 +131,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 			foreach (IClientDevice device in m_deviceRepo.AllDevices)
 			{
 				var queue = m_queueRepo.GetOperationQueue(device.UnitID);
-				// Any device without an operation queue aborts the whole rebuild, so the list
-				// keeps its previous contents and no property change is raised.
+				// A device without an operation queue yet is skipped; the rest of the list is
+				// still rebuilt.
 				if (queue == null)
-					return;
+					continue;
 				DeviceListItemViewModel deviceItem = new DeviceListItemViewModel(device, queue.QueueProgress);
 				devices.Add(deviceItem);
 			}
