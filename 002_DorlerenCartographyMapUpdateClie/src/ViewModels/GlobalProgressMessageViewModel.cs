@@ -406,10 +406,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 			{
 				IClientDevice device = m_deviceRepo.CurrentDevice;
 
-				// CurrentQueueProgress is dereferenced without a null check. This relies on the
-				// device checks short-circuiting first, so it is reached only for a current ANT
-				// device.
-				bool result = device != null && device.IsAntDevice && m_updateRepo.CurrentQueueProgress.IsSyncRunning && m_updateRepo.CurrentQueueProgress.OverallSyncPhase == OperationPhase.Search;
+				// CurrentQueueProgress is checked only after the device checks short-circuit, so
+				// it is reached only for a current ANT device.
+				bool result = device != null && device.IsAntDevice && m_updateRepo.CurrentQueueProgress != null && m_updateRepo.CurrentQueueProgress.IsSyncRunning && m_updateRepo.CurrentQueueProgress.OverallSyncPhase == OperationPhase.Search;
 
 				return result;
 			}
@@ -569,9 +568,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 		private void OperationQueueProgressOnPropertyChanged(object sender, PropertyChangedEventArgs args)
 		{
-			// Only these queue properties change what the banner shows. PercentComplete and
-			// TimeRemaining are refreshed only when one of these fires.
+			// Only these queue properties change what the banner shows.
 			if (args.PropertyName.Equals("IsRunning") || args.PropertyName.Equals("HasFailed") ||
+				args.PropertyName.Equals("PercentComplete") || args.PropertyName.Equals("TimeRemaining") ||
+				args.PropertyName.Equals("HasTrackerConflict") ||
 				args.PropertyName.Equals("AllOperationBarriers") ||
 				args.PropertyName.Equals("TotalOperations") || args.PropertyName.Equals("CompletedOperations") ||
 				args.PropertyName.Equals("IsBackupRunning") ||
@@ -710,12 +710,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
 		private async void NavigateToGlobalLink()
 		{
-			// This is async void, so an exception thrown while generating the link is not caught
-			// by the try block below.
-			string link = await GlobalMessageLink.GenerateLinkAsync();
-
+			// This is async void, so generating the link happens inside the try block below.
 			try
 			{
+				string link = await GlobalMessageLink.GenerateLinkAsync();
 				Process.Start(link);
 			}
 			catch (Exception e)
