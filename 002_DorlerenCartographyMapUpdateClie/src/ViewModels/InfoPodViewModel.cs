@@ -39,6 +39,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 m_infos = value;
                 RaisePropertyChanged(() => Infos);
+                RaisePropertyChanged(() => IsVisible);
             }
         }
 
