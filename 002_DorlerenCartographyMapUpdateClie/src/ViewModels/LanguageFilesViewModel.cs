@@ -78,10 +78,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels {
 
 		private void LoadLanguagePacks() {
 			// With no device or no pack list, the screen shows an empty list. The selection set is
-			// not cleared on this path.
+			// cleared on this path as well.
 			if (m_deviceRepo.CurrentDevice == null || m_updateRepo.LanguagePacks == null) {
 				LanguagePacks = new List<ListItem>();
 				RaisePropertyChanged(() => LanguagePacks);
+				m_selectedLanguagePacks.Clear();
 				InstallCommand.RaiseCanExecuteChanged();
 				return;
 			}
