@@ -63,6 +63,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             get
             {
                 // Every segment other than Golf, including Outdoor, gets the maps header graphic.
+                if (DeviceRepo.CurrentDevice == null)
+                    return ExpressConstants.MapsHeaderGraphic;
                 switch (DeviceRepo.CurrentDevice.MarketSegment)
                 {
                     case CoreMarketSegment.Golf:
@@ -117,7 +119,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 // This reads the repository's current progress on each call rather than the
                 // m_queueProgress instance captured in the constructor.
-                return m_updateRepo.CurrentQueueProgress.IsMapUpdateRunning;
+                var progress = m_updateRepo.CurrentQueueProgress;
+                return progress != null && progress.IsMapUpdateRunning;
             }
         }
 
@@ -135,7 +138,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             get
             {
-                return m_updateRepo.CurrentQueueProgress.OverallMapUpdateBarriers;
+                var progress = m_updateRepo.CurrentQueueProgress;
+                return progress != null ? progress.OverallMapUpdateBarriers : default(OperationBarrier);
             }
         }
 
@@ -153,7 +157,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
         {
             get
             {
-                return m_updateRepo.CurrentQueueProgress.OverallMapUpdatePhase;
+                var progress = m_updateRepo.CurrentQueueProgress;
+                return progress != null ? progress.OverallMapUpdatePhase : default(OperationPhase);
             }
         }
 
