@@ -180,7 +180,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
                 }
             }
 
-            m_permissions = permissions;
+            Permissions = permissions;
             AppName = Apps[index].Name;
         }
 
@@ -218,7 +218,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.Modals
                 }
             }
 
-            m_permissions = permissions;
+            Permissions = permissions;
             AppName = ((CoreAppsUpdateDto)Updates[index].Dto).DisplayName;
         }
 
