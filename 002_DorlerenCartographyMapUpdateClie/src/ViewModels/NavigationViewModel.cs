@@ -316,7 +316,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 return;
             }
 
-            if (UpdateRepository.CurrentQueueProgress != null)
+            if (m_isGlobalMessageVisible || UpdateRepository.CurrentQueueProgress != null)
             {
                 if (m_isGlobalMessageVisible ||
                     UpdateRepository.CurrentQueueProgress.IsRunning ||
