@@ -144,8 +144,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                     // SearchForDevices started.
                     DeviceRepo.StopPollingForDevice(-1L);
                     // Cleared here so that a search started after the dialog closes is not blocked
-                    // by the previous one. The old search's finally block still clears it again
-                    // later.
+                    // by the previous one. The old search's finally block clears it again later
+                    // unless a newer search has started.
                     m_isSearching = false;
                     CoreService.Instance.DevicesAttachedV2 -= OnDevicesAttached;
                     // Returns the collected devices as the dialog result. The list may be empty
@@ -180,6 +180,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
         }
 
         private bool m_isSearching;
+        private int m_searchId;
         
         private async void SearchForDevices()
         {
@@ -190,6 +191,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                 return;
             }
             m_isSearching = true;
+            int searchId = ++m_searchId;
             
             NoDevicesFound = false;
             DeviceRepo.PollForDevice(-1L);
@@ -226,11 +228,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
             }
             finally
             {
-                DeviceRepo.StopPollingForDevice(-1L);
-                // This runs even after a device was found and the dialog was closed, so
-                // NoDevicesFound becomes true for a view that is no longer showing.
-                NoDevicesFound = true;
-                m_isSearching = false;
+                if (searchId == m_searchId)
+                {
+                    DeviceRepo.StopPollingForDevice(-1L);
+                    // This runs even after a device was found and the dialog was closed, so
+                    // NoDevicesFound becomes true for a view that is no longer showing.
+                    NoDevicesFound = true;
+                    m_isSearching = false;
+                }
             }
         }
         
