@@ -120,9 +120,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
 
             // Monday-first cultures edit the rows in Monday-first order, so they are rotated back
-            // before saving. The rotation changes Schedule in place.
+            // before saving. The rotation changes Schedule in place and is undone after the save.
+            bool[][] displayedRows = null;
             if (Utilities.Culture.DateTimeFormat.FirstDayOfWeek == DayOfWeek.Monday)
             {
+                displayedRows = new bool[7][];
+                for (int i = 0; i < 7; ++i)
+                {
+                    displayedRows[i] = new bool[24];
+                    Array.Copy(Schedule.ActiveHours[i], displayedRows[i], 24);
+                }
                 ConvertScheduleToDefault();
             }
                        
@@ -145,6 +152,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 GLog.Warning("Unable to set download schedule");
                 GLog.Warning(ex);
+            }
+            finally
+            {
+                if (displayedRows != null)
+                {
+                    for (int i = 0; i < 7; ++i)
+                    {
+                        Array.Copy(displayedRows[i], Schedule.ActiveHours[i], 24);
+                    }
+                }
             }
         }
 
