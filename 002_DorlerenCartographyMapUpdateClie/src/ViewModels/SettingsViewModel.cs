@@ -390,12 +390,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
                 // From here on, property changes are raised from the worker task thread, not the
                 // UI thread.
-                CoreLogCollectorResults res = CoreService.Instance.CollectLogs();
+                CoreLogCollectorResults res = null;
 
                 int serverCode;
                 bool hasServerResponse;
                 try
                 {
+                    res = CoreService.Instance.CollectLogs();
                     serverCode = CoreService.Instance.SendLogsToServer(res.LogData, ProductKey);
                     // A code of 0 means no server response and -1 means the key was accepted. Any
                     // other code means the server answered and rejected the key.
@@ -409,7 +410,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                     hasServerResponse = false;
                 }
                 
-                bool hasLogs = res.HasLogs;
+                bool hasLogs = res != null && res.HasLogs;
 
                 IsWorking = false;
 
