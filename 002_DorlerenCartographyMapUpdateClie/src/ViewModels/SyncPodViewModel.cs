@@ -477,7 +477,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
       {
         // An empty or whitespace URL, like any of the caught core exceptions, falls back to the
         // base site URL.
-        targetUrl = CoreService.Instance.GetAuthenticatedConnectUrl(m_deviceRepo.CurrentDevice.UnitID);
+        var device = m_deviceRepo.CurrentDevice;
+        targetUrl = device == null ? CoreOverride.ConnectBaseUrl : CoreService.Instance.GetAuthenticatedConnectUrl(device.UnitID);
 
         if (string.IsNullOrWhiteSpace(targetUrl))
         {
