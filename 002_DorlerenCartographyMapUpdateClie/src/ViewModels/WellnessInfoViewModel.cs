@@ -538,7 +538,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             }
 
             // determine default language and which languages to populate
-            m_selectedLanguage = Dorleren.Cartography.MapUpdate.Client.Core.Utilities.Culture.Name == "pt-BR" ? "pt-BR" : Dorleren.Cartography.MapUpdate.Client.Core.Utilities.Culture.Name.Substring(0, 2);
+            m_selectedLanguage = Dorleren.Cartography.MapUpdate.Client.Core.Utilities.Culture.Name == "pt-BR" ? "pt-br" : Dorleren.Cartography.MapUpdate.Client.Core.Utilities.Culture.Name.Substring(0, 2);
 
             var isVivosmart = m_device.MarketSegment == CoreMarketSegment.Fitness;
             var deviceHasExpressLanguageList = device.SupportedDeviceLanguages.Count != 1;
@@ -881,7 +881,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
                 if (data.Height != 0)
                 {
-                    var total = data.Height/InchesToCentimeters;
+                    var total = Math.Round(data.Height/InchesToCentimeters);
                     // The cast applies to total before the division, so this yields whole feet.
                     // 177.8 cm is about 70 in, which gives 5 ft, and 70 % 12 leaves 10 in.
                     var feet = (int) total/12;
@@ -910,7 +910,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // Year is set before month, and both setters rebuild the day list through
                 // ValidateDates. Day is set last so the rebuild cannot reset it.
                 var year = Years.FirstOrDefault(x => x == data.Birthdate.Year.ToString());
-                SelectedYearIndex = Years.IndexOf(year);
+                SelectedYearIndex = Math.Max(0, Years.IndexOf(year));
                 SelectedMonthIndex = data.Birthdate.Month;
                 SelectedDayIndex = data.Birthdate.Day;
             }
@@ -1135,7 +1135,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
                 // 178 cm / 2.54 is about 70.08 in; its remainder after 12 rounds to 10 in.
                 var currentInchesValue = currentPrimary/InchesToCentimeters;
 
-                var currentFeet = currentInchesValue/12;
+                var currentFeet = Math.Floor(currentInchesValue/12);
                 currentInchesValue = Math.Round(currentInchesValue%12);
 
                 // The caps keep feet within the one-character field set by IsMetric and inches
