@@ -238,10 +238,11 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
                                     }
                                     name += Char.ConvertFromUtf32(currentPacket.Data[j]);
                                 }
+                                UInt32 rawNameLength = (UInt32)name.Length;
                                 name = name.Trim();
-                                // Advances by the trimmed name length, so a name with leading or
-                                // trailing spaces shifts the next record start.
-                                i += (UInt32)(8 + 13 + 13 + name.Length + 1);
+                                // Advances by the untrimmed name length, so the next record starts
+                                // right after the terminator.
+                                i += (UInt32)(8 + 13 + 13 + rawNameLength + 1);
 
                                 // Add Consolidated Info to List
                                 regionsList.Add(new DorlerenModeDeviceRegion ((int)region, version, sPart, expectedPart, name));
@@ -556,6 +557,8 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
                 // Last chunk is the remainder, e.g. 10000 bytes with 4080-byte chunks sends 4080,
                 // 4080, 1840.
                 UInt32 bytes = fileSize >= maxPacketSize ? maxPacketSize : fileSize;
+                if (bytes < maxPacketSize)
+                    dataPacket = new Packet(0x14, 0x00, 0, 36, 0, (bytes + 4));
                 // Offset of this chunk in the region, little-endian, e.g. chunk 2 with 4080 gives
                 // 8160.
                 Byte[] buffer = BitConverter.GetBytes((UInt32)(sequenceNr * maxPacketSize));
@@ -571,8 +574,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
                 {
                     dataPacket.Data[j + 4] = bytesRead[j];
                 }
-                // DataSize stays at the full chunk size, so the last, shorter chunk still sends
-                // leftover bytes from the previous chunk.
+                // A shorter last chunk uses a packet whose DataSize matches its length.
                 SendPacket(dataPacket);
 
                 fileSize -= bytes;
