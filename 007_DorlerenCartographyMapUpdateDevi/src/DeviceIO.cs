@@ -12,10 +12,15 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO
     public sealed class DeviceIO : IDeviceIO
     {
         /// <summary>
-        /// Static, so every DeviceIO instance shares one cache, and each constructor call replaces
-        /// it and drops agents made by earlier instances.
+        /// Static, so every DeviceIO instance shares one cache, created once for the type.
         /// </summary>
         private static Dictionary<DeviceMountPoint, IDeviceAgent> Agents { get; set; }
+
+        static DeviceIO()
+        {
+            Agents = new Dictionary<DeviceMountPoint, IDeviceAgent>();
+        }
+
         private readonly IDeviceAgentFactory m_factory;
         private readonly IAntManager m_antManager;
 
@@ -27,7 +32,6 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO
             m_factory = factory;
             // May be null; KeepAlive then does nothing.
             m_antManager = antManager;
-            Agents = new Dictionary<DeviceMountPoint, IDeviceAgent>();
         }
 
         #region Implementation of IDeviceIO
