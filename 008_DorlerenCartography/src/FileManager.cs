@@ -144,7 +144,7 @@ public static class FileManager
             // A failure on one element is logged and the loop continues with the next.
             try
             {
-                String programDataFile = Utilities.GetLocalFilePath(Path.Combine(Constants.ProgramDataPath, m_LocationInfo), element.RelativeDLPath, Path.GetFileName(element.SourceUrl));
+                String programDataFile = Utilities.GetLocalFilePath(Path.Combine(Constants.ProgramDataPath, m_LocationInfo ?? String.Empty), element.RelativeDLPath, Path.GetFileName(element.SourceUrl));
                 String tempFile = Utilities.GetLocalFilePath(Path.GetTempPath(), element.RelativeDLPath, Path.GetFileName(element.SourceUrl));
 
                 // An existing good copy in the other folder is copied across instead of being
