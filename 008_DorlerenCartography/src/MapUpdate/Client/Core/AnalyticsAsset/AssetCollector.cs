@@ -265,7 +265,18 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
                 if (asset.DataTypeName == "ErrorShutdownReports")
                 {
                     var timestamp = ReadTimeStampFromDevice(file);
-                    if (!SendErrorShutdownReport(bytes, timestamp))
+                    bool sent;
+                    try
+                    {
+                        sent = SendErrorShutdownReport(bytes, timestamp);
+                    }
+                    catch (WebException ex)
+                    {
+                        GLog.Warning(ex);
+                        sent = false;
+                    }
+
+                    if (!sent)
                     {
                         GLog.Warning("Failed to send asset {0} to server.", file);
                         // Skips both deletions. The staging file stays until the next file
