@@ -41,6 +41,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
         private volatile bool m_running;
 
         /// <summary>
+        ///     Set to 1 once OperationComplete has been raised, so it is raised only once
+        /// </summary>
+        private int m_completeRaised;
+
+        /// <summary>
         /// Holds an value that indicates whether the current backup operation is the result of an automatic process.
         /// </summary>
         private readonly bool m_isAutomatic;
@@ -333,6 +338,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
         /// </summary>
         private void OnOperationComplete()
         {
+            if (Interlocked.Exchange(ref m_completeRaised, 1) != 0)
+            {
+                return;
+            }
+
             // Every completion path clears all barriers, so a finished operation never shows as
             // waiting.
             m_progress.Barriers = OperationBarrier.None;
