@@ -24,6 +24,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
         private readonly string m_backupPath;
         private volatile bool m_running;
         private bool m_cancelled;
+        private readonly object m_stateLock = new object();
+        private int m_completed;
         private readonly CancellationTokenSource m_cancelSource;
         private readonly ManualResetEventSlim m_deviceAttached;
         private readonly DeviceOpProgress m_progress;
@@ -165,7 +167,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
 	                }
 	                // From here on UpdateDevice stops replacing m_device, so later connection
 	                // notifications do not swap the device object during the copy.
-	                m_running = true;
+	                lock (m_stateLock)
+	                {
+	                    if (m_cancelled)
+	                    {
+	                        return;
+	                    }
+	                    m_running = true;
+	                }
 	                m_progress.Phase = OperationPhase.Copying;
 	
 	                var error = DeviceRestorer.RestoreDevice(m_deviceIO, m_device, m_backupPath, UpdateProgress);
@@ -241,8 +250,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
 		public void Cancel()
 		{
 			// Once this is set, a later AllowDeviceAccess returns without starting the worker. The
-			// token cancel wakes a worker that is already blocked in Wait.
-			m_cancelled = true;
+			// token cancel wakes a worker that is already blocked in Wait. A restore copy already
+			// under way, or finished, is not affected.
+			lock (m_stateLock)
+			{
+				if (m_running)
+				{
+					return;
+				}
+				m_cancelled = true;
+			}
 			m_progress.Phase = OperationPhase.Canceled;
 			m_cancelSource.Cancel();
 			OnOperationComplete();
@@ -262,6 +279,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.BackupRestore
 		/// </summary>
 		private void OnOperationComplete()
 		{
+			// Completion is reported only once.
+			if (Interlocked.Exchange(ref m_completed, 1) != 0)
+			{
+				return;
+			}
 			// Clears every barrier, so a finished or cancelled operation shows no waiting state.
 			m_progress.Barriers = OperationBarrier.None;
 			GLog.Info("RestoreDeviceOperation completed with error code {0}", m_progress.ErrorCode);
