@@ -285,7 +285,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core {
 
             // Queueing runs before the jobs are inspected. This lets QueueBitsFile match files to
             // surviving jobs by local path instead of creating duplicates.
-            QueueFilesForDownload(m_DownloadManifestElements);
+            QueueFilesForDownload(m_DownloadManifestElements.Except(okFiles).ToList());
 
             if (jobs.Any()) {
                 foreach (BackgroundCopyJob job in jobs) {
@@ -351,7 +351,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core {
                         bool lockTaken = false;
                         try {
                             Monitor.Enter(m_Jobs, ref lockTaken);
-                            m_Jobs.Add(job);
+                            if (!m_Jobs.Contains(job)) {
+                                m_Jobs.Add(job);
+                            }
                         } finally {
                             if (lockTaken) {
                                 Monitor.Exit(m_Jobs);
@@ -569,9 +571,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core {
                         m_TempBackgroundJobs = BackgroundCopyManager.Jobs.ToList();
 
                         DownloadManifestElement element =
-                            m_DownloadingElements.FirstOrDefault(x => x.PathToFile.Equals(localFilePath));
+                            m_DownloadingElements.FirstOrDefault(x => x.PathToFile.Equals(localFilePath)) ??
+                            m_DownloadManifestElements.FirstOrDefault(x => x.PathToFile.Equals(localFilePath));
 
-                        QueueBitsFile(element.SourceUrl, localFilePath);
+                        BackgroundCopyJob newJob = QueueBitsFile(element.SourceUrl, localFilePath);
+                        if (newJob != null && !IsPaused) {
+                            StartJob(newJob);
+                        }
                     } else {
                         Log("Could not requeue " + job.Files.First().LocalFilePath);
                     }
