@@ -72,8 +72,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core {
 
 		private void ServerThread() {
 			var pipeSecurity = new PipeSecurity();
-			var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-			var pipeAccessRule = new PipeAccessRule(everyone, PipeAccessRights.ReadWrite, AccessControlType.Allow);
+			var currentUser = WindowsIdentity.GetCurrent().User;
+			var pipeAccessRule = new PipeAccessRule(currentUser, PipeAccessRights.ReadWrite, AccessControlType.Allow);
 			var ownerRule = new PipeAccessRule(WindowsIdentity.GetCurrent().Owner, PipeAccessRights.FullControl, AccessControlType.Allow);
 			// Grant the owner full control over the pipe, so that you can connect to it from the same account
 
