@@ -271,7 +271,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 // consume firmware it already received, which frees space. This is skipped for the
                 // first firmware in a batch.
                 if (!m_isFirstFirmware
-                    && m_deviceIo.FreeInternalSpace(device.MountPoint) < m_firmware.SoftwareFile.ExpectedKB)
+                    && m_deviceIo.FreeInternalSpace(device.MountPoint) < m_firmware.SoftwareFile.ExpectedKB * 1024)
                 {
                     GLog.Info("Not enough space to fit firmware {0}, restarting to try to consume already transfered firmware.", m_firmware.PartNumber);
 
@@ -421,6 +421,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 m_progress.Phase = OperationPhase.Canceled;
                 OnOperationComplete(false);
             }
+            catch (IOException e)
+            {
+                // A device read error outside the handled steps, e.g. the free space check after
+                // freeing files, still ends the operation.
+                m_progress.Phase = OperationPhase.Failed;
+                m_progress.ErrorCode = DeviceOpErrorCode.ReadError;
+                m_fatalException = e;
+                GLog.Error(e);
+                OnOperationComplete(false);
+            }
         }
 
         private DeviceOpErrorCode InstallFirmware(IClientDevice device, string computerPath, string devicePath)
@@ -457,10 +467,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         }
 
         /// <summary>
-        /// Picks the oldest activity files, by creation date, whose removal lifts free space
-        /// strictly above firmwareSize. The count starts from the current free space. With 3 MB
-        /// free, 10 MB firmware and files of 4 then 5 MB, both go (12 MB &gt; 10 MB). If all files
-        /// together are not enough, this throws IOException.
+        /// Picks the oldest activity files, by creation date, whose sizes add up to strictly more
+        /// than firmwareSize, which is the space still needed. With 7 MB still needed and files
+        /// of 4 then 5 MB, both go (9 MB &gt; 7 MB). If all files together are not enough, this
+        /// throws IOException.
         /// </summary>
         private List<string> GetActivityFilesToBackup(IClientDevice device, long firmwareSize)
         {
@@ -489,7 +499,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
             }
             var sortedFiles = fileNames.OrderBy(x => m_deviceIo.GetFileAttributesInternal(device.MountPoint, x).CreationDate);
             var filesToBackup = new List<string>();
-            var size = m_deviceIo.FreeInternalSpace(device.MountPoint);
+            var size = 0L;
             foreach (var file in sortedFiles)
             {
                 size += m_deviceIo.FileSizeInternal(device.MountPoint, file);
@@ -519,12 +529,22 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 || NeedsRestartWithBackup)
             {
                 // get a guess at the remaining space
-                var remainingSpace = m_deviceIo.FreeInternalSpace(device.MountPoint);
-                // An existing firmware file counts as reclaimable space because the transfer
-                // replaces it.
-                if (m_deviceIo.FileExistsInternal(device.MountPoint, m_firmware.FilePathOnDevice))
+                long remainingSpace;
+                try
                 {
-                    remainingSpace += m_deviceIo.FileSizeInternal(device.MountPoint, m_firmware.FilePathOnDevice);
+                    remainingSpace = m_deviceIo.FreeInternalSpace(device.MountPoint);
+                    // An existing firmware file counts as reclaimable space because the transfer
+                    // replaces it.
+                    if (m_deviceIo.FileExistsInternal(device.MountPoint, m_firmware.FilePathOnDevice))
+                    {
+                        remainingSpace += m_deviceIo.FileSizeInternal(device.MountPoint, m_firmware.FilePathOnDevice);
+                    }
+                }
+                catch (IOException e)
+                {
+                    GLog.Warning("Unable to calculate available internal space");
+                    GLog.Warning(e);
+                    return DeviceOpErrorCode.ReadError;
                 }
                 // ExpectedKB is converted to bytes. Example: ExpectedKB 2048 is 2,097,152 bytes.
                 // With 1,500,000 bytes free and a 400,000-byte old file, the shortfall is 197,152.
@@ -551,7 +571,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
             long spaceNeeded;
             try
             {
-                // Free space in KB, compared below against the firmwareSize argument.
+                // Free space in KB. The firmwareSize argument is already the shortfall beyond it.
                 spaceNeeded = (m_deviceIo.FreeInternalSpace(device.MountPoint) / 1024); // KB
             }
             catch (IOException e)
@@ -560,7 +580,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                 GLog.Warning(e);
                 return DeviceOpErrorCode.ReadError;
             }
-            if (spaceNeeded < firmwareSize)
+            if (firmwareSize > 0)
             {
                 GLog.Info("Backing up for firmware update");
                 // Backups go into a per-unit folder so that devices do not overwrite each other's
@@ -759,10 +779,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         public override void Cancel()
         {
             GLog.Info("Firmware install canceled");
-            // Wakes any blocked Wait with OperationCanceledException. Completion is reported here
-            // without waiting for the worker.
+            // Wakes any blocked Wait with OperationCanceledException. Once started, the worker
+            // reports completion; before that it is reported here.
             m_cancelSource.Cancel();
-            OnOperationComplete(false);
+            if (!m_isStarted)
+            {
+                OnOperationComplete(false);
+            }
         }
 
         protected override void OnUpdateDevice(IClientDevice device)
