@@ -22,6 +22,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         {
             String tempFile;
             UInt16 internalFirmwareVersion = 0;
+            bool payloadWritten = false;
 
             GLog.Info("start of validation");
 
@@ -90,6 +91,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                                     int remainLength = Convert.ToInt32(totalSize - binaryReader.BaseStream.Position);
                                     byte[] remainBuf = binaryReader.ReadBytes(remainLength);
                                     writeToNewFile.Write(remainBuf, 0, remainLength);
+                                    payloadWritten = true;
                                     break;
                                 }
                             }
@@ -100,6 +102,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
             }
 
             GLog.Info("end of validation");
+            if (!payloadWritten)
+            {
+                GLog.Error("Firmware file failed validation");
+                throw new FileFormatException("Invalid Wrapped firmware file");
+            }
             // Clears read-only and similar attributes so the overwriting copy below can succeed.
             File.SetAttributes(computerFirmwarePath, FileAttributes.Normal);
             // The extracted payload replaces the downloaded file in place.
