@@ -38,6 +38,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
         private volatile bool m_waitingForUpdateCheck;
 
         /// <summary>
+        /// Set to 1 once completion has been raised, so it is raised only once.
+        /// </summary>
+        private int m_completed;
+
+        /// <summary>
         /// The install operation's progress.
         /// </summary>
         public override IDeviceOpProgress Progress
@@ -232,6 +237,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
 
         private void OnOperationComplete()
         {
+            if (Interlocked.Exchange(ref m_completed, 1) == 1)
+                return;
+
             // Every completion path clears all barriers, so a finished operation shows no waiting
             // state.
             m_progress.Barriers = OperationBarrier.None;
@@ -362,7 +370,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
                     m_progress.ErrorCode = DeviceOpErrorCode.CoreServiceError;
                     OnOperationComplete();
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                GLog.Error(t.Exception);
+                m_waitingForUpdateCheck = false;
+                m_progress.Phase = OperationPhase.Failed;
+                OnOperationComplete();
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -373,6 +387,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Firmware
             // Cancelling the token ends any WaitForDevice in the worker task with
             // OperationCanceledException.
             m_cancelSource.Cancel();
+            m_waitingForUpdateCheck = false;
 
             // cancel progress after the install has been cancelled because we know
             // a device restart or backup restore are required after install cancel
