@@ -170,6 +170,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.LanguagePacks
 				return;
 			}
 
+			s_locales = new HashSet<string>();
+			s_primaryLocale = null;
+
 			try
 			{
 				CoreService.Instance.SetDeviceLanguagePacks(device.UnitID, new List<string>());
