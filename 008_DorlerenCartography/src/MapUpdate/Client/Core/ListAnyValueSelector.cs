@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,14 +33,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 				GAssert.IsNotNullOrEmpty( () => condition, "Condition string must not be empty." );
 
 				// For element type System.String and the condition "s => s.Length > 3", the
-				// generated field line is "public static Func<System.String, bool> evalFunc = (s
+				// generated field line is "public static Func<string, bool> evalFunc = (s
 				// => s.Length > 3);".
 				var lambdaText = new StringBuilder();
 				lambdaText.AppendLine( "using System;" );
 				lambdaText.AppendLine( "namespace GeneratedAtRuntime {" );
 				lambdaText.AppendLine( "    public class ConditionEvaluator {" );
 				lambdaText.AppendFormat( "        public static Func<{0}, bool> evalFunc = " +
-					"({1});\n", parameterType.FullName, condition );
+					"({1});\n", GetCSharpTypeName( parameterType ), condition );
 				lambdaText.AppendLine( "    }" );
 				lambdaText.AppendLine( "}" );
 
@@ -107,6 +108,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 				{
 					throw new Exception( "Could not generate condition evaluation " +
 						"method or assembly.", ex );
+				}
+			}
+
+			private static string GetCSharpTypeName( Type type )
+			{
+				using( var provider = new Microsoft.CSharp.CSharpCodeProvider() )
+				{
+					return provider.GetTypeOutput( new CodeTypeReference( type ) );
 				}
 			}
 
@@ -236,18 +245,32 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 				return falseValue;
 			}
 
-			// The element type comes from the first item only, and every later item is passed to a
-			// delegate of that type.
-			ConditionMethod conditionMethod = GetConditionMethod( enumerator.Current.GetType(), m_condition );
+			// Each item is tested with a delegate compiled for its own runtime type. Null items are
+			// tested once at the end, with the type of the last non-null item.
+			bool hasNull = false;
+			Type lastType = null;
 
 			do
 			{
-				if( conditionMethod.PerformTest( enumerator.Current ) )
+				object item = enumerator.Current;
+				if( item == null )
+				{
+					hasNull = true;
+					continue;
+				}
+
+				lastType = item.GetType();
+				if( GetConditionMethod( lastType, m_condition ).PerformTest( item ) )
 				{
 					return trueValue;
 				}
 			}
 			while( enumerator.MoveNext() );
+
+			if( hasNull && GetConditionMethod( lastType ?? typeof( object ), m_condition ).PerformTest( null ) )
+			{
+				return trueValue;
+			}
 
 			return falseValue;
 		}
