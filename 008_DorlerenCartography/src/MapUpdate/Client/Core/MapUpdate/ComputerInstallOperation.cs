@@ -512,6 +512,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     // are never overwritten.
                     var unlock = m_unlocks.First();
                     WriteUnlockCodeToComputer(unlock.UnlockCode);
+                    if (m_progress.Phase == OperationPhase.Failed)
+                    {
+                        OnOperationComplete();
+                        return;
+                    }
                     File.WriteAllBytes(Path.Combine(Constants.ComputerMapsDirectory, String.Format("{0}.gma", Guid.NewGuid())), unlock.Gma);
 
                     GLog.Info("ComputerInstallOperation ({0}): CompleteDeviceUpdate", updateKey);
@@ -542,8 +547,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                 m_progress.Phase = OperationPhase.Failed;
                 m_progress.ErrorCode = DeviceOpErrorCode.MapErrorComputerInstallMsiFailed;
             }
-            // Every path past the key check ends here except the missing-unlock path, which
-            // completes and returns early.
+            // Every path past the key check ends here except the missing-unlock and unlock-code
+            // write failure paths, which complete and return early.
             OnOperationComplete();
         }
 
