@@ -453,9 +453,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                         return installConfig;
                     }, CancellationToken.None, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
 
-            // Result rethrows any failure of the projection task as an AggregateException. That
-            // includes the projection task's own cancellation when the device wait did not
-            // succeed, which ExceptionHandler maps to Canceled.
+            // Result rethrows any failure of the projection task as an AggregateException. The
+            // projection task's own cancellation, when the device wait did not succeed, is left
+            // to the faulted continuation above.
             installProjectionTask.ContinueWith(
                     result =>
                     {
@@ -465,6 +465,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                         }
                         catch (AggregateException aggregateException)
                         {
+                            if (result.IsCanceled)
+                            {
+                                return;
+                            }
                             aggregateException.Handle(ExceptionHandler);
                             OnOperationComplete(true);
                             return;
