@@ -23,7 +23,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
     }
 
     public void NavigateTo(ICleanup content) {
-      NavigateTo(content, null);
+      // Any GoBackward overload may close content shown without a callback; each runs Cleanup.
+      NavigateTo(content, (object) (Action) content.Cleanup);
     }
 
     public void NavigateTo(object content, BackNavigationCallback callback) {
@@ -33,7 +34,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
     }
 
     public void NavigateTo(ICleanup content, BackNavigationCallback callback) {
-      NavigateTo(content, (object) callback);
+      NavigateTo((object) content, (BackNavigationCallback) (() => {
+                            if(callback != null) callback();
+                            content.Cleanup();
+                          }));
     }
 
     public void NavigateTo<TResult>(object content, BackNavigationCallback<TResult> callback) {
@@ -71,6 +75,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
       if(callback == null) 
         return;
 
+      if(callback is Action) {
+        ((Action) callback)();
+        return;
+      }
+
       // When a mismatch throws, the overlay is already closed and the entry already popped.
       if(!(callback is BackNavigationCallback)) {
         string message = string.Format("Invalid back method called. Callback is of type {0}.", callback.GetType());
@@ -92,6 +101,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
       if(callback == null) 
         return;
 
+      if(callback is Action) {
+        ((Action) callback)();
+        return;
+      }
+
       if(!(callback is BackNavigationCallback<TResult>)) {
         string message = string.Format("Invalid back method called. Callback is of type {0}.", callback.GetType());
         throw new InvalidOperationException(message);
@@ -111,6 +125,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
 
       if(callback == null) 
         return;
+
+      if(callback is Action) {
+        ((Action) callback)();
+        return;
+      }
 
       if(!(callback is BackNavigationCallback<TResult1, TResult2>)) {
         string message = string.Format("Invalid back method called. Callback is of type {0}.", callback.GetType());
