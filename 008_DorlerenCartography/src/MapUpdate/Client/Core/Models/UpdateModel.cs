@@ -318,6 +318,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
         /// </summary>
         public override void Cleanup()
         {
+            m_opQueue.QueueChanged -= OperationQueue_OnQueueChanged;
             m_deviceRepo.CurrentDevicePropertiesChanged -= DeviceRepo_CurrentDevicePropertiesChanged;
             CoreService.Instance.BandwidthCalculated -= CoreService_BandwidthCalculated;
             // Detaches the progress's PropertyChanged handler through the setter.
@@ -541,7 +542,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
                 var mapDto = (CoreMapUpdateDto)m_dto;
                 // A set part number wins over the recommended one. The getter casts to a map DTO,
                 // so it applies only to map models.
-                return m_mapPartNumberToInstall ?? mapDto.RecommendedContent.PartNumber; 
+                return m_mapPartNumberToInstall ?? (mapDto.RecommendedContent != null ? mapDto.RecommendedContent.PartNumber : null); 
             }
             set
             {
