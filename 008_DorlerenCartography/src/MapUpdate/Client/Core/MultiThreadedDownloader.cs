@@ -165,7 +165,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                 var manifestElem = m_DownloadManifestElements.FirstOrDefault(x => x.PathToFile.Equals(curDownload.LocalFile));
                 if (cur.State == DownloaderState.Ended)
                 {
-                    DoesFileExist(curDownload, manifestElem.Size, false);
+                    tasks.Add(Task.Factory.StartNew(() => DoesFileExist(curDownload, manifestElem.Size, false)));
                 }
             }
             DownloadManager.Instance.ClearEnded();
@@ -386,7 +386,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                 }
                 if((e.Downloader.Errors.LastOrDefault() == null) || e.Downloader.Errors.Any(x => x is WebException))
                 {
-                    if (e.Downloader.Errors.Any(x => ((WebException)x).Status == WebExceptionStatus.ReceiveFailure || ((WebException)x).Status == WebExceptionStatus.NameResolutionFailure))
+                    if (e.Downloader.Errors.OfType<WebException>().Any(x => x.Status == WebExceptionStatus.ReceiveFailure || x.Status == WebExceptionStatus.NameResolutionFailure))
                     {
                         // While paused, a lost connection is only logged by the code above and
                         // nothing waits here; otherwise this handler blocks until the connection
@@ -397,7 +397,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                             WaitForInternetConnection();
                         }
                     }
-                    else if(e.Downloader.Errors.Any(x => ((WebException)x).Status == WebExceptionStatus.ProxyNameResolutionFailure))
+                    else if(e.Downloader.Errors.OfType<WebException>().Any(x => x.Status == WebExceptionStatus.ProxyNameResolutionFailure))
                     {
                         Log("\tProxy resolution failure for the following info:\n\t\tAddress:{0}\n\t\tPort{1}\n\t\tUsername:{2}",
                             e.Downloader.Proxy.ProxyAddress,
