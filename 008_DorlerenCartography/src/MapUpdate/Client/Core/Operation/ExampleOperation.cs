@@ -154,7 +154,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
 				{
 					// Blocks this worker thread. Cancel is not observed until the download returns
 					// and the waits below begin.
-					Service.DownloadFile(DownloadUrl, LocalFilePath);
+					try
+					{
+						Service.DownloadFile(DownloadUrl, LocalFilePath);
+					}
+					catch (WebException)
+					{
+						OnOperationComplete(OperationPhase.Failed);
+						return;
+					}
 				}
 
 				//Transfer the file when the developer allows this operation to begin
