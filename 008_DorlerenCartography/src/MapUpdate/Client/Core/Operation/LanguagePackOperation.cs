@@ -342,6 +342,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
 
                 // An empty destination name means the name is derived from the data type.
                 TransferObject transfer = CreateTransferObject(type, @file.Dto.DeliverableFile, string.Empty);
+
+                if (transfer == null)
+                {
+                    m_progress.ErrorCode = DeviceOpErrorCode.ReadError;
+                    m_progress.Phase = OperationPhase.Failed;
+                    m_logger.Error("Error creating LanguagePack transfer object");
+                    OnOperationComplete(null);
+                    return;
+                }
+
                 transfers.Add(transfer);
             }
 
@@ -535,7 +545,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                 {
                     // First throws InvalidOperationException if no additional content has the
                     // matching part number.
-                    additionalFile.Dto = dto.RecommendedContent.AdditionalContent.First(x => x.PartNumber.Equals(mapFile.Dto.PartNumber));
+                    additionalFile.Dto = dto.RecommendedContent.AdditionalContent.First(x => x.PartNumber.Equals(additionalFile.Dto.PartNumber));
                 }    
             }            
         }
