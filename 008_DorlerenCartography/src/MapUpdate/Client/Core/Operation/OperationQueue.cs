@@ -182,7 +182,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
             List<CoreSyncStatusDto> syncStatuses = new List<CoreSyncStatusDto>();
             try
             {
-                coreService.GetSyncStatusesForDevice(unitID);
+                // A finished sync is left out: its operation would complete before this queue
+                // listens to it, and would then hold the device lock for ever.
+                syncStatuses.AddRange(coreService.GetSyncStatusesForDevice(unitID).Where(x => x.State != CoreSyncState.Finished));
             }                
             catch (Exception e)
             {
