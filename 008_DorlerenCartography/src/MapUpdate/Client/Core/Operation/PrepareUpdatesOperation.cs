@@ -397,6 +397,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
             var readMapsTask =
                 checkMapsTask.ContinueWith(task =>
                     {
+                        // A fault in the wait step is passed on so the failure handler below runs.
+                        task.Wait();
                         var mountPoint = m_device.MountPoint;
                         // Files the updates will replace are added back to the free space, because
                         // overwriting them releases their room on the device.
@@ -461,9 +463,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                         // is called.
                         m_progress.Barriers |= OperationBarrier.WaitingForUserGolfMapChoice;
 
-                    }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+                    }, CancellationToken.None, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 
-            // Runs on the UI scheduler only when the read step itself throws.
+            // Runs on the UI scheduler only when the wait or read step throws.
             readMapsTask.ContinueWith(task =>
                 {
                     GLog.Warning("CheckGolfMaps() failed.");
@@ -488,15 +490,18 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
 
             var cancelUpdatesTask = waitForDeviceTask.ContinueWith(task =>
                 {
+                    // A fault in the wait step is passed on so the failure handler below runs.
+                    task.Wait();
                     // Rejected updates are cancelled on the UI scheduler before their files are
                     // deleted from the device.
                     mapsToDelete.ForEach(x => x.Cancel());
-                }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion,
+                }, CancellationToken.None, TaskContinuationOptions.NotOnCanceled,
                     TaskHelper.Instance.UITaskScheduler
             );
 
             var deleteMapsTask = cancelUpdatesTask.ContinueWith(task =>
                 {
+                    task.Wait();
                     var mountPoint = m_device.MountPoint;
 
                     foreach (var updateToDelete in mapsToDelete)
@@ -537,16 +542,16 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                     // instance.
                     this.m_updatesToStart.Clear();
                     this.m_updatesToStart.AddRange(chosenMaps);
-                }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
+                }, CancellationToken.None, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 
-            // Exactly one of this and the next continuation runs, depending on whether the delete
-            // step faulted.
+            // At most one of this and the next continuation runs, depending on whether the delete
+            // step faulted; neither runs once the flow is cancelled.
             deleteMapsTask.ContinueWith(task =>
                     {
                         m_updatesToStart.Where(x => x.CanStart || x.IsFailed).ForEach(x => x.Start());
                         Complete();
 
-                    }, CancellationToken.None, TaskContinuationOptions.NotOnFaulted, TaskHelper.Instance.UITaskScheduler);
+                    }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskHelper.Instance.UITaskScheduler);
 
             deleteMapsTask.ContinueWith(task =>
                 {
@@ -562,7 +567,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
         {
             // Every barrier is cleared so no prompt stays pending once completion is raised.
             m_progress.Barriers = OperationBarrier.None;
-            m_progress.Phase = OperationPhase.Canceled;
+            m_progress.Phase = OperationPhase.Succeeded;
             OnOperationComplete();
         }
 
