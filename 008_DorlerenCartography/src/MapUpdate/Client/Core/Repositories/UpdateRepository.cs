@@ -562,7 +562,20 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 				// Updates are requested for every known device, not only the current one. Results
 				// for other units are ignored when they finish but stay with the service, where
 				// LoadUpdates reads them after a switch.
-				m_service.BeginRetrievingDeviceUpdatesFromServer(device.UnitID);
+				try
+				{
+					m_service.BeginRetrievingDeviceUpdatesFromServer(device.UnitID);
+				}
+				catch (CoreServiceCallFailedException e)
+				{
+					GLog.Warning("Unable to start getting device updates from server for device: {0}", device.UnitID);
+					GLog.Warning(e);
+				}
+				catch (CoreServiceUnavailableException e)
+				{
+					GLog.Warning("Unable to start getting device updates from server for device: {0}", device.UnitID);
+					GLog.Warning(e);
+				}
 			}
 
 			// If we have no devices currently attached we need to explicitly set the state to idle
@@ -660,6 +673,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 				lock (m_lock)
 				{
 					ClearMapAndSoftwareUpdates();
+					if (CurrentQueue != null)
+					{
+						CurrentQueue.OperationsFinished -= QueueOnOperationsFinished;
+						CurrentQueue.QueueChanged -= QueueOnQueueChanged;
+						CurrentQueue.OperationComplete -= QueueOnOperationComplete;
+					}
 					RunningOperations = Enumerable.Empty<IDeviceOpProgress>();
 					CurrentOperation = null;
 					CurrentQueue = null;
@@ -709,6 +728,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 						// The comparison ignores order but not duplicates. For example, A,B equals
 						// B,A, but A,A does not equal A.
 						MapAndSoftwareStatus = LoadUpdates(device);
+						NotifyMapAndSoftwareChanged();
 				}
 
 				// The cache is refreshed even when nothing changed, so the next comparison is
@@ -761,6 +781,20 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 			IOperationQueue queue = m_opRepo.GetOperationQueue(device.UnitID);
 			if (queue == null)
 			{
+				lock (m_opLock)
+				{
+					if (CurrentQueue != null)
+					{
+						CurrentQueue.OperationsFinished -= QueueOnOperationsFinished;
+						CurrentQueue.QueueChanged -= QueueOnQueueChanged;
+						CurrentQueue.OperationComplete -= QueueOnOperationComplete;
+					}
+
+					RunningOperations = Enumerable.Empty<IDeviceOpProgress>();
+					CurrentOperation = null;
+					CurrentQueue = null;
+				}
+
 				return QueueStatus.Idle;
 			}
 
@@ -809,9 +843,24 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 		/// <returns>The new update status for map and software</returns>
 		private UpdateStatus LoadUpdates(IClientDevice device)
 		{
-			var errors = m_service.GetDeviceUpdateRetrievalStatus(device.UnitID).Errors;
+			try
+			{
+				var errors = m_service.GetDeviceUpdateRetrievalStatus(device.UnitID).Errors;
 
-			return LoadUpdates(device, errors != null ? errors.ToList() : null);
+				return LoadUpdates(device, errors != null ? errors.ToList() : null);
+			}
+			catch (CoreServiceCallFailedException e)
+			{
+				GLog.Warning("Unable to get device update retrieval status for unit: {0}", device.UnitID);
+				GLog.Warning(e);
+				return UpdateStatus.CheckFailed;
+			}
+			catch (CoreServiceUnavailableException e)
+			{
+				GLog.Warning("Unable to get device update retrieval status for unit: {0}", device.UnitID);
+				GLog.Warning(e);
+				return UpdateStatus.CheckFailed;
+			}
 		}
 
 		/// <summary>
@@ -1106,6 +1155,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 
 		private void ServiceOnGarageContentRetrievalFinished(CoreException error)
 		{
+			if (error != null)
+			{
+				GLog.Warning("Unable to get garage updates from server");
+				GLog.Warning(error);
+				GarageStatus = UpdateStatus.CheckFailed;
+				return;
+			}
+
 			var updates = m_service.GetGarageContent();
 			lock (m_lock)
 			{
@@ -1229,6 +1286,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 			if (m_deviceRepo.CurrentDevice != null)
 			{
 				MapAndSoftwareStatus = LoadUpdates(m_deviceRepo.CurrentDevice);
+				NotifyMapAndSoftwareChanged();
 			}
 		}
 
