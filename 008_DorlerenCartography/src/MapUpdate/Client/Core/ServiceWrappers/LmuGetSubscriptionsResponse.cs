@@ -25,9 +25,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
          DeviceGraphicUrl = response.DeviceGraphicUrl;
          DeviceSerialNumber = response.DeviceSerialNumber;
          ErrorMessage = response.ErrorMessage;
-         // A null LmuSubscriptions from the service throws here, unlike the null checks in the
-         // other wrappers. A null CurrentMap still gives an LmuGetMap with default values.
-         LmuSubscriptions = response.LmuSubscriptions.Select(x => new LmuGetSubscription() { CanInstallOnComputer = x.CanInstallOnComputer, CanInstallOnUnit = x.CanInstallOnUnit, IsBundled = x.IsBundled, CurrentMap = new LmuGetMap(x.CurrentMap), MapPartNumber = x.MapPartNumber, SubscriptionName = x.SubscriptionName, UpdateAreaCode = x.UpdateArea }).ToList();
+         // A null LmuSubscriptions from the service gives an empty list.
+         // A null CurrentMap still gives an LmuGetMap with default values.
+         LmuSubscriptions = response.LmuSubscriptions == null ? new List<LmuGetSubscription>() : response.LmuSubscriptions.Select(x => new LmuGetSubscription() { CanInstallOnComputer = x.CanInstallOnComputer, CanInstallOnUnit = x.CanInstallOnUnit, IsBundled = x.IsBundled, CurrentMap = new LmuGetMap(x.CurrentMap), MapPartNumber = x.MapPartNumber, SubscriptionName = x.SubscriptionName, UpdateAreaCode = x.UpdateArea }).ToList();
       }
 
       #region Properties
