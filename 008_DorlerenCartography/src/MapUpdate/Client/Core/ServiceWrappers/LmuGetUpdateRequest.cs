@@ -48,9 +48,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
             if (m_Request == null)
             {
                m_Request = new LmuServiceReference.LmuUpdateRequest();
-               // AdditionsPartNumbers must be set before Request is first read. The default
-               // constructor leaves it null, and ToArray then throws.
-               m_Request.AdditionsPartNumbers = AdditionsPartNumbers.ToArray();
+               // The default constructor leaves AdditionsPartNumbers null, and the request then
+               // carries no additions part numbers.
+               m_Request.AdditionsPartNumbers = AdditionsPartNumbers == null ? null : AdditionsPartNumbers.ToArray();
                m_Request.ClientOs = ClientOs;
                m_Request.ClientVersion = ClientVersion;
                m_Request.CurrentRegionPartNumber = CurrentRegionPartNumber;
