@@ -84,10 +84,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
             Md5 = Utilities.ElementAnyNS(xml, "Md5").Value;
             Url = Utilities.ElementAnyNS(xml, "Url").Value;
             UnlockCode = Utilities.ElementAnyNS(xml, "UnlockCode").Value;
-            Int32 size;
-            // Size is parsed as Int32. A value that is not a number or lies beyond Int32 range
+            Int64 size;
+            // Size is parsed as Int64. A value that is not a number or lies beyond Int64 range
             // leaves Size at 0.
-            Int32.TryParse(Utilities.ElementAnyNS(xml, "Size").Value, out size);
+            Int64.TryParse(Utilities.ElementAnyNS(xml, "Size").Value, out size);
             Size = size;
         }
 
