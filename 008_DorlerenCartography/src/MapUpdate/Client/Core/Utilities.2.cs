@@ -252,9 +252,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
         public static string GetBundleInstallPathFromRegistry(string bundleName)
         {
-            // CreateSubKey opens the key or creates it. Writing under HKLM needs administrator
-            // rights.
-            RegistryKey lifetimeMapsReg = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Dorleren\Installed");
+            // OpenSubKey opens the key read-only and gives null when it is missing, so no
+            // administrator rights are needed.
+            RegistryKey lifetimeMapsReg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dorleren\Installed");
             if (lifetimeMapsReg != null)
             {
                 object keyValue = lifetimeMapsReg.GetValue(bundleName);
@@ -377,9 +377,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
             }
 
             // Takes the part of TdbPath after "IMG\" and joins it to the install path. The .tdb is
-            // then made writable and given the current time. If "IMG\" is absent, IndexOf gives -1
-            // and the +4 cuts off the first three characters.
-            string tdbInstalledLocation = Path.Combine(comp.ComputerInstallPath, comp.TdbPath.Substring(comp.TdbPath.IndexOf("IMG\\") + 4).Trim());
+            // then made writable and given the current time. If "IMG\" is absent, the whole
+            // TdbPath is used, and an empty TdbPath is skipped.
+            string tdbInstalledLocation = String.Empty;
+            if (!String.IsNullOrEmpty(comp.TdbPath))
+            {
+                int imgIndex = comp.TdbPath.IndexOf("IMG\\");
+                tdbInstalledLocation = Path.Combine(comp.ComputerInstallPath, comp.TdbPath.Substring(imgIndex < 0 ? 0 : imgIndex + 4).Trim());
+            }
             if (!String.IsNullOrEmpty(tdbInstalledLocation))
             {
                 System.IO.File.SetAttributes(tdbInstalledLocation, FileAttributes.Normal);
@@ -528,7 +533,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
         /// </summary>
         internal static void PrepareInstallToComputer()
         {
-            RegistryKey mapsourceProductsReg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dorleren\MapSource\Products");
+            RegistryKey mapsourceProductsReg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dorleren\MapSource\Products", true);
             if (mapsourceProductsReg == null)
             {
                 mapsourceProductsReg = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Dorleren\MapSource\Products");
@@ -542,7 +547,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
             Directory.CreateDirectory(mapsourceProductsReg.GetValue(Constants.InstallDir).ToString());
 
             //Ensure WebUpdater registry path is set.
-            RegistryKey webUpdaterProductsReg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dorleren\WebUpdater");
+            RegistryKey webUpdaterProductsReg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dorleren\WebUpdater", true);
             if (webUpdaterProductsReg == null)
             {
                 webUpdaterProductsReg = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Dorleren\WebUpdater");
