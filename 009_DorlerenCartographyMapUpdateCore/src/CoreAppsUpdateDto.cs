@@ -109,7 +109,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
 
         /// <summary>
         /// Not an override of the base Log, so a call through a base reference runs the base
-        /// version instead. Throws when Permissions is null.
+        /// version instead. Skips the permissions when Permissions is null.
         /// </summary>
         public void Log(GLogWriter writer)
         {
@@ -122,8 +122,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
             writer.Log(InternalVersionNumber, "InternalVersionNumber");
             writer.Log(Version, "Version");
             writer.Log(PermissionsChanged, "PermissionsChanged");
-            for (int i = 0; i < Permissions.Count; i++)
-                writer.Log(Permissions[i], "Permission");
+            if (Permissions != null)
+                for (int i = 0; i < Permissions.Count; i++)
+                    writer.Log(Permissions[i], "Permission");
         }
     }
 }
