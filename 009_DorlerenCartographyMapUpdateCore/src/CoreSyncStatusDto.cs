@@ -146,6 +146,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
             Files = new List<CoreSyncFileStatusDto>(other.Files);
             Finished = other.Finished;
             ErrorCode = other.ErrorCode;
+            State = other.State;
+            OperationKey = other.OperationKey;
         }
 
         #endregion
