@@ -150,10 +150,20 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.EventReporting
 			{
 				string fileName = Path.GetFileName( recentLogPath );
 				string destinationPath = GPath.SafeCombine( errorEventFullPath, fileName );
-				// Unlike LogHandledExceptionEvent, this copy is not guarded. A missing log or an
-				// existing destination file throws out of this method, and the service is then
-				// never notified.
-				File.Copy( recentLogPath, destinationPath );
+				// As in LogHandledExceptionEvent, a failure is logged and skipped, so the remaining
+				// logs and the service notification still happen.
+				try
+				{
+					if ( File.Exists( recentLogPath ) )
+					{
+						File.Copy( recentLogPath, destinationPath );
+					}
+				}
+				catch ( Exception copyError )
+				{
+					GLog.Log( "Failed to copy error event: {0} to: {1}", recentLogPath, destinationPath );
+					GLog.Log( copyError );
+				}
 			}
 
 			if ( ShouldNotifyService )
