@@ -423,7 +423,7 @@ namespace ValdeVik.WindowsInstaller
       /// Creates a new database, opened in direct mode.
       /// </summary>
       CreateDirect = 4,
-      PatchFile = 8
+      PatchFile = 32 / sizeof(char)
    }
 
    /// <summary>
