@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using Dorleren.Cartography.MapUpdate.CoreLibrary.OAuth;
 
@@ -79,16 +81,16 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.Sync
         #endregion
 
         /// <summary>
-        /// WifiOAuthConsumerDto must be non-null on this instance or the comparison throws.
-        /// Overrides is compared by reference, so two arrays with the same entries count as
-        /// different.
+        /// WifiOAuthConsumerDto may be null on either instance.
+        /// Overrides is compared entry by entry, so two arrays with the same entries count as
+        /// equal.
         /// </summary>
         public bool Equals(CoreSyncDeviceRegistrationDto other)
         {
             return other != null &&
-                   WifiOAuthConsumerDto.Equals(other.WifiOAuthConsumerDto) &&
+                   (WifiOAuthConsumerDto == null ? other.WifiOAuthConsumerDto == null : WifiOAuthConsumerDto.Equals(other.WifiOAuthConsumerDto)) &&
                    ErrorType == other.ErrorType &&
-                   Overrides == other.Overrides &&
+                   (Overrides == other.Overrides || (Overrides != null && other.Overrides != null && Overrides.SequenceEqual(other.Overrides))) &&
                    IsHybrid == other.IsHybrid &&
                    CurrentTrackerId == other.CurrentTrackerId &&
                    CurrentTrackerName == other.CurrentTrackerName;
@@ -103,16 +105,16 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary.Sync
         public override int GetHashCode()
         {
             // Starts at 1 and folds each field in as 31 * hash + field, in the same field order as
-            // Equals. Every reference field must be non-null here or this throws.
+            // Equals. A null reference field contributes 0.
             var hashCode = 1;
 
             // Integer overflow wraps silently because the default context is unchecked.
-            hashCode = (31 * hashCode) + WifiOAuthConsumerDto.GetHashCode();
-            hashCode = (31 * hashCode) + ErrorType.GetHashCode();
-            hashCode = (31 * hashCode) + Overrides.GetHashCode();
+            hashCode = (31 * hashCode) + (WifiOAuthConsumerDto == null ? 0 : WifiOAuthConsumerDto.GetHashCode());
+            hashCode = (31 * hashCode) + (ErrorType == null ? 0 : ErrorType.GetHashCode());
+            hashCode = (31 * hashCode) + (Overrides == null ? 0 : Overrides.Aggregate(1, (h, o) => (31 * h) + EqualityComparer<RegistrationOverrideOptions>.Default.GetHashCode(o)));
             hashCode = (31 * hashCode) + IsHybrid.GetHashCode();
             hashCode = (31 * hashCode) + CurrentTrackerId.GetHashCode();
-            hashCode = (31 * hashCode) + CurrentTrackerName.GetHashCode();
+            hashCode = (31 * hashCode) + (CurrentTrackerName == null ? 0 : CurrentTrackerName.GetHashCode());
 
             return hashCode;
         }
