@@ -246,15 +246,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                     else if (m_operation != null && build.Equals(m_operation.Build))
                     {
                         scope.Log("This build is active. Canceling it.");
-                        // Setting m_isCanceled before Join makes the build thread skip OnEnded, so
-                        // BuildEnded never runs for this operation.
+                        // Setting m_isCanceled before Join makes the build thread skip OnEnded
+                        // unless it has already raised it.
                         m_operation.Cancel();
                         // Join runs while m_stateLock is held, so QueueBuild, CancelBuild and
                         // TryBuildNext all wait until the build thread exits.
                         m_operation.Join();
-                        // The handler is detached here because the cancelled operation's end is
-                        // handled in this method, not through BuildEnded.
-                        m_operation.Ended -= BuildEnded;
+                        // An Ended already posted before Cancel finds another m_operation in
+                        // BuildEnded and is ignored; the cancelled operation's end is handled here.
                         m_operation = null;
                         // A cancelled build may have left a partial image, so its content is
                         // marked dirty and the next build of this key rebuilds instead of reusing
@@ -337,8 +336,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
                     }
 
                     // Start the next build.
-                    m_operation = new CoreBuildOperation(build, m_isContentDirty[build.ContentKey]);
-                    m_operation.Ended += BuildEnded;
+                    CoreBuildOperation operation = new CoreBuildOperation(build, m_isContentDirty[build.ContentKey]);
+                    m_operation = operation;
+                    m_operation.Ended += success => BuildEnded(operation, success);
                     // Start comes before Remove, so if Start throws, the build stays in the queue.
                     m_operation.Start();
                     OnBuildStarting(build);
@@ -356,24 +356,32 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Build
         /// It is a callback from the build operation thread, so it will not
         /// execute on GUI thread.
         /// </summary>
+        /// <param name="operation">The operation that ended.</param>
         /// <param name="success">Was the build successful?</param>
-        private void BuildEnded(bool success)
+        private void BuildEnded(CoreBuildOperation operation, bool success)
         {
             using (new GLogScope())
             {
                 try
                 {
-                    // Runs on a pool thread posted by OnEnded, without taking m_stateLock.
-                    m_operation.Ended -= BuildEnded;
+                    // Runs on a pool thread posted by OnEnded, under m_stateLock. An operation
+                    // that CancelBuild already replaced is ignored.
+                    lock (m_stateLock)
+                    {
+                        if (m_operation != operation)
+                        {
+                            return;
+                        }
 
-                    ICoreBuildable build = m_operation.Build;
-                    m_operation = null;
+                        ICoreBuildable build = m_operation.Build;
+                        m_operation = null;
 
-                    // Success clears the dirty flag so the next request may reuse the image;
-                    // failure keeps it dirty so the next run rebuilds.
-                    m_isContentDirty.SetFlag(build.ContentKey, ! success);
-                    OnBuildCompleted(build);
-                    PostTryBuildNext();
+                        // Success clears the dirty flag so the next request may reuse the image;
+                        // failure keeps it dirty so the next run rebuilds.
+                        m_isContentDirty.SetFlag(build.ContentKey, ! success);
+                        OnBuildCompleted(build);
+                        PostTryBuildNext();
+                    }
                 }
                 catch (Exception e)
                 {
