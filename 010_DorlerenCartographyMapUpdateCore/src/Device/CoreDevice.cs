@@ -283,9 +283,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
             SoftwareUpdateCheckInterval   = xml.ParseElementAnyNS(nameof(SoftwareUpdateCheckInterval), DefaultSoftwareUpdateCheckInterval);
             MapUpdateCheckInterval        = xml.ParseElementAnyNS(nameof(MapUpdateCheckInterval), DefaultMapUpdateCheckInterval);
             DisableMapUpdateChecksUntil   = xml.ParseElementAnyNS<DateTime>(nameof(DisableMapUpdateChecksUntil));
-            // Unlike the constructors, which enable auto-check, this takes the parsed value, so an
-            // older record without the element does not fall back to true here.
-            IsMapUpdateAutoCheckEnabled   = xml.ParseElementAnyNS<bool>(nameof(IsMapUpdateAutoCheckEnabled));
+            // Like the constructors, which enable auto-check, an older record without the element
+            // falls back to true here.
+            IsMapUpdateAutoCheckEnabled   = xml.ParseElementAnyNS(nameof(IsMapUpdateAutoCheckEnabled), true);
         }
 
         public override void Log(GLogWriter writer)
