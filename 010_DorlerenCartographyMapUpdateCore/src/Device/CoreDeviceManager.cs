@@ -1095,22 +1095,29 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                     }
 
                     CoreDevice originalDevice;
-                    using (m_stateLock.EnterAndHoldReadLock())
-                    {
-                        originalDevice = GetDevice(unitId);
-                    }
 
                     bool wasRegistered = false;
                     try
                     {
+                        using (m_stateLock.EnterAndHoldReadLock())
+                        {
+                            originalDevice = GetDevice(unitId);
+                        }
+
                         CoreRemoteService.Instance.RegisterContactForUnit(originalDevice, emailAddress, didOptIn);
                         wasRegistered = true;
                     }
                     catch (CoreWebException ex)
                     {
-                        GLog.Warning("Failed to register device with UnitID {0}", originalDevice.UnitId);
+                        GLog.Warning("Failed to register device with UnitID {0}", unitId);
                         GLog.Warning(ex);
                         wasRegistered = false;
+                    }
+                    catch (ArgumentException ex)
+                    {
+                        // Not a known device (GetDevice throws): there is no record to update.
+                        GLog.Warning(ex);
+                        return;
                     }
                     finally
                     {
@@ -1668,11 +1675,11 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
 
             try
             {
-                // An await rethrows the inner exception, not an AggregateException, so a reset
-                // failure is not caught by this handler.
+                // An await rethrows the inner exception, not an AggregateException, so the
+                // handler below catches any exception.
                 await Task.Factory.StartNew(() => CoreDeviceIO.Instance.FactoryReset(device.MountPoint));
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 GLog.Error("Factory reset failed. Exception: {0}", ex);
                 return false;
@@ -1884,7 +1891,17 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Device
                 }
 
                 // create payload-cut copies for legacy
-                var attachedDevices = await LoadDevicesForLegacyAsync(insertedDevices).ConfigureAwait(false);
+                List<IDevice> attachedDevices;
+                try
+                {
+                    attachedDevices = await LoadDevicesForLegacyAsync(insertedDevices).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    GLog.Error("Error loading attached devices.");
+                    GLog.Error(ex);
+                    attachedDevices = new List<IDevice>();
+                }
 
                 using (m_stateLock.EnterAndHoldWriteLock())
                 {
