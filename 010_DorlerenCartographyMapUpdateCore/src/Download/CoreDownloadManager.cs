@@ -205,15 +205,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
             set
             {
                 lock (m_scheduleLock)
-                {
                     m_schedule = value;
 
-                    // The schedule is persisted before re-evaluating, so the new active hours take
-                    // effect for the current hour at once rather than at the next timer tick.
-                    Save();
+                // The schedule is persisted before re-evaluating, so the new active hours take
+                // effect for the current hour at once rather than at the next timer tick.
+                Save();
 
-                    CheckIsScheduled();
-                }
+                CheckIsScheduled();
             }
         }
 
@@ -226,6 +224,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
             }
             set
             {
+                Boolean changed = false;
+
                 lock (m_proxyLock)
                 {
                     // Equal settings are ignored, so no Save and no proxy reset happen. A
@@ -233,9 +233,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                     if (m_proxySettings.Equals(value) == false)
                     {
                         m_proxySettings = value;
-                        Save();
-                        SetDefaultProxy();
+                        changed = true;
                     }
+                }
+
+                if (changed)
+                {
+                    Save();
+                    SetDefaultProxy();
                 }
             }
         }
@@ -951,6 +956,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                 {
                     // Unsubscribes right away so a second validation event cannot start
                     // downloading twice.
+                    if (m_downloader == null)
+                        return;
+
                     m_downloader.ValidationCompleted -= Downloader_ValidationCompleted;
 
                     // update state
@@ -958,7 +966,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                     ICoreDownloadable active = GetActiveDownload();
 
                     // GetActiveDownload relies on the Validating state counting as active. If the
-                    // download was cancelled meanwhile, active is null and this throws.
+                    // download was cancelled meanwhile, active is null and nothing is started.
+                    if (active == null)
+                        return;
+
                     CoreDownloadStatusDto status = active.DownloadStatus;
 
                     scope.Log("Starting {0} download.", DownloadMode);
