@@ -898,7 +898,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService {
 				// reinstall only if that part number is already on the device.
 				var allOptions = details.AvailableContents.Where(x => x.IsRecommended).ToList();
 				foreach (var content in details.AvailableContents) {
-					allOptions.AddRange(content.SmallerContentOptions.Where(x => x.IsRecommended));
+					allOptions.AddRange((content.SmallerContentOptions ?? new List<DeliverableContent>()).Where(x => x.IsRecommended));
 				}
 				var options = allOptions.FirstOrDefault() ?? details.AvailableContents.FirstOrDefault();
 				if (update.IsReinstall && device.InstalledPartNumbers.Contains(options.PartNumber)) {
