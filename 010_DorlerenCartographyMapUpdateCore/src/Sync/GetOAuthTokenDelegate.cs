@@ -28,10 +28,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
         public WebRequest CreateRequest(out byte[] requestData)
         {
             // A non-empty old token selects the renewal form; otherwise the first-time login-url
-            // and ticket form is sent. The values are inserted without URL encoding.
+            // and ticket form is sent. The values are URL encoded.
             string dataString = string.IsNullOrEmpty(m_oldToken) ?
-                string.Format("login-url={0}&ticket={1}", m_loginUrl, m_ticket) :
-                string.Format("old_token={0}", m_oldToken);
+                string.Format("login-url={0}&ticket={1}",
+                    Uri.EscapeDataString(m_loginUrl ?? string.Empty),
+                    Uri.EscapeDataString(m_ticket ?? string.Empty)) :
+                string.Format("old_token={0}", Uri.EscapeDataString(m_oldToken));
 
             requestData = Encoding.UTF8.GetBytes(dataString);
 
