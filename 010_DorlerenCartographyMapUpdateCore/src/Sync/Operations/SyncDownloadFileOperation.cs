@@ -351,7 +351,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                     return;
                 }
 
-                CoreOAuthManifestDownloader downloader = new CoreOAuthManifestDownloader(files, m_oauthInfo);
+                CoreOAuthManifestDownloader downloader = m_downloader = new CoreOAuthManifestDownloader(files, m_oauthInfo);
 
                 downloader.DownloadProgress += Downloader_DownloadProgress;
                 downloader.DownloadCompleted += Downloader_DownloadCompleted;
