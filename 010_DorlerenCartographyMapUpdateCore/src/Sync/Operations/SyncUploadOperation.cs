@@ -499,10 +499,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 if (this.m_device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                 {
                     // Only new files are taken on ANT mass storage, except for singleton types,
-                    // which are taken again on every sync. fitTypeEntry is dereferenced here
-                    // without a null check, so an upload type with no FIT or TCX table entry
-                    // reaches this line with null.
-                    if (!this.IsSingletonFile(fitTypeEntry.FitType) && !attributes.IsNew)
+                    // which are taken again on every sync. An upload type with no FIT or TCX
+                    // table entry is treated as not a singleton.
+                    if ((fitTypeEntry == null || !this.IsSingletonFile(fitTypeEntry.FitType)) && !attributes.IsNew)
                     {
                         continue;
                     }
@@ -1023,7 +1022,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                                 var error = errorBuilder.Length > 0 ? errorBuilder.ToString() : "Error uploading file.";
 
                                 GLog.Error(error);
-                                m_hasError = true;
+                                m_hasError = m_hasError || file.FileStatus.Type == FitDataType.BloodPressure;
 
                                 if (hasActivityTrackerError)
                                 {
@@ -1063,7 +1062,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                             GLog.Error(e);
                             exception = e;
                             m_currentFileStatus.Error = new CoreException(e);
-                            m_hasError = true;
+                            m_hasError = m_hasError || file.FileStatus.Type == FitDataType.BloodPressure;
                         }
                     }
 
@@ -1103,10 +1102,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             if (isMassStorage && this.Device.MarketSegment != CoreMarketSegment.MobileApp)
             {
                 var gcDir = GPath.SafeCombine(GPath.ProgramDataPath, "DorlerenConnect", this.Device.UnitId.ToString(CultureInfo.InvariantCulture));
-                if (Directory.Exists(gcDir))
+                if (Directory.Exists(gcDir) && !Directory.Exists(this.Device.SyncArchivePath))
                 {
                     // An existing per-unit folder under program data is moved to the sync archive
-                    // path before the archive copy is made.
+                    // path, when that path does not exist yet, before the archive copy is made.
                     Directory.Move(gcDir, this.Device.SyncArchivePath);
                 }
 
