@@ -172,7 +172,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
 
             return new XElement(elementName)
                 .AddList("CanceledUpdates", m_canceledUpdateKeys.Keys.ToList())
-                .AddDictionary("InstalledUpdates", "Update", "Key", "UnitId", m_installedUpdateKeys.ToDictionary(x => x))
+                .AddDictionary("InstalledUpdates", "Update", "Key", "UnitId", m_installedUpdateKeys.ToDictionary(x => x.Key, x => x.Value))
                 .AddList("ActiveUpdates", activeUpdateKeys)
                 .AddElement("IsUpdateAutoStartEnabled", m_isUpdateAutoStartEnabled)
                 .AddElement("LastApplicationCheckTime", LastApplicationCheckTime)
@@ -204,8 +204,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
                 PreviousDataPaths = xml.ParseListAnyNS<string>("PreviousDataPaths", "");
                 m_clientAppVersions = xml.ParseDictionaryAnyNS<string, string>("ClientAppVersions", "", "", "");
                 // The persisted map updates are keyed by UnitId, so this holds at most one map
-                // update per unit. Two entries with the same UnitId make ToDictionary throw.
-                m_mapUpdatesToRestore = new ConcurrentDictionary<long, CoreMapUpdate>(xml.ParseListAnyNS<CoreMapUpdate>("MapUpdates", "").ToDictionary(x => x.UnitId));
+                // update per unit. Of several entries with the same UnitId, the first is kept.
+                m_mapUpdatesToRestore = new ConcurrentDictionary<long, CoreMapUpdate>(xml.ParseListAnyNS<CoreMapUpdate>("MapUpdates", "").GroupBy(x => x.UnitId).ToDictionary(g => g.Key, g => g.First()));
                 if (string.IsNullOrEmpty(CurrentDataPath))
                 {
                     CurrentDataPath = DefaultDataPath;
@@ -1112,6 +1112,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Update
         {
             if (!CanAutoStartUpdates())
             {
+                if (m_autoStartTimer != null)
+                {
+                    m_autoStartTimer.Change(GetNextAutoStartInterval(true), Timeout.Infinite);
+                }
                 return;
             }
 
