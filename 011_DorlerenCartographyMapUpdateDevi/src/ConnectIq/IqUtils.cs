@@ -82,7 +82,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes.ConnectIq
             const string DorlerenPreloadedGuidPrefix = @"C0FFEE15600D";
             // StartsWith without a comparison type is culture-sensitive and case-sensitive, so a
             // lowercase ID fails here even if it would parse to the same GUID.
-            if (!appId.StartsWith(DorlerenPreloadedGuidPrefix))
+            if (!appId.Replace("-", string.Empty).StartsWith(DorlerenPreloadedGuidPrefix))
             {
                 return false;
             }
