@@ -286,10 +286,10 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
         /// <returns>Whether the other object is equal to this instance.</returns>
         public bool Equals(DeviceDataType other)
         {
-            // Only Name, FilePath and FileExtension count; a null Name, FilePath or FileExtension
-            // on this instance throws NullReferenceException. Comparison is ordinal and
+            // Only Name, FilePath and FileExtension count; a null Name on this instance throws
+            // NullReferenceException, while null FilePath or FileExtension values compare as equal. Comparison is ordinal and
             // case-sensitive.
-            return other != null && this.Name.Equals(other.Name) && this.FilePath.Equals(other.FilePath) && this.FileExtension.Equals(other.FileExtension);
+            return other != null && this.Name.Equals(other.Name) && string.Equals(this.FilePath, other.FilePath) && string.Equals(this.FileExtension, other.FileExtension);
         }
 
         /// <summary>
