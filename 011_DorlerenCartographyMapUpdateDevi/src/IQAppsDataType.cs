@@ -38,9 +38,10 @@ namespace Dorleren.Cartography.MapUpdate.Device.DataTypes
 		}
 
 		/// <summary>
-		/// The nested class has no DataContract of its own, so its DataMember fields serialize only
-		/// if the serializer is told about the type elsewhere.
+		/// The nested class carries its own DataContract, so its DataMember fields serialize
+		/// along with the outer type.
 		/// </summary>
+		[DataContract]
 		public class IQAppDataType
 		{
 			[DataMember]
