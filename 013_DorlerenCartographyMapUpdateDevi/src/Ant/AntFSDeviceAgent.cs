@@ -414,7 +414,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 					string.Format("Source file is too large. Size {0} MB - Max Size {1} MB", fileSize / 1024 / 1024, 4095u));
 			}
 
-			using (FileStream input = new FileStream(transfer.SourcePath, FileMode.Open))
+			using (FileStream input = new FileStream(transfer.SourcePath, FileMode.Open, FileAccess.Read))
 			using (BinaryReader reader = new BinaryReader(input))
 			{
 				// Casting to int truncates files over int.MaxValue bytes, and ReadBytes may return
