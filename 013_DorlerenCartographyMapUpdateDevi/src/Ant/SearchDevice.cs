@@ -8,8 +8,8 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
     /// pairingBit, and newDataBit may be true, false, or unset (determined with nullable types).
     /// 
     /// If the device parameter is 0, the mask is set to 0. If it is non-zero, the mask is set to -1.
-    /// If the bit parameter is null, the mask is set to 0. Otherwise, it assumes the value of the
-    /// passed value.
+    /// If the bit parameter is null, the mask is set to 0. Otherwise, the mask bit is set so the
+    /// passed value must match.
     /// </summary>
     internal class SearchDevice
     {
@@ -40,13 +40,13 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
             if (pairingBit != null)
             {
                 deviceParams.SetPairingBit((bool)pairingBit);
-                deviceMask.SetPairingBit((bool)pairingBit);
+                deviceMask.SetPairingBit(true);
             }
 
             if (newDataBit != null)
             {
                 deviceParams.SetDataAvailableBit((bool)newDataBit);
-                deviceMask.SetDataAvailableBit((bool)newDataBit);
+                deviceMask.SetDataAvailableBit(true);
             }
 
             DeviceParams = deviceParams;
