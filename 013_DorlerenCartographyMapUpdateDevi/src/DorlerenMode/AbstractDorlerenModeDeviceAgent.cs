@@ -577,7 +577,11 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.DorlerenMode
             {
                 // Replace removes every occurrence of the extension text, not only the trailing
                 // one.
-                fileName = fileName.Replace(Path.GetExtension(path), "");
+                string extension = Path.GetExtension(path);
+                if (!string.IsNullOrEmpty(extension))
+                {
+                    fileName = fileName.Replace(extension, "");
+                }
                 DateTime creationTime;
                 // AssumeUniversal treats the name as UTC; without AdjustToUniversal the parsed
                 // value comes back as local time.
