@@ -408,30 +408,34 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet
 
             DorlerenModeDeviceUtilities.TransferProgresUpdate += gmLibProgress;
 
-            // Destination matching is exact and case-sensitive against "14\firmware.rgn",
-            // "49\gmapprom.img" or "49\gmapprom.unl"; the first two need a source file, the unlock
-            // needs in-memory data.
-            if (transferObject.DestinationPath.Equals(string.Format("{0}\\firmware.rgn", SoftwareRegion.ToString(CultureInfo.InvariantCulture))) && !string.IsNullOrWhiteSpace(transferObject.SourcePath))
+            try
             {
-                // The handler is removed only after a normal return; if the transfer throws, it
-                // stays subscribed to the static event.
-                TransferSoftware(transferObject);
-                DorlerenModeDeviceUtilities.TransferProgresUpdate -= gmLibProgress;
+                // Destination matching is exact and case-sensitive against "14\firmware.rgn",
+                // "49\gmapprom.img" or "49\gmapprom.unl"; the first two need a source file, the unlock
+                // needs in-memory data.
+                if (transferObject.DestinationPath.Equals(string.Format("{0}\\firmware.rgn", SoftwareRegion.ToString(CultureInfo.InvariantCulture))) && !string.IsNullOrWhiteSpace(transferObject.SourcePath))
+                {
+                    // The handler is removed in the finally block, whether the transfer returns or
+                    // throws.
+                    TransferSoftware(transferObject);
+                }
+                else if (transferObject.DestinationPath.Equals(string.Format("{0}\\gmapprom.img", PromRegion.ToString(CultureInfo.InvariantCulture))) && !string.IsNullOrWhiteSpace(transferObject.SourcePath))
+                {
+                    TransferMapImage(transferObject);
+                }
+                else if (transferObject.DestinationPath.Equals(string.Format("{0}\\gmapprom.unl", PromRegion.ToString(CultureInfo.InvariantCulture))) && transferObject.SourceData != null)
+                {
+                    TransferUnlock(transferObject);
+                }
+                else
+                {
+                    // This path throws; the handler is detached in the finally block.
+                    throw new ArgumentException(string.Format("Tranfering file {0} is not supported by DorlerenMode devices.", transferObject.DestinationPath));
+                }
             }
-            else if (transferObject.DestinationPath.Equals(string.Format("{0}\\gmapprom.img", PromRegion.ToString(CultureInfo.InvariantCulture))) && !string.IsNullOrWhiteSpace(transferObject.SourcePath))
+            finally
             {
-                TransferMapImage(transferObject);
                 DorlerenModeDeviceUtilities.TransferProgresUpdate -= gmLibProgress;
-            }
-            else if (transferObject.DestinationPath.Equals(string.Format("{0}\\gmapprom.unl", PromRegion.ToString(CultureInfo.InvariantCulture))) && transferObject.SourceData != null)
-            {
-                TransferUnlock(transferObject);
-                DorlerenModeDeviceUtilities.TransferProgresUpdate -= gmLibProgress;
-            }
-            else
-            {
-                // This path throws while the handler is still attached to the static event.
-                throw new ArgumentException(string.Format("Tranfering file {0} is not supported by DorlerenMode devices.", transferObject.DestinationPath));
             }
 
             return transferObject.DestinationPath;
@@ -500,9 +504,9 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet
         /// <param name="transferObject">The transfer object containing the information about the PROM (GMAPPROM).</param>
         private void TransferMapImage(TransferObject transferObject)
         {
-            // File.Open with FileMode.Open defaults to read/write access, so a read-only source
-            // file throws here.
-            using (BinaryReader reader = new BinaryReader(File.Open(transferObject.SourcePath, FileMode.Open)))
+            // The source file is opened for reading only and may be shared with other readers or
+            // writers.
+            using (BinaryReader reader = new BinaryReader(File.Open(transferObject.SourcePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 // The length is cast to uint, so the size passed to the device is only valid for
                 // files under 4 GiB.
@@ -516,7 +520,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet
         /// <param name="transferObject">The transfer object containing the information about the new firmware to be uploaded to the device.</param>
         private void TransferSoftware(TransferObject transferObject)
         {
-            using (BinaryReader reader = new BinaryReader(File.Open(transferObject.SourcePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.Open(transferObject.SourcePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 DorlerenModeDeviceUtilities.TransferSoftware(m_root, reader);
             }
