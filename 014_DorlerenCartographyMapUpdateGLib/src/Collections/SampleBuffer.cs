@@ -87,7 +87,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Collections {
             using (m_lock.EnterAndHoldWriteLock()) {
                 // Dequeue removes the oldest sample, e.g. with capacity 3 and samples 1,2,3,4 the
                 // buffer keeps 2,3,4.
-                while (m_buffer.Count > Capacity) {
+                while (m_buffer.Count > 0 && m_buffer.Count > Capacity) {
                     m_buffer.Dequeue();
                 }
             }
