@@ -355,9 +355,8 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
                 {
                     var format = isString ? "\"{0}\"" : "{0}";
                     var str = list.StringJoin(x => string.Format(format, x));                    
-                    // This call uses the thread's current scope level rather than the level that
-                    // was passed in.
-                    Log(string.Format("{0} = {{{1}}}", objectName, str));
+                    // This call uses the level that was passed in.
+                    Log(level, string.Format("{0} = {{{1}}}", objectName, str));
                     return;
                 }
 
@@ -480,9 +479,16 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
             var regex = new Regex(@".*{[^}]*}.*");
             if (regex.IsMatch(handleFormatChars))
             {
-                // A placeholder other than {0} makes string.Format throw a FormatException here.
-                Log(level, str, new object[] { objectName });
-                return;
+                // A placeholder other than {0}, or brace text that is not a valid format item,
+                // makes string.Format throw; the text is then logged as a plain value.
+                try
+                {
+                    Log(level, str, new object[] { objectName });
+                    return;
+                }
+                catch (FormatException)
+                {
+                }
             }
 
             Log(level, (object)str, objectName);
