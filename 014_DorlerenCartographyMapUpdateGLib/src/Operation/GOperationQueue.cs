@@ -90,6 +90,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
         private object m_stateLock = new object();
         private readonly ConcurrentDictionary<string, string> m_localToSystemLocks = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, List<SystemLock>> m_operationKeyToHeldSystemLocks = new ConcurrentDictionary<string, List<SystemLock>>();
+        private readonly Dictionary<string, object> m_operationKeyToStartToken = new Dictionary<string, object>();
         
         public GOperationQueue() {
             this.m_runningOperations = new List<IGOperation>();
@@ -150,6 +151,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
                 logScope.Log("Canceling operation: {0}",operation.Key);
                 operation.OnCancel();
                 RemoveOperation(operation);
+                ReleaseSystemLocks(operation);
             }
         }
 
@@ -179,6 +181,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
 
                 // Continue Requeued Operations if they can
                 var operationsToContinue = new List<IGOperation>();
+                var startTokens = new List<object>();
                 lock (m_stateLock) {
                     var activeResourceLocks = ActiveResourceLocks;
                     var operationsToTry = new List<IGOperation>();
@@ -192,6 +195,9 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
                         // claim them.
                         if (! activeResourceLocks.Overlaps(operation.CurrentResourceLocks)) {
                             operationsToContinue.Add(operation);
+                            var newStartToken = new object();
+                            startTokens.Add(newStartToken);
+                            m_operationKeyToStartToken[operation.Key] = newStartToken;
                             m_requeuedOperations.RemoveWhere(x => x.Key == operation.Key);
                             m_queuedOperations.RemoveWhere(x => x.Key == operation.Key);
                             activeResourceLocks.UnionWith(operation.CurrentResourceLocks);
@@ -203,6 +209,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
                     using (var logScope = new GLogScope(GLogLevel.Info, "GOperationQueue.CheckContinueOperationsAsync()")) {
                         for (int i = 0; i < operationsToContinue.Count; ++i) {
                             var operation = operationsToContinue[i];
+                            var startToken = startTokens[i];
 
 
                             // Each operation starts on its own pool thread, because waiting on a
@@ -249,7 +256,27 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
                                 }
                                 // Recorded under the operation's Key so ReleaseSystemLocks can
                                 // find and release exactly these semaphores.
-                                m_operationKeyToHeldSystemLocks[operation.Key] = heldLocks;
+                                bool isCurrentStart;
+                                lock (m_stateLock) {
+                                    object currentToken;
+                                    isCurrentStart = IsOperationRunning(operation) &&
+                                                     m_operationKeyToStartToken.TryGetValue(operation.Key, out currentToken) &&
+                                                     currentToken == startToken;
+                                    if (isCurrentStart) {
+                                        m_operationKeyToHeldSystemLocks[operation.Key] = heldLocks;
+                                    }
+                                }
+                                if (!isCurrentStart) {
+                                    foreach (var heldLock in heldLocks) {
+                                        try {
+                                            heldLock.HeldSemaphore.Release();
+                                        } catch (Exception ex) {
+                                            GLog.Warning("Failed to release semaphore.");
+                                            GLog.Warning(ex);
+                                        }
+                                    }
+                                    return;
+                                }
 
                                 GLog.Info("Continuing operation: {0}, with resources: {1}", operation.Key, operation.CurrentResourceLocks.StringJoin());
                                 operation.OnContinue();
