@@ -17,7 +17,8 @@ namespace Dorleren.Cartography.MapUpdate.GLib
 
 		/// <summary>
 		/// Nullable targets give null for blank input. Other types use Enum.Parse, DateTime or
-		/// TimeSpan handling, or the type's public static Parse(string).
+		/// TimeSpan handling, invariant-culture Parse for floating-point and decimal types, or the
+		/// type's public static Parse(string).
 		/// </summary>
 		public static T? Parse<T>(this string input)
 		{
@@ -70,6 +71,12 @@ namespace Dorleren.Cartography.MapUpdate.GLib
 					// fall back to the type's Parse method
 				}
 #pragma warning restore CA1031 // Do not catch general exception types
+			}
+
+			if (type == typeof(double) || type == typeof(float) || type == typeof(decimal))
+			{
+				var invariantMethod = type.GetMethod("Parse", new[] { typeof(string), typeof(IFormatProvider) });
+				return (T?)invariantMethod!.Invoke(null, new object[] { input, CultureInfo.InvariantCulture });
 			}
 
 			var method = type.GetMethod("Parse", new[] { typeof(string) });
