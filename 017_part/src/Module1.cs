@@ -1850,7 +1850,7 @@ internal partial class Module1
     /// </summary>
     internal static void dfm()
     {
-        coa = 3599d / cpf;
+        coa = 3600d / cpf;
     }
 
     internal static void dfn()
@@ -4448,7 +4448,7 @@ internal partial class Module1
                             // old begin.
                             end = (delegate*<void>*)((nint)block.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)block.ToPointer();
-                            *(int*)__pexit_list_size = *(int*)__pexit_list_size + 4;
+                            *(int*)__pexit_list_size = *(int*)__pexit_list_size + 2;
                         }
                     }
 
