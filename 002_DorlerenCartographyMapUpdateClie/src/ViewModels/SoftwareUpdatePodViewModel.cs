@@ -51,7 +51,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         public override bool IsPodUpdateRunning
         {
-            get { return m_updateRepo.CurrentQueueProgress.IsSoftwareUpdateRunning; }
+            get
+            {
+                var progress = m_updateRepo.CurrentQueueProgress;
+                return progress != null && progress.IsSoftwareUpdateRunning;
+            }
         }
 
         public override bool IsPodUpToDate
@@ -61,17 +65,30 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
 
         public override OperationBarrier OverallUpdateBarriers
         {
-            get { return m_updateRepo.CurrentQueueProgress.OverallSoftwareUpdateBarriers; }
+            get
+            {
+                var progress = m_updateRepo.CurrentQueueProgress;
+                return progress != null ? progress.OverallSoftwareUpdateBarriers : default(OperationBarrier);
+            }
         }
 
         public override OperationPhase OverallUpdatePhase
         {
-            get { return m_updateRepo.CurrentQueueProgress.OverallSoftwareUpdatePhase; }
+            get
+            {
+                var progress = m_updateRepo.CurrentQueueProgress;
+                return progress != null ? progress.OverallSoftwareUpdatePhase : default(OperationPhase);
+            }
         }
 
         public override string UpToDateText
         {
-            get { return string.Format(Resources.VersionFormat, DeviceRepo.CurrentDevice.DisplayFirmwareVersion); }
+            get
+            {
+                if (DeviceRepo.CurrentDevice == null)
+                    return string.Empty;
+                return string.Format(Resources.VersionFormat, DeviceRepo.CurrentDevice.DisplayFirmwareVersion);
+            }
         }
 
         public override bool IsPodVisible
