@@ -938,7 +938,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             {
                 // If the authenticated URL is empty or the core service fails, the plain Connect
                 // base URL opens instead, so the user still reaches the site.
-                dorlerenConnectUrl = CoreService.Instance.GetAuthenticatedConnectUrl(DeviceRepo.CurrentDevice.UnitID);
+                var device = DeviceRepo.CurrentDevice;
+                dorlerenConnectUrl = device == null ? CoreOverride.ConnectBaseUrl : CoreService.Instance.GetAuthenticatedConnectUrl(device.UnitID);
 
                 if (string.IsNullOrWhiteSpace(dorlerenConnectUrl))
                 {
