@@ -122,8 +122,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
          // back as 0 and does not throw.
          int.TryParse(Utilities.ElementAnyNS(xml, "MapSize").Value, out tempMapSize);
          MapSize = tempMapSize;
-         int tempRegionSize = 0;
-         int.TryParse(Utilities.ElementAnyNS(xml, "RegionSize").Value, out tempRegionSize);
+         long tempRegionSize = 0;
+         long.TryParse(Utilities.ElementAnyNS(xml, "RegionSize").Value, out tempRegionSize);
          RegionSize = tempRegionSize;
 
          // The list is replaced rather than appended to, so calling Deserialize twice does not
