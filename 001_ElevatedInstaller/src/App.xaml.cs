@@ -193,7 +193,12 @@ namespace ElevatedInstaller
 
                     logScope.Log("MSI Finished.");
 
-                    String mapPath = Path.Combine(path, tdb.Substring(tdb.IndexOf("IMG\\") + "IMG\\".Length).Trim());
+                    String mapPath = String.Empty;
+                    if (!String.IsNullOrEmpty(tdb))
+                    {
+                        int imgIndex = tdb.IndexOf("IMG\\");
+                        mapPath = Path.Combine(path, tdb.Substring(imgIndex < 0 ? 0 : imgIndex + "IMG\\".Length).Trim());
+                    }
                     if (!String.IsNullOrEmpty(mapPath))
                     {
                         logScope.Log("Updating TDB file write time.");
