@@ -31,8 +31,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
         public List<Permission> Permissions;
 
         /// <summary>
-        /// Permissions is not initialized here. Log then throws on a null list unless Permissions
-        /// is assigned first.
+        /// Permissions is not initialized here. Log skips the permissions while the list is null.
         /// </summary>
         public AppItem()
         {
@@ -71,9 +70,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
             writer.Log(LatestInternalVersionNumber, "LatestInternalVersionNumber");
             writer.Log(LatestVersionName, "LatestVersionName");
             writer.Log(PermissionsChanged, "PermissionsChanged");
-            foreach (Permission item in Permissions)
+            if (Permissions != null)
             {
-                writer.Log(item.ToString(), "Permission");
+                foreach (Permission item in Permissions)
+                {
+                    writer.Log(item.ToString(), "Permission");
+                }
             }
         }
     }
