@@ -110,7 +110,8 @@ namespace Dorleren.Cartography.Tests.Client
         /// <summary>
         /// The device list's add item, picked, asks for the help screen (About, which the main
         /// window answers with the help over the content area) and leaves the current device as
-        /// it was, the list rebuilt with the device and the add item.
+        /// it was, the list rebuilt with the device and the add item. A device that has no queue
+        /// yet leaves the rest of the list standing.
         /// </summary>
         [Fact]
         public void DeviceListAddItemAsksForHelpAndKeepsTheCurrentDevice()
@@ -122,7 +123,9 @@ namespace Dorleren.Cartography.Tests.Client
             ChangeScreenMessage.Register(recipient, m => { lock (screens) screens.Add(m.Screen); });
             DeviceRepository deviceRepo = null;
             OperationQueueRepository queueRepo = null;
-            DeviceListViewModel list = null;
+            DeviceListViewModel list = null, withoutQueue = null;
+            DeviceRepository otherDevices = null;
+            OperationQueueRepository otherQueues = null;
             try
             {
                 UiThread.Invoke(() =>
@@ -143,12 +146,27 @@ namespace Dorleren.Cartography.Tests.Client
                     Assert.Equal(ServiceFixture.FirstUnitId, list.CurrentDevice.Device.UnitID);
                     Assert.Equal(new[] { true, false }, list.AllDevices.Select(x => x.HasDevice));
                 });
+
+                // A device whose queue the queue repository does not hold yet is left out, and
+                // the rest of the list is still built.
+                UiThread.Invoke(() =>
+                {
+                    otherDevices = new DeviceRepository(Enumerable.Empty<IClientDevice>(), client, false);
+                    otherQueues = new OperationQueueRepository(otherDevices, client, new DeviceIO(new DotNetAgentFactory((AntManager)null, false), null));
+                    withoutQueue = new DeviceListViewModel(deviceRepo, otherQueues);
+                });
+                UiThread.Drain();
+                UiThread.Invoke(() => Assert.Equal(new[] { false }, withoutQueue.AllDevices.Select(x => x.HasDevice)));
             }
             finally
             {
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(recipient);
                 if (list != null)
                     UiThread.Invoke(() => list.Cleanup());
+                if (withoutQueue != null)
+                    UiThread.Invoke(() => withoutQueue.Cleanup());
+                otherQueues?.Dispose();
+                otherDevices?.Dispose();
                 // The repository leaves its queues listening to the service's sync statuses.
                 (queueRepo?.GetOperationQueue(ServiceFixture.FirstUnitId) as OperationQueue)?.CleanUp();
                 queueRepo?.Dispose();
@@ -158,17 +176,19 @@ namespace Dorleren.Cartography.Tests.Client
 
         /// <summary>
         /// A device the lifetime uninstaller (018) left in Lifetime Conversion/&lt;id&gt;/Dorleren,
-        /// named in LifetimeNames.txt, is migrated into the service by the client's startup step;
+        /// named in LifetimeNames.txt (by its later line where it is listed twice), is migrated into the service by the client's startup step;
         /// the folder is then removed. The client's application data folder is XDG_CONFIG_HOME.
         /// </summary>
         [Fact]
         public void LifetimeDeviceLeftByTheUninstallerIsMigratedIntoTheService()
         {
-            const long unitId = 3900000091;
+            const long unitId = 3900000091, renamedId = 3900000092;
             string appData = TestEnvironment.NewFolder("appdata");
             string conversion = Path.Combine(appData, "Dorleren", "Express", "Lifetime Conversion");
             DeviceTests.MakeDevice(Path.Combine(conversion, unitId.ToString()), unitId);
-            File.WriteAllText(Path.Combine(conversion, "LifetimeNames.txt"), unitId + ",Old Car\n");
+            DeviceTests.MakeDevice(Path.Combine(conversion, renamedId.ToString()), renamedId);
+            // An uninstaller run twice lists a unit twice; its later name is the one kept.
+            File.WriteAllText(Path.Combine(conversion, "LifetimeNames.txt"), unitId + ",Old Car\n" + renamedId + ",Boat\n" + renamedId + ",New Boat\n");
             var client = CoreService.Instance;
             string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
@@ -182,6 +202,7 @@ namespace Dorleren.Cartography.Tests.Client
             }
 
             Assert.Equal("Old Car", client.GetAllDevices().Single(x => x.UnitId == unitId).FriendlyName);
+            Assert.Equal("New Boat", client.GetAllDevices().Single(x => x.UnitId == renamedId).FriendlyName);
             Assert.False(Directory.Exists(conversion));
         }
 
