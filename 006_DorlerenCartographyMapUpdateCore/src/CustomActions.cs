@@ -281,13 +281,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.InstallerCustomActions
             directories.Add(new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86),
                                               @"config\systemprofile\AppData\Roaming\Dorleren\Core Update Service")));
 
-            DirectoryInfo dorlerenFoldersInAdSet;
+            DirectoryInfo dorlerenFolderInAppData;
             try
             {
-                dorlerenFoldersInAdSet = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Dorleren"));
+                dorlerenFolderInAppData = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Dorleren"));
                 // Only subfolders of LocalApplicationData\Dorleren whose names start with
                 // "Express" are added.
-                directories.AddRange(dorlerenFoldersInAdSet.GetDirectories().Where(x => x.Name.StartsWith("Express")));
+                directories.AddRange(dorlerenFolderInAppData.GetDirectories().Where(x => x.Name.StartsWith("Express")));
             }
             catch (DirectoryNotFoundException)
             {
