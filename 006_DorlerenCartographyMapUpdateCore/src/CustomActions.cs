@@ -201,14 +201,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.InstallerCustomActions
 
             string commonAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             // This is the same overrides file that DeleteUserFilesAction removes.
-            string coreCoreOverridesFile = Path.Combine(commonAppDataFolder, @"Dorleren\core_overrides.xml");
+            string coreOverridesFile = Path.Combine(commonAppDataFolder, @"Dorleren\core_overrides.xml");
 
             try
             {
-                if (File.Exists(coreCoreOverridesFile))
+                if (File.Exists(coreOverridesFile))
                 {
                     session.Log("Deleting override file");
-                    File.Delete(coreCoreOverridesFile);
+                    File.Delete(coreOverridesFile);
                     session.Log("Deleted override file");
                 }
             }
