@@ -403,14 +403,14 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.InstallerCustomActions
                     startTime = startTime.AddSeconds(-startTime.Second);
                     startTime = startTime.AddHours(-startTime.Hour + 2); // 2 AM
                     
-                    TriggerCollection dailyTrigger = td.Triggers;
+                    TriggerCollection triggers = td.Triggers;
                     DailyTrigger trigger = new DailyTrigger(1)
                     {
                         DaysInterval = 1,
                         StartBoundary = startTime,
                         RandomDelay = System.TimeSpan.FromHours(3)
                     };
-                    dailyTrigger.Add(trigger);
+                    triggers.Add(trigger);
 
                     session.Log("Setting action to check for Express updates: {0}", session["UPDATERINSTALLLOCATION"]);
                     // Create an action that will launch the updater whenever the trigger fires
