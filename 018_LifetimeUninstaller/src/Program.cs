@@ -167,8 +167,7 @@ namespace LifetimeUninstaller
                 {
                     File.AppendAllText(m_logFile, "Searching for process: " + app.ProcessName);
                     Process[] runningProcesses = Process.GetProcessesByName(app.ProcessName);
-                    List<Process> runningProcessList = runningProcesses.ToList();
-                    foreach (Process proc in runningProcessList)
+                    foreach (Process proc in runningProcesses)
                     {
                         File.AppendAllText(m_logFile, "\nClosing application: " + proc.ProcessName);
                         // Processes are killed before uninstalling, presumably so the running
