@@ -78,10 +78,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
                     }
                 }
 
-                // 0xFFFF is HWND_BROADCAST, so the show-me message goes to every top-level window.
+                // HWND_BROADCAST sends the show-me message to every top-level window.
                 // The id file is written first so it already exists when the running instance is
                 // signalled.
-                ClientNativeMethods.PostMessage((IntPtr)0xFFFF, ClientNativeMethods.WM_RENUSHOWME, IntPtr.Zero, IntPtr.Zero);
+                ClientNativeMethods.PostMessage((IntPtr)ClientNativeMethods.HWND_BROADCAST, ClientNativeMethods.WM_RENUSHOWME, IntPtr.Zero, IntPtr.Zero);
 
                 Current.Shutdown();
                 return;
@@ -92,7 +92,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu
             if (createdNew == false)
             {
                 MessageBox.Show(renu.Properties.Resources.FleetRunningMessage, renu.Properties.Resources.FleetRunningTitle);
-                ClientNativeMethods.PostMessage((IntPtr)0xFFFF, ClientNativeMethods.WM_FMUSHOWME, IntPtr.Zero, IntPtr.Zero);
+                ClientNativeMethods.PostMessage((IntPtr)ClientNativeMethods.HWND_BROADCAST, ClientNativeMethods.WM_FMUSHOWME, IntPtr.Zero, IntPtr.Zero);
                 Current.Shutdown();
                 return;
             }
