@@ -574,8 +574,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // Parse any provided arguments
             Dictionary<string, object> args = message.Arguments;
 
-            //this switch statement is litered with if statements to make sure AB#23731 does not crash.
-            #region Ab#23731
+            //this switch statement checks args before each use, so a screen change without arguments does not crash.
+            #region Screen arguments
             switch (message.Screen)
             {
                 case ScreenType.DeviceInfo:
