@@ -231,8 +231,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels
             // app are skipped.
             foreach (var appId in installedAppsResponse.OrderedAppIds)
             {
-                var id = appId;
-                var matchingApp = installedAppsResponse.StoreApps.FirstOrDefault(x => x.AppId == id);
+                var matchingApp = installedAppsResponse.StoreApps.FirstOrDefault(x => x.AppId == appId);
                 if (matchingApp != null)
                 {
                     m_storeApps.Add(matchingApp);
