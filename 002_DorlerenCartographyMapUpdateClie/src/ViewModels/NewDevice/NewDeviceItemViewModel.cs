@@ -272,10 +272,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.renu.ViewModels.NewDevice
                     IsGettingDeviceDetails = status.IsRetrieving;
                     if (status.Error != null)
                     {
-                        var webEx = status.Error as CoreWebException;
-                        if (webEx != null)
+                        var webException = status.Error as CoreWebException;
+                        if (webException != null)
                         {
-                            var webException = webEx;
                             // A 555 response carries a server-supplied message, which replaces the
                             // default text. Any other error shows the generic download error.
                             if (webException.HttpStatusCode == 555)
