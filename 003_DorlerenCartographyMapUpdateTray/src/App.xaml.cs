@@ -53,8 +53,8 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
         {
             // The version comes from the assembly that calls this method. The constructor is the
             // only caller, so it is the tray's own assembly.
-            Assembly executingAssembly      = Assembly.GetCallingAssembly();
-            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(executingAssembly.Location);
+            Assembly callingAssembly        = Assembly.GetCallingAssembly();
+            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(callingAssembly.Location);
 
             // Each star becomes a zero, so "1.2.*" is logged as "1.2.0".
             return fileVersionInfo.ProductVersion.Replace('*', '0');
