@@ -14,9 +14,6 @@ using Dorleren.Cartography.MapUpdate.GLib.Testing;
 
 namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 {
-    /// <summary>
-    /// See MU150-500
-    /// </summary>
     public class MapInstallProjection
     {
         #region Static Members
