@@ -69,7 +69,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 		/// <seealso cref="CurrentDevice"/>
 		public IEnumerable<IClientDevice> AllDevices
 		{
-			// MVM-1956: List returned here was immutable, but that caused crash
+			// List returned here was immutable, but that caused crash
 			get { return new ReadOnlyCollection<IClientDevice>(m_devices.Values.ToList()); }
 		}
 
@@ -654,7 +654,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 					// unmounted STORAGE are labeled UNKNOWN_STORAGE by Windows...
 					// PLAIN_UNKNOWN_STORAGE appears to be empty...
 					// Only ALIEN_UNKNOWN_STORAGE and NONALIEN_UNKNOWN_STORAGE are actionable.
-					// MVMCORE-1375 & MVMCORE-1414
 
 					device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.UnmountedButAttached ||
 					// 'Normal' case when device is mounted appropriately.
