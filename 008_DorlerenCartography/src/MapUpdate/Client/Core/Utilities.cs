@@ -115,11 +115,11 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
             bool weekdaysMatch = true;
 
             int index;
-            for (index = 0; index < 168; index++)
+            for (index = 0; index < Constants.OneWeekInHours; index++)
             {
                 if (allMatch)
                 {
-                    if (schedule[index / 24][index % 24] != Constants.DefaultAll[index / 24, index % 24])
+                    if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.DefaultAll[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                     {
                         allMatch = false;
                     }
@@ -127,7 +127,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
                 if (overnightsMatch)
                 {
-                    if (schedule[index / 24][index % 24] != Constants.DefaultOvernights[index / 24, index % 24])
+                    if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.DefaultOvernights[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                     {
                         overnightsMatch = false;
                     }
@@ -137,7 +137,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                 {
                     if (weekdaysMatch)
                     {
-                        if (schedule[index / 24][index % 24] != Constants.DefaultWeekdays[index / 24, index % 24])
+                        if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.DefaultWeekdays[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                         {
                             weekdaysMatch = false;
                         }
@@ -145,7 +145,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
                     if (weekendsMatch)
                     {
-                        if (schedule[index / 24][index % 24] != Constants.DefaultWeekends[index / 24, index % 24])
+                        if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.DefaultWeekends[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                         {
                             weekendsMatch = false;
                         }
@@ -155,7 +155,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                 {
                     if (weekdaysMatch)
                     {
-                        if (schedule[index / 24][index % 24] != Constants.LocalizedWeekdays[index / 24, index % 24])
+                        if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.LocalizedWeekdays[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                         {
                             weekdaysMatch = false;
                         }
@@ -163,7 +163,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
                     if (weekendsMatch)
                     {
-                        if (schedule[index / 24][index % 24] != Constants.LocalizedWeekends[index / 24, index % 24])
+                        if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.LocalizedWeekends[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                         {
                             weekendsMatch = false;
                         }
@@ -172,7 +172,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
 
                 if (noneMatch)
                 {
-                    if (schedule[index / 24][index % 24] != Constants.DefaultNone[index / 24, index % 24])
+                    if (schedule[index / Constants.OneDayInHours][index % Constants.OneDayInHours] != Constants.DefaultNone[index / Constants.OneDayInHours, index % Constants.OneDayInHours])
                     {
                         noneMatch = false;
                     }
