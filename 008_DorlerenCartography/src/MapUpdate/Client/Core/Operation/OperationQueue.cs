@@ -912,19 +912,19 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Operation
                 queueChanged = false;
                 // Queued ops that already reached a final phase are swept out here so they are
                 // never given device access. Sticky ones are kept for the history.
-                foreach (IDeviceOperation nextOp2 in m_operationQueue.ToList())
+                foreach (IDeviceOperation queuedOp in m_operationQueue.ToList())
                 {
-                    if (nextOp2.Progress.Phase == OperationPhase.Failed ||
-                        nextOp2.Progress.Phase == OperationPhase.Succeeded ||
-                        nextOp2.Progress.Phase == OperationPhase.Canceled)
+                    if (queuedOp.Progress.Phase == OperationPhase.Failed ||
+                        queuedOp.Progress.Phase == OperationPhase.Succeeded ||
+                        queuedOp.Progress.Phase == OperationPhase.Canceled)
                     {
-                        m_operationQueue.Remove(nextOp2);
-                        nextOp2.Progress.PropertyChanged -= DeviceOpProgressOnPropertyChanged;
+                        m_operationQueue.Remove(queuedOp);
+                        queuedOp.Progress.PropertyChanged -= DeviceOpProgressOnPropertyChanged;
 
-                        if (nextOp2.Sticky)
-                            m_completedQueue.Add(nextOp2);
+                        if (queuedOp.Sticky)
+                            m_completedQueue.Add(queuedOp);
 
-                        if (!nextOp2.Hidden)
+                        if (!queuedOp.Hidden)
                             queueChanged = true;
 
                     }
