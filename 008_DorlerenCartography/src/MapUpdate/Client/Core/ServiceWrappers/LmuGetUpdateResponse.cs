@@ -54,9 +54,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers {
 
 			this.AllowableMapRegions = new List<GetMapRegionInfo>();
 			foreach (var mri in Utilities.ElementsAnyNS(Utilities.ElementAnyNS(xml, "AllowableMapRegions"), "GetMapRegionInfo")) {
-				var m1 = new GetMapRegionInfo();
-				m1.Deserialize(mri);
-				this.AllowableMapRegions.Add(m1);
+				var regionInfo = new GetMapRegionInfo();
+				regionInfo.Deserialize(mri);
+				this.AllowableMapRegions.Add(regionInfo);
 			}
 			this.ErrorMessage = Utilities.ElementAnyNS(xml, "ErrorMessage") == null ? string.Empty : Utilities.ElementAnyNS(xml, "ErrorMessage").Value;
 			this.EulaCode = Utilities.ElementAnyNS(xml, "EulaCode") == null ? string.Empty : Utilities.ElementAnyNS(xml, "EulaCode").Value;
