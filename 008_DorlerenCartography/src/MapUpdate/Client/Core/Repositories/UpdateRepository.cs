@@ -1254,15 +1254,15 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 										url = CoreOverride.ConnectBaseUrl;
 										GLog.Warning(ex);
 									}
-									catch (CoreServiceCallFailedException ex2)
+									catch (CoreServiceCallFailedException ex)
 									{
 										url = CoreOverride.ConnectBaseUrl;
-										GLog.Warning(ex2);
+										GLog.Warning(ex);
 									}
-									catch (CoreException ex3)
+									catch (CoreException ex)
 									{
 										url = CoreOverride.ConnectBaseUrl;
-										GLog.Warning(ex3);
+										GLog.Warning(ex);
 									}
 
 								return url;
