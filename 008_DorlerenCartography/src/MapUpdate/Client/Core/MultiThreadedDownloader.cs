@@ -325,9 +325,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                 // the element sizes.
                 TotalToTransfer += cur.Size;
                 m_DownloadingElements.Add(cur);
-                var manifestElem = DownloadManager.Instance.Add(GetUrlWithToken(cur.SourceUrl, true), cur.PathToFile, 6, false, true, cur.MD5, true);
+                var downloader = DownloadManager.Instance.Add(GetUrlWithToken(cur.SourceUrl, true), cur.PathToFile, 6, false, true, cur.MD5, true);
                 if (Proxy != null)
-                    manifestElem.Proxy = proxySettings;
+                    downloader.Proxy = proxySettings;
             }
 
             // An empty queue reports completion right away with no error, because no DownloadEnded
@@ -419,14 +419,14 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
                     // and starts its attempt count at 0; the increment below raises it to 1.
                     if (!m_FilesToDownloadAttempts.Keys.Contains(e.Downloader.LocalFile))
                     {
-                        const string toA = @"downloadg.mapupdate.example";
-                        url = Regex.Replace(url, @"downloadg[0-9]{0,2}.mapupdate.example", toA);
+                        const string plainHost = @"downloadg.mapupdate.example";
+                        url = Regex.Replace(url, @"downloadg[0-9]{0,2}.mapupdate.example", plainHost);
                         m_FilesToDownloadAttempts.Add(e.Downloader.LocalFile, 0);
                     }
                     else if (m_FilesToDownloadAttempts[e.Downloader.LocalFile] < 5)
                     {
-                        var toB = string.Format(@"downloadg{0}.mapupdate.example", m_FilesToDownloadAttempts[e.Downloader.LocalFile]);
-                        url = Regex.Replace(url, @"downloadg[0-9]{0,2}.mapupdate.example", toB);
+                        var mirrorHost = string.Format(@"downloadg{0}.mapupdate.example", m_FilesToDownloadAttempts[e.Downloader.LocalFile]);
+                        url = Regex.Replace(url, @"downloadg[0-9]{0,2}.mapupdate.example", mirrorHost);
                     }
                     m_FilesToDownloadAttempts[e.Downloader.LocalFile]++;
                     // On the fifth failure the count reaches 5 and the file is not requeued.
