@@ -222,8 +222,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
         /// <returns></returns>
         public UpdateModel CreateComputerModel()
         {
-            UpdateModel updateModel = new UpdateModel(Dto, m_deviceRepo, m_opQueue, m_updateRepo, m_modalService, CoreInstallLocations.Computer);
-            return updateModel;
+            return new UpdateModel(Dto, m_deviceRepo, m_opQueue, m_updateRepo, m_modalService, CoreInstallLocations.Computer);
         }
 
         /// <summary>
@@ -936,8 +935,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Models
             // The rate is taken as kilobytes per second. For example, 2,048,000 KB at 1024 KB/s
             // gives 2000 s, which is 33 min 20 s.
             var totalSeconds = sizeKB / rate;
-            var time = TimeSpan.FromSeconds(totalSeconds);
-            return time;
+            return TimeSpan.FromSeconds(totalSeconds);
         }
 
         private static double GetBandwidth()
