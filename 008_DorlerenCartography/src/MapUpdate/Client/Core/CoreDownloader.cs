@@ -476,8 +476,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core
         public static string GetRandomDownloadHost()
         {
             Random rnd = new Random();
-            string host = Constants.DownloadHosts[rnd.Next(0, Constants.DownloadHosts.Length)];
-            return host;
+            return Constants.DownloadHosts[rnd.Next(0, Constants.DownloadHosts.Length)];
         }
 
         /// <summary>
