@@ -32,7 +32,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         {
             get
             {
-                return string.Format("UpdateANTDevice_{0}", (object)this.Device.UnitId);
+                return string.Format("UpdateANTDevice_{0}", this.Device.UnitId);
             }
         }
 
@@ -40,7 +40,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         {
             get
             {
-                return (IGOperationProgress)this.m_progress;
+                return this.m_progress;
             }
         }
 
@@ -57,7 +57,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 switch (this.m_phase)
                 {
                     case UpdateANTDeviceOperation.OpPhase.Copy:
-                        string str = string.Format(CoreSyncManager.ResourceLock_Device, (object)this.Device.UnitId);
+                        string str = string.Format(CoreSyncManager.ResourceLock_Device, this.Device.UnitId);
                         stringList.Add(str);
                         // With no mount point, only the device lock is taken.
                         if (this.Device.MountPoint != null)
@@ -86,7 +86,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             IGOperationResourceLocksChangedHandler resourceLocksChanged = this.ResourceLocksChanged;
             if (resourceLocksChanged == null)
                 return;
-            resourceLocksChanged((IGOperation)this);
+            resourceLocksChanged(this);
         }
 
         public event IGOperationProgressHandler ProgressChanged;
@@ -96,7 +96,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             IGOperationProgressHandler progressChanged = this.ProgressChanged;
             if (progressChanged == null)
                 return;
-            progressChanged((IGOperation)this, progress);
+            progressChanged(this, progress);
         }
 
         public event IGOperationFinishedHandler Finished;
@@ -106,7 +106,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
             IGOperationFinishedHandler finished = this.Finished;
             if (finished == null)
                 return;
-            finished((IGOperation)this, error);
+            finished(this, error);
         }
 
         public UpdateANTDeviceOperation(CoreDevice device)
