@@ -53,27 +53,27 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
         {
             get
             {
-                List<string> stringList = new List<string>();
+                List<string> locks = new List<string>();
                 switch (this.m_phase)
                 {
                     case UpdateANTDeviceOperation.OpPhase.Copy:
                         string str = string.Format(CoreSyncManager.ResourceLock_Device, this.Device.UnitId);
-                        stringList.Add(str);
+                        locks.Add(str);
                         // With no mount point, only the device lock is taken.
                         if (this.Device.MountPoint != null)
                         {
                             if (this.Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.DorlerenModeAnt || 
                                 this.Device.MountPoint.DeviceStorageType == DeviceMountPoint.StorageType.AntFS)
                             {
-                                stringList.Add(CoreSyncManager.ResourceLock_ANT);
+                                locks.Add(CoreSyncManager.ResourceLock_ANT);
                             }
                         }
                         break;
                     case UpdateANTDeviceOperation.OpPhase.Upload:
-                        stringList.Add(CoreSyncManager.ResourceLock_Network);
+                        locks.Add(CoreSyncManager.ResourceLock_Network);
                         break;
                 }
-                return stringList;
+                return locks;
             }
         }
 
