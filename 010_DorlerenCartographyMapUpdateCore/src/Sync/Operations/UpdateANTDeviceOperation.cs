@@ -57,8 +57,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
                 switch (this.m_phase)
                 {
                     case UpdateANTDeviceOperation.OpPhase.Copy:
-                        string str = string.Format(CoreSyncManager.ResourceLock_Device, this.Device.UnitId);
-                        locks.Add(str);
+                        locks.Add(string.Format(CoreSyncManager.ResourceLock_Device, this.Device.UnitId));
                         // With no mount point, only the device lock is taken.
                         if (this.Device.MountPoint != null)
                         {
