@@ -459,12 +459,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
             {
                 case CoreUpdateType.Application:
                     {
-                        var meed = (CoreApplicationUpdate)update;
+                        var appUpdate = (CoreApplicationUpdate)update;
                         var ai = new CoreAnalyticAppUpdateInfo
                             {
                                 UpdatedComponent = "All",
                                 OldVersion = GEnvironment.GetApplicationVersion(),
-                                NewVersion = meed.NewVersionNumber
+                                NewVersion = appUpdate.NewVersionNumber
                             };
                         updateEvent.AppUpdateInfo = ai;
                     }
