@@ -117,8 +117,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
           {
             // eventDirName keeps the leading separator, since only the parent path's length is cut
             // off.
-            string queuedEventReportPath0 = Path.GetDirectoryName(eventDir);
-            string eventDirName = eventDir.Substring(queuedEventReportPath0.Length);
+            string parentDir = Path.GetDirectoryName(eventDir);
+            string eventDirName = eventDir.Substring(parentDir.Length);
             logScope.Log("Transmitting error event report: {0}", eventDirName);
             string eventXmlFileName = CoreEventReporter.EventXmlFileName;
             string eventXmlFilePath = GPath.SafeCombine(eventDir, eventXmlFileName);
@@ -206,8 +206,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
           // Loop through queued event reports
           foreach (string eventDir in queuedEventReportDirs)
           {
-            string handledExceptionEventReportPath0 = Path.GetDirectoryName(eventDir);
-            string eventDirName = eventDir.Substring(handledExceptionEventReportPath0.Length);
+            string parentDir = Path.GetDirectoryName(eventDir);
+            string eventDirName = eventDir.Substring(parentDir.Length);
             logScope.Log("Transmitting handled exception event report: {0}", eventDirName);
             string eventXmlFileName = CoreEventReporter.EventXmlFileName;
             string eventXmlFilePath = GPath.SafeCombine(eventDir, eventXmlFileName);
@@ -289,8 +289,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
           // Loop through queued event reports
           foreach (string eventDir in queuedEventReportDirs)
           {
-            string queuedEventReportPath0 = Path.GetDirectoryName(eventDir);
-            string eventDirName = eventDir.Substring(queuedEventReportPath0.Length);
+            string parentDir = Path.GetDirectoryName(eventDir);
+            string eventDirName = eventDir.Substring(parentDir.Length);
             logScope.Log("Transmitting analytic event report: {0}", eventDirName);
             string eventXmlFileName = CoreEventReporter.EventXmlFileName;
             string eventXmlFilePath = GPath.SafeCombine(eventDir, eventXmlFileName);
