@@ -126,7 +126,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
                         {
                             // This uses Add, so two downloads sharing one local path would throw
                             // here on the duplicate key.
-                            files.Add(coreFile, (long)downloader.Transfered);
+                            files.Add(coreFile, downloader.Transfered);
                         }
                     }
                 }
