@@ -314,7 +314,6 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.EventReporting
       string[] matches = Directory.GetFiles(directoryName);
       foreach (string match in matches)
       {
-        string fileName = Path.GetFileName(match);
         DateTime lastWriteTime = File.GetLastWriteTime(match);
         // Compared with midnight today, so a file written earlier today ages by a negative amount
         // and is kept.
