@@ -70,9 +70,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync
 
             // A body such as "oauth_token=a&oauth_token_secret=b" gives two pairs. A part with no
             // '=' makes x[1] throw, and a repeated key makes ToDictionary throw.
-            var splitIt = responseString.Split('&');
-            var splitSplit = splitIt.Select(x => x.Split('=')) ;
-            var dict = splitSplit.ToDictionary(x => x[0], x => x[1]);
+            var pairs = responseString.Split('&');
+            var keyValues = pairs.Select(x => x.Split('=')) ;
+            var dict = keyValues.ToDictionary(x => x[0], x => x[1]);
             // Both keys must be present; if either is missing, the indexer throws
             // KeyNotFoundException.
             var credDto = new CoreOAuthDto
