@@ -638,9 +638,9 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
                     throw new AntResponseException(message, response.Code);
                 }
 
-                // The 4 is an extra argument to ChannelWaiter; every command pipe download in this
-                // file passes one.
-                waiter = new ChannelWaiter(m_hostChannel, DownloadCodes, 4);
+                // ChannelWaiter is given the command ID, which the reply must echo; every command
+                // pipe download in this file passes one.
+                waiter = new ChannelWaiter(m_hostChannel, DownloadCodes, CreateFileID);
                 m_hostChannel.Download(CommandPipeID, 0, 0);
                 response = waiter.Wait(DefaultTimeout);
                 if (response.Code != ANTFS.ANTFS_HostChannel.Response.DOWNLOAD_RESPONSE_NO_DATA)
@@ -1639,7 +1639,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
                     return;
                 }
 
-                var downloadWaiter = new ChannelWaiter(m_hostChannel, DownloadCodes, 3);
+                var downloadWaiter = new ChannelWaiter(m_hostChannel, DownloadCodes, SetTimeID);
                 m_hostChannel.Download(CommandPipeID, 0, 0);
                 var response = downloadWaiter.Wait(DefaultTimeout);
                 if (response.Code != ANTFS.ANTFS_HostChannel.Response.DOWNLOAD_RESPONSE_NO_DATA)
