@@ -239,7 +239,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
             var fit = Constants.FitDataTypes.Values.FirstOrDefault(x => x.FitName == firstPart);
             if (fit != null)
             {
-                return new TypeSubtype { Type = 128, Subtype = (byte)fit.FitType };
+                return new TypeSubtype { Type = Constants.AntFSFitDataType, Subtype = (byte)fit.FitType };
             }
 
             if (firstPart != FirmwarePath)
@@ -250,7 +250,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
             if (parts.Length < 2 || !byte.TryParse(parts[1], out byte typeDataType))
                 return of;
 
-            return new TypeSubtype { Type = 1, Subtype = typeDataType };
+            return new TypeSubtype { Type = Constants.AntFSFirmwareType, Subtype = typeDataType };
         }
 
         /// <summary>
@@ -557,7 +557,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
 
                 // After a completed upload to a firmware path (type 1), the link is dropped.
                 if (response.Code == ANTFS.ANTFS_HostChannel.Response.UPLOAD_COMPLETE &&
-                    ts.Type == 1)
+                    ts.Type == Constants.AntFSFirmwareType)
                 {
                     DisconnectChannel();
                 }
@@ -613,7 +613,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
                     throw new DirectoryNotFoundException(message);
                 }
 
-                if (ts.Type == 1 && dir != null)
+                if (ts.Type == Constants.AntFSFirmwareType && dir != null)
                 {
                     var existing =
                         dir.GetIndexes(x => x.FileDataType == ts.Type && x.FileSubType == ts.Subtype);
