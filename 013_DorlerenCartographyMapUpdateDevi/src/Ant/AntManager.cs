@@ -224,7 +224,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
         /// </summary>
         private static TypeSubtype GetTypeSubType(string path)
         {
-            TypeSubtype of = new TypeSubtype { Type = 0xFF, Subtype = 0xFF };
+            TypeSubtype unknown = new TypeSubtype { Type = 0xFF, Subtype = 0xFF };
             // A null path becomes empty and splits into one empty segment, so it falls through to
             // the 0xFF/0xFF result.
             path = path ?? string.Empty;
@@ -232,7 +232,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
             // Split always returns at least one element, so this guard never triggers. The
             // sentinel is returned further down instead.
             if (!parts.Any())
-                return of;
+                return unknown;
 
             var firstPart = parts[0];
 
@@ -243,12 +243,12 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
             }
 
             if (firstPart != FirmwarePath)
-                return of;
+                return unknown;
 
             // "firmware" without a second segment, or with a non-numeric or out-of-range one such
             // as "300", yields the sentinel.
             if (parts.Length < 2 || !byte.TryParse(parts[1], out byte typeDataType))
-                return of;
+                return unknown;
 
             return new TypeSubtype { Type = Constants.AntFSFirmwareType, Subtype = typeDataType };
         }
