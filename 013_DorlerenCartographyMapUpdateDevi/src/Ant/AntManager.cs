@@ -1529,7 +1529,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.IO.DotNet.Ant
                 case ANTFS.ANTFS_HostChannel.Response.AUTHENTICATION_REJECTED:
                     GLog.Info("Device {0} rejected auth. Pairing is probably disabled.", deviceID);
 
-                    // #1093 -- Too many missed passkeys can result in having to reset the host or device.
+                    // Too many missed passkeys can result in having to reset the host or device.
                     // Ony allow a certain number of authenticate rejects in a row before deleting the
                     // passkey we are using for that particular device.
                     if (++s_numAuthenticateRejects >= MaxAuthAttempts)
