@@ -75,12 +75,12 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                  {
                      lock (m_executionLock)
                      {
-                         var FindAttachedDevices = GetDeviceChanges(null);
+                         var deviceChanges = GetDeviceChanges(null);
 
                          // A full scan replaces the cached device set, so later
                          // FindDeviceConnectionsAsync calls compare against this result.
-                         m_lastKnownDevices = FindAttachedDevices.CurrentlyMounted.ToDictionary(x => x.MountPoint);
-                         return FindAttachedDevices.CurrentlyMounted;
+                         m_lastKnownDevices = deviceChanges.CurrentlyMounted.ToDictionary(x => x.MountPoint);
+                         return deviceChanges.CurrentlyMounted;
                      }
                  });
         }
@@ -250,21 +250,21 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             {
                 sc.Log("Looking for mass storage devices.");
 
-                uint num = 0u;
-                var stringBuilder = new StringBuilder(1024);
-                string text = "";
+                uint returnLength = 0u;
+                var volumeName = new StringBuilder(1024);
+                string volumePathNames = "";
 
 
-                IntPtr intPtr = NativeMethods.FindFirstVolume(stringBuilder, 1024u);
+                IntPtr searchHandle = NativeMethods.FindFirstVolume(volumeName, 1024u);
 
                 do
                 {
-                    // The first call only measures: with an empty buffer it fails and sets num to
+                    // The first call only measures: with an empty buffer it fails and sets returnLength to
                     // the required length in characters, which sizes the second call.
-                    NativeMethods.GetVolumePathNamesForVolumeNameW(stringBuilder.ToString(), text, (uint)text.Length, ref num);
+                    NativeMethods.GetVolumePathNamesForVolumeNameW(volumeName.ToString(), volumePathNames, (uint)volumePathNames.Length, ref returnLength);
 
-                    text = new string('\0', (int)num);
-                    if (!NativeMethods.GetVolumePathNamesForVolumeNameW(stringBuilder.ToString(), text, num, ref num))
+                    volumePathNames = new string('\0', (int)returnLength);
+                    if (!NativeMethods.GetVolumePathNamesForVolumeNameW(volumeName.ToString(), volumePathNames, returnLength, ref returnLength))
                     {
                         GLog.Warning("Error from GetVolumePathNamesForVolumeNameW: {0}", Marshal.GetLastWin32Error());
                         // In a do-while loop, continue jumps to the FindNextVolume condition, so a
@@ -272,34 +272,34 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                         continue;
                     }
 
-                    sc.Log("Checking Volume: " + text);
+                    sc.Log("Checking Volume: " + volumePathNames);
                     // The result is a double-null-terminated list of paths; only the first path is
                     // used, and an empty first entry means the volume has no drive letter or mount
                     // folder.
-                    string volumePath = text.Split('\0')[0];
+                    string volumePath = volumePathNames.Split('\0')[0];
                     if (string.IsNullOrEmpty(volumePath))
                     {
                         // GetFileAttributes returns uint.MaxValue (INVALID_FILE_ATTRIBUTES) when
                         // the path does not exist, so any other value means the device XML is
                         // present on the unmounted volume.
-                        uint num2 = NativeMethods.GetFileAttributes(Path.Combine(stringBuilder.ToString(), "Dorleren\\DorlerenDevice.xml"));
-                        if (num2 != uint.MaxValue)
+                        uint fileAttributes = NativeMethods.GetFileAttributes(Path.Combine(volumeName.ToString(), "Dorleren\\DorlerenDevice.xml"));
+                        if (fileAttributes != uint.MaxValue)
                         {
                             sc.Log("Found unmounted mass storage device");
 
                             // A volume already known as mass storage with a readable XML under its
                             // stored path keeps its existing mount point, so it matches the known
                             // list and is not reported as inserted again.
-                            var deviceMountPoint2 = knownDevices.FirstOrDefault(x => x.VolumeGuid == stringBuilder.ToString());
-                            if (deviceMountPoint2 != null && deviceMountPoint2.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage &&
-                                File.Exists(Path.Combine((string)deviceMountPoint2.Value, "Dorleren\\DorlerenDevice.xml")))
+                            var knownMountPoint = knownDevices.FirstOrDefault(x => x.VolumeGuid == volumeName.ToString());
+                            if (knownMountPoint != null && knownMountPoint.DeviceStorageType == DeviceMountPoint.StorageType.MassStorage &&
+                                File.Exists(Path.Combine((string)knownMountPoint.Value, "Dorleren\\DorlerenDevice.xml")))
                             {
-                                yield return deviceMountPoint2;
+                                yield return knownMountPoint;
                             }
                             else
                             {
                                 sc.Log("Found unmounted USB device");
-                                yield return DeviceMountPoint.CreateUnmountedDeviceMountPoint(stringBuilder.ToString());
+                                yield return DeviceMountPoint.CreateUnmountedDeviceMountPoint(volumeName.ToString());
                             }
                         }
                         else
@@ -316,7 +316,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                             try
                             {
                                 sc.Log("Found mass storage device");
-                                deviceMountPoint = DeviceMountPoint.CreateMassStorageMountPoint(volumePath, stringBuilder.ToString());
+                                deviceMountPoint = DeviceMountPoint.CreateMassStorageMountPoint(volumePath, volumeName.ToString());
                             }
                             catch (XmlException e)
                             {
@@ -336,11 +336,11 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                             sc.Log("No device XML found at " + path);
                         }
                     }
-                } while (NativeMethods.FindNextVolume(intPtr, stringBuilder, 1024u));
+                } while (NativeMethods.FindNextVolume(searchHandle, volumeName, 1024u));
                 // The iterator is lazy: the volume handle is closed only when enumeration runs to
                 // the end, so callers must fully enumerate the result, as GetDeviceChanges does
                 // with ToList.
-                NativeMethods.FindVolumeClose(intPtr);
+                NativeMethods.FindVolumeClose(searchHandle);
             }
         }
 
@@ -390,7 +390,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             // Look up device information for all of the devices.
             List<IDeviceInfo> attachedDevices = GetDeviceInfo(deviceMountPoints).ToList();
             GLog.Info("attachedDevices {0}", attachedDevices.Count);
-            var changedDevices = new List<IDeviceInfo>();
+            var removedDevices = new List<IDeviceInfo>();
             foreach (var knownDevice in known)
             {
                 if (knownDevice.MountPoint != null)
@@ -401,7 +401,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     // remaining {C}.
                     if (!deviceMountPoints.Remove(knownDevice.MountPoint))
                     {
-                        changedDevices.Add(knownDevice);
+                        removedDevices.Add(knownDevice);
                     }
                 }
             }
@@ -417,7 +417,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
             DeviceChangesTransportObject t = new DeviceChangesTransportObject(
                 attachedDevices,
                 insertedDevices,
-                changedDevices);
+                removedDevices);
 
             return t;
         }
