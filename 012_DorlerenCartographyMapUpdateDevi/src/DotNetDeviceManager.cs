@@ -658,7 +658,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.Detection.DotNet
                     DeviceMountPoint mountPoint = null;
                     // Manufacturer ID 1 gets an ANT-FS mount point; every other manufacturer gets
                     // a special-mode ANT mount point.
-                    if (identifier.ManufacturerID == 1)
+                    if (identifier.ManufacturerID == Constants.DorlerenManufacturerID)
                     {
                         mountPoint = DeviceMountPoint.CreateAntFSMountPoint(identifier);
                     }
