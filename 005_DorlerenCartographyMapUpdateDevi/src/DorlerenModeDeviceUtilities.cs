@@ -30,8 +30,8 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
                 do
                 {
                     comparand = invocationList;
-                    TransferProgressDelegate value2 = (TransferProgressDelegate)Delegate.Combine(comparand, value);
-                    invocationList = Interlocked.CompareExchange(ref m_progresUpdate, value2, comparand);
+                    TransferProgressDelegate newInvocationList = (TransferProgressDelegate)Delegate.Combine(comparand, value);
+                    invocationList = Interlocked.CompareExchange(ref m_progresUpdate, newInvocationList, comparand);
                 }
                 while (invocationList != comparand);
             }
@@ -43,8 +43,8 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
                 do
                 {
                     comparand = invocationList;
-                    TransferProgressDelegate value2 = (TransferProgressDelegate)Delegate.Remove(comparand, value);
-                    invocationList = Interlocked.CompareExchange(ref m_progresUpdate, value2, comparand);
+                    TransferProgressDelegate newInvocationList = (TransferProgressDelegate)Delegate.Remove(comparand, value);
+                    invocationList = Interlocked.CompareExchange(ref m_progresUpdate, newInvocationList, comparand);
                 }
                 while ((invocationList != comparand));
             }
@@ -588,10 +588,10 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
             } while (fileSize > 0);
 
             // Closes the region transfer; sent without waiting for a reply.
-            Packet pSendData2 = new Packet(0x14, 0x00, 0, 45, 0, 2);
-            pSendData2.Data[0] = Convert.ToByte(region);
-            pSendData2.Data[1] = 0;
-            SendPacket(pSendData2);
+            Packet endPacket = new Packet(0x14, 0x00, 0, 45, 0, 2);
+            endPacket.Data[0] = Convert.ToByte(region);
+            endPacket.Data[1] = 0;
+            SendPacket(endPacket);
 
         }
 
