@@ -37,7 +37,7 @@ namespace Dorleren.Cartography.MapUpdate.Device.PortableDeviceLib
             /// <summary>
             /// 4096 minus the 12 header bytes, so the whole struct marshals to exactly 4096 bytes.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (4096 - 12))]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (IopUSBMaxBufSize - 12))]
             public Byte[] Data;                        // Packet data
 
             public Packet(Byte pt, Byte r1, Int16 r2, Int16 id, Int16 r3, UInt32 size)
