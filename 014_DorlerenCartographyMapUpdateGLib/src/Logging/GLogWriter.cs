@@ -823,7 +823,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
             var di = new DirectoryInfo(folder);
             var files = di.GetFiles(pattern);
 
-            long workspace = 0;
+            long folderSize = 0;
             foreach (var file in files.OrderByDescending(x => x.CreationTimeUtc))
             {
                 var path = file.FullName;           // Holds the fully-qualified name of the file.
@@ -833,11 +833,11 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Logging
                 var doDelete = false;               // Remains false if we do not need to delete the file
 
                 // Accumulate the folder size.
-                workspace += size;
+                folderSize += size;
 
                 // Delete files as long as we're above the maximum folder size and the
                 // file is old enough.
-                if (age > RecentFileThreshold && workspace / 1024 > MaximumFolderSizeKB)
+                if (age > RecentFileThreshold && folderSize / 1024 > MaximumFolderSizeKB)
                 {
                     doDelete = true;
                 }
