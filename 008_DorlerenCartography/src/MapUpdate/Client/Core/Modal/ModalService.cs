@@ -65,20 +65,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
     }
 
     public void GoBackward() {
-      CloseDialog();
-
-      if(m_backFunctions.Count == 0)
-        return;
-
-      object callback = m_backFunctions.Pop();
+      object callback = PopCallback();
 
       if(callback == null) 
         return;
-
-      if(callback is Action) {
-        ((Action) callback)();
-        return;
-      }
 
       // When a mismatch throws, the overlay is already closed and the entry already popped.
       if(!(callback is BackNavigationCallback)) {
@@ -91,20 +81,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
     }
 
     public void GoBackward<TResult>(TResult result) {
-      CloseDialog();
-
-      if(m_backFunctions.Count == 0)
-        return;
-
-      object callback = m_backFunctions.Pop();
+      object callback = PopCallback();
 
       if(callback == null) 
         return;
-
-      if(callback is Action) {
-        ((Action) callback)();
-        return;
-      }
 
       if(!(callback is BackNavigationCallback<TResult>)) {
         string message = string.Format("Invalid back method called. Callback is of type {0}.", callback.GetType());
@@ -116,20 +96,10 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
     }
 
     public void GoBackward<TResult1, TResult2>(TResult1 result1, TResult2 result2) {
-      CloseDialog();
-
-      if(m_backFunctions.Count == 0)
-        return;
-
-      object callback = m_backFunctions.Pop();
+      object callback = PopCallback();
 
       if(callback == null) 
         return;
-
-      if(callback is Action) {
-        ((Action) callback)();
-        return;
-      }
 
       if(!(callback is BackNavigationCallback<TResult1, TResult2>)) {
         string message = string.Format("Invalid back method called. Callback is of type {0}.", callback.GetType());
@@ -161,6 +131,27 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Modal {
       m_grid.Children.Add(presenter);
 
       m_backFunctions.Push(callback);
+    }
+
+    /// <summary>
+    /// Closes the top overlay and pops its callback, or null when there is none. A cleanup-only
+    /// entry, pushed by NavigateTo(ICleanup), is run here whatever the GoBackward overload, and
+    /// null is returned for it.
+    /// </summary>
+    private object PopCallback() {
+      CloseDialog();
+
+      if(m_backFunctions.Count == 0)
+        return null;
+
+      object callback = m_backFunctions.Pop();
+
+      if(callback is Action) {
+        ((Action) callback)();
+        return null;
+      }
+
+      return callback;
     }
 
     private void CloseDialog() {

@@ -673,15 +673,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 				lock (m_lock)
 				{
 					ClearMapAndSoftwareUpdates();
-					if (CurrentQueue != null)
-					{
-						CurrentQueue.OperationsFinished -= QueueOnOperationsFinished;
-						CurrentQueue.QueueChanged -= QueueOnQueueChanged;
-						CurrentQueue.OperationComplete -= QueueOnOperationComplete;
-					}
-					RunningOperations = Enumerable.Empty<IDeviceOpProgress>();
-					CurrentOperation = null;
-					CurrentQueue = null;
+					ReleaseCurrentQueue();
 				}
 
 				MapAndSoftwareStatus = UpdateStatus.Idle;
@@ -770,6 +762,31 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 		}
 
 		/// <summary>
+		/// Removes this repository's handlers from the current queue, if there is one.
+		/// </summary>
+		private void DetachCurrentQueue()
+		{
+			if (CurrentQueue != null)
+			{
+				CurrentQueue.OperationsFinished -= QueueOnOperationsFinished;
+				CurrentQueue.QueueChanged -= QueueOnQueueChanged;
+				CurrentQueue.OperationComplete -= QueueOnOperationComplete;
+			}
+		}
+
+		/// <summary>
+		/// Detaches from the current queue and clears it with its operations, as when no queue
+		/// belongs to the current device.
+		/// </summary>
+		private void ReleaseCurrentQueue()
+		{
+			DetachCurrentQueue();
+			RunningOperations = Enumerable.Empty<IDeviceOpProgress>();
+			CurrentOperation = null;
+			CurrentQueue = null;
+		}
+
+		/// <summary>
 		/// Loads the state of the queue for maps and software for the device provided
 		/// </summary>
 		/// <param name="device">
@@ -783,16 +800,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 			{
 				lock (m_opLock)
 				{
-					if (CurrentQueue != null)
-					{
-						CurrentQueue.OperationsFinished -= QueueOnOperationsFinished;
-						CurrentQueue.QueueChanged -= QueueOnQueueChanged;
-						CurrentQueue.OperationComplete -= QueueOnOperationComplete;
-					}
-
-					RunningOperations = Enumerable.Empty<IDeviceOpProgress>();
-					CurrentOperation = null;
-					CurrentQueue = null;
+					ReleaseCurrentQueue();
 				}
 
 				return QueueStatus.Idle;
@@ -802,12 +810,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Repositories
 			{
 				// The old queue's handlers are removed before the new ones are added. If the same
 				// queue is loaded again, it ends up with exactly one subscription per event.
-				if (CurrentQueue != null)
-				{
-					CurrentQueue.OperationsFinished -= QueueOnOperationsFinished;
-					CurrentQueue.QueueChanged -= QueueOnQueueChanged;
-					CurrentQueue.OperationComplete -= QueueOnOperationComplete;
-				}
+				DetachCurrentQueue();
 
 				queue.OperationsFinished += QueueOnOperationsFinished;
 				queue.QueueChanged += QueueOnQueueChanged;
