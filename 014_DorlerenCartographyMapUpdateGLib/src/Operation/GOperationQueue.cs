@@ -267,14 +267,7 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
                                     }
                                 }
                                 if (!isCurrentStart) {
-                                    foreach (var heldLock in heldLocks) {
-                                        try {
-                                            heldLock.HeldSemaphore.Release();
-                                        } catch (Exception ex) {
-                                            GLog.Warning("Failed to release semaphore.");
-                                            GLog.Warning(ex);
-                                        }
-                                    }
+                                    ReleaseHeldLocks(heldLocks);
                                     return;
                                 }
 
@@ -305,22 +298,26 @@ namespace Dorleren.Cartography.MapUpdate.GLib.Operation {
         }
 
         private void ReleaseSystemLocks(IGOperation operation) {
-            using (var logScope = new GLogScope(GLogLevel.Info)) {
+            using (new GLogScope(GLogLevel.Info)) {
                 List<SystemLock> systemLocks;
                 // TryRemove ensures a given set of held semaphores is released at most once, even
                 // when release is requested more than once.
                 if (m_operationKeyToHeldSystemLocks.TryRemove(operation.Key, out systemLocks)) {
-                    foreach (var systemLock in systemLocks) {
-                        try {
-                            logScope.Log("Releasing system lock {0}", systemLock.Name);
-                            // A release failure is logged and the remaining semaphores are still
-                            // released.
-                            systemLock.HeldSemaphore.Release();
-                        } catch (Exception ex) {
-                            GLog.Warning("Failed to release semaphore.");
-                            GLog.Warning(ex);
-                        }
-                    }
+                    ReleaseHeldLocks(systemLocks);
+                }
+            }
+        }
+
+        private static void ReleaseHeldLocks(List<SystemLock> systemLocks) {
+            foreach (var systemLock in systemLocks) {
+                try {
+                    GLog.Info("Releasing system lock {0}", systemLock.Name);
+                    // A release failure is logged and the remaining semaphores are still
+                    // released.
+                    systemLock.HeldSemaphore.Release();
+                } catch (Exception ex) {
+                    GLog.Warning("Failed to release semaphore.");
+                    GLog.Warning(ex);
                 }
             }
         }
