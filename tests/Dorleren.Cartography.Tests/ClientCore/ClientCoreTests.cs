@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
+using Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
 using Dorleren.Cartography.MapUpdate.Client.Core.Repositories;
 using Dorleren.Cartography.MapUpdate.Client.renu.Properties;
@@ -250,6 +251,22 @@ namespace Dorleren.Cartography.Tests.ClientCore
                 repo.Dispose();
                 Detach(root, unitId);
             }
+        }
+
+        /// <summary>
+        /// Computer installs run through an elevated helper, which here cannot be launched (no
+        /// installed helper is registered): every install queued for it ends failed.
+        /// </summary>
+        [Fact]
+        public void ComputerInstallsQueuedWhenTheHelperCannotStartEndFailed()
+        {
+            var installer = new ElevatedInstallerProxy(m_client);
+            var ended = new ConcurrentDictionary<string, bool>();
+            installer.InstallationEnded += (key, success, error, messages) => { if (key != null) ended[key] = success; };
+            installer.QueueInstallation("first");
+            installer.QueueInstallation("second");
+            ServiceFixture.WaitFor(() => ended.Count == 2, Timeout, "both installs to end");
+            Assert.DoesNotContain(true, ended.Values);
         }
 
         /// <summary>

@@ -126,8 +126,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 				// cancelling it returns above without effect.
 				m_queue.Remove(updateKey);
 
-				// Stop the process if there are no more installations
-				if (!m_queue.Any())
+				// Stop the process if there are no more installations and none is running
+				if (!m_queue.Any() && string.IsNullOrEmpty(m_runningUpdateKey))
 				{
 					CoreMessage message = new CoreMessage(CoreMessageType.ComputerInstallAbort);
 					CoreService.Instance.BroadcastMessage(message);
@@ -162,7 +162,6 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 				GLog.Error("Elevated installer process encountered an error.");
 				GLog.Error(ex);
 				error = ex;
-				m_queue.Clear();
 			}
 			finally
 			{
@@ -176,9 +175,20 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
 					m_isProcessReady = false;
 					m_processThread = null;
 
-					// Reports the running key, which may be null, as failed. Because the queue was
-					// cleared, the follow-up check only broadcasts shutdown.
+					// After a launch error the queued installs end with it too and the queue is
+					// cleared, under the same lock that frees m_processThread, so none of them
+					// waits for ever.
 					if (null != error)
+					{
+						foreach (string key in m_queue.Keys)
+							OnInstallationEnded(key, false, error, new List<string>());
+						m_queue.Clear();
+					}
+
+					// Reports the running key as failed after a launch error, or when the helper
+					// exited in the middle of an install. After a launch error the queue is empty,
+					// so the follow-up check only broadcasts shutdown.
+					if (null != error || !string.IsNullOrEmpty(m_runningUpdateKey))
 						HandleInstallationEnded(false, error, new List<string>());
 				}
 			}
