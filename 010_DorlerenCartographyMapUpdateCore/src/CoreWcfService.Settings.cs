@@ -579,9 +579,10 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
 				// the client only through the RequestComplete and RequestFailed handlers.
 				Task<CoreDevice> task = CoreDeviceManager.Instance.LoadDeviceAsync(unitId);
 				// The continuation runs whether or not the load succeeded. If the load faulted,
-				// task.Result rethrows inside the try. The fault thrown in the catch stays on the
-				// continuation task and never reaches the original WCF caller, because that call
-				// has already returned.
+				// task.Result rethrows inside the try, and the catch tells the clients through
+				// OnRegisterDeviceFinished. The fault thrown after that stays on the continuation
+				// task and never reaches the original WCF caller, because that call has already
+				// returned.
 				task.ContinueWith(delegate
 				{
 					try
@@ -598,6 +599,8 @@ namespace Dorleren.Cartography.MapUpdate.CoreService
 					{
 						GLog.Error("BeginRegisterDeviceWithConnect failed.");
 						GLog.Error(e);
+						this.ForEachClient("OnRegisterDeviceFinished",
+							client => client.OnRegisterDeviceFinished(unitId, null, new CoreException(e)));
 						throw new FaultException<CoreException>(new CoreException(e));
 					}
 				});

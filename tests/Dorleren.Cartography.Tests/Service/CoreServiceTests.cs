@@ -71,6 +71,21 @@ namespace Dorleren.Cartography.Tests.Service
                 Assert.Contains("999", error.Message);
             }
 
+            // A registration is begun and answered later: its failure comes as an event.
+            var registration = new TaskCompletionSource<CoreException>();
+            CoreRegisterDeviceFinishedEventHandler onRegistered = (unitId, result, error) => { if (unitId == 999) registration.TrySetResult(error); };
+            CoreService.Instance.RegisterDeviceFinished += onRegistered;
+            try
+            {
+                CoreService.Instance.BeginRegisterDeviceWithConnect(999);
+                Assert.True(Finishes(registration.Task), "The registration's failure was not reported.");
+                Assert.NotNull(registration.Task.Result);
+            }
+            finally
+            {
+                CoreService.Instance.RegisterDeviceFinished -= onRegistered;
+            }
+
             Assert.Equal(m_service.ProgramData, CoreService.Instance.GetDataDirectory());
             Assert.Equal(CoreApiStatus.Available, CoreService.Instance.ApiStatus);
         }
