@@ -63,16 +63,20 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Sync
             {
                 m_progress = new SyncProgress(syncStatus, device);
                 OnOperationComplete(new OperationCompleteArgs(Progress));
+                return;
             }
             else
             {
                 m_progress = new SyncProgress(newStatus, device);
-                if (CoreSyncState.Finished == syncStatus.State)
+                if (CoreSyncState.Finished == newStatus.State)
                 {
                     OnOperationComplete(new OperationCompleteArgs(Progress));
+                    return;
                 }
             }
 
+            // Only a sync still under way listens for its changes; a completed one has nothing
+            // left to hear.
             m_coreService.SyncStatusChanged += OnSyncStatusChanged;
         }
 
