@@ -200,6 +200,12 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Garage {
                         if (!entry.IsDirectory) {
                             // Entries are matched to updates by remote file name, ignoring case.
                             CoreGarageUpdateDto relatedUpdate = availableUpdates.FirstOrDefault(x => x.ContentFile.RemoteFileName.Equals(entry.FileName, StringComparison.InvariantCultureIgnoreCase));
+                            // An entry that matches no related update has no content type, so it
+                            // is skipped and the other entries go on.
+                            if (relatedUpdate == null) {
+                                GLog.Warning("Skipping garage bundle entry that matches no related update: {0}", entry.FileName);
+                                continue;
+                            }
                             String contentTypePath = GetDeviceFilePath(device, relatedUpdate.ContentType.ToString());
                             String devicePath = GPath.SafeCombine(contentTypePath, entry.FileName);
                             files.Add(TransferObject.CreateFileTransferObject(
