@@ -52,7 +52,8 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.Interrogator.MapContent.Gol
 
 				this.Update = update;
 				this.DisplayName = content.DisplayName;
-				this.PreviewImageUrl = content.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.PreviewImage).RemoteFullPath;
+				// A region without a preview image gets no preview URL.
+				this.PreviewImageUrl = content.PreviewFiles.FirstOrDefault(x => x.Type == CoreFileType.PreviewImage)?.RemoteFullPath;
 				this.InfoUrl = "http://sites.example/clsearch/intosports/golfcourse.html";
 				this.Size = content.GetTotalInstallKB();
 				this.IsChecked = false;
