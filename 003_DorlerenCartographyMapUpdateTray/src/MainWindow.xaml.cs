@@ -427,9 +427,12 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
           scope.Log(update.Key, "updateKey");
           scope.Log(status.Stage, "stage");
 
-          // If we have an update object and it is not completed
+          // If we have an update object and it is not completed, keep it; a completed one is
+          // dropped.
           if (update != null && status.Stage != CoreUpdateStage.Complete)
             m_updates[update.Key] = update;
+          else if (update != null)
+            m_updates.Remove(update.Key);
 
           IEnumerable<CoreUpdateDto> updates = GetImportantUpdates();
           if (updates.Any())
@@ -936,19 +939,19 @@ namespace Dorleren.Cartography.MapUpdate.TrayApplication
       {
         string url = await Task.Factory.StartNew(() =>
         {
-          CoreDeviceDto conflictDevice = m_trayDeviceManager.Devices.FirstOrDefault(x => x.UnitId == m_syncConflictUnitId);
-          if (conflictDevice != null)
-          {
-            // Hybrid devices are marked as having seen the tracker error before the page opens.
-            if (conflictDevice.IsHybrid)
-              CoreService.Instance.SetDeviceHasSeenActivityTrackerError(m_syncConflictUnitId, true);
-          }
-
           try
           {
+            CoreDeviceDto conflictDevice = m_trayDeviceManager.Devices.FirstOrDefault(x => x.UnitId == m_syncConflictUnitId);
+            if (conflictDevice != null)
+            {
+              // Hybrid devices are marked as having seen the tracker error before the page opens.
+              if (conflictDevice.IsHybrid)
+                CoreService.Instance.SetDeviceHasSeenActivityTrackerError(m_syncConflictUnitId, true);
+            }
+
             scope.Log("Getting Connect URL for device {0}", m_syncConflictUnitId);
-            // The tracker flag is added with "&" to the authenticated URL. If that URL can't be
-            // fetched, the base URL is used without the flag.
+            // The tracker flag is added with "&" to the authenticated URL. If the device can't be
+            // marked or that URL can't be fetched, the base URL is used without the flag.
             return CoreService.Instance.GetAuthenticatedConnectUrl(m_syncConflictUnitId) + "&activity-tracker=true";
           }
           catch (Exception ex)
