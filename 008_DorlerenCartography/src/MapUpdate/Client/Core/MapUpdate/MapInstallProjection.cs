@@ -546,12 +546,13 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
             string internalPath = null;
             string sdPath = null;
 
-            if (string.IsNullOrWhiteSpace(filename))
-            {
-                // Only the first data type registered for the content type is used.
-                var dataType = this.Device.DataTypes[content.ContentType].FirstOrDefault();
+            // Only the first data type registered for the content type is used.
+            var dataType = this.Device.DataTypes[content.ContentType].FirstOrDefault();
 
-                if (dataType != null)
+            if (dataType != null)
+            {
+                // A 3D map renamed above keeps its name; its folders still come from the data type.
+                if (string.IsNullOrWhiteSpace(filename))
                 {
                     // FileBase wins over the deliverable's name. A given extension replaces any
                     // existing one, so "map.old" with "img" gives "map.img".
@@ -566,18 +567,18 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate
                     {
                         filename = Path.ChangeExtension(filename, dataType.FileExtension);
                     }
+                }
 
-                    if (!string.IsNullOrWhiteSpace(filename))
+                if (!string.IsNullOrWhiteSpace(filename))
+                {
+                    if (!string.IsNullOrWhiteSpace(dataType.DtlxFilePath))
                     {
-                        if (!string.IsNullOrWhiteSpace(dataType.DtlxFilePath))
-                        {
-                            sdPath = Path.Combine(dataType.DtlxFilePath, filename).StandardizePath();
-                        }
+                        sdPath = Path.Combine(dataType.DtlxFilePath, filename).StandardizePath();
+                    }
 
-                        if (!string.IsNullOrWhiteSpace(dataType.FilePath))
-                        {
-                            internalPath = Path.Combine(dataType.FilePath, filename).StandardizePath();
-                        }
+                    if (!string.IsNullOrWhiteSpace(dataType.FilePath))
+                    {
+                        internalPath = Path.Combine(dataType.FilePath, filename).StandardizePath();
                     }
                 }
             }
