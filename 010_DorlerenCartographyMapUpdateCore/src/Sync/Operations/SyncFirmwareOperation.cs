@@ -510,8 +510,9 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Sync.Operations
 
             m_status.State = CoreSyncState.Finished;
 
-            // Update sync status.
-            CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, null);
+            // Update sync status. The exception is passed on, as a failure not tied to one file is
+            // stored on no file status.
+            CoreSyncManager.Instance.UpdateSyncStatus(UnitID, m_status, exception);
 
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot cause a null invocation.
