@@ -59,11 +59,12 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.Download
 
                     base.StartDownloading();
 
-                    // The handler is subscribed before PauseAll and Clear, and those calls empty
-                    // the shared manager of any downloads left from earlier use.
-                    m_downloadManager.DownloadEnded += DownloadManager_DownloadEnded;
+                    // PauseAll and Clear empty the shared manager of any downloads left from
+                    // earlier use. The handler is subscribed after them, so end events those
+                    // downloads raise there are not counted as this run's.
                     m_downloadManager.PauseAll();
                     m_downloadManager.Clear();
+                    m_downloadManager.DownloadEnded += DownloadManager_DownloadEnded;
                 }
             }
         }
