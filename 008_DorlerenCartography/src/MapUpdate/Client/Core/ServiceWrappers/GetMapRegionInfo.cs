@@ -8,7 +8,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
    /// <summary>
    /// Wraps one map region offered by the RMU or LMU service, and can round-trip to XML through
    /// Serialize and Deserialize. MapSize and RegionSize are kept in the service size divided by
-   /// 1024, while the addition sizes are added in as they arrive.
+   /// 1024, and the addition sizes are divided the same way before they are added in.
    /// </summary>
    [Serializable]
    public class GetMapRegionInfo : IDorlerenSerializable
@@ -45,9 +45,9 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
             AdditionsFiles = new List<GetAdditionInfo>();
          }
 
-         // Addition sizes are summed without the divide by 1024, so with MapSize 4882 and two
-         // additions of 100 each, RegionSize is 5082.
-         RegionSize = MapSize + AdditionsFiles.Sum(x => x.Size);
+         // Addition sizes are summed and divided by 1024 like MapSize, so with MapSize 4882 and
+         // two additions of 1,024,000 each, RegionSize is 6882.
+         RegionSize = MapSize + AdditionsFiles.Sum(x => x.Size) / 1024;
       }
       
       /// <summary>
@@ -76,7 +76,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
          {
             AdditionsFiles = new List<GetAdditionInfo>();
          }
-         RegionSize = MapSize + AdditionsFiles.Sum(x => x.Size);
+         RegionSize = MapSize + AdditionsFiles.Sum(x => x.Size) / 1024;
       }
 
       /// <summary>
@@ -102,7 +102,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.ServiceWrappers
             AdditionsFiles = new List<GetAdditionInfo>();
          }
 
-         RegionSize = MapSize + AdditionsFiles.Sum(x => x.Size);
+         RegionSize = MapSize + AdditionsFiles.Sum(x => x.Size) / 1024;
       }
 
       /// <summary>
