@@ -20,6 +20,7 @@ namespace Dorleren.Cartography.MapUpdate.CoreLibrary
             { CoreGarageContentType.Vehicle,    "VEH" },
             { CoreGarageContentType.Voices,     "VOI" },
             { CoreGarageContentType.Collection, "COL" },
+            { CoreGarageContentType.All,        "ALL" },
         };
     }
 }
