@@ -42,15 +42,13 @@ namespace Dorleren.Cartography.MapUpdate.CoreService.RemoteService
         }
 
         /// <summary>
-        /// Default is "application/octet-stream"
+        /// The body is JSON, as the base class serializes it (ShouldSerialize is not overridden).
         /// </summary>
         protected override string ContentType
         {
             get
             {
-                // The base class still JSON-serializes the body because ShouldSerialize is not
-                // overridden. This value only sets the header.
-                return "application/octet-stream";
+                return "application/json";
             }
         }
 
