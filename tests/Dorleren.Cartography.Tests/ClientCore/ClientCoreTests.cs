@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
+using Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset;
 using Dorleren.Cartography.MapUpdate.Client.Core.Device;
 using Dorleren.Cartography.MapUpdate.Client.Core.MapUpdate;
 using Dorleren.Cartography.MapUpdate.Client.Core.Operation;
@@ -267,6 +269,54 @@ namespace Dorleren.Cartography.Tests.ClientCore
             installer.QueueInstallation("second");
             ServiceFixture.WaitFor(() => ended.Count == 2, Timeout, "both installs to end");
             Assert.DoesNotContain(true, ended.Values);
+        }
+
+        /// <summary>
+        /// Asset collection, as the queue runs it for a device that comes in and declares error
+        /// shutdown reports: with the upload settings out of reach it ends canceled and the report
+        /// stays; with them, the report goes to the report server with the file's creation time as
+        /// its timestamp, and is deleted from the device.
+        /// </summary>
+        [Fact]
+        public void ErrorShutdownReportIsSentWithItsCreationTimeAndDeleted()
+        {
+            const long unitId = 3900000077;
+            WebServicesTests.AddUnit(m_service, unitId, "{", "{");
+            string xml = File.ReadAllText(Path.Combine(DeviceTests.MakeDevice(TestEnvironment.NewFolder("xml"), unitId), "Dorleren", "DorlerenDevice.xml")).Replace("<UpdateFile>",
+                "<DataType><Name>ErrorShutdownReports</Name><File><Location><Path>Dorleren/Reports</Path><BaseName>err</BaseName><FileExtension>bin</FileExtension></Location><TransferDirection>OutputFromUnit</TransferDirection></File></DataType><UpdateFile>");
+            var report = new byte[] { 0, 1, 0xFF, 0xFE, 65 };
+            string root = Attach(unitId, new Dictionary<string, byte[]> { { "Dorleren/DorlerenDevice.xml", Encoding.UTF8.GetBytes(xml) }, { "Dorleren/Reports/err1.bin", report } });
+            string file = Path.Combine(root, "Dorleren", "Reports", "err1.bin");
+            long created = (long)(File.GetCreationTimeUtc(file) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            var device = new ClientDevice(AcceptNewDevice(unitId));
+            var antManager = new AntManager();
+            var deviceIO = new DeviceIO(new DotNetAgentFactory(antManager, false), antManager);
+            ReportServer.Register();
+            try
+            {
+                foreach (bool online in new[] { false, true })
+                {
+                    Environment.SetEnvironmentVariable("DORLEREN_OMT_BASE_URL", online ? m_service.WebServices.Environment["DORLEREN_OMT_BASE_URL"] : null);
+                    var op = UiThread.Invoke(() => new AssetCollectionOperation(device, deviceIO));
+                    var completed = new BlockingCollection<IDeviceOpProgress>();
+                    op.OperationComplete += (s, e) => completed.Add(e.Progress);
+                    UiThread.Invoke(op.AllowDeviceAccess);
+                    IDeviceOpProgress progress;
+                    Assert.True(completed.TryTake(out progress, Timeout), "The asset collection did not complete.");
+                    Assert.Equal(online ? OperationPhase.Succeeded : OperationPhase.Canceled, progress.Phase);
+                    Assert.Equal(!online, File.Exists(file));
+                }
+                TransactionRequest sent;
+                Assert.True(ReportServer.Received.TryTake(out sent, Timeout), "No report was sent.");
+                var asset = sent.service_request.Single().device_asset_request.save_asset_request;
+                Assert.Equal(report, asset.asset_data);
+                Assert.Equal(created.ToString(), asset.timestamp);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DORLEREN_OMT_BASE_URL", null);
+                Detach(root, unitId);
+            }
         }
 
         /// <summary>

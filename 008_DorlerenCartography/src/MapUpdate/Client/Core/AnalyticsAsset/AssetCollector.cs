@@ -45,8 +45,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
 
             var settings = GetUnitUploadSettings();
 
-            // On an exception GetUnitUploadSettings returns a fresh default response, not null.
-            // This branch therefore only catches a null result from PerformRequest.
+            // Null when the request throws or PerformRequest returns nothing.
             if (settings == null)
             {
                 // The device is either not supported or not authorized to send asset data.
@@ -93,7 +92,7 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
 
         private GetUnitUploadSettingsResponse GetUnitUploadSettings()
         {
-            var settings = new GetUnitUploadSettingsResponse();
+            GetUnitUploadSettingsResponse settings = null;
 
             try
             {
@@ -489,20 +488,17 @@ namespace Dorleren.Cartography.MapUpdate.Client.Core.AnalyticsAsset
         }
 
         /// <summary>
-        /// Opens the file a second time. The timestamp sent is its full content read as text, and
-        /// "0" only when no stream is returned. Read errors are not caught here.
+        /// The timestamp sent is the file's creation time on the device, in seconds since
+        /// 1970-01-01 UTC, and "0" only when the device gives no attributes for it. Read errors are
+        /// not caught here.
         /// </summary>
         private string ReadTimeStampFromDevice(string path)
         {
             var timestamp = "0";
-            var fileStream = m_deviceIO.ReadFileInternal(m_device.MountPoint, path);
-            if (fileStream != null)
+            var attributes = m_deviceIO.GetFileAttributesInternal(m_device.MountPoint, path);
+            if (attributes != null)
             {
-                using (fileStream)
-                using (var reader = new StreamReader(fileStream))
-                {
-                    timestamp = reader.ReadToEnd();
-                }
+                timestamp = ((long)(attributes.CreationDate.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString();
             }
 
             return timestamp;
